@@ -1,0 +1,7 @@
+namespace YART
+{
+    public partial class YARTMod
+    {
+        private readonly YARTModSettings _settings;
+    }
+}
