@@ -7,7 +7,7 @@ using System.Linq;
 namespace UnityEngine
 {
     /// <summary>One recorded drawing call: its kind (Label, Button, Texture, Checkbox, ...), screen rect and text.</summary>
-    public class Drawn
+    public partial class Drawn
     {
         public string kind;
         public Rect rect;
@@ -16,7 +16,7 @@ namespace UnityEngine
     }
 
     /// <summary>The per-frame record of what was drawn, and the way a run clicks a drawn control.</summary>
-    public static class GUIRecord
+    public static partial class GUIRecord
     {
         public static readonly List<Drawn> Frame = new List<Drawn>();
         private static readonly Stack<Vector2> offsets = new Stack<Vector2>();
@@ -65,7 +65,7 @@ namespace UnityEngine
     public enum EventType { MouseDown, MouseUp, MouseMove, MouseDrag, KeyDown, KeyUp, ScrollWheel, Repaint, Layout, DragUpdated, DragPerform, Ignore, Used, ContextClick, MouseEnterWindow, MouseLeaveWindow }
     public enum EventModifiers { None = 0, Shift = 1, Control = 2, Alt = 4, Command = 8 }
 
-    public class Event
+    public partial class Event
     {
         public static Event current = new Event();
         public EventType type = EventType.Repaint;
@@ -88,7 +88,7 @@ namespace UnityEngine
     public enum KeyCode { None, Backspace, Tab, Return, Escape, Space, Delete, UpArrow, DownArrow, RightArrow, LeftArrow, PageUp, PageDown, Home, End, LeftShift, RightShift, LeftControl, RightControl, LeftAlt, RightAlt, Mouse0, Mouse1, Mouse2, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9, F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12 }
 
     /// <summary>Keys and buttons held or pressed this frame; a run sets them.</summary>
-    public static class Input
+    public static partial class Input
     {
         public static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>();
         public static readonly HashSet<KeyCode> Down = new HashSet<KeyCode>();
@@ -107,22 +107,22 @@ namespace UnityEngine
     public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
     public enum TextClipping { Overflow, Clip }
 
-    public class Font : Object { }
+    public partial class Font : Object { }
 
-    public class GUIStyleState
+    public partial class GUIStyleState
     {
         public Color textColor = Color.white;
         public Texture2D background;
     }
 
-    public class RectOffset
+    public partial class RectOffset
     {
         public int left, right, top, bottom;
         public RectOffset() { }
         public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
     }
 
-    public class GUIStyle
+    public partial class GUIStyle
     {
         public static GUIStyle none => new GUIStyle();
         public TextAnchor alignment;
@@ -149,7 +149,7 @@ namespace UnityEngine
         }
     }
 
-    public class GUIContent
+    public partial class GUIContent
     {
         public string text;
         public Texture image;
@@ -162,7 +162,7 @@ namespace UnityEngine
         public GUIContent(Texture image) { this.image = image; }
     }
 
-    public class GUISkin : Object
+    public partial class GUISkin : Object
     {
         public GUIStyle label = new GUIStyle();
         public GUIStyle button = new GUIStyle();
@@ -172,7 +172,7 @@ namespace UnityEngine
         public Font font;
     }
 
-    public static class GUI
+    public static partial class GUI
     {
         public static Color color = Color.white;
         public static Color contentColor = Color.white;
@@ -223,7 +223,7 @@ namespace UnityEngine
         public static string GetNameOfFocusedControl() => "";
     }
 
-    public static class GUIUtility
+    public static partial class GUIUtility
     {
         public static int hotControl;
         public static int keyboardControl;
@@ -233,7 +233,7 @@ namespace UnityEngine
         public static void ExitGUI() { }
     }
 
-    public static class GUILayout
+    public static partial class GUILayout
     {
         public static void Label(string text, params GUILayoutOption[] o) => GUIRecord.Add("Label", Rect.zero, text);
         public static bool Button(string text, params GUILayoutOption[] o) { GUIRecord.Add("Button", Rect.zero, text); return false; }
@@ -241,5 +241,5 @@ namespace UnityEngine
         public static GUILayoutOption Height(float h) => new GUILayoutOption();
     }
 
-    public class GUILayoutOption { }
+    public partial class GUILayoutOption { }
 }

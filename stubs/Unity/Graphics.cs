@@ -82,13 +82,13 @@ namespace UnityEngine
         public static implicit operator Color32(Color c) => new Color32((byte)Mathf.RoundToInt(Mathf.Clamp01(c.r) * 255), (byte)Mathf.RoundToInt(Mathf.Clamp01(c.g) * 255), (byte)Mathf.RoundToInt(Mathf.Clamp01(c.b) * 255), (byte)Mathf.RoundToInt(Mathf.Clamp01(c.a) * 255));
     }
 
-    public class Texture : Object
+    public partial class Texture : Object
     {
         public virtual int width { get; set; } = 64;
         public virtual int height { get; set; } = 64;
     }
 
-    public class Texture2D : Texture
+    public partial class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         public Texture2D() { }
@@ -96,12 +96,12 @@ namespace UnityEngine
         public static Texture2D blackTexture { get; } = new Texture2D(4, 4) { name = "black" };
     }
 
-    public class Shader : Object
+    public partial class Shader : Object
     {
         public static Shader Find(string name) => new Shader { name = name };
     }
 
-    public class Material : Object
+    public partial class Material : Object
     {
         public Shader shader;
         public Texture mainTexture;
@@ -110,9 +110,9 @@ namespace UnityEngine
         public Material(Material m) { shader = m.shader; mainTexture = m.mainTexture; color = m.color; }
     }
 
-    public class Mesh : Object { }
+    public partial class Mesh : Object { }
 
-    public static class Graphics
+    public static partial class Graphics
     {
         public static int MeshesDrawn;
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { MeshesDrawn++; }

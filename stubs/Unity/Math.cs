@@ -132,7 +132,7 @@ namespace UnityEngine
         public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
     }
 
-    public static class Mathf
+    public static partial class Mathf
     {
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
@@ -181,7 +181,7 @@ namespace UnityEngine
         public static int NextPowerOfTwo(int v) { int p = 1; while (p < v) p <<= 1; return p; }
     }
 
-    public static class Random
+    public static partial class Random
     {
         private static System.Random rng = new System.Random(1);
         public static void InitState(int seed) { rng = new System.Random(seed); }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Object
+    public partial class Object
     {
         public string name;
         public static implicit operator bool(Object o) => !ReferenceEquals(o, null);
@@ -13,7 +13,7 @@ namespace UnityEngine
         public override string ToString() => name ?? GetType().Name;
     }
 
-    public class GameObject : Object
+    public partial class GameObject : Object
     {
         private readonly List<Component> components = new List<Component>();
         public GameObject() { AddComponent<Transform>(); }
@@ -32,27 +32,27 @@ namespace UnityEngine
         public IEnumerable<Component> Components => components;
     }
 
-    public class Component : Object
+    public partial class Component : Object
     {
         public GameObject gameObject;
         public Transform transform => gameObject?.transform;
         public T GetComponent<T>() where T : class => gameObject?.GetComponent<T>();
     }
 
-    public class Transform : Component
+    public partial class Transform : Component
     {
         public Vector3 position;
         public Quaternion rotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
     }
 
-    public class Behaviour : Component
+    public partial class Behaviour : Component
     {
         public bool enabled = true;
     }
 
     /// <summary>Awake runs when the component is added; the host's frame loop calls Update and OnGUI by name.</summary>
-    public class MonoBehaviour : Behaviour
+    public partial class MonoBehaviour : Behaviour
     {
         internal void Start_Internal() => Invoke("Awake");
         public void Invoke(string method)
@@ -62,7 +62,7 @@ namespace UnityEngine
         }
     }
 
-    public static class Time
+    public static partial class Time
     {
         public static float realtimeSinceStartup => (float)(DateTime.UtcNow - start).TotalSeconds;
         private static readonly DateTime start = DateTime.UtcNow;
@@ -73,7 +73,7 @@ namespace UnityEngine
         public static float unscaledDeltaTime = 1f / 60f;
     }
 
-    public static class Debug
+    public static partial class Debug
     {
         public static readonly List<string> Messages = new List<string>();
         public static void Log(object m) { Messages.Add(m?.ToString()); Console.WriteLine(m); }
@@ -83,7 +83,7 @@ namespace UnityEngine
 
     public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer }
 
-    public static class Application
+    public static partial class Application
     {
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static string dataPath => AppContext.BaseDirectory;
@@ -91,13 +91,13 @@ namespace UnityEngine
         public static bool isPlaying = true;
     }
 
-    public class Camera : Behaviour
+    public partial class Camera : Behaviour
     {
         public static Camera main;
         public float orthographicSize = 20f;
     }
 
-    public static class Screen
+    public static partial class Screen
     {
         public static int width = 1920;
         public static int height = 1080;

@@ -5,12 +5,12 @@ using Verse;
 
 namespace RimWorld
 {
-    public class FactionDef : Def
+    public partial class FactionDef : Def
     {
         public bool isPlayer;
     }
 
-    public class Faction : ILoadReferenceable
+    public partial class Faction : ILoadReferenceable
     {
         private static int nextId;
         public FactionDef def;
@@ -22,7 +22,7 @@ namespace RimWorld
         public override string ToString() => Name;
     }
 
-    public class FactionManager
+    public partial class FactionManager
     {
         private readonly List<Faction> allFactions = new List<Faction>();
         public List<Faction> AllFactionsListForReading => allFactions;
@@ -32,25 +32,25 @@ namespace RimWorld
     }
 
     [DefOf]
-    public static class FactionDefOf
+    public static partial class FactionDefOf
     {
         public static FactionDef PlayerColony;
     }
 
     [DefOf]
-    public static class ThingDefOf
+    public static partial class ThingDefOf
     {
         public static ThingDef Human;
     }
 
     [DefOf]
-    public static class PawnKindDefOf
+    public static partial class PawnKindDefOf
     {
         public static PawnKindDef Colonist;
     }
 
     [DefOf]
-    public static class StatDefOf
+    public static partial class StatDefOf
     {
         public static StatDef MaxHitPoints;
     }

@@ -112,7 +112,7 @@ namespace Verse
     }
 
     /// <summary>The game's random source; a test may seed it.</summary>
-    public static class Rand
+    public static partial class Rand
     {
         private static System.Random rng = new System.Random(42);
         private static readonly Stack<System.Random> pushed = new Stack<System.Random>();
@@ -144,7 +144,7 @@ namespace Verse
         public static IEnumerable<T> InRandomOrder<T>(this IEnumerable<T> items) => items.OrderBy(_ => rng.Next()).ToList();
     }
 
-    public static class GenTicks
+    public static partial class GenTicks
     {
         public const int TicksPerRealSecond = 60;
         public const int TickRareInterval = 250;
@@ -160,7 +160,7 @@ namespace RimWorld
 {
     using Verse;
 
-    public static class GenDate
+    public static partial class GenDate
     {
         public const int TicksPerHour = 2500;
         public const int TicksPerDay = 60000;

@@ -5,14 +5,14 @@ using System.Linq;
 
 namespace Verse
 {
-    public class Editable
+    public partial class Editable
     {
         public virtual void ResolveReferences() { }
         public virtual void PostLoad() { }
         public virtual IEnumerable<string> ConfigErrors() { yield break; }
     }
 
-    public class Def : Editable
+    public partial class Def : Editable
     {
         public string defName = "UnnamedDef";
         public string label;
@@ -29,9 +29,9 @@ namespace Verse
         public static bool operator false(Def d) => d == null;
     }
 
-    public class DefModExtension { }
+    public partial class DefModExtension { }
 
-    public static class DefDatabase<T> where T : Def
+    public static partial class DefDatabase<T> where T : Def
     {
         private static readonly List<T> defsList = new List<T>();
         private static readonly Dictionary<string, T> defsByName = new Dictionary<string, T>();
@@ -58,7 +58,7 @@ namespace Verse
     }
 
     /// <summary>Untyped access to the def databases, used by the loader.</summary>
-    public static class GenDefDatabase
+    public static partial class GenDefDatabase
     {
         public static void AddDef(Def def, Type type)
         {
@@ -75,21 +75,21 @@ namespace Verse
     }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public class StaticConstructorOnStartup : Attribute { }
+    public partial class StaticConstructorOnStartup : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field)]
-    public class MayRequireAttribute : Attribute { public MayRequireAttribute(string modId) { } }
+    public partial class MayRequireAttribute : Attribute { public MayRequireAttribute(string modId) { } }
 
     [AttributeUsage(AttributeTargets.Field)]
-    public class MayRequireIdeologyAttribute : Attribute { }
+    public partial class MayRequireIdeologyAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Field)]
-    public class MayRequireBiotechAttribute : Attribute { }
+    public partial class MayRequireBiotechAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Field)]
-    public class MayRequireRoyaltyAttribute : Attribute { }
+    public partial class MayRequireRoyaltyAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Field)]
-    public class MayRequireAnomalyAttribute : Attribute { }
+    public partial class MayRequireAnomalyAttribute : Attribute { }
 
-    public static class DefOfHelper
+    public static partial class DefOfHelper
     {
         public static void EnsureInitializedInCtor(Type defOf) { }
     }
@@ -98,5 +98,5 @@ namespace Verse
 namespace RimWorld
 {
     [System.AttributeUsage(System.AttributeTargets.Class)]
-    public class DefOf : System.Attribute { }
+    public partial class DefOf : System.Attribute { }
 }

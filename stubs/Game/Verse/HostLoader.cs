@@ -13,7 +13,7 @@ using HarmonyLib;
 namespace Verse
 {
     /// <summary>What the host reached for one part.</summary>
-    public class PartReport
+    public partial class PartReport
     {
         public ModContentPack pack;
         public readonly List<string> modClasses = new List<string>();
@@ -28,7 +28,7 @@ namespace Verse
             $"startup [{string.Join(", ", startupClasses)}]; components [{string.Join(", ", components)}]" + (Failed ? "; errors: " + string.Join(" | ", errors) : "");
     }
 
-    public static class HostLoader
+    public static partial class HostLoader
     {
         /// <summary>Package ids of outside mods whose stand-ins are in stubs/ and count as active.</summary>
         public static readonly List<string> OutsidePackageIds = new List<string>();
@@ -247,7 +247,7 @@ namespace Verse
         }
     }
 
-    public static class GenTypes
+    public static partial class GenTypes
     {
         private static List<Type> allTypes;
         public static IEnumerable<Assembly> AllAssemblies => AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic);

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Verse
 {
-    public static class Log
+    public static partial class Log
     {
         /// <summary>Every line logged, with its level ("Message", "Warning", "Error").</summary>
         public static readonly List<(string level, string text)> Lines = new List<(string, string)>();
@@ -57,7 +57,7 @@ namespace Verse
     }
 
     /// <summary>The project ships no language files: a key translates to itself followed by its arguments.</summary>
-    public static class Translator
+    public static partial class Translator
     {
         private static string Join(string key, IEnumerable<object> args)
         {
@@ -72,7 +72,7 @@ namespace Verse
         public static TaggedString Named(this object arg, string label) => new TaggedString(arg?.ToString());
     }
 
-    public static class GenText
+    public static partial class GenText
     {
         public static string CapitalizeFirst(this string s) => string.IsNullOrEmpty(s) ? s : char.ToUpperInvariant(s[0]) + s.Substring(1);
         public static bool NullOrEmpty(this string s) => string.IsNullOrEmpty(s);

@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Verse
 {
-    public class ModContentPack
+    public partial class ModContentPack
     {
         public string RootDir;
         public string PackageId;
@@ -25,7 +25,7 @@ namespace Verse
         public override string ToString() => Name;
     }
 
-    public abstract class Mod
+    public abstract partial class Mod
     {
         private ModSettings modSettings;
         private readonly ModContentPack intContent;
@@ -56,14 +56,14 @@ namespace Verse
         public virtual string SettingsCategory() => "";
     }
 
-    public abstract class ModSettings : IExposable
+    public abstract partial class ModSettings : IExposable
     {
         public Mod Mod;
         public virtual void ExposeData() { }
         public void Write() => LoadedModManager.WriteModSettings(Mod?.Content?.FolderName ?? Mod?.GetType().Name, Mod?.GetType().Name, this);
     }
 
-    public static class LoadedModManager
+    public static partial class LoadedModManager
     {
         public static readonly List<ModContentPack> runningMods = new List<ModContentPack>();
         public static readonly Dictionary<Type, Mod> runningModClasses = new Dictionary<Type, Mod>();
@@ -103,7 +103,7 @@ namespace Verse
         }
     }
 
-    public static class ModsConfig
+    public static partial class ModsConfig
     {
         /// <summary>Package ids of active mods: every part's pack and the outside stand-ins that HostLoader lists.</summary>
         public static readonly HashSet<string> ActiveIds = new HashSet<string>(StringComparer.OrdinalIgnoreCase);

@@ -4,7 +4,7 @@ using RimWorld;
 
 namespace Verse
 {
-    public abstract class Name : IExposable
+    public abstract partial class Name : IExposable
     {
         public abstract string ToStringShort { get; }
         public abstract string ToStringFull { get; }
@@ -12,7 +12,7 @@ namespace Verse
         public override string ToString() => ToStringShort;
     }
 
-    public class NameSingle : Name
+    public partial class NameSingle : Name
     {
         private string nameInt;
         public NameSingle(string name) { nameInt = name; }
@@ -23,7 +23,7 @@ namespace Verse
         public override void ExposeData() => Scribe_Values.Look(ref nameInt, "name");
     }
 
-    public class Pawn : ThingWithComps
+    public partial class Pawn : ThingWithComps
     {
         public Name Name;
         public PawnKindDef kindDef;
@@ -33,18 +33,19 @@ namespace Verse
         public bool RaceProps_Humanlike => true;
     }
 
-    public class PawnKindDef : Def
+    public partial class PawnKindDef : Def
     {
         public ThingDef race;
     }
 
-    public static class PawnMaker
+    public static partial class PawnMaker
     {
         /// <summary>A colonist of the player's faction with the given name, of the core Human def.</summary>
         public static Pawn Colonist(string name)
         {
             Pawn p = (Pawn)ThingMaker.MakeThing(ThingDefOf.Human);
             p.Name = new NameSingle(name);
+            p.InitTrackers();
             p.kindDef = PawnKindDefOf.Colonist;
             p.SetFaction(Faction.OfPlayer);
             return p;

@@ -13,7 +13,7 @@ namespace Verse
     public enum LoadSaveMode { Inactive, Saving, LoadingVars, ResolvingCrossRefs, PostLoadInit }
     public enum LookMode { Undefined, Value, Deep, Reference, Def, LocalTargetInfo, TargetInfo, GlobalTargetInfo, BodyPart }
 
-    public static class Scribe
+    public static partial class Scribe
     {
         public static LoadSaveMode mode = LoadSaveMode.Inactive;
         public static readonly ScribeSaver saver = new ScribeSaver();
@@ -31,7 +31,7 @@ namespace Verse
         }
     }
 
-    public class ScribeSaver
+    public partial class ScribeSaver
     {
         private XmlDocument doc;
         private readonly Stack<XmlElement> stack = new Stack<XmlElement>();
@@ -49,7 +49,7 @@ namespace Verse
         public void WriteAttribute(string name, string value) => stack.Peek().SetAttribute(name, value);
     }
 
-    public class ScribeLoader
+    public partial class ScribeLoader
     {
         public XmlNode curXmlParent;
         private readonly Stack<XmlNode> stack = new Stack<XmlNode>();
@@ -73,7 +73,7 @@ namespace Verse
         public void ExitNode() { if (stack.Count > 0) curXmlParent = stack.Pop(); }
     }
 
-    public static class ScribeValueParser
+    public static partial class ScribeValueParser
     {
         public static string ToText(object v) => v switch
         {
@@ -106,7 +106,7 @@ namespace Verse
         }
     }
 
-    public static class Scribe_Values
+    public static partial class Scribe_Values
     {
         public static void Look<T>(ref T value, string label, T defaultValue = default, bool forceSave = false)
         {
@@ -123,7 +123,7 @@ namespace Verse
         }
     }
 
-    public static class Scribe_Defs
+    public static partial class Scribe_Defs
     {
         public static void Look<T>(ref T value, string label) where T : Def
         {
@@ -136,7 +136,7 @@ namespace Verse
         }
     }
 
-    public static class Scribe_Deep
+    public static partial class Scribe_Deep
     {
         public static void Look<T>(ref T target, string label, params object[] ctorArgs)
         {
@@ -163,7 +163,7 @@ namespace Verse
         }
     }
 
-    public static class Scribe_References
+    public static partial class Scribe_References
     {
         /// <summary>Saves the load id; loading resolves it among the things and pawns of the current game.</summary>
         public static void Look<T>(ref T refee, string label, bool saveDestroyedThings = false) where T : ILoadReferenceable
@@ -177,7 +177,7 @@ namespace Verse
         }
     }
 
-    public static class Scribe_Collections
+    public static partial class Scribe_Collections
     {
         private static void SaveItem<T>(T item, LookMode mode)
         {

@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace Verse
 {
-    public class BuildableDef : Def
+    public partial class BuildableDef : Def
     {
         public List<StatModifier> statBases;
         public GraphicData graphicData;
@@ -17,7 +17,7 @@ namespace Verse
         public IntVec2 size = new IntVec2(1, 1);
     }
 
-    public class ThingDef : BuildableDef
+    public partial class ThingDef : BuildableDef
     {
         public Type thingClass = typeof(ThingWithComps);
         public ThingCategory category;
@@ -40,14 +40,14 @@ namespace Verse
         public static IntVec2 FromString(string s) { var p = s.Trim('(', ')').Split(','); return new IntVec2(int.Parse(p[0]), int.Parse(p[1])); }
     }
 
-    public class GraphicData
+    public partial class GraphicData
     {
         public string texPath;
         public Type graphicClass;
         public Vector2 drawSize = Vector2.one;
     }
 
-    public class CompProperties
+    public partial class CompProperties
     {
         public Type compClass = typeof(ThingComp);
         public CompProperties() { }
@@ -56,7 +56,7 @@ namespace Verse
         public virtual IEnumerable<string> ConfigErrors(ThingDef parentDef) { yield break; }
     }
 
-    public abstract class ThingComp
+    public abstract partial class ThingComp
     {
         public ThingWithComps parent;
         public CompProperties props;
@@ -79,7 +79,7 @@ namespace Verse
 
     public interface IThingHolder { IThingHolder ParentHolder { get; } }
 
-    public class Thing : Entity, ILoadReferenceable
+    public partial class Thing : Entity, ILoadReferenceable
     {
         private static int nextId = 1;
         public ThingDef def;
@@ -151,12 +151,12 @@ namespace Verse
         public override string ToString() => ThingID;
     }
 
-    public abstract class Entity
+    public abstract partial class Entity
     {
         public abstract string LabelShort { get; }
     }
 
-    public class ThingWithComps : Thing
+    public partial class ThingWithComps : Thing
     {
         private List<ThingComp> comps;
         public List<ThingComp> AllComps => comps ??= new List<ThingComp>();
@@ -203,7 +203,7 @@ namespace Verse
         public override IEnumerable<Gizmo> GetGizmos() { foreach (ThingComp c in AllComps) foreach (Gizmo g in c.CompGetGizmosExtra()) yield return g; }
     }
 
-    public static class ThingMaker
+    public static partial class ThingMaker
     {
         public static Thing MakeThing(ThingDef def, ThingDef stuff = null)
         {
@@ -216,7 +216,7 @@ namespace Verse
         }
     }
 
-    public static class GenSpawn
+    public static partial class GenSpawn
     {
         public static Thing Spawn(ThingDef def, IntVec3 loc, Map map) => Spawn(ThingMaker.MakeThing(def), loc, map);
         public static Thing Spawn(Thing t, IntVec3 loc, Map map, WipeMode wipeMode = WipeMode.Vanish) => Spawn(t, loc, map, t.Rotation, wipeMode);
@@ -232,7 +232,7 @@ namespace Verse
 
     public enum WipeMode { Vanish, FullRefund, VanishOrMoveAside }
 
-    public class ListerThings
+    public partial class ListerThings
     {
         private readonly List<Thing> all = new List<Thing>();
         public List<Thing> AllThings => all;
@@ -241,7 +241,7 @@ namespace Verse
         public List<Thing> ThingsOfDef(ThingDef def) => all.Where(t => t.def == def).ToList();
     }
 
-    public abstract class Gizmo
+    public abstract partial class Gizmo
     {
         public bool disabled;
         public string disabledReason;
@@ -253,7 +253,7 @@ namespace RimWorld
 {
     using Verse;
 
-    public class StatDef : Def
+    public partial class StatDef : Def
     {
         public float defaultBaseValue = 1f;
         public float minValue = -9999999f;
@@ -262,7 +262,7 @@ namespace RimWorld
         public Type workerClass;
     }
 
-    public class StatModifier
+    public partial class StatModifier
     {
         public StatDef stat;
         public float value;

@@ -9,7 +9,7 @@ namespace Verse
 {
     public enum GameFont { Tiny, Small, Medium }
 
-    public static class Text
+    public static partial class Text
     {
         public static GameFont Font = GameFont.Small;
         public static TextAnchor Anchor = TextAnchor.UpperLeft;
@@ -21,12 +21,12 @@ namespace Verse
         public static GUIStyle CurFontStyle => new GUIStyle { alignment = Anchor, wordWrap = WordWrap };
     }
 
-    public static class Mouse
+    public static partial class Mouse
     {
         public static bool IsOver(Rect rect) => GUIRecord.MouseOver(rect);
     }
 
-    public static class TooltipHandler
+    public static partial class TooltipHandler
     {
         public static void TipRegion(Rect rect, string tip) => GUIRecord.Add("Tip", rect, tip);
         public static void TipRegion(Rect rect, TaggedString tip) => TipRegion(rect, tip.RawText);
@@ -34,7 +34,7 @@ namespace Verse
         public static void TipRegionByKey(Rect rect, string key) => TipRegion(rect, key.Translate().RawText);
     }
 
-    public static class Widgets
+    public static partial class Widgets
     {
         public static readonly Vector2 CheckboxSize = new Vector2(24f, 24f);
         public const float CheckboxSizeF = 24f;
@@ -104,7 +104,7 @@ namespace Verse
     }
 
     [StaticConstructorOnStartup]
-    public static class BaseContent
+    public static partial class BaseContent
     {
         public static readonly Texture2D BadTex = new Texture2D(4, 4) { name = "BadTex" };
         public static readonly Texture2D WhiteTex = Texture2D.whiteTexture;
@@ -113,7 +113,7 @@ namespace Verse
     }
 
     /// <summary>Returns a blank placeholder texture for any path.</summary>
-    public static class ContentFinder<T> where T : class
+    public static partial class ContentFinder<T> where T : class
     {
         public static T Get(string itemPath, bool reportFailure = true)
         {
@@ -122,7 +122,7 @@ namespace Verse
         }
     }
 
-    public class Listing_Standard
+    public partial class Listing_Standard
     {
         public float ColumnWidth;
         private Rect listingRect;
@@ -174,7 +174,7 @@ namespace Verse
         }
     }
 
-    public static class GenUI
+    public static partial class GenUI
     {
         public const float Gap = 17f;
         public const float GapTiny = 4f;
@@ -201,7 +201,7 @@ namespace Verse
 
     public enum WindowLayer { GameUI, Dialog, SubSuper, Super }
 
-    public abstract class Window
+    public abstract partial class Window
     {
         public Rect windowRect;
         public bool doCloseButton;
@@ -247,7 +247,7 @@ namespace Verse
         }
     }
 
-    public class WindowStack
+    public partial class WindowStack
     {
         private readonly List<Window> windows = new List<Window>();
         public List<Window> Windows => windows;
@@ -278,7 +278,7 @@ namespace Verse
     }
 
     /// <summary>The host's settings dialog for one Mod: its contents are the Mod's DoSettingsWindowContents.</summary>
-    public class Dialog_ModSettings : Window
+    public partial class Dialog_ModSettings : Window
     {
         private readonly Mod mod;
         public Dialog_ModSettings(Mod mod) { this.mod = mod; doCloseButton = true; }

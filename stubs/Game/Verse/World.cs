@@ -7,7 +7,7 @@ using RimWorld;
 
 namespace Verse
 {
-    public abstract class GameComponent : IExposable
+    public abstract partial class GameComponent : IExposable
     {
         public virtual void GameComponentTick() { }
         public virtual void GameComponentUpdate() { }
@@ -18,7 +18,7 @@ namespace Verse
         public virtual void LoadedGame() { }
     }
 
-    public abstract class MapComponent : IExposable
+    public abstract partial class MapComponent : IExposable
     {
         public Map map;
         protected MapComponent(Map map) { this.map = map; }
@@ -31,7 +31,7 @@ namespace Verse
         public virtual void MapRemoved() { }
     }
 
-    public class Game : IExposable
+    public partial class Game : IExposable
     {
         public List<GameComponent> components = new List<GameComponent>();
         private readonly List<Map> maps = new List<Map>();
@@ -45,7 +45,7 @@ namespace Verse
         public virtual void ExposeData() { }
     }
 
-    public sealed class Map : IThingHolder
+    public sealed partial class Map : IThingHolder
     {
         public int uniqueID;
         public List<MapComponent> components = new List<MapComponent>();
@@ -62,7 +62,7 @@ namespace Verse
         public override string ToString() => "Map-" + uniqueID;
     }
 
-    public class MapPawns
+    public partial class MapPawns
     {
         private readonly Map map;
         public MapPawns(Map map) { this.map = map; }
@@ -73,7 +73,7 @@ namespace Verse
         public int ColonistCount => FreeColonists.Count;
     }
 
-    public static class Current
+    public static partial class Current
     {
         public static Game Game { get; set; }
         public static ProgramState ProgramState => Game == null ? ProgramState.Entry : ProgramState.Playing;
@@ -81,7 +81,7 @@ namespace Verse
 
     public enum ProgramState { Entry, MapInitializing, Playing }
 
-    public static class Find
+    public static partial class Find
     {
         public static Game Game => Current.Game;
         public static TickManager TickManager => Current.Game?.tickManager;
@@ -91,7 +91,7 @@ namespace Verse
         public static WindowStack WindowStack { get; } = new WindowStack();
     }
 
-    public class TickManager
+    public partial class TickManager
     {
         private int ticksGameInt;
         public int TicksGame => ticksGameInt;
@@ -118,7 +118,7 @@ namespace Verse
     public enum TimeSpeed { Paused, Normal, Fast, Superfast, Ultrafast }
 
     /// <summary>The host's plain new game: every GameComponent, one map with every MapComponent, two colonists.</summary>
-    public static class GameMaker
+    public static partial class GameMaker
     {
         public static Game NewGame()
         {

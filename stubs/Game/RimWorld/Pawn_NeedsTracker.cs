@@ -1,0 +1,16 @@
+// Stand-in for the host game's Pawn_NeedsTracker: only the members the parts call.
+using System.Collections.Generic;
+using System.Linq;
+using Verse;
+using Verse.AI;
+
+namespace RimWorld
+{
+    public partial class Pawn_NeedsTracker : IExposable
+    {
+        public Pawn pawn;
+        public Pawn_NeedsTracker() { }
+        public Pawn_NeedsTracker(Pawn pawn) : this() { this.pawn = pawn; }
+        public virtual void ExposeData() { }
+    }
+}
