@@ -162,7 +162,7 @@ namespace SelriNex
                 buttonRect = new Rect(rect.x + rect.width * 0.55f, rect.y, rect.width * 0.45f, rect.height);
 
                 // Draw the season label and checkbox inside the rects
-                labelText = season.Translate() + "OgIFEnabled".Translate();
+                labelText = season.Translate() + " " + "OgIFEnabled".Translate();
                 Widgets.Label(labelRect, labelText.Truncate(labelRect.width));
                 Widgets.Checkbox(checkboxRect.x, checkboxRect.y, ref set.enable);
                 if (set.enable)

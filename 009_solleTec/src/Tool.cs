@@ -2327,7 +2327,7 @@ namespace solleTec
         /// <summary>
         /// A null texture is drawn as black.
         /// </summary>
-        public static void DrawTextureFitted(Rect outerRect, Texture tex, float scale)
+        public static void DrawTextureFitted(Rect outerRect, Texture tex, float scale = 1f)
         {
             if (tex == null)
             {
@@ -2976,7 +2976,7 @@ namespace solleTec
         /// the ParentHolder chain that is a Thing on a map, or the parent of a comp that is on a
         /// map. It returns null when the chain ends without one.
         /// </summary>
-        internal static Thing GetMyOwnerOrMe(Thing thing)
+        internal static Thing GetMyOwnerOrMe(this Thing thing)
         {
             if ((object)thing == null)
             {
@@ -3091,7 +3091,7 @@ namespace solleTec
         /// factions are cleared through their jobs, and the check runs again. Reservations by the
         /// pawn's own faction are left alone.
         /// </summary>
-        internal static bool CanReservePlus(Pawn pawn, Thing thing, int maxPawns = 1, int stackCount = -1, ReservationLayerDef layer = null, bool errorOnFailed = false)
+        internal static bool CanReservePlus(this Pawn pawn, Thing thing, int maxPawns = 1, int stackCount = -1, ReservationLayerDef layer = null, bool errorOnFailed = false)
         {
             if ((object)thing != null && (object)pawn != null)
             {

@@ -13,6 +13,8 @@ using Verse;
 using Verse.Sound;
 using VEF.Abilities;
 using VanillaPsycastsExpanded;
+using Ability = VEF.Abilities.Ability;
+using Command_Ability = VEF.Abilities.Command_Ability;
 
 namespace Brarevel.CleanCommandBar.VPE
 {

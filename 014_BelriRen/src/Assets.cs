@@ -27,6 +27,7 @@ internal static class Assets
     public static readonly Color ColorBad = fromHEX(16731726);
     public static readonly Color ColorWarning = fromHEX(16756302);
     public static readonly Color ColorlessBarColor = fromHEX(14869218);
+    public static readonly float BarHeight = 22f;
     public static readonly (Color, Texture2D) ColorAndIconStatDamageMech = (fromHEX(15610980), ContentFinder<Texture2D>.Get("BelriRen/Damage"));
     public static readonly (Color, Texture2D) ColorAndIconStatDamage = (fromHEX(16716891), ContentFinder<Texture2D>.Get("BelriRen/Damage"));
     public static readonly (Color, Texture2D) ColorAndIconStatFlatDamage = (fromHEX(13834330), ContentFinder<Texture2D>.Get("BelriRen/Damage"));
@@ -198,7 +199,7 @@ internal static class Assets
         return value < 1 ? value.ToString("F1") : Math.Abs(value % 1f) < 0.01f ? ((int)value).ToString() : value.ToString("F1");
     }
 
-    public static TextureAndColor ToTextureAndColor(ThingDef td)
+    public static TextureAndColor ToTextureAndColor(this ThingDef td)
     {
         // The colour is the def's uiIconColor, not a colour taken from any stuff it is made of.
         return new TextureAndColor(Widgets.GetIconFor(td), td.uiIconColor);

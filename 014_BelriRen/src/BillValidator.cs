@@ -24,7 +24,7 @@ namespace BelriRen
             bool ignoreMissingIngredientsPending = false;
             foreach (Pawn pawn in availablePawns)
             {
-                (bool result, string reason, List<ThingDef> missingIngredients) = BillValidator.CanExecuteBill(bill, pawn, ignoreMissingIngredientsPending);
+                (bool result, string reason, List<ThingDef> missingIngredients) = BillValidator.CanExecuteBill(bill, pawn, !ignoreMissingIngredientsPending);
                 // Set after the first call so later pawns skip the costly ingredient scan.
                 ignoreMissingIngredientsPending = true;
                 // Missing ingredients end the search for everyone at once; a pawn-specific failure

@@ -290,7 +290,7 @@ namespace BelriRen
             return StatRequestWorker.GetRangedDPS(weapon, null, damageAmount, GetSecondaryDamage(link.Item2.projectile));
         }
 
-        public static (float, float)? GetRangedWeaponArmorPenetration(ThingDef weapon, ThingDef ammo)
+        public static (float pullet, float shell)? GetRangedWeaponArmorPenetration(ThingDef weapon, ThingDef ammo)
         {
             var ammoLinks = GetAmmoLinkList(weapon);
             if (ammoLinks.NullOrEmpty())

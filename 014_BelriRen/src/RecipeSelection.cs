@@ -284,7 +284,7 @@ namespace BelriRen
 
             floatMenuOptions.Add(new FloatMenuOption("FindOnMap".Translate(), () =>
             {
-                Thing closestOnMap = ingredient.FindClosestOnMap();
+                Thing closestOnMap = Utils.FindClosestOnMap(ingredient);
 
                 if (closestOnMap == null)
                 {

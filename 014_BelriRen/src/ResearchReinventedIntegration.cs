@@ -30,7 +30,7 @@ namespace BelriRen
                 return;
             }
 
-            IsAvailableOnlyForPrototypingMI = RRAssembly.ReflectMethod(
+            IsAvailableOnlyForPrototypingMI = Utils.ReflectMethod(RRAssembly,
                 "PeteTimesSix.ResearchReinvented.Extensions.RecipeDefExtensions",
                 "IsAvailableOnlyForPrototyping", null,
                 BindingFlags.Public | BindingFlags.Static);

@@ -549,6 +549,25 @@ namespace BelriRen
             return null;
         }
 
+        /// <summary>
+        /// Days the longest hediff given on ingestion lasts; null when none disappears on its own.
+        /// </summary>
+        public static float? GetSerumDuration(ThingDef thing)
+        {
+            if (thing.ingestible?.outcomeDoers == null)
+            {
+                return null;
+            }
+            float value = thing.ingestible.outcomeDoers.OfType<IngestionOutcomeDoer_GiveHediff>()
+                .Select(x => x.hediffDef?.CompProps<HediffCompProperties_Disappears>()?.disappearsAfterTicks.max ?? 0)
+                .DefaultIfEmpty(0).Max() / (float)GenDate.TicksPerDay;
+            if (value > 0)
+            {
+                return value;
+            }
+            return null;
+        }
+
 
         /// <summary>
         /// Order matters: a zero safe interval wins first and reads as always safe, even when the

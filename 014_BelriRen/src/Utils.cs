@@ -301,7 +301,7 @@ namespace BelriRen
             }
         }
 
-        public static void QueryCraft(ThingDef item, int count)
+        public static void QueryCraft(ThingDef item, int count = 1)
         {
             if (TabBillsDrawer.LastSelTable?.Map == null)
                 return;

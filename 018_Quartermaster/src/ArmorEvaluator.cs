@@ -38,32 +38,32 @@ namespace Quartermaster
         static List<PresetCategory> _presets;
         public static List<PresetCategory> Presets => _presets ??= new List<PresetCategory>
         {
-            new PresetCategory("Melee Heavy",  isRanged: false, groups: null,
-                weights: new[] {
+            new PresetCategory("Melee Heavy",  isRanged: false, agileExclusionStats: null,
+                stats: new[] {
                     ("MeleeHitChance",        30f),
                     ("MeleeDamageFactor",     30f),
                     ("MeleeArmorPenetration", 25f),
                     ("MeleeCooldownFactor",  -25f)
                 }),
             new PresetCategory("Melee Agile",  isRanged: false,
-                groups: new[] { "MeleeDodgeChance", "MoveSpeed" },
-                weights: new[] {
+                agileExclusionStats: new[] { "MeleeDodgeChance", "MoveSpeed" },
+                stats: new[] {
                     ("MeleeDodgeChance",  35f),
                     ("MoveSpeed",         30f),
                     ("MeleeHitChance",    25f),
                     ("MeleeCooldownFactor", -25f),
                     ("MeleeDamageFactor", 15f)
                 }),
-            new PresetCategory("Ranged Heavy", isRanged: true,  groups: null,
-                weights: new[] {
+            new PresetCategory("Ranged Heavy", isRanged: true,  agileExclusionStats: null,
+                stats: new[] {
                     ("ShootingAccuracyPawn",  35f),
                     ("AimingDelayFactor",    -30f),
                     ("RangedCooldownFactor", -25f),
                     ("MortarMissRadiusFactor",-15f)
                 }),
             new PresetCategory("Ranged Agile", isRanged: true,
-                groups: new[] { "MoveSpeed" },
-                weights: new[] {
+                agileExclusionStats: new[] { "MoveSpeed" },
+                stats: new[] {
                     ("MoveSpeed",             35f),
                     ("ShootingAccuracyPawn",   30f),
                     ("AimingDelayFactor",    -25f),

@@ -14,7 +14,7 @@ namespace Quartermaster
         // ── Data ─────────────────────────────────────────────────────────────
         private List<ArmorRecommendation> allRecommendations;
         /// <summary>
-        /// Standard set from the full scan, built with ignoreAvailability and useCap both true.
+        /// Standard set from the full scan, built with requireMaterials and enforce both true.
         /// </summary>
         private List<ArmorRecommendation> armorSet;
         // Preset state
@@ -245,8 +245,7 @@ namespace Quartermaster
             var map = Find.CurrentMap;
             _scannedMap = map;
             allRecommendations = ArmorEvaluator.GetAllArmorRecommendations(map);
-            // The positional arguments are ignoreAvailability then useCap, as named in
-            // SoftRefresh.
+            // The positional arguments are requireMaterials then enforce (pins).
             armorSet = ArmorEvaluator.GetBestArmorSet(allRecommendations, true, true);
             // The best-possible set is only built while that toggle is on. DrawHeader builds it on
             // demand when the toggle is switched on later.
@@ -351,11 +350,10 @@ namespace Quartermaster
                 ownedThrownWeaponRec = null;
                 return;
             }
-            // Owned sets are built with useCap false, while the craftable sets pass true.
             ownedArmorSet = activePreset != null
-                ? ArmorEvaluator.GetBestArmorSetForPreset(ownedRecommendations, activePreset, ignoreAvailability: true, useCap: false)
-                : ArmorEvaluator.GetBestArmorSet(ownedRecommendations, ignoreAvailability: true, useCap: false);
-            ownedGroupedUtility = ArmorEvaluator.GetGroupedUtilityItems(ownedRecommendations, showUnavailable: true, ignoreAvailability: true);
+                ? ArmorEvaluator.GetBestArmorSetForPreset(ownedRecommendations, activePreset, requireMaterials: true)
+                : ArmorEvaluator.GetBestArmorSet(ownedRecommendations, requireMaterials: true);
+            ownedGroupedUtility = ArmorEvaluator.GetGroupedUtilityItems(ownedRecommendations, includeUnavailable: true, requireMaterials: true);
             var map = Find.CurrentMap;
             if (activePreset != null) {
                 // Owned weapons are queried from the live map on every call rather than from the
@@ -363,7 +361,7 @@ namespace Quartermaster
                 ownedWeaponRec = ArmorEvaluator.GetBestOwnedWeapon(map, activePreset.IsRanged,
                     activePreset.IsRanged ? RangedFilter.NonThrown : RangedFilter.Any);
                 ownedThrownWeaponRec = activePreset.IsRanged
-                    ? ArmorEvaluator.GetBestOwnedWeapon(map, ranged: true, rangedFilter: RangedFilter.Thrown)
+                    ? ArmorEvaluator.GetBestOwnedWeapon(map, ranged: true, filter: RangedFilter.Thrown)
                     : null;
             } else {
                 ownedWeaponRec = null;
@@ -376,11 +374,11 @@ namespace Quartermaster
             _presetCache.Clear();
             // Rebuilds the sets from the existing scan without rescanning the map; the armor cap
             // change in the header uses this.
-            armorSet = ArmorEvaluator.GetBestArmorSet(allRecommendations, ignoreAvailability: true, useCap: true);
+            armorSet = ArmorEvaluator.GetBestArmorSet(allRecommendations, requireMaterials: true);
             bestPossibleArmorSet = showBestPossible
-                ? ArmorEvaluator.GetBestArmorSet(allRecommendations, ignoreAvailability: false, useCap: true)
+                ? ArmorEvaluator.GetBestArmorSet(allRecommendations, requireMaterials: false)
                 : null;
-            groupedUtility = ArmorEvaluator.GetGroupedUtilityItems(allRecommendations, showUnavailable, ignoreAvailability: !showBestPossible);
+            groupedUtility = ArmorEvaluator.GetGroupedUtilityItems(allRecommendations, showUnavailable, requireMaterials: !showBestPossible);
             if (activePreset != null)
                 ApplyPresetFromCache(activePreset);
             // The owned snapshot is not recaptured here; only its views are rederived.
@@ -406,7 +404,7 @@ namespace Quartermaster
             if (!_presetCache.TryGetValue(key, out var cached)) {
                 var map = Find.CurrentMap;
                 bool ignoreAvailability = !showBestPossible;
-                var set = ArmorEvaluator.GetBestArmorSetForPreset(allRecommendations, preset, ignoreAvailability, useCap: true);
+                var set = ArmorEvaluator.GetBestArmorSetForPreset(allRecommendations, preset, ignoreAvailability);
                 WeaponRecommendation melee = null, thrown = null;
                 // Ranged presets fill both weapon slots. The "melee" slot then holds the best
                 // non-thrown ranged weapon, and the thrown pick is made separately. Melee presets
@@ -510,7 +508,7 @@ namespace Quartermaster
             SubLabel(unavailR.x, unavailW, "all items + what's missing");
             TooltipHandler.TipRegion(unavailR, "Lists every craftable item in the game, showing the research, bench, or materials you're still missing (in red) for each.");
             if (showUnavailable != prevUnavail && allRecommendations != null)
-                groupedUtility = ArmorEvaluator.GetGroupedUtilityItems(allRecommendations, showUnavailable, ignoreAvailability: !showBestPossible);
+                groupedUtility = ArmorEvaluator.GetGroupedUtilityItems(allRecommendations, showUnavailable, requireMaterials: !showBestPossible);
 
             Rect bestR = new Rect(unavailR.x - bestW - 8f, r1.y + 2f, bestW, 24f);
 
@@ -577,7 +575,7 @@ namespace Quartermaster
             {
                 if (showBestPossible && bestPossibleArmorSet == null)
                     bestPossibleArmorSet = ArmorEvaluator.GetBestArmorSet(allRecommendations, false, true);
-                groupedUtility = ArmorEvaluator.GetGroupedUtilityItems(allRecommendations, showUnavailable, ignoreAvailability: !showBestPossible);
+                groupedUtility = ArmorEvaluator.GetGroupedUtilityItems(allRecommendations, showUnavailable, requireMaterials: !showBestPossible);
                 if (activePreset != null)
                     ApplyPresetFromCache(activePreset);
                 scrollPos = Vector2.zero;
@@ -622,7 +620,8 @@ namespace Quartermaster
                     if (!group.IsArmorGroup) activePreset = null;
                     if (allRecommendations != null) {
                         armorSet = ArmorEvaluator.GetBestArmorSet(allRecommendations, true, true);
-                        groupedUtility = ArmorEvaluator.GetGroupedUtilityItems(allRecommendations, showUnavailable, ignoreAvailability: !showBestPossible);
+                        bestPossibleArmorSet = showBestPossible ? ArmorEvaluator.GetBestArmorSet(allRecommendations, false, true) : null;
+                        groupedUtility = ArmorEvaluator.GetGroupedUtilityItems(allRecommendations, showUnavailable, requireMaterials: !showBestPossible);
                         RecomputeOwnedViews();
                         scrollPos = Vector2.zero;
                     } else {

@@ -484,7 +484,7 @@ namespace RimRelations
             }
 
             // The event belongs to the arrestee, so the arrested pawn remembers the arrester.
-            RimRelationsUtility.RecordDirectedSocialEvent(arrestee, arrester, "arrested me", -1.2f, -0.9f, -0.2f, 1.2f, -0.4f, 0.5f, 120000);
+            RimRelationsUtility.RecordDirectedSocialEvent(arrester, arrestee, "arrested me", -1.2f, -0.9f, -0.2f, 1.2f, -0.4f, 0.5f, 120000);
         }
     }
 

@@ -49,8 +49,8 @@ namespace RimRelations
             }
 
             // Both directions are recorded so each pawn gets its own event against the other.
-            RimRelationsUtility.RecordDirectedSocialEvent(pawn, other, "circle talk", 0.7f, 0.6f, 0.1f, -0.2f, 0.35f, -0.15f);
-            RimRelationsUtility.RecordDirectedSocialEvent(other, pawn, "inside joke", 0.7f, 0.6f, 0.1f, -0.2f, 0.35f, -0.15f);
+            RimRelationsUtility.RecordDirectedSocialEvent(pawn, other, "circle talk", 0.7f, 0.6f, 0.1f, -0.2f, 0.35f, -0.15f, 90000);
+            RimRelationsUtility.RecordDirectedSocialEvent(other, pawn, "inside joke", 0.7f, 0.6f, 0.1f, -0.2f, 0.35f, -0.15f, 90000);
 
             Messages.Message(
                 "[RimRelations] Added circle talk and inside joke between " + pawn.LabelShortCap + " and " + other.LabelShortCap + ".",

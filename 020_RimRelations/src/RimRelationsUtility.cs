@@ -33,6 +33,8 @@ public static class RimRelationsUtility
 
     public static RimRelationsComponent Component => Current.Game?.GetComponent<RimRelationsComponent>();
 
+    public static NamedArgument NamedAs(this object value, string label) => value.Named(label);
+
     public static void UpdateProfile(BondProfile profile, Pawn first, Pawn second)
     {
         if (profile == null || first == null || second == null)

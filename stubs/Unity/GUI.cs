@@ -38,12 +38,12 @@ namespace UnityEngine
         public static bool Clicked(Rect local)
         {
             Event e = Event.current;
-            if (e == null || e.type != EventType.MouseDown || !ToScreen(local).Contains(e.mousePosition)) return false;
+            if (e == null || e.type != EventType.MouseDown || !ToScreen(local).Contains(e.screenMousePosition)) return false;
             e.Use();
             return true;
         }
 
-        public static bool MouseOver(Rect local) => Event.current != null && ToScreen(local).Contains(Event.current.mousePosition);
+        public static bool MouseOver(Rect local) => Event.current != null && ToScreen(local).Contains(Event.current.screenMousePosition);
 
         public static IEnumerable<Drawn> Texts => Frame.Where(d => d.text != null);
         public static Drawn Find(string text) => Frame.LastOrDefault(d => d.text == text) ?? Frame.LastOrDefault(d => d.text != null && d.text.Contains(text));
@@ -55,10 +55,28 @@ namespace UnityEngine
             ClickAt(d.rect.center);
         }
 
+        private static Drawn typedField;
+        private static string typedText;
+
+        /// <summary>Types text into a drawn text field: the next draw of the field at that place returns the text, once.</summary>
+        public static void TypeInto(Drawn field, string text)
+        {
+            typedField = field; typedText = text;
+            Frame.Clear(); offsets.Clear(); Event.current = new Event();
+        }
+
+        /// <summary>The text typed into the field at this local rect, or null; taking it ends the typing.</summary>
+        public static string TakeTyped(Rect local)
+        {
+            if (typedField == null || ToScreen(local).position != typedField.rect.position) return null;
+            typedField = null;
+            return typedText;
+        }
+
         public static void ClickAt(Vector2 screenPos)
         {
             Frame.Clear(); offsets.Clear();
-            Event.current = new Event { type = EventType.MouseDown, button = 0, mousePosition = screenPos };
+            Event.current = new Event { type = EventType.MouseDown, button = 0, screenMousePosition = screenPos };
         }
     }
 
@@ -70,7 +88,10 @@ namespace UnityEngine
         public static Event current = new Event();
         public EventType type = EventType.Repaint;
         public EventType rawType => type;
-        public Vector2 mousePosition = new Vector2(-1000, -1000);
+        private Vector2 screenMouse = new Vector2(-1000, -1000);
+        /// <summary>The mouse in the current group's coordinates (inside groups and scroll views), as the engine reports it.</summary>
+        public Vector2 mousePosition { get => screenMouse - GUIRecord.Offset; set => screenMouse = value + GUIRecord.Offset; }
+        public Vector2 screenMousePosition { get => screenMouse; set => screenMouse = value; }
         public Vector2 delta;
         public int button;
         public int clickCount = 1;
@@ -203,6 +224,7 @@ namespace UnityEngine
         public static void DrawTexture(Rect r, Texture tex, ScaleMode mode) => DrawTexture(r, tex);
         public static void DrawTexture(Rect r, Texture tex, ScaleMode mode, bool alphaBlend) => DrawTexture(r, tex);
         public static void DrawTexture(Rect r, Texture tex, ScaleMode mode, bool alphaBlend, float aspect) => DrawTexture(r, tex);
+        public static void DrawTexture(Rect r, Texture tex, ScaleMode mode, bool alphaBlend, float aspect, Color color, float borderWidth, float borderRadius) => DrawTexture(r, tex);
         public static void DrawTextureWithTexCoords(Rect r, Texture tex, Rect uv) => DrawTexture(r, tex);
         public static void DrawTextureWithTexCoords(Rect r, Texture tex, Rect uv, bool alphaBlend) => DrawTexture(r, tex);
         public static void BeginGroup(Rect r) => GUIRecord.PushOffset(r.position);
@@ -216,6 +238,7 @@ namespace UnityEngine
             scrolls.Push(scroll);
             return scroll;
         }
+        public static Vector2 BeginScrollView(Rect outer, Vector2 scroll, Rect view, bool alwaysH, bool alwaysV, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar) => BeginScrollView(outer, scroll, view, alwaysH, alwaysV);
         public static void EndScrollView() { GUIRecord.PopOffset(); if (scrolls.Count > 0) scrolls.Pop(); }
         public static void EndScrollView(bool handleScrollWheel) => EndScrollView();
         public static void SetNextControlName(string name) { }

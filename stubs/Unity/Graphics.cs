@@ -82,8 +82,12 @@ namespace UnityEngine
         public static implicit operator Color32(Color c) => new Color32((byte)Mathf.RoundToInt(Mathf.Clamp01(c.r) * 255), (byte)Mathf.RoundToInt(Mathf.Clamp01(c.g) * 255), (byte)Mathf.RoundToInt(Mathf.Clamp01(c.b) * 255), (byte)Mathf.RoundToInt(Mathf.Clamp01(c.a) * 255));
     }
 
+    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum FilterMode { Point, Bilinear, Trilinear }
+
     public partial class Texture : Object
     {
+        public FilterMode filterMode = FilterMode.Bilinear;
         public virtual int width { get; set; } = 64;
         public virtual int height { get; set; } = 64;
     }
@@ -91,6 +95,10 @@ namespace UnityEngine
     public partial class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
+        /// <summary>Textures are blank in the stand-in: drawing into one keeps nothing.</summary>
+        public void SetPixel(int x, int y, Color color) { }
+        public void Apply() { }
         public Texture2D() { }
         public static Texture2D whiteTexture { get; } = new Texture2D(4, 4) { name = "white" };
         public static Texture2D blackTexture { get; } = new Texture2D(4, 4) { name = "black" };
@@ -108,6 +116,9 @@ namespace UnityEngine
         public Color color = Color.white;
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material m) { shader = m.shader; mainTexture = m.mainTexture; color = m.color; }
+        private readonly System.Collections.Generic.Dictionary<string, float> floats = new System.Collections.Generic.Dictionary<string, float>();
+        public void SetFloat(string name, float value) => floats[name] = value;
+        public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0f;
     }
 
     public partial class Mesh : Object { }
@@ -115,7 +126,10 @@ namespace UnityEngine
     public static partial class Graphics
     {
         public static int MeshesDrawn;
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { MeshesDrawn++; }
+        /// <summary>Every mesh drawn at a position, in order: a run reads what was drawn and clears it.</summary>
+        public static readonly System.Collections.Generic.List<(Mesh mesh, Vector3 position, Quaternion rotation, Material material)> Drawn =
+            new System.Collections.Generic.List<(Mesh, Vector3, Quaternion, Material)>();
+        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { MeshesDrawn++; Drawn.Add((mesh, position, rotation, material)); }
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { MeshesDrawn++; }
     }
 }

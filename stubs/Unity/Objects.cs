@@ -10,6 +10,9 @@ namespace UnityEngine
         public static implicit operator bool(Object o) => !ReferenceEquals(o, null);
         public static void Destroy(Object o) { }
         public static void DontDestroyOnLoad(Object o) { }
+        private static int nextInstanceId = 1;
+        private int instanceId;
+        public int GetInstanceID() => instanceId != 0 ? instanceId : instanceId = nextInstanceId++;
         public override string ToString() => name ?? GetType().Name;
     }
 
@@ -30,6 +33,12 @@ namespace UnityEngine
         }
         public T GetComponent<T>() where T : class { foreach (Component c in components) if (c is T t) return t; return null; }
         public IEnumerable<Component> Components => components;
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            GameObject go = new GameObject(type.ToString());
+            go.AddComponent<MeshRenderer>();
+            return go;
+        }
     }
 
     public partial class Component : Object
@@ -64,7 +73,9 @@ namespace UnityEngine
 
     public static partial class Time
     {
-        public static float realtimeSinceStartup => (float)(DateTime.UtcNow - start).TotalSeconds;
+        public static float realtimeSinceStartup => (float)(DateTime.UtcNow - start).TotalSeconds + realtimeAdded;
+        /// <summary>Seconds a run adds to the real clock, to step past real-time throttles.</summary>
+        public static float realtimeAdded;
         private static readonly DateTime start = DateTime.UtcNow;
         public static int frameCount;
         public static float deltaTime = 1f / 60f;
@@ -81,7 +92,7 @@ namespace UnityEngine
         public static void LogError(object m) => Log(m);
     }
 
-    public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer }
+    public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, WindowsEditor, OSXEditor, LinuxEditor }
 
     public static partial class Application
     {

@@ -25,7 +25,7 @@ internal static class RecipeRowQuickAddButton {
     /// Computes fit, usability and button rect once per row so drawing and click handling agree;
     /// the State overloads reuse it.
     /// </summary>
-    public static State Prepare(Rect rowRect, RecipeHolder recipeHolder, bool isCompactRow) {
+    public static State Prepare(Rect rowRect, RecipeHolder recipeHolder, bool isCompactRow = false) {
         // Space is reserved whenever the feature is on and the row is wide enough, even if the
         // button can't be used, so row content lines up across rows.
         bool shouldReserveSpace = Enabled && CanFit(rowRect);

@@ -12,5 +12,8 @@ namespace RimWorld
         public Pawn_ApparelTracker() { }
         public Pawn_ApparelTracker(Pawn pawn) : this() { this.pawn = pawn; }
         public virtual void ExposeData() { }
+        private readonly List<Apparel> worn = new List<Apparel>();
+        public List<Apparel> WornApparel => worn;
+        public void Wear(Apparel newApparel) { worn.Add(newApparel); newApparel.wearer = pawn; }
     }
 }

@@ -8,6 +8,8 @@ namespace RimWorld
 {
     public partial class Pawn_IdeoTracker : IExposable
     {
+        public float Certainty => 1f;
+        public void Debug_ReduceCertainty(float amount) { }
         public Pawn pawn;
         public Pawn_IdeoTracker() { }
         public Pawn_IdeoTracker(Pawn pawn) : this() { this.pawn = pawn; }

@@ -10,7 +10,7 @@ namespace RimWorld
     {
         public Pawn pawn;
         public Pawn_NeedsTracker() { }
-        public Pawn_NeedsTracker(Pawn pawn) : this() { this.pawn = pawn; }
+        public Pawn_NeedsTracker(Pawn pawn) : this() { this.pawn = pawn; mood = new Need_Mood(pawn); rest = new Need_Rest(pawn) { def = NeedDefOf.Rest }; }
         public virtual void ExposeData() { }
     }
 }

@@ -8,6 +8,7 @@ namespace RimWorld
 {
     public partial class Pawn_PlayerSettings : IExposable
     {
+        public RimWorld.HostilityResponseMode hostilityResponse = RimWorld.HostilityResponseMode.Flee;
         public Pawn pawn;
         public Pawn_PlayerSettings() { }
         public Pawn_PlayerSettings(Pawn pawn) : this() { this.pawn = pawn; }

@@ -8,9 +8,13 @@ namespace RimWorld
 {
     public partial class Pawn_StoryTracker : IExposable
     {
+        public BodyTypeDef bodyType;
+        public UnityEngine.Color SkinColor => UnityEngine.Color.white;
         public Pawn pawn;
         public Pawn_StoryTracker() { }
-        public Pawn_StoryTracker(Pawn pawn) : this() { this.pawn = pawn; }
+        public TraitSet traits;
+        public Pawn_StoryTracker(Pawn pawn) : this() { this.pawn = pawn; traits = new TraitSet(pawn); }
+        public WorkTags DisabledWorkTagsBackstoryAndTraits => WorkTags.None;
         public virtual void ExposeData() { }
     }
 }

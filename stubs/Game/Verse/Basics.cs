@@ -27,6 +27,9 @@ namespace Verse
         public bool InBounds(Map map) => x >= 0 && z >= 0 && x < map.Size.x && z < map.Size.z;
         public bool AdjacentTo8WayOrInside(IntVec3 o) => Math.Abs(x - o.x) <= 1 && Math.Abs(z - o.z) <= 1;
         public float DistanceTo(IntVec3 o) => (this - o).LengthHorizontal;
+        public bool InHorDistOf(IntVec3 o, float maxDist) { float dx = x - o.x, dz = z - o.z; return dx * dx + dz * dz <= maxDist * maxDist; }
+        /// <summary>This offset turned clockwise a quarter per step of the rotation (North keeps it).</summary>
+        public IntVec3 RotatedBy(Rot4 rot) => rot.AsInt switch { 1 => new IntVec3(z, y, -x), 2 => new IntVec3(-x, y, -z), 3 => new IntVec3(-z, y, x), _ => this };
         public int DistanceToSquared(IntVec3 o) => (this - o).LengthHorizontalSquared;
         public static IntVec3 operator +(IntVec3 a, IntVec3 b) => new IntVec3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static IntVec3 operator -(IntVec3 a, IntVec3 b) => new IntVec3(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -72,9 +75,15 @@ namespace Verse
     {
         public float min, max;
         public FloatRange(float min, float max) { this.min = min; this.max = max; }
+        public FloatRange(float num) : this(num, num) { }
+        public static bool operator ==(FloatRange a, FloatRange b) => a.min == b.min && a.max == b.max;
+        public static bool operator !=(FloatRange a, FloatRange b) => !(a == b);
+        public override bool Equals(object o) => o is FloatRange r && this == r;
+        public override int GetHashCode() => HashCode.Combine(min, max);
         public static FloatRange Zero => new FloatRange(0, 0);
         public static FloatRange ZeroToOne => new FloatRange(0, 1);
         public float Average => (min + max) / 2f;
+        public float Span => max - min;
         public float TrueMin => Math.Min(min, max);
         public float TrueMax => Math.Max(min, max);
         public float RandomInRange => Rand.Range(min, max);
@@ -114,6 +123,9 @@ namespace Verse
     /// <summary>The game's random source; a test may seed it.</summary>
     public static partial class Rand
     {
+        public static bool MTBEventOccurs(float mtb, float mtbUnit, float checkDuration) => mtb <= 0f || Value < checkDuration / (mtb * mtbUnit);
+        public static int RangeSeeded(int min, int max, int seed) { PushState(seed); int r = Range(min, max); PopState(); return r; }
+        public static float ValueSeeded(int seed) { PushState(seed); float r = Value; PopState(); return r; }
         private static System.Random rng = new System.Random(42);
         private static readonly Stack<System.Random> pushed = new Stack<System.Random>();
         public static int Seed { set => rng = new System.Random(value); }
@@ -162,11 +174,14 @@ namespace RimWorld
 
     public static partial class GenDate
     {
+        public static float DaysPassedSinceSettle => DaysPassed;
         public const int TicksPerHour = 2500;
         public const int TicksPerDay = 60000;
         public const int TicksPerQuadrum = 900000;
         public const int TicksPerYear = 3600000;
         public const int HoursPerDay = 24;
         public static int DaysPassed => GenTicks.TicksGame / TicksPerDay;
+        public static string ToStringTicksToPeriod(this int numTicks) =>
+            numTicks < TicksPerHour ? $"{numTicks / 60f:0.#}s" : numTicks < TicksPerDay ? $"{numTicks / (float)TicksPerHour:0.#}h" : $"{numTicks / (float)TicksPerDay:0.#}d";
     }
 }

@@ -21,7 +21,7 @@ namespace Verse
         public ushort shortHash;
         public ushort index = ushort.MaxValue;
         public List<DefModExtension> modExtensions;
-        public string LabelCap => label.CapitalizeFirst() ?? defName;
+        public TaggedString LabelCap => label.CapitalizeFirst() ?? defName;
         public T GetModExtension<T>() where T : DefModExtension => modExtensions?.OfType<T>().FirstOrDefault();
         public bool HasModExtension<T>() where T : DefModExtension => GetModExtension<T>() != null;
         public override string ToString() => defName;
@@ -46,6 +46,7 @@ namespace Verse
             defsByName[def.defName] = def;
         }
         public static void Add(IEnumerable<T> defs) { foreach (T d in defs) Add(d); }
+        public static void Clear() { defsList.Clear(); defsByName.Clear(); }
         public static T GetNamed(string defName, bool errorOnFail = true)
         {
             if (defName != null && defsByName.TryGetValue(defName, out T d)) return d;
@@ -60,6 +61,7 @@ namespace Verse
     /// <summary>Untyped access to the def databases, used by the loader.</summary>
     public static partial class GenDefDatabase
     {
+        public static Def GetDefSilentFail(System.Type type, string targetDefName, bool specialCaseForSoundDefs = true) => type == null ? null : GetDef(type, targetDefName);
         public static void AddDef(Def def, Type type)
         {
             for (Type t = type; t != null && typeof(Def).IsAssignableFrom(t); t = t.BaseType)

@@ -52,7 +52,11 @@ namespace Verse
             started = true;
             foreach (string id in OutsidePackageIds) ModsConfig.ActiveIds.Add(id);
             MakePacks();
+            LoadOutsideAssemblies();
             LoadDefs(Path.Combine(RootDir, "stubs", "Game", "Defs"), null);
+            // The defs of the outside mods' stand-ins: stubs/<Outside>/Defs.
+            foreach (string dir in Directory.GetDirectories(Path.Combine(RootDir, "stubs")).OrderBy(d => d, StringComparer.Ordinal))
+                if (Path.GetFileName(dir) != "Game") LoadDefs(Path.Combine(dir, "Defs"), null);
             foreach (PartReport r in Reports) Guard(r, () => LoadDefs(Path.Combine(r.pack.RootDir, "Defs"), r.pack));
             ResolveDefs();
             foreach (PartReport r in Reports) Guard(r, () => MakeModClasses(r));
@@ -84,6 +88,8 @@ namespace Verse
                 try { asm = Assembly.Load(new AssemblyName(folder)); }
                 catch (FileNotFoundException) { continue; }
                 if (folder.StartsWith("013_")) continue; // the BepInEx plug-in has its own start in stubs/BepInEx
+                // The outside mods a part uses load with it, as the host loads every active mod's assemblies.
+                foreach (AssemblyName reference in asm.GetReferencedAssemblies()) Assembly.Load(reference);
                 string packageId = folder, name = folder;
                 string about = Path.Combine(dir, "About", "About.xml");
                 if (File.Exists(about))
@@ -97,6 +103,29 @@ namespace Verse
                 ModsConfig.ActiveIds.Add(pack.PackageId);
                 Reports.Add(new PartReport { pack = pack });
             }
+        }
+
+        /// <summary>Loads the outside stand-ins (stubs/<Outside>/<Outside>.csproj) that sit beside the host, as the host loads every active mod's
+        /// assemblies before patching: parts that find outside types only by name (AccessTools.TypeByName) then see them.</summary>
+        private static void LoadOutsideAssemblies()
+        {
+            string[] notOutside = { "Game", "Unity", "Host", "BepInEx" };
+            foreach (string dir in Directory.GetDirectories(Path.Combine(RootDir, "stubs")).OrderBy(d => d, StringComparer.Ordinal))
+            {
+                string name = Path.GetFileName(dir);
+                if (notOutside.Contains(name) || !File.Exists(Path.Combine(dir, name + ".csproj"))) continue;
+                Assembly asm;
+                try { asm = Assembly.Load(new AssemblyName(name)); }
+                catch (FileNotFoundException) { continue; }
+                // A stand-in with an About.xml is a running mod pack too, for parts that look a mod up by its package id.
+                string about = Path.Combine(dir, "About", "About.xml");
+                if (!File.Exists(about)) continue;
+                XmlDocument doc = new XmlDocument(); doc.Load(about);
+                ModContentPack pack = new ModContentPack(dir, doc.DocumentElement["packageId"].InnerText, doc.DocumentElement["name"]?.InnerText ?? name, asm);
+                LoadedModManager.runningMods.Add(pack);
+                ModsConfig.ActiveIds.Add(pack.PackageId);
+            }
+            GenTypes.ClearCache();
         }
 
         public static PartReport ReportFor(string folderPrefix) => Reports.FirstOrDefault(r => r.pack.FolderName.StartsWith(folderPrefix));
@@ -122,6 +151,13 @@ namespace Verse
                     if (pack != null) Reports.First(r => r.pack == pack).defs++;
                 }
             }
+        }
+
+        /// <summary>Fills the def fields of objects read since the last call (the def names they named).</summary>
+        public static void ResolveCrossRefs()
+        {
+            foreach (Action a in crossRefs.ToList()) a();
+            crossRefs.Clear();
         }
 
         private static void ResolveDefs()

@@ -17,6 +17,7 @@ namespace Verse
             if (Echo) Console.WriteLine($"[{level}] {text}");
         }
         public static void Message(string text) => Add("Message", text);
+        public static void Message(object obj) => Add("Message", obj?.ToString());
         public static void Warning(string text) => Add("Warning", text);
         public static void Error(string text) => Add("Error", text);
         public static void ErrorOnce(string text, int key) { if (onceKeys.Add(key)) Error(text); }
@@ -35,6 +36,7 @@ namespace Verse
         public static implicit operator NamedArgument(TaggedString s) => new NamedArgument(s.RawText, null);
         public static implicit operator NamedArgument(Thing t) => new NamedArgument(t, null);
         public static implicit operator NamedArgument(Def d) => new NamedArgument(d, null);
+        public static implicit operator NamedArgument(RimWorld.Faction f) => new NamedArgument(f, null);
         public override string ToString() => arg is Thing t ? t.LabelShort : arg?.ToString() ?? "";
     }
 
@@ -44,6 +46,7 @@ namespace Verse
         public TaggedString(string text) { this.text = text; }
         public string RawText => text ?? "";
         public string Resolve() => RawText;
+        public string ToLower() => RawText.ToLower();
         public int Length => RawText.Length;
         public bool NullOrEmpty() => string.IsNullOrEmpty(text);
         public TaggedString CapitalizeFirst() => new TaggedString(RawText.CapitalizeFirst());
@@ -74,16 +77,24 @@ namespace Verse
 
     public static partial class GenText
     {
+        public static int StableStringHash(string str) { if (str == null) return 0; int num = 23; foreach (char c in str) num = num * 31 + c; return num; }
+        public static bool EnumerableNullOrEmpty<T>(this IEnumerable<T> e) => e == null || !e.Any();
         public static string CapitalizeFirst(this string s) => string.IsNullOrEmpty(s) ? s : char.ToUpperInvariant(s[0]) + s.Substring(1);
         public static bool NullOrEmpty(this string s) => string.IsNullOrEmpty(s);
         public static bool NullOrEmpty<T>(this ICollection<T> c) => c == null || c.Count == 0;
         public static string ToStringPercent(this float f) => (f * 100f).ToString("F0") + "%";
         public static string ToStringPercent(this float f, string format) => (f * 100f).ToString(format) + "%";
         public static string ToCommaList(this IEnumerable<string> items) => string.Join(", ", items);
+        public static string ToLineList(this IEnumerable<string> entries, string prefix = null) => string.Join("\n", entries.Select(e => prefix + e));
+        public static string ToCommaList(this IEnumerable<string> items, bool useAnd) => string.Join(", ", items);
         public static string Truncate(this string s, float width, Dictionary<string, string> cache = null) => s;
         public static string Colorize(this string s, UnityEngine.Color c) => s;
         public static string ToStringByStyle(this float f, ToStringStyle style) => style == ToStringStyle.PercentZero ? f.ToStringPercent() : f.ToString(style == ToStringStyle.Integer ? "F0" : "0.##");
+        /// <summary>An offset shows its sign, e.g. "+0.5".</summary>
+        public static string ToStringByStyle(this float f, ToStringStyle style, ToStringNumberSense numberSense) => (numberSense == ToStringNumberSense.Offset && f > 0f ? "+" : "") + f.ToStringByStyle(style);
     }
+
+    public enum ToStringNumberSense { Undefined, Absolute, Offset, Factor }
 
     public enum ToStringStyle { Integer, FloatOne, FloatTwo, FloatMaxTwo, PercentZero, PercentOne, PercentTwo }
 }

@@ -10,10 +10,17 @@ namespace Verse
 {
     public partial class ModContentPack
     {
+        public bool IsCoreMod => false;
+        public bool IsOfficialMod => false;
         public string RootDir;
         public string PackageId;
         public string Name;
         public Assembly assembly;
+        private ModMetaData metaData;
+        /// <summary>The pack's About data; the stand-in packs list no dependencies.</summary>
+        public ModMetaData ModMetaData => metaData ??= new ModMetaData(PackageId, Name);
+        /// <summary>The folders whose Defs are read, highest priority first: the pack's root.</summary>
+        public List<string> foldersToLoadDescendingOrder => new List<string> { RootDir };
         public ModContentPack(string rootDir, string packageId, string name, Assembly assembly)
         {
             RootDir = rootDir; PackageId = packageId.ToLowerInvariant(); Name = name; this.assembly = assembly;
@@ -21,6 +28,7 @@ namespace Verse
         public string PackageIdPlayerFacing => PackageId;
         public string FolderName => RootDir == null ? Name : Path.GetFileName(RootDir);
         public List<Assembly> LoadedAssemblies => assembly == null ? new List<Assembly>() : new List<Assembly> { assembly };
+        public ModAssemblyHandler assemblies => new ModAssemblyHandler { loadedAssemblies = LoadedAssemblies };
         public IEnumerable<Def> AllDefs => HostLoader.LoadedDefs.Where(d => d.modContentPack == this);
         public override string ToString() => Name;
     }

@@ -30,6 +30,8 @@ namespace Verse
         public void InitTrackers()
         {
             story = new Pawn_StoryTracker(this);
+            equipment = new Pawn_EquipmentTracker(this);
+            meleeVerbs = new Pawn_MeleeVerbs(this);
             health = new Pawn_HealthTracker(this);
             skills = new Pawn_SkillTracker(this);
             mindState = new Pawn_MindState(this);

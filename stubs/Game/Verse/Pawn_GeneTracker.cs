@@ -8,6 +8,10 @@ namespace Verse
 {
     public partial class Pawn_GeneTracker : IExposable
     {
+        public bool HasGene(GeneDef geneDef) => genes.Any(g => g.def == geneDef);
+        private List<Gene> genes = new List<Gene>();
+        public List<Gene> GenesListForReading => genes;
+        public XenotypeDef Xenotype;
         public Pawn pawn;
         public Pawn_GeneTracker() { }
         public Pawn_GeneTracker(Pawn pawn) : this() { this.pawn = pawn; }

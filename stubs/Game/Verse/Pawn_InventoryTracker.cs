@@ -8,6 +8,8 @@ namespace Verse
 {
     public partial class Pawn_InventoryTracker : IExposable
     {
+        public bool Contains(Thing item) => innerContainer.Contains(item);
+        public ThingOwner innerContainer = new ThingOwner();
         public Pawn pawn;
         public Pawn_InventoryTracker() { }
         public Pawn_InventoryTracker(Pawn pawn) : this() { this.pawn = pawn; }

@@ -92,6 +92,7 @@ namespace Verse
             Type u = Nullable.GetUnderlyingType(t) ?? t;
             if (u.IsEnum) return Enum.Parse(u, s.Trim(), true);
             if (u == typeof(IntVec3)) return IntVec3.FromString(s);
+            if (u == typeof(IntVec2)) return IntVec2.FromString(s);
             if (u == typeof(UnityEngine.Vector2) || u == typeof(UnityEngine.Color) || u == typeof(UnityEngine.Vector3))
             {
                 float[] f = s.Trim().TrimStart('R', 'G', 'B', 'A').Trim('(', ')').Split(',').Select(x => float.Parse(x.Trim(), CultureInfo.InvariantCulture)).ToArray();
@@ -102,6 +103,8 @@ namespace Verse
             if (u == typeof(FloatRange)) return FloatRange.FromString(s);
             if (u == typeof(IntRange)) return IntRange.FromString(s);
             if (u == typeof(Type)) return GenTypes.GetTypeInAnyAssembly(s.Trim());
+            System.Reflection.MethodInfo fromString = u.GetMethod("FromString", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static, null, new[] { typeof(string) }, null);
+            if (fromString != null && fromString.ReturnType == u) return fromString.Invoke(null, new object[] { s });
             return Convert.ChangeType(s.Trim(), u, CultureInfo.InvariantCulture);
         }
     }

@@ -11,14 +11,25 @@ namespace Verse
     {
         public List<StatModifier> statBases;
         public GraphicData graphicData;
+        public ThingDef blueprintDef;
         public bool rotatable = true;
         public Type placeWorkers_typeDummy;
         public List<Type> placeWorkers;
         public IntVec2 size = new IntVec2(1, 1);
+        public DesignationCategoryDef designationCategory;
+        public Traversability passability;
+        private List<PlaceWorker> placeWorkersInstantiatedInt;
+        /// <summary>One instance of each placeWorkers class.</summary>
+        public List<PlaceWorker> PlaceWorkers => placeWorkers == null ? null : placeWorkersInstantiatedInt ??= placeWorkers.Select(t => (PlaceWorker)Activator.CreateInstance(t)).ToList();
     }
+
+    public enum Traversability { Standable, PassThroughOnly, Impassable }
 
     public partial class ThingDef : BuildableDef
     {
+        public static ThingDef Named(string defName) => DefDatabase<ThingDef>.GetNamed(defName);
+        public MoteProperties mote;
+        public float VolumePerUnit => 1f;
         public Type thingClass = typeof(ThingWithComps);
         public ThingCategory category;
         public List<CompProperties> comps = new List<CompProperties>();
@@ -27,6 +38,50 @@ namespace Verse
         public bool IsBuildingArtificial => category == ThingCategory.Building;
         public bool HasComp(Type t) => comps.Any(c => c.compClass != null && t.IsAssignableFrom(c.compClass));
         public T GetCompProperties<T>() where T : CompProperties => comps.OfType<T>().FirstOrDefault();
+        public List<RecipeDef> recipes;
+        public List<ThingCategoryDef> thingCategories;
+        public List<VerbProperties> verbs;
+        public List<Tool> tools;
+        public IngestibleProperties ingestible;
+        public RaceProperties race;
+        public BuildableDef entityDefToBuild;
+        public ApparelProperties apparel;
+        public StuffProperties stuffProps;
+        public List<StuffCategoryDef> stuffCategories;
+        public ProjectileProperties projectile;
+        public List<ThingDefCountClass> costList;
+        public int costStuffCount;
+        public List<StatModifier> equippedStatOffsets;
+        public RecipeMakerProperties recipeMaker;
+        public List<WeaponClassDef> weaponClasses;
+        public List<string> weaponTags;
+        public bool selectable = true;
+        public float fillPercent;
+        public RimWorld.PlantProperties plant;
+        public EquipmentType equipmentType;
+        public List<string> tradeTags;
+        public List<ThingDefCountClass> butcherProducts;
+        public List<ThingDefCountClass> smeltProducts;
+        public bool intricate;
+        public bool isTechHediff;
+        public Color uiIconColor = Color.white;
+        private Texture2D uiIconInt;
+        /// <summary>The def's menu icon: a placeholder texture for a def with a graphic, else the bad texture.</summary>
+        public Texture2D uiIcon => uiIconInt ??= graphicData?.texPath != null ? ContentFinder<Texture2D>.Get(graphicData.texPath) : BaseContent.BadTex;
+        public List<VerbProperties> Verbs => verbs ?? new List<VerbProperties>();
+        public List<ThingDefCountClass> CostList => costList;
+        /// <summary>The recipes of this bench: its own list, then those that name it as a user.</summary>
+        public List<RecipeDef> AllRecipes => (recipes ?? new List<RecipeDef>()).Concat(DefDatabase<RecipeDef>.AllDefs.Where(r => r.recipeUsers != null && r.recipeUsers.Contains(this))).Distinct().ToList();
+        public bool IsApparel => apparel != null;
+        public bool IsWeapon => category == ThingCategory.Item && (!Verbs.NullOrEmpty() || !tools.NullOrEmpty()) && !IsApparel;
+        public bool IsRangedWeapon => IsWeapon && Verbs.Any(v => !v.IsMeleeAttack);
+        public bool IsMeleeWeapon => IsWeapon && !IsRangedWeapon;
+        public bool IsMedicine => this.StatBaseDefined(StatDefOf.MedicalPotency);
+        public bool IsStuff => stuffProps != null;
+        public bool MadeFromStuff => !stuffCategories.NullOrEmpty();
+        public bool IsEgg => thingCategories != null && thingCategories.Any(c => c.defName.StartsWith("Eggs"));
+        public bool IsCorpse => thingClass?.Name == "Corpse";
+        public float BaseMarketValue => this.GetStatValueAbstract(StatDefOf.MarketValue);
         public override void ResolveReferences() { foreach (CompProperties c in comps) c.ResolveReferences(this); }
     }
 
@@ -45,6 +100,10 @@ namespace Verse
         public string texPath;
         public Type graphicClass;
         public Vector2 drawSize = Vector2.one;
+        public Vector3 drawOffset;
+        public Vector3 DrawOffsetForRot(Rot4 rot) => drawOffset;
+        private Graphic cachedGraphic;
+        public Graphic Graphic => cachedGraphic ??= GraphicDatabase.Get(graphicClass ?? typeof(Graphic), texPath, ShaderDatabase.Cutout, drawSize, Color.white, Color.white);
     }
 
     public partial class CompProperties
@@ -79,7 +138,7 @@ namespace Verse
 
     public interface IThingHolder { IThingHolder ParentHolder { get; } }
 
-    public partial class Thing : Entity, ILoadReferenceable
+    public partial class Thing : Entity, ILoadReferenceable, IExposable
     {
         private static int nextId = 1;
         public ThingDef def;
@@ -98,15 +157,40 @@ namespace Verse
         public IntVec3 PositionHeld => positionInt;
         public Rot4 Rotation { get => rotationInt; set => rotationInt = value; }
         public virtual Vector3 DrawPos => positionInt.ToVector3Shifted();
+        public virtual Graphic Graphic => def?.graphicData?.Graphic;
+        public virtual Color DrawColor => Color.white;
+        public virtual Color DrawColorTwo => Color.white;
         public virtual IThingHolder ParentHolder => holdingOwner;
         public virtual string LabelNoCount => def?.label ?? def?.defName ?? GetType().Name;
         public virtual string Label => stackCount > 1 ? $"{LabelNoCount} x{stackCount}" : LabelNoCount;
         public override string LabelShort => LabelNoCount;
         public string LabelCap => Label.CapitalizeFirst();
         public string ThingID => (def?.defName ?? "Thing") + thingIDNumber;
-        public Faction Faction { get; private set; }
-        public virtual void SetFaction(Faction f, Pawn recruiter = null) { Faction = f; }
+        private Faction factionInt;
+        public Faction Faction => factionInt;
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public virtual void SetFaction(Faction f, Pawn recruiter = null) { factionInt = f; }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void SetFactionDirect(Faction newFaction) { factionInt = newFaction; }
+        public virtual void PreApplyDamage(ref DamageInfo dinfo, out bool absorbed) { absorbed = false; }
+        public virtual void PostApplyDamage(DamageInfo dinfo, float totalDamageDealt) { }
         public virtual void PostMake() { }
+        private ThingDef stuffInt;
+        public ThingDef Stuff => stuffInt;
+        public Precept_ThingStyle StyleSourcePrecept { get; set; }
+        public ThingStyleDef StyleDef { get; set; }
+        /// <summary>The thing takes the style it is built in.</summary>
+        public void InheritStyle(Precept_ThingStyle precept, ThingStyleDef styleDef) { StyleSourcePrecept = precept; StyleDef = styleDef; }
+        public void SetStuffDirect(ThingDef newStuff) => stuffInt = newStuff;
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public DamageWorker.DamageResult TakeDamage(DamageInfo dinfo)
+        {
+            PreApplyDamage(ref dinfo, out bool absorbed);
+            if (absorbed) return new DamageWorker.DamageResult();
+            DamageWorker.DamageResult result = dinfo.Def.Worker.Apply(dinfo, this);
+            PostApplyDamage(dinfo, result.totalDamageDealt);
+            return result;
+        }
         public string GetUniqueLoadID() => "Thing_" + ThingID;
         public void SetId() { if (thingIDNumber < 0) thingIDNumber = nextId++; }
 
@@ -133,9 +217,10 @@ namespace Verse
             Scribe_Values.Look(ref thingIDNumber, "id");
             Scribe_Values.Look(ref positionInt, "pos", IntVec3.Invalid);
             Scribe_Values.Look(ref stackCount, "stackCount", 1);
+            Scribe_References.Look(ref factionInt, "faction");
         }
         protected virtual void Tick() { }
-        protected virtual void TickRare() { }
+        public virtual void TickRare() { }
         protected virtual void TickLong() { }
         /// <summary>The host's tick of this thing, every tick, with the rare and long ticks on their intervals.</summary>
         public void DoTick()
@@ -154,10 +239,13 @@ namespace Verse
     public abstract partial class Entity
     {
         public abstract string LabelShort { get; }
+        public string LabelShortCap => LabelShort.CapitalizeFirst();
     }
 
     public partial class ThingWithComps : Thing
     {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public override void PreApplyDamage(ref DamageInfo dinfo, out bool absorbed) { absorbed = false; }
         private List<ThingComp> comps;
         public List<ThingComp> AllComps => comps ??= new List<ThingComp>();
         public T GetComp<T>() where T : ThingComp { if (comps != null) foreach (ThingComp c in comps) if (c is T t) return t; return null; }
@@ -194,7 +282,7 @@ namespace Verse
         {
             if (comps != null) foreach (ThingComp c in comps.ToList()) c.CompTick();
         }
-        protected override void TickRare()
+        public override void TickRare()
         {
             if (comps != null) foreach (ThingComp c in comps.ToList()) c.CompTickRare();
         }
@@ -209,6 +297,7 @@ namespace Verse
         {
             Thing t = (Thing)Activator.CreateInstance(def.thingClass);
             t.def = def;
+            t.SetStuffDirect(stuff);
             t.SetId();
             if (t is ThingWithComps twc) twc.InitializeComps();
             t.PostMake();
@@ -236,9 +325,11 @@ namespace Verse
     {
         private readonly List<Thing> all = new List<Thing>();
         public List<Thing> AllThings => all;
+        public List<Thing> ThingsInGroup(ThingRequestGroup group) => all.Where(t => group == ThingRequestGroup.Apparel ? t.def.IsApparel : group == ThingRequestGroup.Weapon && t.def.IsWeapon).ToList();
         public void Add(Thing t) { if (!all.Contains(t)) all.Add(t); }
         public void Remove(Thing t) => all.Remove(t);
         public List<Thing> ThingsOfDef(ThingDef def) => all.Where(t => t.def == def).ToList();
+        public List<Thing> ThingsMatching(ThingRequest req) => ThingsOfDef(req.singleDef);
     }
 
     public abstract partial class Gizmo
@@ -246,6 +337,10 @@ namespace Verse
         public bool disabled;
         public string disabledReason;
         public virtual float Order => 0f;
+        public virtual bool GroupsWith(Gizmo other) => false;
+        /// <summary>Draws the gizmo at topLeft; true when it was clicked.</summary>
+        public virtual bool GizmoOnGUI(Vector2 topLeft, float maxWidth) => false;
+        public virtual void ProcessInput(Event ev) { }
     }
 }
 
@@ -255,6 +350,7 @@ namespace RimWorld
 
     public partial class StatDef : Def
     {
+        public static StatDef Named(string defName) => DefDatabase<StatDef>.GetNamed(defName);
         public float defaultBaseValue = 1f;
         public float minValue = -9999999f;
         public float maxValue = 9999999f;

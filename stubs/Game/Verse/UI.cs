@@ -36,7 +36,7 @@ namespace Verse
 
     public static partial class Widgets
     {
-        public static readonly Vector2 CheckboxSize = new Vector2(24f, 24f);
+        public const float CheckboxSize = 24f;
         public const float CheckboxSizeF = 24f;
 
         public static void Label(Rect rect, string label) => GUIRecord.Add("Label", rect, label);
@@ -54,6 +54,8 @@ namespace Verse
         public static bool ButtonImage(Rect rect, Texture2D tex, bool doMouseoverSound = true, string tooltip = null) { GUIRecord.Add("ButtonImage", rect, tooltip ?? tex?.name); return GUIRecord.Clicked(rect); }
         public static bool ButtonImage(Rect rect, Texture2D tex, Color baseColor, bool doMouseoverSound = true, string tooltip = null) => ButtonImage(rect, tex, doMouseoverSound, tooltip);
         public static bool ButtonImage(Rect rect, Texture2D tex, Color baseColor, Color mouseoverColor, bool doMouseoverSound = true, string tooltip = null) => ButtonImage(rect, tex, doMouseoverSound, tooltip);
+        public static bool ButtonImageFitted(Rect butRect, Texture2D tex, Color baseColor) => ButtonImage(butRect, tex, baseColor);
+        public static void DrawLine(Vector2 start, Vector2 end, Color color, float width) => GUIRecord.Add("Line", Rect.MinMaxRect(Mathf.Min(start.x, end.x), Mathf.Min(start.y, end.y), Mathf.Max(start.x, end.x), Mathf.Max(start.y, end.y)), null);
         public static void Checkbox(Vector2 topLeft, ref bool checkOn, float size = 24f, bool disabled = false, bool paintable = false, Texture2D texChecked = null, Texture2D texUnchecked = null)
         {
             Rect r = new Rect(topLeft.x, topLeft.y, size, size);
@@ -69,16 +71,20 @@ namespace Verse
         }
         public static void CheckboxDraw(float x, float y, bool active, bool disabled, float size = 24f, Texture2D texChecked = null, Texture2D texUnchecked = null) =>
             GUIRecord.Add("CheckboxDraw", new Rect(x, y, size, size), active ? "on" : "off");
+        /// <summary>A click inside the slider sets the value at the clicked point, as a drag of its handle does.</summary>
         public static float HorizontalSlider(Rect rect, float value, float min, float max, bool middleAlignment = false, string label = null, string leftAlignedLabel = null, string rightAlignedLabel = null, float roundTo = -1f)
         {
             GUIRecord.Add("Slider", rect, label);
-            return value;
+            Vector2 mouse = Event.current.screenMousePosition;
+            if (!GUIRecord.Clicked(rect)) return value;
+            float v = Mathf.Lerp(min, max, (mouse.x - GUIRecord.ToScreen(rect).x) / rect.width);
+            return roundTo > 0f ? Mathf.Round(v / roundTo) * roundTo : v;
         }
         public static void HorizontalSlider(Rect rect, ref float value, FloatRange range, string label = null, float roundTo = -1f)
         {
             GUIRecord.Add("Slider", rect, label);
         }
-        public static string TextField(Rect rect, string text) { GUIRecord.Add("TextField", rect, text); return text; }
+        public static string TextField(Rect rect, string text) { GUIRecord.Add("TextField", rect, text); return GUIRecord.TakeTyped(rect) ?? text; }
         public static void TextFieldNumeric<T>(Rect rect, ref T val, ref string buffer, float min = 0f, float max = 1E+09f) where T : struct
         {
             GUIRecord.Add("TextFieldNumeric", rect, buffer ?? val.ToString());
@@ -88,6 +94,7 @@ namespace Verse
         public static void BeginGroup(Rect rect) => GUI.BeginGroup(rect);
         public static void EndGroup() => GUI.EndGroup();
         public static void DrawBoxSolid(Rect rect, Color color) => GUIRecord.Add("BoxSolid", rect, null);
+        public static Rect FillableBar(Rect rect, float fillPercent) { GUIRecord.Add("FillableBar", rect, fillPercent.ToStringPercent()); return rect; }
         public static void DrawBox(Rect rect, int thickness = 1, Texture2D lineTexture = null) => GUIRecord.Add("Box", rect, null);
         public static void DrawMenuSection(Rect rect) => GUIRecord.Add("MenuSection", rect, null);
         public static void DrawWindowBackground(Rect rect) => GUIRecord.Add("WindowBackground", rect, null);
@@ -100,7 +107,7 @@ namespace Verse
         public static void DrawTextureFitted(Rect outerRect, Texture tex, float scale) => GUI.DrawTexture(outerRect, tex);
         public static void ThingIcon(Rect rect, Thing thing, float alpha = 1f, Rot4? rot = null, bool stackOfOne = false) => GUIRecord.Add("ThingIcon", rect, thing?.LabelShort);
         public static void ThingIcon(Rect rect, ThingDef thingDef, ThingDef stuffDef = null, object style = null, float scale = 1f, Color? color = null, int? graphicIndexOverride = null, float alpha = 1f) => GUIRecord.Add("ThingIcon", rect, thingDef?.label);
-        public static Texture2D GetIconFor(ThingDef thingDef, ThingDef stuffDef = null, object thingStyleDef = null, int? graphicIndexOverride = null) => BaseContent.BadTex;
+        public static Texture2D GetIconFor(ThingDef thingDef, ThingDef stuffDef = null, object thingStyleDef = null, int? graphicIndexOverride = null) => thingDef?.uiIcon ?? BaseContent.BadTex;
     }
 
     [StaticConstructorOnStartup]
@@ -149,6 +156,13 @@ namespace Verse
             return r;
         }
         public Rect Label(TaggedString label, float maxHeight = -1f, string tooltip = null) => Label(label.RawText, maxHeight, tooltip);
+        public void LabelDouble(string leftLabel, string rightLabel, string tip = null)
+        {
+            Rect r = GetRect(Text.CalcHeight(leftLabel, ColumnWidth / 2f));
+            Widgets.Label(r.LeftHalf(), leftLabel);
+            Widgets.Label(r.RightHalf(), rightLabel);
+            if (tip != null) TooltipHandler.TipRegion(r, tip);
+        }
         public bool ButtonText(string label, string highlightTag = null, float widthPct = 1f) => Widgets.ButtonText(GetRect(30f, widthPct), label);
         public void CheckboxLabeled(string label, ref bool checkOn, string tooltip = null, float height = 0f, float labelPct = 1f)
         {
@@ -157,6 +171,13 @@ namespace Verse
             if (tooltip != null) TooltipHandler.TipRegion(r, tooltip);
         }
         public void CheckboxLabeled(string label, ref bool checkOn, float tabIn) => CheckboxLabeled(label, ref checkOn, (string)null);
+        /// <summary>A radio button row: true on the frame it is clicked.</summary>
+        public bool RadioButton(string label, bool active, float tabIn = 0f, string tooltip = null, float? tooltipDelay = null)
+        {
+            Rect r = GetRect(Text.LineHeight);
+            GUIRecord.Add("RadioButton", r, label + (active ? " (on)" : ""));
+            return GUIRecord.Clicked(r);
+        }
         public float Slider(float val, float min, float max) => Widgets.HorizontalSlider(GetRect(22f), val, min, max);
         public float SliderLabeled(string label, float val, float min, float max, float labelPct = 0.5f, string tooltip = null)
         {
@@ -176,11 +197,15 @@ namespace Verse
 
     public static partial class GenUI
     {
+        public struct AnonymousStackElement { public System.Action<Rect> drawer; public float width; }
+        public static void DrawTextureWithMaterial(Rect rect, Texture texture, Material material, Rect texCoords = default) => GUI.DrawTexture(rect, texture);
         public const float Gap = 17f;
         public const float GapTiny = 4f;
         public const float GapSmall = 10f;
         public const float Pad = 10f;
+        public static readonly Color SubtleMouseoverColor = new Color(0.7f, 0.7f, 0.7f);
         public const float ListSpacing = 28f;
+        public static void DrawArrowPointingAtWorldspace(Vector3 worldPos, Camera camera) => GUIRecord.Add("Arrow", new Rect(worldPos.x, worldPos.z, 0f, 0f), null);
         public static Rect ContractedBy(this Rect r, float margin) => new Rect(r.x + margin, r.y + margin, r.width - margin * 2f, r.height - margin * 2f);
         public static Rect ContractedBy(this Rect r, float mx, float my) => new Rect(r.x + mx, r.y + my, r.width - mx * 2f, r.height - my * 2f);
         public static Rect ExpandedBy(this Rect r, float margin) => r.ContractedBy(-margin);

@@ -1,5 +1,6 @@
 // Stand-in for the host game's running game (Game, GameComponent, Map, MapComponent, Current, Find, TickManager)
 // and the host's plain new game: one map and two colonists.
+using Verse.AI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,6 +38,13 @@ namespace Verse
         private readonly List<Map> maps = new List<Map>();
         public TickManager tickManager = new TickManager();
         public FactionManager factionManager = new FactionManager();
+        public RimWorld.Planet.World World = new RimWorld.Planet.World();
+        public RimWorld.QuestManager questManager = new RimWorld.QuestManager();
+        public LetterStack letterStack = new LetterStack();
+        public RimWorld.StoryWatcher storyWatcher = new RimWorld.StoryWatcher();
+        public UniqueIDsManager uniqueIDsManager = new UniqueIDsManager();
+        public OutfitDatabase outfitDatabase = new OutfitDatabase();
+        public PlayLog playLog = new PlayLog();
         public List<Map> Maps => maps;
         public Map CurrentMap { get; set; }
         public T GetComponent<T>() where T : GameComponent => components.OfType<T>().FirstOrDefault();
@@ -45,16 +53,46 @@ namespace Verse
         public virtual void ExposeData() { }
     }
 
-    public sealed partial class Map : IThingHolder
+    public sealed partial class Map : IThingHolder, RimWorld.IIncidentTarget
     {
+        public Verse.AI.ReservationManager reservationManager;
+        public RoofGrid roofGrid;
+        public Verse.AI.PathFinder pathFinder;
+        public Verse.AI.PawnPathPool pawnPathPool;
+        public MapInfo info;
+        public RimWorld.DangerWatcher dangerWatcher;
+        public ExitMapGrid exitMapGrid;
+        public MapTemperature mapTemperature;
+        public Verse.AI.PawnDestinationReservationManager pawnDestinationReservationManager;
+        public RimWorld.StoryState storyState;
+        public WealthWatcher wealthWatcher;
+        public RimWorld.StoryState StoryState => storyState;
         public int uniqueID;
         public List<MapComponent> components = new List<MapComponent>();
         public ListerThings listerThings = new ListerThings();
+        private ItemAvailability itemAvailabilityInt;
+        public ItemAvailability itemAvailability => itemAvailabilityInt ??= new ItemAvailability(this);
+        public IEnumerable<Pawn> PlayerPawnsForStoryteller => mapPawns.FreeColonists;
+        private FleckManager flecksInt; private RimWorld.FireWatcher fireWatcherInt; private RimWorld.GameConditionManager conditionsInt;
+        private SkyManager skyInt; private EdificeGrid edificeInt; private ThingGrid thingGridInt; private MoteCounter moteInt;
+        public FleckManager flecks => flecksInt ??= new FleckManager(this);
+        public RimWorld.FireWatcher fireWatcher => fireWatcherInt ??= new RimWorld.FireWatcher(this);
+        public RimWorld.GameConditionManager gameConditionManager => conditionsInt ??= new RimWorld.GameConditionManager(this);
+        public SkyManager skyManager => skyInt ??= new SkyManager(this);
+        public EdificeGrid edificeGrid => edificeInt ??= new EdificeGrid(this);
+        public ThingGrid thingGrid => thingGridInt ??= new ThingGrid(this);
+        public MoteCounter moteCounter => moteInt ??= new MoteCounter(this);
+        private ListerFilthInHomeArea listerFilthInt;
+        public ListerFilthInHomeArea listerFilthInHomeArea => listerFilthInt ??= new ListerFilthInHomeArea(this);
+        public ListerBuildings listerBuildings;
+        public ResourceCounter resourceCounter;
         public MapPawns mapPawns;
+        public Verse.AI.Group.LordManager lordManager;
         private IntVec3 size;
         public IntVec3 Size => size;
         public IThingHolder ParentHolder => null;
-        public Map(int id, IntVec3 size) { uniqueID = id; this.size = size; mapPawns = new MapPawns(this); }
+        public WeatherManager weatherManager;
+        public Map(int id, IntVec3 size) { uniqueID = id; this.size = size; mapPawns = new MapPawns(this); reservationManager = new Verse.AI.ReservationManager(this); roofGrid = new RoofGrid(this); pathFinder = new Verse.AI.PathFinder(this); pawnPathPool = new Verse.AI.PawnPathPool(this); info = new MapInfo(this); dangerWatcher = new RimWorld.DangerWatcher(this); exitMapGrid = new ExitMapGrid(this); mapTemperature = new MapTemperature(this); pawnDestinationReservationManager = new Verse.AI.PawnDestinationReservationManager(); storyState = new RimWorld.StoryState(this); wealthWatcher = new WealthWatcher(this); listerBuildings = new ListerBuildings(this); resourceCounter = new ResourceCounter(this); lordManager = new Verse.AI.Group.LordManager(this); weatherManager = new WeatherManager(this); }
         public T GetComponent<T>() where T : MapComponent => components.OfType<T>().FirstOrDefault();
         public MapComponent GetComponent(Type t) => components.FirstOrDefault(c => t.IsInstanceOfType(c));
         public IntVec3 Center => new IntVec3(size.x / 2, 0, size.z / 2);
@@ -64,6 +102,7 @@ namespace Verse
 
     public partial class MapPawns
     {
+        public List<Pawn> SpawnedPawnsInFaction(Faction faction) => AllPawns.Where(p => p.Faction == faction).ToList();
         private readonly Map map;
         public MapPawns(Map map) { this.map = map; }
         public IEnumerable<Pawn> AllPawns => map.listerThings.AllThings.OfType<Pawn>();
@@ -85,10 +124,24 @@ namespace Verse
     {
         public static Game Game => Current.Game;
         public static TickManager TickManager => Current.Game?.tickManager;
+        public static RimWorld.Planet.World World => Current.Game?.World;
+        public static RimWorld.QuestManager QuestManager => Current.Game?.questManager;
+        public static LetterStack LetterStack => Current.Game?.letterStack;
+        public static RimWorld.StoryWatcher StoryWatcher => Current.Game?.storyWatcher;
+        public static UniqueIDsManager UniqueIDsManager => Current.Game?.uniqueIDsManager;
+        public static RimWorld.Planet.WorldObjectsHolder WorldObjects => Current.Game?.World.worldObjects;
+        public static RimWorld.Planet.WorldPawns WorldPawns => Current.Game?.World.worldPawns;
+        public static RimWorld.Selector Selector { get; } = new RimWorld.Selector();
         public static Map CurrentMap => Current.Game?.CurrentMap;
         public static List<Map> Maps => Current.Game?.Maps;
         public static FactionManager FactionManager => Current.Game?.factionManager;
+        public static PlayLog PlayLog => Current.Game?.playLog;
         public static WindowStack WindowStack { get; } = new WindowStack();
+        public static CameraDriver CameraDriver { get; } = new CameraDriver();
+        public static UnityEngine.Camera Camera { get; } = new UnityEngine.GameObject("Camera").AddComponent<UnityEngine.Camera>();
+        public static RimWorld.Targeter Targeter { get; } = new RimWorld.Targeter();
+        public static RimWorld.Planet.WorldTargeter WorldTargeter { get; } = new RimWorld.Planet.WorldTargeter();
+        public static DesignatorManager DesignatorManager { get; } = new DesignatorManager();
     }
 
     public partial class TickManager
@@ -108,6 +161,8 @@ namespace Verse
             foreach (Map map in game.Maps.ToList())
             {
                 foreach (MapComponent c in map.components.ToList()) c.MapComponentTick();
+                map.gameConditionManager.GameConditionManagerTick();
+                map.flecks.FleckManagerTick();
                 foreach (Thing t in map.listerThings.AllThings.ToList()) if (t.Spawned && !t.Destroyed) t.DoTick();
             }
         }

@@ -8,6 +8,10 @@ namespace Verse.AI
 {
     public partial class Pawn_PathFollower : IExposable
     {
+        public LocalTargetInfo Destination => destination;
+        public LocalTargetInfo destination;
+        public bool Moving => destination.IsValid;
+        public void StartPath(LocalTargetInfo dest, PathEndMode peMode) { destination = dest; }
         public Pawn pawn;
         public Pawn_PathFollower() { }
         public Pawn_PathFollower(Pawn pawn) : this() { this.pawn = pawn; }

@@ -1,0 +1,14 @@
+using HarmonyLib;
+using Verse;
+
+namespace InterestsPatch
+{
+    [StaticConstructorOnStartup]
+    public static class InterestsPatchStartup
+    {
+        static InterestsPatchStartup()
+        {
+            new Harmony("InterestsPatch").PatchAll();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for the host game's LordJob_TradeWithColony: a trader caravan visiting the colony.
+using System.Runtime.CompilerServices;
+using Verse;
+using Verse.AI.Group;
+
+namespace RimWorld
+{
+    public partial class LordJob_TradeWithColony : LordJob
+    {
+        private Faction faction;
+        private IntVec3 chillSpot;
+        public LordJob_TradeWithColony() { }
+        public LordJob_TradeWithColony(Faction faction, IntVec3 chillSpot) { this.faction = faction; this.chillSpot = chillSpot; }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override StateGraph CreateGraph() { StateGraph g = new StateGraph(); g.AddToil(new LordToil_DefendPoint(chillSpot)); return g; }
+    }
+}

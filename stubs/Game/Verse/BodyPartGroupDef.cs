@@ -1,0 +1,5 @@
+// Stand-in for the host game's body part groups (BodyPartGroupDef).
+namespace Verse
+{
+    public partial class BodyPartGroupDef : Def { }
+}

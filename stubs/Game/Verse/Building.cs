@@ -1,0 +1,5 @@
+// Stand-in for the host game's buildings (Building).
+namespace Verse
+{
+    public partial class Building : ThingWithComps { }
+}

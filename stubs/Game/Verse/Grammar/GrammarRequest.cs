@@ -1,0 +1,5 @@
+// Stand-in for the host game's text grammar (GrammarRequest).
+namespace Verse.Grammar
+{
+    public partial struct GrammarRequest { }
+}

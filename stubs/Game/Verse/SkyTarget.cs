@@ -1,0 +1,33 @@
+// Stand-in for the host game's sky (SkyTarget, SkyColorSet, SkyManager): the map's current sky is a plain daylight sky.
+using UnityEngine;
+
+namespace Verse
+{
+    public partial struct SkyColorSet
+    {
+        public Color sky;
+        public Color shadow;
+        public Color overlay;
+        public float saturation;
+        public SkyColorSet(Color sky, Color shadow, Color overlay, float saturation) { this.sky = sky; this.shadow = shadow; this.overlay = overlay; this.saturation = saturation; }
+    }
+
+    public partial struct SkyTarget
+    {
+        public float glow;
+        public SkyColorSet colors;
+        public float lightsourceShineSize;
+        public float lightsourceShineIntensity;
+        public SkyTarget(float glow, SkyColorSet colorSet, float lightsourceShineSize, float lightsourceShineIntensity)
+        {
+            this.glow = glow; colors = colorSet; this.lightsourceShineSize = lightsourceShineSize; this.lightsourceShineIntensity = lightsourceShineIntensity;
+        }
+    }
+
+    public partial class SkyManager
+    {
+        private readonly Map map;
+        public SkyManager(Map map) { this.map = map; }
+        public SkyTarget CurSky => new SkyTarget(1f, new SkyColorSet(Color.white, new Color(0.6f, 0.6f, 0.6f), Color.white, 1f), 1f, 1f);
+    }
+}

@@ -1,0 +1,398 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using HarmonyLib;
+using RimWorld;
+using Verse;
+using Verse.AI;
+using Xunit;
+
+namespace Mods.Tests
+{
+    [Collection("Host")]
+    public class Part009_solleTecTests
+    {
+        private readonly HostFixture host;
+        public Part009_solleTecTests(HostFixture host) { this.host = host; }
+
+        private static readonly System.Type ToolType = AccessTools.TypeByName("solleTec.Tool");
+        private static IDictionary Catalog => Traverse.Create(typeof(solleTec.LoserCatalog)).Field("loserDictionary").GetValue<IDictionary>();
+        private static HediffDef Crack => DefDatabase<HediffDef>.GetNamed("KUKKOLO_Crack_Of_Unwaveringly_Loyal");
+        private static object Memo(Pawn p) => Catalog.Contains(p.thingIDNumber) ? Catalog[p.thingIDNumber] : null;
+        private static T MemoField<T>(Pawn p, string name) => Traverse.Create(Memo(p)).Field(name).GetValue<T>();
+        private static void SetMemo(Pawn p, string name, object value) => Traverse.Create(Memo(p)).Field(name).SetValue(value);
+
+        private static Faction Enemy()
+        {
+            Faction f = Find.FactionManager.AllFactionsListForReading.FirstOrDefault(x => x.Name == "Part009 raiders");
+            if (f != null) return f;
+            f = new Faction { def = new FactionDef { defName = "Part009Raiders", label = "raiders" }, Name = "Part009 raiders" };
+            Find.FactionManager.Add(f);
+            f.TryAffectGoodwillWith(Faction.OfPlayer, -100);
+            return f;
+        }
+
+        private Pawn Spawn(Faction faction, Gender gender = Gender.Male)
+        {
+            Pawn p = PawnGenerator.GeneratePawn(new PawnGenerationRequest(PawnKindDefOf.Colonist, faction) { FixedGender = gender });
+            GenSpawn.Spawn(p, host.Map.Center + new IntVec3(5, 0, 5), host.Map);
+            return p;
+        }
+
+        /// <summary>An unrecruitable enemy captured by a colonist the way the host does it: its take-to-bed job makes it a prisoner.</summary>
+        private Pawn Capture()
+        {
+            Pawn p = Spawn(Enemy());
+            p.guest.Recruitable = false;
+            JobDriver_TakeToBed driver = new JobDriver_TakeToBed { pawn = host.Colonist("Alice"), job = new Job(null, p) };
+            AccessTools.Method(typeof(JobDriver_TakeToBed), "CheckMakeTakeePrisoner").Invoke(driver, null);
+            return p;
+        }
+
+        private static void CleanUp(params Pawn[] pawns)
+        {
+            foreach (Pawn p in pawns)
+            {
+                if (p == null) continue;
+                Catalog.Remove(p.thingIDNumber);
+                if (p.Spawned) p.DeSpawn();
+            }
+        }
+
+        private static Hediff CrackOf(Pawn p) => p.health.hediffSet.GetFirstHediffOfDef(Crack);
+
+        private static ThoughtDef MoodThought(string name, float mood, float days = 1f) =>
+            new ThoughtDef { defName = name, label = name, durationDays = days, stages = new List<ThoughtStage> { new ThoughtStage { label = name, baseMoodEffect = mood } } };
+
+        [Fact]
+        public void J1_CaptureGivesUnrecruitablePrisonerTheCrack()
+        {
+            Pawn p = Capture();
+            try
+            {
+                Assert.True(p.IsPrisonerOfColony);
+                Hediff crack = CrackOf(p);
+                Assert.IsType<solleTec.KUKKOLO_Hediff_Crack_Of_Unwaveringly_Loyal>(crack);
+                Assert.Equal(0.001f, crack.Severity, 4);
+                Assert.Equal("Brain", crack.Part?.def.defName);
+                int symptoms = MemoField<IEnumerable>(p, "symptoms").Cast<object>().Count();
+                Assert.InRange(symptoms, 1, 2);
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
+        public void J1_RecruitablePrisonerGetsNoCrack()
+        {
+            Pawn p = Spawn(Enemy());
+            p.guest.Recruitable = true;
+            try
+            {
+                AccessTools.Method(typeof(JobDriver_TakeToBed), "CheckMakeTakeePrisoner").Invoke(new JobDriver_TakeToBed { pawn = host.Colonist("Alice"), job = new Job(null, p) }, null);
+                Assert.True(p.IsPrisonerOfColony);
+                Assert.Null(CrackOf(p));
+                Assert.Null(Memo(p));
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
+        public void J2_GeneratorMakesSomeYoungWomenUnrecruitableButNoMen()
+        {
+            UnityEngine.Random.InitState(9);
+            List<Pawn> women = Enumerable.Range(0, 20).Select(_ => PawnGenerator.GeneratePawn(new PawnGenerationRequest(PawnKindDefOf.Colonist, Enemy()) { FixedGender = Gender.Female, FixedBiologicalAge = 20f })).ToList();
+            List<Pawn> men = Enumerable.Range(0, 20).Select(_ => PawnGenerator.GeneratePawn(new PawnGenerationRequest(PawnKindDefOf.Colonist, Enemy()) { FixedGender = Gender.Male, FixedBiologicalAge = 20f })).ToList();
+            Assert.Contains(women, w => !w.guest.Recruitable);
+            Assert.All(men, m => Assert.True(m.guest.Recruitable));
+        }
+
+        [Fact]
+        public void J3_RecruitabilityFollowsDefeat()
+        {
+            Pawn p = Capture();
+            try
+            {
+                p.guest.Recruitable = true;
+                Assert.False(p.guest.Recruitable);
+                SetMemo(p, "defeat", true);
+                Assert.True(p.guest.Recruitable);
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
+        public void J4_MiserablePrisonerCrackRisesEveryHour()
+        {
+            Pawn p = Capture();
+            try
+            {
+                p.needs.mood.thoughts.memories.TryGainMemory(MoodThought("Part009_Misery", -60f));
+                float before = MemoField<float>(p, "severity");
+                Find.TickManager.DoTicks(2600);
+                Assert.True(MemoField<float>(p, "severity") > before);
+                Assert.True(CrackOf(p).Severity > before);
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
+        public void J5_BadMemoryRaisesCrack()
+        {
+            Pawn p = Capture();
+            try
+            {
+                float before = CrackOf(p).Severity;
+                p.needs.mood.thoughts.memories.TryGainMemory(MoodThought("Part009_FriendDied", -10f));
+                Assert.True(CrackOf(p).Severity >= before + 0.10f * 0.5f);
+                Assert.Equal(CrackOf(p).Severity, MemoField<float>(p, "severity"));
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
+        public void J6_ExtremeBreakRaisesCrack()
+        {
+            Pawn p = Capture();
+            try
+            {
+                float before = CrackOf(p).Severity;
+                MentalBreakDef breakDef = new MentalBreakDef { defName = "Part009_Break", intensity = MentalBreakIntensity.Extreme, mentalState = DefDatabase<MentalStateDef>.GetNamed("Wander_Sad") };
+                Assert.True(breakDef.Worker.TryStart(p, "test", true));
+                Assert.True(CrackOf(p).Severity >= before + 0.08f * 0.5f);
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
+        public void J7_WardenGetsEducationJobAndBeatsWithoutBlood()
+        {
+            Pawn p = Capture();
+            Pawn warden = host.Colonist("Bob");
+            try
+            {
+                p.guest.interactionMode = DefDatabase<PrisonerInteractionModeDef>.GetNamed("KUKKOLO_EducationMode");
+                WorkGiverDef giverDef = DefDatabase<WorkGiverDef>.GetNamed("KUKKOLO_Warden_Education");
+                WorkGiver_Scanner giver = (WorkGiver_Scanner)giverDef.Worker;
+                Job job = giver.JobOnThing(warden, p);
+                Assert.NotNull(job);
+                Assert.Equal("KUKKOLO_PrisonerEducation", job.def.defName);
+                Assert.IsType<solleTec.JobDriver_PrisonerEducation>(job.MakeDriver(warden));
+
+                int blood = host.Map.listerThings.AllThings.Count(t => t.def.defName == "Filth_Blood");
+                p.TakeDamage(new DamageInfo(DamageDefOf.Blunt, 1f, 0f, -1f, warden));
+                Assert.Equal(blood, host.Map.listerThings.AllThings.Count(t => t.def.defName == "Filth_Blood"));
+            }
+            finally { CleanUp(p); warden.jobs.EndCurrentJob(JobCondition.InterruptForced); }
+        }
+
+        [Fact]
+        public void J8_PrisonerBeatenInEducationResists()
+        {
+            Pawn p = Capture();
+            Pawn warden = host.Colonist("Bob");
+            try
+            {
+                warden.jobs.curJob = new Job(DefDatabase<JobDef>.GetNamed("KUKKOLO_PrisonerEducation"), p);
+                p.mindState.Notify_DamageTaken(new DamageInfo(DamageDefOf.Blunt, 1f, 0f, -1f, warden));
+                Assert.Equal("KUKKOLO_Resistance", p.MentalStateDef?.defName);
+                Assert.Equal("KUKKOLO_MentalState_Resistance", p.MentalState.GetType().Name);
+            }
+            finally { p.mindState.mentalStateHandler.ClearMentalStateDirect(); CleanUp(p); warden.jobs.curJob = null; }
+        }
+
+        [Fact]
+        public void J9_FullCrackDefeatsThePrisoner()
+        {
+            Pawn p = Capture();
+            try
+            {
+                SetMemo(p, "severity", 1f);
+                int letters = Find.LetterStack.LettersListForReading.Count;
+                Find.TickManager.DoTicks(2600);
+                Assert.True(MemoField<bool>(p, "defeat"));
+                Assert.Null(CrackOf(p));
+                Assert.Equal(0f, p.guest.resistance);
+                Assert.True(p.guest.Recruitable);
+                Assert.True(Find.LetterStack.LettersListForReading.Count > letters);
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
+        public void J10_RecruitedLoserGetsRancorTowardRecruiter()
+        {
+            Pawn p = Capture();
+            Pawn warden = host.Colonist("Bob");
+            try
+            {
+                SetMemo(p, "defeat", true);
+                InteractionWorker_RecruitAttempt.DoRecruit(warden, p, out string _, out string _);
+                Assert.Contains(p.needs.mood.thoughts.memories.Memories, m => m.def.defName == "KUKKOLO_RancorThought" && m.otherPawn == warden);
+                Assert.Contains(warden.thingIDNumber, MemoField<List<int>>(p, "enmaID"));
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
+        public void J11_DefeatedPawnCannotBeCounseled()
+        {
+            Pawn p = Capture();
+            try
+            {
+                SetMemo(p, "defeat", true);
+                Assert.Equal(0f, CompAbilityEffect_Counsel.ChanceForPawn(p));
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
+        public void J11_CounseledLoserStartsInsultingSpreeAtCounselor()
+        {
+            Pawn p = Capture();
+            Pawn counselor = host.Colonist("Bob");
+            try
+            {
+                SetMemo(p, "defeat", true);
+                ThoughtDef failed = MoodThought("Part009_CounselFailed", -5f);
+                p.needs.mood.thoughts.memories.TryGainMemory(failed, counselor);
+                CompAbilityEffect_Counsel comp = new CompAbilityEffect_Counsel { parent = new Ability(counselor, new AbilityDef { defName = "Part009_Counsel" }), props = new CompProperties_AbilityEffect { failedThoughtRecipient = failed } };
+                comp.Apply(p, LocalTargetInfo.Invalid);
+                MentalState_TargetedInsultingSpree spree = Assert.IsType<MentalState_TargetedInsultingSpree>(p.MentalState);
+                Assert.Equal(counselor, spree.target);
+            }
+            finally { p.mindState.mentalStateHandler.ClearMentalStateDirect(); CleanUp(p); }
+        }
+
+        [Fact]
+        public void J13_BrainwipeDefeatsAndClearsCrack()
+        {
+            Pawn p = Capture();
+            try
+            {
+                CrackOf(p).Severity = 0.5f;
+                AccessTools.Method(typeof(Verse.AI.Group.PsychicRitualToil_Brainwipe), "ApplyOutcome").Invoke(new Verse.AI.Group.PsychicRitualToil_Brainwipe(), new object[] { null, host.Colonist("Alice"), p });
+                Assert.True(MemoField<bool>(p, "defeat"));
+                Assert.Equal(0f, CrackOf(p).Severity);
+                Assert.Equal(0f, MemoField<float>(p, "severity"));
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
+        public void J17_CatalogTickStartsDuressQuestForBrokenCapableCaptive()
+        {
+            Pawn p = Capture();
+            try
+            {
+                SetMemo(p, "capable", true);
+                SetMemo(p, "faction", Enemy());
+                SetMemo(p, "severity", 0.95f);
+                CrackOf(p).Severity = 0.95f;
+                Quest quest = null;
+                for (int i = 0; i < 6 && quest == null; i++)
+                {
+                    Find.TickManager.DoTicks(10000 - Find.TickManager.TicksGame % 10000);
+                    quest = Find.QuestManager.QuestsListForReading.LastOrDefault(q => q.root?.defName == "KUKKOLO_DuressRequest");
+                }
+                Assert.NotNull(quest);
+                Assert.Equal(p, quest.AccepterPawn);
+                Assert.Contains(Find.LetterStack.LettersListForReading, l => l is ChoiceLetter c && c.quest == quest);
+                Find.QuestManager.Remove(quest);
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
+        public void J19_RancorCutsGoodwillGains()
+        {
+            Faction enemy = Enemy();
+            IDictionary rancor = Traverse.Create(AccessTools.TypeByName("solleTec.KUKKOLO_DuressRequest")).Field("rancorTermsDictionary").GetValue<IDictionary>();
+            int before = Faction.OfPlayer.GoodwillWith(enemy);
+            try
+            {
+                rancor[enemy.def.defName] = Find.TickManager.TicksGame + 36000000;
+                Faction.OfPlayer.TryAffectGoodwillWith(enemy, 50);
+                Assert.InRange(Faction.OfPlayer.GoodwillWith(enemy) - before, 0, 5);
+            }
+            finally { rancor.Remove(enemy.def.defName); Faction.OfPlayer.TryAffectGoodwillWith(enemy, before - Faction.OfPlayer.GoodwillWith(enemy)); }
+        }
+
+        [Fact]
+        public void J12_SavedLoserIsWrittenWithOriginFactionAndRestored()
+        {
+            Pawn p = Capture();
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "part009-save-" + p.thingIDNumber + ".xml");
+            try
+            {
+                SetMemo(p, "defeat", true);
+                SetMemo(p, "origin", Enemy());
+                SetMemo(p, "faction", Faction.OfPlayer);
+                p.SetFaction(Faction.OfPlayer);
+                GameDataSaveLoader.SaveGame("part009");
+                Scribe.saver.InitSaving(file, "savegame");
+                try { Scribe_Deep.Look(ref p, "pawn"); }
+                finally { Scribe.saver.FinalizeSaving(); }
+                Assert.Contains(Enemy().GetUniqueLoadID(), System.IO.File.ReadAllText(file));
+                Assert.Equal(Faction.OfPlayer, p.Faction);
+                Assert.True(p.guest.Recruitable);
+            }
+            finally { CleanUp(p); System.IO.File.Delete(file); }
+        }
+
+        [Fact]
+        public void J14_BrainwashChairInvertsCrackInsteadOfBrainwashing()
+        {
+            Pawn p = Capture();
+            try
+            {
+                SetMemo(p, "severity", 0.8f);
+                CrackOf(p).Severity = 0.8f;
+                JobDriver_WatchBrainwashTelevision driver = new JobDriver_WatchBrainwashTelevision { pawn = p };
+                AccessTools.Method(typeof(JobDriver_WatchBrainwashTelevision), "BrainwashEffect").Invoke(driver, null);
+                Assert.DoesNotContain(p, JobDriver_WatchBrainwashTelevision.Brainwashed);
+                Assert.InRange(CrackOf(p).Severity, 0.05f, 0.05f + 0.05f * 1.5f);
+                Assert.True(p.health.hediffSet.HasHediff(HediffDefOf.CatatonicBreakdown));
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
+        public void J14_BrainwashChairWorksOnPawnsWithoutCrack()
+        {
+            Pawn p = Spawn(Enemy());
+            try
+            {
+                AccessTools.Method(typeof(JobDriver_WatchBrainwashTelevision), "BrainwashEffect").Invoke(new JobDriver_WatchBrainwashTelevision { pawn = p }, null);
+                Assert.Contains(p, JobDriver_WatchBrainwashTelevision.Brainwashed);
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
+        public void J25_DefRemoverCannotRemoveThePartsDefs()
+        {
+            CherryPicker.CherryPickerUtility.RemoveDef(Crack);
+            CherryPicker.CherryPickerUtility.RemoveDef(new ThoughtDef { defName = "Part009_Removable" });
+            Assert.DoesNotContain("HediffDef/KUKKOLO_Crack_Of_Unwaveringly_Loyal", CherryPicker.CherryPickerUtility.actualRemovedDefs);
+            Assert.Contains("ThoughtDef/Part009_Removable", CherryPicker.CherryPickerUtility.actualRemovedDefs);
+        }
+
+        [Fact]
+        public void J24_NullifyingTraitIsNullSafe()
+        {
+            Pawn p = Spawn(Enemy());
+            try
+            {
+                ThoughtDef def = MoodThought("Part009_Nullify", -5f);
+                Assert.Null(ThoughtUtility.NullifyingTrait(def, p));
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
+        public void J23_UseVerbOnThingRunsThePartsDriver()
+        {
+            Assert.Equal("KUKKOLO_JobDriver_CastVerbOnce", JobDefOf.UseVerbOnThing.driverClass.Name);
+        }
+    }
+}
