@@ -55,6 +55,7 @@ namespace solleTec{
 										// Game tick of the recruitment, kept as the start of the
 										// rancor.
 										LoserCatalog.loserDictionary[recruitee.thingIDNumber].rancortime = Find.TickManager.TicksGame;
+										LoserCatalog.loserDictionary[recruitee.thingIDNumber].accepted = true;
 									}
 								}
 							}

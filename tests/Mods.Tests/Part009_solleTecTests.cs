@@ -279,6 +279,52 @@ namespace Mods.Tests
         }
 
         [Fact]
+        public void J15_AcceptedLoserWhoLostSymptomsHasNightmaresInSleep()
+        {
+            Pawn p = Capture();
+            Pawn warden = host.Colonist("Bob");
+            try
+            {
+                SetMemo(p, "defeat", true);
+                InteractionWorker_RecruitAttempt.DoRecruit(warden, p, out string _, out string _);
+                Assert.True(MemoField<bool>(p, "accepted"));
+                int checktime = Traverse.Create(Find.Game.GetComponent<solleTec.LoserCatalog>()).Property("checktime").GetValue<int>();
+                Find.TickManager.DoTicks(((checktime - Find.TickManager.TicksGame) % 60000 + 60000) % 60000 + 1);
+                Assert.True(MemoField<bool>(p, "erased"));
+                Assert.True(MemoField<bool>(p, "erasedTrait"));
+
+                JobDriver_LayDown sleep = new JobDriver_LayDown { pawn = p, job = new Job(null, p), asleep = true };
+                p.jobs.curDriver = sleep;
+                Find.TickManager.DoTicks(60);
+                Assert.Contains(host.Map.listerThings.AllThings, t => t.def.defName == "KUKKOLO_Mote_Bestow");
+                Assert.Equal("KUKKOLO_Nightmare", sleep.GetReport());
+            }
+            finally
+            {
+                p.jobs.curDriver = null;
+                foreach (Thing mote in host.Map.listerThings.AllThings.Where(t => t.def.defName == "KUKKOLO_Mote_Bestow").ToList()) mote.Destroy();
+                CleanUp(p);
+            }
+        }
+
+        [Fact]
+        public void J16_CharacterCardOfLoserWhoseSymptomsCameBackIsBloodied()
+        {
+            Pawn p = Capture();
+            try
+            {
+                UnityEngine.GUIRecord.NewFrame();
+                CharacterCardUtility.DoLeftSection(new UnityEngine.Rect(0f, 0f, 400f, 400f), new UnityEngine.Rect(0f, 0f, 200f, 400f), p);
+                Assert.DoesNotContain(UnityEngine.GUIRecord.Frame, d => d.kind == "Texture" && d.text == "Blood");
+                SetMemo(p, "erasedTrait", true);
+                UnityEngine.GUIRecord.NewFrame();
+                CharacterCardUtility.DoLeftSection(new UnityEngine.Rect(0f, 0f, 400f, 400f), new UnityEngine.Rect(0f, 0f, 200f, 400f), p);
+                Assert.Contains(UnityEngine.GUIRecord.Frame, d => d.kind == "Texture" && d.text == "Blood");
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
         public void J17_CatalogTickStartsDuressQuestForBrokenCapableCaptive()
         {
             Pawn p = Capture();
@@ -300,6 +346,40 @@ namespace Mods.Tests
                 Find.QuestManager.Remove(quest);
             }
             finally { CleanUp(p); }
+        }
+
+        [Fact]
+        public void J18_ReleasingDuressCaptiveSurrendersAndStartsTruce()
+        {
+            Pawn p = Capture();
+            IDictionary truce = Traverse.Create(AccessTools.TypeByName("solleTec.KUKKOLO_DuressRequest")).Field("truceTermsDictionary").GetValue<IDictionary>();
+            Quest quest = null;
+            try
+            {
+                AccessTools.Method("solleTec.KUKKOLO_DuressRequest:StartQuest").Invoke(null, new object[] { p });
+                quest = Find.QuestManager.QuestsListForReading.Last();
+                Assert.Equal(QuestState.Ongoing, quest.State);
+                p.guest.SetGuestStatus(null);
+                Find.WorldPawns.PassToWorld(p);
+                Assert.Equal(QuestState.EndedSuccess, quest.State);
+                Assert.True((int)truce[Enemy().def.defName] > Find.TickManager.TicksGame);
+                Assert.Contains(Find.LetterStack.LettersListForReading, l => l.label.RawText == "KUKKOLO_Letter_PrisonerReleased_label");
+            }
+            finally { truce.Remove(Enemy().def.defName); Find.QuestManager.Remove(quest); Find.WorldPawns.RemovePawn(p); CleanUp(p); }
+        }
+
+        [Fact]
+        public void J18_UnacceptedLoserPassedToWorldIsKeptForRecapture()
+        {
+            Pawn p = Capture();
+            try
+            {
+                p.DeSpawn();
+                Find.WorldPawns.PassToWorld(p, RimWorld.Planet.PawnDiscardDecideMode.Discard);
+                Assert.True(Find.WorldPawns.Contains(p));
+                Assert.True(MemoField<bool>(p, "recaptured"));
+            }
+            finally { Find.WorldPawns.RemovePawn(p); CleanUp(p); }
         }
 
         [Fact]
@@ -375,6 +455,28 @@ namespace Mods.Tests
             CherryPicker.CherryPickerUtility.RemoveDef(new ThoughtDef { defName = "Part009_Removable" });
             Assert.DoesNotContain("HediffDef/KUKKOLO_Crack_Of_Unwaveringly_Loyal", CherryPicker.CherryPickerUtility.actualRemovedDefs);
             Assert.Contains("ThoughtDef/Part009_Removable", CherryPicker.CherryPickerUtility.actualRemovedDefs);
+        }
+
+        [Fact]
+        public void J20_LeavingTraderWarnsOfComingRecapture()
+        {
+            Pawn p = Capture();
+            Faction traders = new Faction { def = new FactionDef { defName = "Part009Traders" }, Name = "Part009 traders" };
+            try
+            {
+                SetMemo(p, "readyRecapture", true);
+                SetMemo(p, "origin", Enemy());
+                Verse.AI.Group.Lord lord = Verse.AI.Group.LordMaker.MakeNewLord(traders, new LordJob_TradeWithColony(traders, host.Map.Center), host.Map);
+                int windows = Find.WindowStack.Windows.Count;
+                Find.TickManager.DoTicks(15000);
+                Assert.IsType<LordToil_ExitMap>(lord.CurLordToil);
+                Dialog_MessageBox warning = Find.WindowStack.Windows.OfType<Dialog_MessageBox>().LastOrDefault();
+                Assert.NotNull(warning);
+                Assert.Equal("KUKKOLO_CautionFromTrader(Part009 traders, Part009 raiders)", warning.text);
+                host.Map.lordManager.RemoveLord(lord);
+                warning.Close();
+            }
+            finally { CleanUp(p); }
         }
 
         [Fact]

@@ -77,7 +77,6 @@ namespace RimWorld
     {
         public static BillRepeatModeDef RepeatCount;
         public static BillRepeatModeDef TargetCount;
-        public static BillRepeatModeDef Forever;
     }
 
     public static partial class BillUtility

@@ -11,6 +11,11 @@ namespace RimWorld
         public override void UpdateAllDuties() { }
     }
 
+    public partial class LordToil_ExitMap : LordToil
+    {
+        public override void UpdateAllDuties() { }
+    }
+
     public partial class LordToil_DefendPoint : LordToil
     {
         public LordToil_DefendPoint(IntVec3 defendPoint, float defendRadius = 28f, float? wanderRadius = null) { }

@@ -10,7 +10,6 @@ namespace RimWorld
         public static MessageTypeDef SilentInput;
         public static MessageTypeDef PositiveEvent;
         public static MessageTypeDef NeutralEvent;
-        public static MessageTypeDef NegativeEvent;
         public static MessageTypeDef CautionInput;
         public static MessageTypeDef TaskCompletion;
     }

@@ -8,8 +8,8 @@ namespace RimWorld
     {
         public string description;
         public int acceptanceTick = -1;
-        public QuestState State => state;
-        public QuestState state = QuestState.NotYetAccepted;
+        public QuestState State => state != QuestState.NotYetAccepted ? state : acceptanceTick >= 0 ? QuestState.Ongoing : QuestState.NotYetAccepted;
+        private QuestState state = QuestState.NotYetAccepted;
         public Pawn AccepterPawn => accepterPawn;
         public bool Historical => State != QuestState.NotYetAccepted && State != QuestState.Ongoing;
         public static Quest MakeRaw() => new Quest();

@@ -9,7 +9,6 @@ namespace RimWorld
         public static SoundDef Click;
         public static SoundDef Tick_High;
         public static SoundDef Tick_Low;
-        public static SoundDef Click_Invalid;
         public static SoundDef Tick_Tiny;
         public static SoundDef Pawn_Melee_Punch_Miss;
         public static SoundDef Pawn_Melee_Punch_HitPawn;

@@ -28,6 +28,5 @@ namespace Verse
         public bool IsAlwaysDisallowedDueToSpecialFilters(ThingDef def) => false;
         public void SetAllow(ThingDef def, bool allow) { if (allow) Allowed.Add(def); else Allowed.Remove(def); }
         public void SetDisallowAll() => Allowed.Clear();
-        public void CopyAllowancesFrom(ThingFilter other) { allowedDefs = new HashSet<ThingDef>(other.Allowed); }
     }
 }

@@ -161,6 +161,7 @@ namespace Verse
             foreach (Map map in game.Maps.ToList())
             {
                 foreach (MapComponent c in map.components.ToList()) c.MapComponentTick();
+                map.lordManager.LordManagerTick();
                 map.gameConditionManager.GameConditionManagerTick();
                 map.flecks.FleckManagerTick();
                 foreach (Thing t in map.listerThings.AllThings.ToList()) if (t.Spawned && !t.Destroyed) t.DoTick();

@@ -1,5 +1,6 @@
 // Stand-in for the host game's LordManager: the lords of one map.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Verse.AI.Group
 {
@@ -11,5 +12,6 @@ namespace Verse.AI.Group
         public void AddLord(Lord newLord) { newLord.lordManager = this; lords.Add(newLord); }
         public void RemoveLord(Lord oldLord) => lords.Remove(oldLord);
         public Lord LordOf(Pawn p) => lords.Find(l => l.ownedPawns.Contains(p));
+        public void LordManagerTick() { foreach (Lord l in lords.ToList()) l.LordTick(); }
     }
 }
