@@ -369,6 +369,28 @@ namespace Mods.Tests
         }
 
         [Fact]
+        public void J18_CaravanHandsCaptiveBackAtItsSettlement()
+        {
+            Pawn p = Capture();
+            Quest quest = null;
+            try
+            {
+                AccessTools.Method("solleTec.KUKKOLO_DuressRequest:StartQuest").Invoke(null, new object[] { p });
+                quest = Find.QuestManager.QuestsListForReading.Last();
+                RimWorld.Planet.Settlement settlement = new RimWorld.Planet.Settlement { Tile = 7, Label = "raider camp" };
+                settlement.SetFaction(Enemy());
+                RimWorld.Planet.Caravan caravan = new RimWorld.Planet.Caravan();
+                caravan.pawnsList.Add(p);
+                FloatMenuOption option = settlement.GetFloatMenuOptions(caravan).Single(o => o.Label == "KUKKOLO_RepatriationPrisoner_label");
+                option.action();
+                caravan.arrivalAction.Arrived(caravan);
+                Assert.Equal(QuestState.EndedSuccess, quest.State);
+                Assert.DoesNotContain(p, caravan.PawnsListForReading);
+            }
+            finally { Find.QuestManager.Remove(quest); Traverse.Create(AccessTools.TypeByName("solleTec.KUKKOLO_DuressRequest")).Field("truceTermsDictionary").GetValue<IDictionary>().Remove(Enemy().def.defName); CleanUp(p); }
+        }
+
+        [Fact]
         public void J18_UnacceptedLoserPassedToWorldIsKeptForRecapture()
         {
             Pawn p = Capture();
@@ -458,6 +480,28 @@ namespace Mods.Tests
         }
 
         [Fact]
+        public void J19_RaidsSkipFactionsUnderTruce()
+        {
+            Faction enemy = Enemy();
+            Faction other = new Faction { def = new FactionDef { defName = "Part009OtherRaiders" }, Name = "Part009 other raiders" };
+            Find.FactionManager.Add(other);
+            other.TryAffectGoodwillWith(Faction.OfPlayer, -100);
+            IDictionary truce = Traverse.Create(AccessTools.TypeByName("solleTec.KUKKOLO_DuressRequest")).Field("truceTermsDictionary").GetValue<IDictionary>();
+            try
+            {
+                truce[enemy.def.defName] = Find.TickManager.TicksGame + 1800000;
+                for (int i = 0; i < 10; i++)
+                {
+                    IncidentParms parms = new IncidentParms { target = host.Map };
+                    Assert.True((bool)AccessTools.Method(typeof(IncidentWorker_RaidEnemy), "TryResolveRaidFaction").Invoke(new IncidentWorker_RaidEnemy(), new object[] { parms }));
+                    Assert.NotEqual(enemy, parms.faction);
+                    Assert.True(parms.faction.HostileTo(Faction.OfPlayer));
+                }
+            }
+            finally { truce.Remove(enemy.def.defName); Find.FactionManager.AllFactionsListForReading.Remove(other); }
+        }
+
+        [Fact]
         public void J20_LeavingTraderWarnsOfComingRecapture()
         {
             Pawn p = Capture();
@@ -480,6 +524,75 @@ namespace Mods.Tests
         }
 
         [Fact]
+        public void J21_RevengeRaidComesWhileCaptiveIsStillHeld()
+        {
+            Pawn p = Capture();
+            Traverse ready = Traverse.Create(typeof(solleTec.LoserCatalog)).Field("readyRecaptureTick");
+            try
+            {
+                SetMemo(p, "capable", true);
+                SetMemo(p, "readyRecapture", true);
+                SetMemo(p, "faction", Enemy());
+                if (Find.TickManager.TicksGame < 130000) Find.TickManager.DoTicks(130000 - Find.TickManager.TicksGame);
+                ready.SetValue(Find.TickManager.TicksGame - 125000);
+                int threats = Find.StoryWatcher.statsRecord.numThreatBigs;
+                for (int i = 0; i < 8 && ready.GetValue<int>() != 0; i++) Find.TickManager.DoTicks(10000 - Find.TickManager.TicksGame % 10000);
+                Assert.Equal(0, ready.GetValue<int>());
+                Assert.Equal(threats + 1, Find.StoryWatcher.statsRecord.numThreatBigs);
+                Assert.Equal(Find.TickManager.TicksGame, host.Map.storyState.LastThreatBigTick);
+            }
+            finally { ready.SetValue(0); CleanUp(p); }
+        }
+
+        [Fact]
+        public void J22_RecaptureRaidArrivesWithItsOwnLord()
+        {
+            Pawn p = Capture();
+            PawnKindDef raider = new PawnKindDef { defName = "Part009_Raider", label = "raider", race = ThingDefOf.Human, defaultFactionType = Enemy().def, combatPower = 50f };
+            DefDatabase<PawnKindDef>.Add(raider);
+            List<Pawn> before = host.Map.mapPawns.AllPawns.ToList();
+            try
+            {
+                SetMemo(p, "readyRecapture", true);
+                AccessTools.Method("solleTec.Tool:OperationRecapture").Invoke(null, new object[] { p });
+                Assert.True(MemoField<bool>(p, "doneRecapture"));
+                List<Pawn> raiders = host.Map.mapPawns.AllPawns.Where(x => !before.Contains(x) && x.Faction == Enemy()).ToList();
+                Assert.NotEmpty(raiders);
+                Verse.AI.Group.Lord lord = host.Map.lordManager.LordOf(raiders[0]);
+                Assert.Equal("KUKKOLO_LordJob_OperationRecapture", lord.LordJob.GetType().Name);
+                Assert.Equal("KUKKOLO_LordToil_OperationRecapture", lord.CurLordToil.GetType().Name);
+                Find.TickManager.DoTicks(10);
+                Assert.NotNull(raiders[0].mindState.duty);
+                lord.ReceiveMemo("transitionToExitMap");
+                Assert.Equal("KUKKOLO_LordToil_Kidnap", lord.CurLordToil.GetType().Name);
+                Assert.Equal("KUKKOLO_Kidnap", raiders[0].mindState.duty?.def.defName);
+            }
+            finally
+            {
+                foreach (Pawn r in host.Map.mapPawns.AllPawns.Where(x => !before.Contains(x)).ToList()) CleanUp(r);
+                foreach (Verse.AI.Group.Lord l in host.Map.lordManager.lords.Where(l => l.faction == Enemy()).ToList()) host.Map.lordManager.RemoveLord(l);
+                DefDatabase<PawnKindDef>.AllDefsListForReading.Remove(raider);
+                CleanUp(p);
+            }
+        }
+
+        [Fact]
+        public void J22_RaiderShoulderCarriesCaptiveOffTheMap()
+        {
+            Pawn p = Capture();
+            Pawn raider = Spawn(Enemy());
+            try
+            {
+                raider.jobs.StartJob(JobMaker.MakeJob(DefDatabase<JobDef>.GetNamed("KUKKOLO_ShoulderCarry"), p, new IntVec3(0, 0, host.Map.Center.z)));
+                Find.TickManager.DoTicks(5);
+                Assert.False(raider.Spawned);
+                Assert.Equal(p, raider.carryTracker.CarriedThing);
+                Assert.True(Messages.Has("KUKKOLO_TargetRecaptured"));
+            }
+            finally { CleanUp(p, raider); Find.WorldPawns.RemovePawn(raider); }
+        }
+
+        [Fact]
         public void J24_NullifyingTraitIsNullSafe()
         {
             Pawn p = Spawn(Enemy());
@@ -492,9 +605,31 @@ namespace Mods.Tests
         }
 
         [Fact]
-        public void J23_UseVerbOnThingRunsThePartsDriver()
+        public void J23_ShooterHoldsFireWhileExplosiveShellIsNearTarget()
         {
             Assert.Equal("KUKKOLO_JobDriver_CastVerbOnce", JobDefOf.UseVerbOnThing.driverClass.Name);
+            Pawn target = Spawn(Enemy());
+            Pawn shooter = host.Colonist("Alice");
+            ThingDef shellDef = new ThingDef { defName = "Part009_Shell", thingClass = typeof(Projectile_Explosive), category = ThingCategory.Projectile, projectile = new ProjectileProperties { explosionRadius = 3f } };
+            Thing shell = null;
+            try
+            {
+                Verb_LaunchProjectile verb = new Verb_LaunchProjectile { caster = shooter, verbProps = new VerbProperties { defaultProjectile = shellDef } };
+                shell = GenSpawn.Spawn(ThingMaker.MakeThing(shellDef), target.Position + new IntVec3(1, 0, 0), host.Map);
+                Job held = JobMaker.MakeJob(JobDefOf.UseVerbOnThing, target);
+                held.verbToUse = verb;
+                shooter.jobs.StartJob(held);
+                Find.TickManager.DoTicks(101);
+                Assert.False(verb.currentTarget.IsValid);
+                Assert.Null(shooter.jobs.curJob);
+
+                shell.Destroy();
+                Job free = JobMaker.MakeJob(JobDefOf.UseVerbOnThing, target);
+                free.verbToUse = verb;
+                shooter.jobs.StartJob(free);
+                Assert.Equal(target, verb.currentTarget.Thing);
+            }
+            finally { shooter.jobs.EndCurrentJob(JobCondition.InterruptForced); if (shell != null && !shell.Destroyed) shell.Destroy(); CleanUp(target); }
         }
     }
 }

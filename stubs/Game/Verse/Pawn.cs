@@ -91,6 +91,7 @@ namespace Verse
         {
             base.Tick();
             if (!Dead) health?.HealthTick();
+            if (!Dead) pather?.PatherTick();
             if (!Dead) jobs?.JobTrackerTick();
         }
     }

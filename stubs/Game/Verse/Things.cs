@@ -325,7 +325,7 @@ namespace Verse
     {
         private readonly List<Thing> all = new List<Thing>();
         public List<Thing> AllThings => all;
-        public List<Thing> ThingsInGroup(ThingRequestGroup group) => all.Where(t => group == ThingRequestGroup.Apparel ? t.def.IsApparel : group == ThingRequestGroup.Weapon && t.def.IsWeapon).ToList();
+        public List<Thing> ThingsInGroup(ThingRequestGroup group) => all.Where(t => group == ThingRequestGroup.Apparel ? t.def.IsApparel : group == ThingRequestGroup.ProjectileInteractable ? t is Projectile : group == ThingRequestGroup.Weapon && t.def.IsWeapon).ToList();
         public void Add(Thing t) { if (!all.Contains(t)) all.Add(t); }
         public void Remove(Thing t) => all.Remove(t);
         public List<Thing> ThingsOfDef(ThingDef def) => all.Where(t => t.def == def).ToList();

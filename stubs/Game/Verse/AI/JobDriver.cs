@@ -19,7 +19,7 @@ namespace Verse.AI
         public void AddEndCondition(System.Func<JobCondition> newEndCondition) => endConditions.Add(newEndCondition);
         public void AddFinishAction(System.Action newAct) => finishActions.Add(newAct);
         public void EndJobWith(JobCondition condition) { if (ended) return; ended = true; foreach (System.Action a in finishActions) a(); pawn.jobs.EndCurrentJob(condition); }
-        public void JumpToToil(Toil to) { curToilIndex = toils.IndexOf(to) - 1; ReadyForNextToil(); }
+        public void JumpToToil(Toil to) { curToilIndex = toils.IndexOf(to) - 1; if (!readying) ReadyForNextToil(); }
         public Pawn pawn;
         public Job job;
         protected List<Toil> toils = new List<Toil>();
@@ -46,23 +46,46 @@ namespace Verse.AI
             ReadyForNextToil();
         }
 
+        private bool readying;
         public void ReadyForNextToil()
         {
-            while (!ended)
+            readying = true;
+            try
             {
-                curToilIndex++;
-                Toil t = CurToil;
-                if (t == null) { ended = true; return; }
-                t.initAction?.Invoke();
-                ticksLeftThisToil = t.defaultDuration;
-                if (t.defaultCompleteMode != ToilCompleteMode.Instant) return;
+                while (!ended)
+                {
+                    curToilIndex++;
+                    Toil t = CurToil;
+                    if (t == null) { ended = true; return; }
+                    if (CheckEndConditions(t)) return;
+                    t.initAction?.Invoke();
+                    if (ended) return;
+                    ticksLeftThisToil = t.defaultDuration;
+                    if (t.defaultCompleteMode != ToilCompleteMode.Instant) return;
+                }
             }
+            finally { readying = false; }
         }
+
+        /// <summary>Ends the job when an end condition of the driver or of the toil is no longer ongoing.</summary>
+        private bool CheckEndConditions(Toil t)
+        {
+            foreach (System.Func<JobCondition> c in endConditions.Concat(t?.endConditions ?? new List<System.Func<JobCondition>>()).ToList())
+            {
+                JobCondition cond = c();
+                if (cond != JobCondition.Ongoing) { EndJobWith(cond); return true; }
+            }
+            return false;
+        }
+
+        public virtual void Notify_PatherArrived() { if (CurToil?.defaultCompleteMode == ToilCompleteMode.PatherArrival) ReadyForNextToil(); }
 
         public void DriverTick()
         {
             Toil t = CurToil;
             if (t == null || ended) return;
+            foreach (System.Action a in t.preTickActions.ToList()) a();
+            if (ended || CheckEndConditions(t)) return;
             t.tickAction?.Invoke();
             if (t.defaultCompleteMode == ToilCompleteMode.Delay && --ticksLeftThisToil <= 0) ReadyForNextToil();
         }

@@ -19,6 +19,8 @@ namespace Verse.AI
         {
             curJob = newJob;
             curDriver = newJob.MakeDriver(pawn);
+            if (!curDriver.TryMakePreToilReservations(!preToilReservationsCanFail)) { curJob = null; curDriver = null; return; }
+            curDriver.Notify_Starting();
             curDriver.SetupToils();
         }
 
