@@ -24,7 +24,7 @@ namespace SelriNex
             // The shader path must be set before anything calls ShaderLoader.Load, which reads it.
             ShaderLoader.PreLoad(content);
             settings = GetSettings<SelriNexSettings>();
-
+            Find.Camera.gameObject.AddComponent<SelriNex>();
         }
         public override void DoSettingsWindowContents(Rect inRect)
         {

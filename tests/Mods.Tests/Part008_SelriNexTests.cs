@@ -109,7 +109,7 @@ namespace Mods.Tests
         [Fact]
         public void J3_DrawnWindowAndSavingRefreshCameraFilter()
         {
-            SelriNex.SelriNex filter = Find.Camera.GetComponent<SelriNex.SelriNex>() ?? Find.Camera.gameObject.AddComponent<SelriNex.SelriNex>();
+            SelriNex.SelriNex filter = Find.Camera.GetComponent<SelriNex.SelriNex>();
             WeatherDef rain = DefDatabase<WeatherDef>.GetNamed("Rain");
             host.Map.weatherManager.curWeather = rain;
             settings.WeatherFactor = 0.5f;
@@ -128,7 +128,7 @@ namespace Mods.Tests
         [Fact]
         public void J3_CustomBaseFilterScalesWithBaseFactor()
         {
-            SelriNex.SelriNex filter = Find.Camera.GetComponent<SelriNex.SelriNex>() ?? Find.Camera.gameObject.AddComponent<SelriNex.SelriNex>();
+            SelriNex.SelriNex filter = Find.Camera.GetComponent<SelriNex.SelriNex>();
             host.Map.weatherManager.curWeather = DefDatabase<WeatherDef>.GetNamed("Fog");
             settings.BaseFactor = 2f;
             settings.SettingList.Add(new FilterSet("NoWeather", true, "OGIFCustomFilter") { CustomBrightness = 1.5f, CustomHueShift = 0.25f });
