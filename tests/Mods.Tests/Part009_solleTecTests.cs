@@ -380,7 +380,7 @@ namespace Mods.Tests
                 RimWorld.Planet.Settlement settlement = new RimWorld.Planet.Settlement { Tile = 7, Label = "raider camp" };
                 settlement.SetFaction(Enemy());
                 RimWorld.Planet.Caravan caravan = new RimWorld.Planet.Caravan();
-                caravan.pawnsList.Add(p);
+                caravan.pawns.TryAdd(p);
                 FloatMenuOption option = settlement.GetFloatMenuOptions(caravan).Single(o => o.Label == "KUKKOLO_RepatriationPrisoner_label");
                 option.action();
                 caravan.arrivalAction.Arrived(caravan);
@@ -388,6 +388,85 @@ namespace Mods.Tests
                 Assert.DoesNotContain(p, caravan.PawnsListForReading);
             }
             finally { Find.QuestManager.Remove(quest); Traverse.Create(AccessTools.TypeByName("solleTec.KUKKOLO_DuressRequest")).Field("truceTermsDictionary").GetValue<IDictionary>().Remove(Enemy().def.defName); CleanUp(p); }
+        }
+
+        [Fact]
+        public void J18_BanishingCaptiveFromCaravanSurrendersIt()
+        {
+            Pawn p = Capture();
+            Quest quest = null;
+            Dialog_MessageBox box = null;
+            try
+            {
+                AccessTools.Method("solleTec.KUKKOLO_DuressRequest:StartQuest").Invoke(null, new object[] { p });
+                quest = Find.QuestManager.QuestsListForReading.Last();
+                RimWorld.Planet.Caravan caravan = new RimWorld.Planet.Caravan();
+                caravan.pawns.TryAdd(p);
+                PawnBanishUtility.ShowBanishPawnConfirmationDialog(p);
+                box = Find.WindowStack.Windows.OfType<Dialog_MessageBox>().Last();
+                HostFixture.Draw(box);
+                HostFixture.Click(box, "Confirm");
+                Assert.Equal(QuestState.EndedSuccess, quest.State);
+                Assert.DoesNotContain(p, caravan.PawnsListForReading);
+                Assert.Null(p.Faction);
+                Assert.Contains(Find.LetterStack.LettersListForReading, l => l is ChoiceLetter c && c.quest == quest && c.text.RawText.StartsWith("KUKKOLO_Letter_PrisonerReleased3_description"));
+            }
+            finally { if (box != null) Find.WindowStack.TryRemove(box); Find.QuestManager.Remove(quest); Traverse.Create(AccessTools.TypeByName("solleTec.KUKKOLO_DuressRequest")).Field("truceTermsDictionary").GetValue<IDictionary>().Remove(Enemy().def.defName); CleanUp(p); }
+        }
+
+        [Fact]
+        public void J18_PodLaunchedAtCaptivesSettlementSurrendersIt()
+        {
+            Pawn p = Capture();
+            Quest quest = null;
+            RimWorld.Planet.Settlement settlement = new RimWorld.Planet.Settlement { Tile = 9, Label = "raider camp" };
+            Traverse cache = Traverse.Create(AccessTools.TypeByName("solleTec.Patch_CompLaunchable"));
+            try
+            {
+                AccessTools.Method("solleTec.KUKKOLO_DuressRequest:StartQuest").Invoke(null, new object[] { p });
+                quest = Find.QuestManager.QuestsListForReading.Last();
+                settlement.SetFaction(Enemy());
+                Find.WorldObjects.Add(settlement);
+                ThingDef podDef = new ThingDef { defName = "Part009_Pod", thingClass = typeof(ThingWithComps) };
+                podDef.comps.Add(new CompProperties(typeof(CompTransporter)));
+                podDef.comps.Add(new CompProperties(typeof(CompLaunchable)));
+                ThingWithComps pod = (ThingWithComps)ThingMaker.MakeThing(podDef);
+                pod.GetComp<CompTransporter>().innerContainer.TryAdd(p);
+                cache.Field("expirationDate").SetValue(0);
+                FloatMenuOption option = pod.GetComp<CompLaunchable>().GetTransportPodsFloatMenuOptionsAt(9).Single();
+                Assert.StartsWith("KUKKOLO_PrisonerReleasedByPod", option.Label);
+                option.action();
+                Assert.Equal(QuestState.EndedSuccess, quest.State);
+            }
+            finally
+            {
+                cache.Field("expirationDate").SetValue(0); cache.Field("primePrisoners").GetValue<List<Pawn>>().Clear(); cache.Field("settlementsTileNumbersCash").GetValue<List<int>>().Clear();
+                Find.WorldObjects.Remove(settlement); Find.QuestManager.Remove(quest);
+                Traverse.Create(AccessTools.TypeByName("solleTec.KUKKOLO_DuressRequest")).Field("truceTermsDictionary").GetValue<IDictionary>().Remove(Enemy().def.defName); CleanUp(p);
+            }
+        }
+
+        [Fact]
+        public void J18_PodsArrivingWithCaptiveHideTheContentsLostMessage()
+        {
+            Pawn p = Capture();
+            Quest quest = null;
+            try
+            {
+                AccessTools.Method("solleTec.KUKKOLO_DuressRequest:StartQuest").Invoke(null, new object[] { p });
+                quest = Find.QuestManager.QuestsListForReading.Last();
+                RimWorld.Planet.TravelingTransportPods travel = new RimWorld.Planet.TravelingTransportPods { destinationTile = 9 };
+                ActiveDropPodInfo info = new ActiveDropPodInfo();
+                info.innerContainer.TryAdd(p);
+                Traverse.Create(travel).Field("pods").GetValue<List<ActiveDropPodInfo>>().Add(info);
+                int shown = Messages.Shown.Count;
+                AccessTools.Method(typeof(RimWorld.Planet.TravelingTransportPods), "Arrived").Invoke(travel, null);
+                Assert.Equal(shown, Messages.Shown.Count);
+                info.innerContainer.Remove(p);
+                AccessTools.Method(typeof(RimWorld.Planet.TravelingTransportPods), "Arrived").Invoke(travel, null);
+                Assert.Equal("MessageTransportPodsArrivedAndLost", Messages.Shown.Last().text);
+            }
+            finally { Find.QuestManager.Remove(quest); CleanUp(p); }
         }
 
         [Fact]
@@ -588,6 +667,65 @@ namespace Mods.Tests
                 Assert.False(raider.Spawned);
                 Assert.Equal(p, raider.carryTracker.CarriedThing);
                 Assert.True(Messages.Has("KUKKOLO_TargetRecaptured"));
+            }
+            finally { CleanUp(p, raider); Find.WorldPawns.RemovePawn(raider); }
+        }
+
+        [Fact]
+        public void J22_RaiderDeconstructsBuildingInTheWay()
+        {
+            Pawn raider = Spawn(Enemy());
+            ThingDef wallDef = new ThingDef { defName = "Part009_Wall", label = "wall", thingClass = typeof(Building), category = ThingCategory.Building, statBases = new List<StatModifier> { new StatModifier { stat = StatDefOf.WorkToBuild, value = 10f } } };
+            Thing wall = GenSpawn.Spawn(ThingMaker.MakeThing(wallDef), raider.Position + new IntVec3(1, 0, 0), host.Map);
+            try
+            {
+                float before = raider.records.GetValue(RecordDefOf.ThingsDeconstructed);
+                raider.jobs.StartJob(JobMaker.MakeJob(DefDatabase<JobDef>.GetNamed("KUKKOLO_Deconstruct"), wall));
+                Find.TickManager.DoTicks(30);
+                Assert.True(wall.Destroyed);
+                Assert.Equal(before + 1, raider.records.GetValue(RecordDefOf.ThingsDeconstructed));
+            }
+            finally { if (!wall.Destroyed) wall.Destroy(); CleanUp(raider); }
+        }
+
+        [Fact]
+        public void J22_RaiderUnleashesCaptiveHeldInAContainer()
+        {
+            Pawn p = Capture();
+            Pawn raider = Spawn(Enemy());
+            ThingDef holderDef = new ThingDef { defName = "Part009_Cocoon", label = "cocoon", thingClass = typeof(ThingWithComps) };
+            holderDef.comps.Add(new CompProperties(typeof(CompTransporter)));
+            Thing holder = GenSpawn.Spawn(ThingMaker.MakeThing(holderDef), raider.Position + new IntVec3(1, 0, 0), host.Map);
+            solleTec.KUKKOLO_LordJob_OperationRecapture lordJob = new solleTec.KUKKOLO_LordJob_OperationRecapture(Enemy(), rescueTarget: p);
+            try
+            {
+                p.DeSpawn();
+                holder.TryGetComp<CompTransporter>().innerContainer.TryAdd(p);
+                Verse.AI.Group.LordMaker.MakeNewLord(Enemy(), lordJob, host.Map, new[] { raider });
+                raider.jobs.StartJob(JobMaker.MakeJob(DefDatabase<JobDef>.GetNamed("KUKKOLO_Unleash"), holder));
+                Find.TickManager.DoTicks(400);
+                Assert.False(p.Spawned);
+                Find.TickManager.DoTicks(110);
+                Assert.True(p.Spawned);
+                Assert.True(holder.Destroyed);
+                Assert.True(lordJob.unleasherdTick > 0);
+            }
+            finally { if (!holder.Destroyed) holder.Destroy(); foreach (Verse.AI.Group.Lord l in host.Map.lordManager.lords.Where(l => l.LordJob == lordJob).ToList()) host.Map.lordManager.RemoveLord(l); CleanUp(p, raider); }
+        }
+
+        [Fact]
+        public void J22_RaiderEscapesWithRescuedCaptive()
+        {
+            Pawn p = Capture();
+            Pawn raider = Spawn(Enemy());
+            try
+            {
+                Job job = JobMaker.MakeJob(DefDatabase<JobDef>.GetNamed("KUKKOLO_EscapeAndRescue"), p, new IntVec3(0, 0, host.Map.Center.z));
+                job.count = 1;
+                raider.jobs.StartJob(job);
+                Find.TickManager.DoTicks(5);
+                Assert.False(raider.Spawned);
+                Assert.Equal(p, raider.carryTracker.CarriedThing);
             }
             finally { CleanUp(p, raider); Find.WorldPawns.RemovePawn(raider); }
         }

@@ -10,9 +10,14 @@ namespace RimWorld
 {
     public partial class CompLaunchable : ThingComp
     {
-        public List<CompTransporter> TransportersInGroup => new List<CompTransporter>();
+        /// <summary>The pod's own load (one pod to a group).</summary>
+        public List<CompTransporter> TransportersInGroup => parent.AllComps.OfType<CompTransporter>().ToList();
+        /// <summary>A plain drop on the tile, whose contents are lost.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public IEnumerable<FloatMenuOption> GetTransportPodsFloatMenuOptionsAt(int tile) { yield break; }
+        public IEnumerable<FloatMenuOption> GetTransportPodsFloatMenuOptionsAt(int tile)
+        {
+            yield return new FloatMenuOption("TransportPodsContentsWillBeLost".Translate(), delegate { TryLaunch(tile, null); });
+        }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void TryLaunch(int destinationTile, TransportPodsArrivalAction arrivalAction) { }
     }

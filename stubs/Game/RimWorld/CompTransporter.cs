@@ -3,8 +3,9 @@ using Verse;
 
 namespace RimWorld
 {
-    public partial class CompTransporter : ThingComp
+    public partial class CompTransporter : ThingComp, IThingHolder
     {
-        public ThingOwner innerContainer = new ThingOwner();
+        public ThingOwner innerContainer;
+        public CompTransporter() { innerContainer = new ThingOwner(this); }
     }
 }

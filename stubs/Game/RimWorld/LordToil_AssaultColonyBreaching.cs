@@ -11,6 +11,7 @@ namespace RimWorld
         public LordToilData_AssaultColonyBreaching Data => (LordToilData_AssaultColonyBreaching)data;
         public void UpdateCurrentBreachTarget() { }
         public LordToil_AssaultColonyBreaching() { }
+        public override void Init() { data = new LordToilData_AssaultColonyBreaching(lord); }
         public override void UpdateAllDuties() { }
     }
 }

@@ -18,6 +18,7 @@ namespace Verse
         /// <summary>Every message shown, in order.</summary>
         public static readonly List<Message> Shown = new List<Message>();
         public static void Message(string text, MessageTypeDef def, bool historical = true) => Shown.Add(new Message(text, def));
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void Message(string text, LookTargets lookTargets, MessageTypeDef def, bool historical = true) => Message(text, def, historical);
         public static bool Has(string part) => Shown.Exists(m => m.text != null && m.text.Contains(part));
     }

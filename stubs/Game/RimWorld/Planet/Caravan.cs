@@ -7,14 +7,15 @@ using Verse;
 
 namespace RimWorld.Planet
 {
-    public partial class Caravan : WorldObject
+    public partial class Caravan : WorldObject, IThingHolder
     {
-        public ThingOwner pawns = new ThingOwner();
+        public ThingOwner pawns;
         public CaravanArrivalAction arrivalAction;
-        public bool ContainsPawn(Pawn p) => pawnsList.Contains(p);
-        public void RemovePawn(Pawn p) => pawnsList.Remove(p);
-        public List<Pawn> pawnsList = new List<Pawn>();
-        public List<Pawn> PawnsListForReading => pawnsList;
+        public Caravan() { pawns = new ThingOwner(this); }
+        public IThingHolder ParentHolder => null;
+        public bool ContainsPawn(Pawn p) => pawns.Contains(p);
+        public void RemovePawn(Pawn p) => pawns.Remove(p);
+        public List<Pawn> PawnsListForReading => pawns.OfType<Pawn>().ToList();
     }
 
     public abstract partial class CaravanArrivalAction : IExposable

@@ -11,7 +11,11 @@ namespace RimWorld.Planet
         private TransportPodsArrivalAction arrivalAction;
         public int destinationTile = -1;
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void Arrived() { arrivalAction?.Arrived(pods, destinationTile); }
+        private void Arrived()
+        {
+            if (arrivalAction != null) arrivalAction.Arrived(pods, destinationTile);
+            else Messages.Message("MessageTransportPodsArrivedAndLost".Translate(), (LookTargets)null, MessageTypeDefOf.NeutralEvent);
+        }
     }
 
     public abstract partial class TransportPodsArrivalAction : IExposable
