@@ -162,8 +162,7 @@ namespace Verse
 
         private static void ResolveDefs()
         {
-            foreach (Action a in crossRefs) a();
-            crossRefs.Clear();
+            ResolveCrossRefs();
             foreach (Def d in LoadedDefs) d.ResolveReferences();
             foreach (Def d in LoadedDefs) foreach (string err in d.ConfigErrors()) Log.Warning($"Config error in {d.defName}: {err}");
         }

@@ -91,8 +91,6 @@ namespace Verse
             if (t == typeof(string)) return s;
             Type u = Nullable.GetUnderlyingType(t) ?? t;
             if (u.IsEnum) return Enum.Parse(u, s.Trim(), true);
-            if (u == typeof(IntVec3)) return IntVec3.FromString(s);
-            if (u == typeof(IntVec2)) return IntVec2.FromString(s);
             if (u == typeof(UnityEngine.Vector2) || u == typeof(UnityEngine.Color) || u == typeof(UnityEngine.Vector3))
             {
                 float[] f = s.Trim().TrimStart('R', 'G', 'B', 'A').Trim('(', ')').Split(',').Select(x => float.Parse(x.Trim(), CultureInfo.InvariantCulture)).ToArray();
@@ -100,9 +98,8 @@ namespace Verse
                 if (u == typeof(UnityEngine.Vector3)) return new UnityEngine.Vector3(f[0], f[1], f.Length > 2 ? f[2] : 0);
                 return new UnityEngine.Color(f[0], f[1], f[2], f.Length > 3 ? f[3] : 1f);
             }
-            if (u == typeof(FloatRange)) return FloatRange.FromString(s);
-            if (u == typeof(IntRange)) return IntRange.FromString(s);
             if (u == typeof(Type)) return GenTypes.GetTypeInAnyAssembly(s.Trim());
+            // Value types that parse themselves (IntVec3, IntVec2, FloatRange, IntRange, ...).
             System.Reflection.MethodInfo fromString = u.GetMethod("FromString", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static, null, new[] { typeof(string) }, null);
             if (fromString != null && fromString.ReturnType == u) return fromString.Invoke(null, new object[] { s });
             return Convert.ChangeType(s.Trim(), u, CultureInfo.InvariantCulture);
