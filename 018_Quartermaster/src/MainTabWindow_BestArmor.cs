@@ -680,7 +680,10 @@ namespace Quartermaster
             Rect refreshR = new Rect(exclR.x - refreshW - 6f, rect.y + 2f, refreshW, rect.height - 4f);
             GUI.color = new Color(0.6f, 1f, 0.6f);
             if (Widgets.ButtonText(refreshR, "Refresh"))
+            {
+                ownedRecommendations = null; // a rescan of the map takes in the owned items too
                 HardRefresh();
+            }
             GUI.color = Color.white;
             TooltipHandler.TipRegion(refreshR, "Rescan the map, research, benches, and materials, and rebuild all recommendations.");
 

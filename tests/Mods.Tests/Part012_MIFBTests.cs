@@ -15,6 +15,8 @@ namespace Mods.Tests
 
         private static HediffDef H(string name) => DefDatabase<HediffDef>.GetNamed(name);
         private static bool Has(Pawn p, string name) => p.health.hediffSet.HasHediff(H(name));
+        /// <summary>The surgery as the game offers it: among the recipes of the patient's race.</summary>
+        private static RecipeWorker Offered(Pawn p, string recipe) => p.def.AllRecipes.Single(r => r.defName == recipe).Worker;
         private static BodyPartRecord Part(Pawn p, string def, int i = 0) => p.RaceProps.body.AllParts.Where(x => x.def.defName == def).ElementAt(i);
 
         /// <summary>A fresh colonist on the map for one test; destroyed with whatever was spawned beside it.</summary>
@@ -245,8 +247,8 @@ namespace Mods.Tests
         [Fact]
         public void J8_FittingSurgeryInstallsSupportOnLifeSupportOnly()
         {
-            RecipeWorker install = DefDatabase<RecipeDef>.GetNamed("MIFB_InstallExternalOrganSupport").Worker;
             using Patient pt = new Patient(host.Map);
+            RecipeWorker install = Offered(pt.pawn, "MIFB_InstallExternalOrganSupport");
             Assert.False(install.AvailableOnNow(pt.pawn));
             PutOnLifeSupport(pt, inBed: true);
             Assert.True(install.AvailableOnNow(pt.pawn));
@@ -260,8 +262,8 @@ namespace Mods.Tests
         [Fact]
         public void J8_FailedFittingCausesTraumaAndNoSupport()
         {
-            RecipeWorker install = DefDatabase<RecipeDef>.GetNamed("MIFB_InstallExternalOrganSupport").Worker;
             using Patient pt = new Patient(host.Map);
+            RecipeWorker install = Offered(pt.pawn, "MIFB_InstallExternalOrganSupport");
             PutOnLifeSupport(pt, inBed: true);
             install.recipe.surgerySuccessChance = 0f;
             try { install.ApplyOnPawn(pt.pawn, pt.pawn.RaceProps.body.corePart, host.Colonist("Alice"), new List<Thing>(), null); }
@@ -273,8 +275,8 @@ namespace Mods.Tests
         [Fact]
         public void J9_RemovalSurgeryTakesSupportOffEvenWhenBotched()
         {
-            RecipeWorker remove = DefDatabase<RecipeDef>.GetNamed("MIFB_RemoveExternalOrganSupport").Worker;
             using Patient pt = new Patient(host.Map);
+            RecipeWorker remove = Offered(pt.pawn, "MIFB_RemoveExternalOrganSupport");
             PutOnLifeSupport(pt, inBed: true);
             Assert.False(remove.AvailableOnNow(pt.pawn));
             pt.pawn.health.AddHediff(H("MIFB_ExternalOrganSupport"));

@@ -297,13 +297,14 @@ namespace Mods.Tests
         [Fact]
         public void J8_FocusSelectsTheItemOrItsWearer()
         {
+            MainTabWindow_BestArmor tab = OpenTab();
             Thing vest = Spawn(QmContent.Vest);
             Pawn alice = host.Colonist("Alice");
             Apparel worn = (Apparel)ThingMaker.MakeThing(QmContent.Helmet, QmContent.Plate);
             alice.apparel.Wear(worn);
             try
             {
-                MainTabWindow_BestArmor tab = OpenTab();
+                ClickThenRedraw(tab, "Refresh");
                 ClickThenRedraw(tab, InRow(LastLabel("QM vest"), "Focus"));
                 Assert.Equal(new object[] { vest }, Find.Selector.SelectedObjects);
 
@@ -446,13 +447,14 @@ namespace Mods.Tests
         [Fact]
         public void J14_OnTheMapShowsOwnedSetWithTagsAndSnapshots()
         {
+            MainTabWindow_BestArmor tab = OpenTab();
             Thing vest = Spawn(QmContent.Vest);
             vest.TryGetComp<CompForbiddable>().Forbidden = true;
             Apparel tainted = (Apparel)Spawn(QmContent.Helmet, QmContent.Plate);
             tainted.wornByCorpseInt = true;
             Thing biocoded = Spawn(QmContent.Pants, QmContent.Cloth);
             biocoded.TryGetComp<CompBiocodable>().biocoded = true;
-            MainTabWindow_BestArmor tab = OpenTab();
+            ClickThenRedraw(tab, "Refresh");
             Assert.Contains("ON THE MAP", Labels());
             Assert.Contains("forbidden", TextsInRow(LastLabel("QM vest")));
             Assert.Contains("Focus", TextsInRow(LastLabel("QM vest")));
