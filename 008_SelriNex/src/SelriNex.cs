@@ -79,6 +79,29 @@ namespace SelriNex
             material.SetFloat("_Gamma", Mathf.Max(gamma, 0.01f));
         }
 
+        /// <summary>Each frame the filter follows the current map's season and weather.</summary>
+        private void Update()
+        {
+            if (Current.ProgramState == ProgramState.Playing)
+            {
+                updateCache();
+                updateFilter(Find.CurrentMap);
+            }
+        }
+
+        /// <summary>Renders the camera's image through the filter material (as it is until the shader has loaded).</summary>
+        private void OnRenderImage(RenderTexture source, RenderTexture destination)
+        {
+            if (material != null)
+            {
+                Graphics.Blit(source, destination, material);
+            }
+            else
+            {
+                Graphics.Blit(source, destination);
+            }
+        }
+
         private static string SeasonKey(Season season)
         {
             switch (season)

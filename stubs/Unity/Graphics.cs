@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Rect, Color and blank graphics objects (Texture, Material, Mesh, Shader).
+// Stand-in for UnityEngine's Rect, Color and blank graphics objects (Texture, Material, Mesh, Shader) with the Graphics calls that record what was drawn.
 using System;
 
 namespace UnityEngine
@@ -131,5 +131,8 @@ namespace UnityEngine
             new System.Collections.Generic.List<(Mesh, Vector3, Quaternion, Material)>();
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { MeshesDrawn++; Drawn.Add((mesh, position, rotation, material)); }
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { MeshesDrawn++; }
+        /// <summary>The last image copied through a material (null: copied as it is).</summary>
+        public static (Texture source, RenderTexture dest, Material material) LastBlit;
+        public static void Blit(Texture source, RenderTexture dest, Material mat = null) => LastBlit = (source, dest, mat);
     }
 }

@@ -33,6 +33,12 @@ namespace UnityEngine
         }
         public T GetComponent<T>() where T : class { foreach (Component c in components) if (c is T t) return t; return null; }
         public IEnumerable<Component> Components => components;
+        /// <summary>Calls the method of this name, with these arguments, on each behaviour that has one, as the engine sends its frame messages.</summary>
+        public void SendMessage(string methodName, params object[] args)
+        {
+            foreach (Component c in components.ToArray())
+                if (c is MonoBehaviour) c.GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.Invoke(c, args);
+        }
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             GameObject go = new GameObject(type.ToString());

@@ -126,6 +126,28 @@ namespace Mods.Tests
         }
 
         [Fact]
+        public void J3_CameraFilterFollowsTheWeatherEachFrame()
+        {
+            Window();
+            Find.WindowStack.TryRemove(typeof(Dialog_ModSettings));
+            GameObject camera = Find.Camera.gameObject;
+            RenderTexture source = new RenderTexture(), destination = new RenderTexture();
+            void Frame(string weather)
+            {
+                host.Map.weatherManager.curWeather = DefDatabase<WeatherDef>.GetNamed(weather);
+                camera.SendMessage("Update");
+                camera.SendMessage("OnRenderImage", source, destination);
+            }
+
+            Frame("Rain");
+            Material material = Find.Camera.GetComponent<SelriNex.SelriNex>().material;
+            Assert.Equal(DefDatabase<OgIFFilterDef>.GetNamed("OGIF_Filter_Rain").temperature, material.GetFloat("_Temperature"), 4);
+            Assert.Equal((source, destination, material), Graphics.LastBlit);
+            Frame("Clear");
+            Assert.Equal(DefDatabase<OgIFFilterDef>.GetNamed("OGIF_Filter_Clear").temperature, material.GetFloat("_Temperature"), 4);
+        }
+
+        [Fact]
         public void J3_CustomBaseFilterScalesWithBaseFactor()
         {
             SelriNex.SelriNex filter = Find.Camera.GetComponent<SelriNex.SelriNex>();
