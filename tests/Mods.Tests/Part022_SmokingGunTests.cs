@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using SmokingGun;
@@ -18,13 +17,11 @@ namespace Mods.Tests
 
         private static void Clear(IEnumerable<Thing> things) { foreach (Thing t in things.ToList()) t.Destroy(); }
 
-        private Verb FlintlockVerbOf(Pawn shooter)
+        // The pawn equips a new flintlock; its primary verb is the one the host fires.
+        private static Verb FlintlockVerbOf(Pawn shooter)
         {
-            VerbProperties props = DefDatabase<ThingDef>.GetNamed("Grimworld_Flintlock").Verbs[0];
-            Verb verb = (Verb)Activator.CreateInstance(props.verbClass);
-            verb.caster = shooter;
-            verb.verbProps = props;
-            return verb;
+            shooter.equipment.AddEquipment((ThingWithComps)ThingMaker.MakeThing(DefDatabase<ThingDef>.GetNamed("Grimworld_Flintlock")));
+            return shooter.equipment.PrimaryEq.PrimaryVerb;
         }
 
         [Fact]
@@ -44,17 +41,20 @@ namespace Mods.Tests
             Assert.All(smoke, m => Assert.InRange(m.Scale, 1.5f * size, 2.5f * size));
             Clear(smoke);
             Clear(host.Map.listerThings.ThingsOfDef(verb.verbProps.defaultProjectile));
+            shooter.equipment.DestroyEquipment(shooter.equipment.Primary);
         }
 
         [Fact]
         public void J1_FailedShotMakesNoSmoke()
         {
             Clear(Smoke());
-            Verb verb = FlintlockVerbOf(host.Colonist("Bob"));
+            Pawn shooter = host.Colonist("Bob");
+            Verb verb = FlintlockVerbOf(shooter);
 
             verb.WarmupComplete();
 
             Assert.Empty(Smoke());
+            shooter.equipment.DestroyEquipment(shooter.equipment.Primary);
         }
 
         [Fact]
