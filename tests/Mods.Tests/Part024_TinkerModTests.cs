@@ -11,25 +11,10 @@ namespace Mods.Tests
     [Collection("Host")]
     public class Part024_TinkerModTests : IDisposable
     {
-        // Gear of the kind the bills take (the host's weapons and apparel), in the categories the shipped recipes name.
-        // Made before any test reads the recipes' filters, which list their categories' defs once.
-        private static readonly ThingDef Knife, Shirt;
-        static Part024_TinkerModTests()
-        {
-            Knife = Gear("Test024_Knife", weapon: true);
-            Shirt = Gear("Test024_Shirt", weapon: false);
-        }
-
-        private static ThingDef Gear(string defName, bool weapon)
-        {
-            ThingDef d = new ThingDef { defName = defName, label = defName, category = ThingCategory.Item, thingClass = typeof(ThingWithComps) };
-            d.thingCategories = new List<ThingCategoryDef> { DefDatabase<ThingCategoryDef>.GetNamed(weapon ? "Weapons" : "Apparel") };
-            if (weapon) d.tools = new List<Tool> { new Tool() }; else d.apparel = new ApparelProperties();
-            d.comps.Add(new CompProperties(typeof(CompQuality)));
-            d.comps.Add(new CompProperties(typeof(CompBiocodable)));
-            DefDatabase<ThingDef>.Add(d);
-            return d;
-        }
+        // The host's gear, in the categories the shipped recipes name.
+        private static ThingDef Knife => DefDatabase<ThingDef>.GetNamed("MeleeWeapon_Knife");
+        private static ThingDef Revolver => DefDatabase<ThingDef>.GetNamed("Gun_Revolver");
+        private static ThingDef Parka => DefDatabase<ThingDef>.GetNamed("Apparel_Parka");
 
         private readonly HostFixture host;
         private readonly List<Thing> spawned = new List<Thing>();
@@ -91,8 +76,8 @@ namespace Mods.Tests
         [Fact]
         public void J1_TinkerNeverLowersQuality()
         {
-            Thing shirt = Make(Shirt, QualityCategory.Excellent);
-            Thing product = GenRecipe.MakeRecipeProducts(tinker, Crafter(0), new List<Thing> { shirt }).Single();
+            Thing parka = Make(Parka, QualityCategory.Excellent);
+            Thing product = GenRecipe.MakeRecipeProducts(tinker, Crafter(0), new List<Thing> { parka }).Single();
             Assert.Equal(QualityCategory.Excellent, product.TryGetComp<CompQuality>().Quality);
         }
 
@@ -111,11 +96,11 @@ namespace Mods.Tests
         public void J2_BiohackYieldsUncodedGearAtSameQuality()
         {
             Bill bill = biohack.MakeNewBill();
-            Thing coded = Make(Knife, QualityCategory.Good, hitPoints: 55, biocoded: true);
+            Thing coded = Make(Revolver, QualityCategory.Good, hitPoints: 55, biocoded: true);
             Assert.True(WorkGiver_DoBill.IsUsableIngredient(coded, bill));
 
             Thing product = GenRecipe.MakeRecipeProducts(biohack, Crafter(20), new List<Thing> { coded }).Single();
-            Assert.Equal(Knife, product.def);
+            Assert.Equal(Revolver, product.def);
             Assert.False(product.TryGetComp<CompBiocodable>().Biocoded);
             Assert.Equal(QualityCategory.Good, product.TryGetComp<CompQuality>().Quality);
             Assert.Equal(55, product.HitPoints);
@@ -128,7 +113,7 @@ namespace Mods.Tests
         public void J2_BiohackTakesOnlyBiocodedGear()
         {
             Bill bill = biohack.MakeNewBill();
-            Assert.False(WorkGiver_DoBill.IsUsableIngredient(Make(Shirt, biocoded: false), bill));
+            Assert.False(WorkGiver_DoBill.IsUsableIngredient(Make(Parka, biocoded: false), bill));
             // Other things go to the host's own check: not in this recipe's filter.
             Assert.False(WorkGiver_DoBill.IsUsableIngredient(Make(ThingDefOf_Steel, count: 5), bill));
         }
