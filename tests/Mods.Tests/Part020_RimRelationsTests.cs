@@ -24,11 +24,6 @@ namespace Mods.Tests
         private readonly HostFixture host;
         public Part020_RimRelationsTests(HostFixture host) { this.host = host; }
 
-        // Host classes the part tells apart by their type names only.
-        public class InteractionWorker_Insult : InteractionWorker { }
-        public class InteractionWorker_Chitchat : InteractionWorker { }
-        public class LordJob_Joinable_Party : LordJob { public override StateGraph CreateGraph() => new StateGraph(); }
-
         private static RimRelationsComponent Comp => Current.Game.GetComponent<RimRelationsComponent>();
         private static RimRelationsSettings Settings => RimRelationsSettingsUtility.Settings;
         private static int Now => Find.TickManager.TicksGame;
@@ -215,9 +210,7 @@ namespace Mods.Tests
         public void J5_InsultIsRememberedByTheRecipient()
         {
             using var c = new Colonists("Ina", "Ike");
-            InteractionDef insult = new InteractionDef { defName = "TestInsult", workerClass = typeof(InteractionWorker_Insult) };
-
-            Assert.True(c[0].interactions.TryInteractWith(c[1], insult));
+            Assert.True(c[0].interactions.TryInteractWith(c[1], DefDatabase<InteractionDef>.GetNamed("Insult")));
 
             SocialMemoryEntry m = Memory(c[0], c[1], "insulted me");
             Assert.Equal(c[0].thingIDNumber, m.ActorPawnId);
@@ -242,11 +235,10 @@ namespace Mods.Tests
             using var c = new Colonists("Cho", "Cyn", "Coe");
             Supportive(c[0], c[1]); Supportive(c[1], c[2]);
             Lord lord = LordMaker.MakeNewLord(Faction.OfPlayer, new LordJob_Joinable_Party(), Find.CurrentMap, new[] { c[0], c[1], c[2] });
-            InteractionDef chat = new InteractionDef { defName = "TestChitchat", workerClass = typeof(InteractionWorker_Chitchat) };
             try
             {
                 Rand.PushState(SeedWhereFirstValue(v => v < 0.22f));
-                try { c[0].interactions.TryInteractWith(c[1], chat); }
+                try { c[0].interactions.TryInteractWith(c[1], DefDatabase<InteractionDef>.GetNamed("Chitchat")); }
                 finally { Rand.PopState(); }
             }
             finally { Find.CurrentMap.lordManager.RemoveLord(lord); }
@@ -259,9 +251,7 @@ namespace Mods.Tests
         public void J6_FeedingJobIsRememberedWhenItStarts()
         {
             using var c = new Colonists("Fae", "Fin");
-            JobDef feed = new JobDef { defName = "Feed", driverClass = typeof(JobDriver_Feed) };
-
-            c[0].jobs.StartJob(new Job(feed, c[1]));
+            c[0].jobs.StartJob(new Job(DefDatabase<JobDef>.GetNamed("Feed"), c[1]));
 
             Assert.NotNull(Memory(c[0], c[1], "fed me"));
         }
@@ -283,9 +273,8 @@ namespace Mods.Tests
             using var c = new Colonists("War", "Pri");
             c[1].guest.isPrisoner = true;
             c[1].guest.interactionMode = new PrisonerInteractionModeDef { defName = "ReduceResistanceRecruit" };
-            JobDef chat = new JobDef { defName = "PrisonerAttemptRecruit", driverClass = typeof(JobDriver_ChatWithPrisoner) };
 
-            c[0].jobs.StartJob(new Job(chat, c[1]));
+            c[0].jobs.StartJob(new Job(DefDatabase<JobDef>.GetNamed("PrisonerAttemptRecruit"), c[1]));
 
             Assert.NotNull(Memory(c[0], c[1], "recruited me"));
             Assert.Null(Memory(c[0], c[1], "chatted with me"));
@@ -297,9 +286,8 @@ namespace Mods.Tests
             using var c = new Colonists("Exa", "Vic", "Wit");
             c[2].relations.AddDirectRelation(DefDatabase<PawnRelationDef>.GetNamed("Lover"), c[1]);
             c[2].Position = new IntVec3(40, 0, 40);
-            JobDef execute = new JobDef { defName = "Execute", driverClass = typeof(JobDriver_Execute) };
 
-            c[0].jobs.StartJob(new Job(execute, c[1]));
+            c[0].jobs.StartJob(new Job(DefDatabase<JobDef>.GetNamed("Execute"), c[1]));
 
             Assert.NotNull(Memory(c[0], c[2], "executed someone close to me"));
         }
@@ -322,7 +310,7 @@ namespace Mods.Tests
         public void J7_ProjectileHitIsCreditedToItsLauncher()
         {
             using var c = new Colonists("Sho", "Shy");
-            Projectile bullet = (Projectile)ThingMaker.MakeThing(new ThingDef { defName = "TestBullet", thingClass = typeof(Projectile), category = ThingCategory.Projectile });
+            Projectile bullet = (Projectile)ThingMaker.MakeThing(DefDatabase<ThingDef>.GetNamed("Bullet_Revolver"));
             bullet.Launch(c[0], c[1], c[1]);
 
             c[1].TakeDamage(new DamageInfo(DefDatabase<DamageDef>.GetNamed("Cut"), 3f, instigator: bullet));
@@ -337,7 +325,8 @@ namespace Mods.Tests
             TendUtility.DoTend(c[0], c[1]);
             Assert.NotNull(Memory(c[0], c[1], "treated me"));
 
-            c[0].jobs.StartJob(new Job(new JobDef { defName = "Rescue", driverClass = typeof(JobDriver_TakeToBed) }, c[1]));
+            c[0].jobs.StartJob(new Job(JobDefOf.Rescue, c[1]));
+            Assert.NotNull(Memory(c[0], c[1], "carried me to safety"));
             c[0].carryTracker.TryStartCarry(c[1]);
             Assert.True(c[0].carryTracker.TryDropCarriedThing(c[0].Position, ThingPlaceMode.Near, out Thing dropped));
 
@@ -349,7 +338,7 @@ namespace Mods.Tests
         public void J8_DropOutsideARescueJobIsNoRescue()
         {
             using var c = new Colonists("Cal", "Cas");
-            c[0].jobs.StartJob(new Job(new JobDef { defName = "HaulToCell", driverClass = typeof(JobDriver_Feed) }, c[1]));
+            c[0].jobs.StartJob(new Job(DefDatabase<JobDef>.GetNamed("Feed"), c[1]));
             c[0].carryTracker.TryStartCarry(c[1]);
 
             c[0].carryTracker.TryDropCarriedThing(c[0].Position, ThingPlaceMode.Near, out _);
