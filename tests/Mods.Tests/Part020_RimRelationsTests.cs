@@ -219,12 +219,22 @@ namespace Mods.Tests
         }
 
         [Fact]
+        public void J5_RomanceAttemptByATakenPawnIsCheatingOnTheLover()
+        {
+            using var c = new Colonists("Rob", "Rae", "Ros");
+            c[0].relations.AddDirectRelation(DefDatabase<PawnRelationDef>.GetNamed("Lover"), c[2]);
+
+            c[0].interactions.TryInteractWith(c[1], DefDatabase<InteractionDef>.GetNamed("RomanceAttempt"));
+
+            Assert.NotNull(Memory(c[0], c[1], "romanced me"));
+            Assert.NotNull(Memory(c[0], c[2], "cheated on me"));
+        }
+
+        [Fact]
         public void J5_ArgumentIsMatchedByInteractionDefName()
         {
             using var c = new Colonists("Ari", "Ada");
-            InteractionDef argument = new InteractionDef { defName = "RotR_Argument" };
-
-            c[0].interactions.TryInteractWith(c[1], argument);
+            c[0].interactions.TryInteractWith(c[1], DefDatabase<InteractionDef>.GetNamed("RotR_Argument"));
 
             Assert.NotNull(Memory(c[0], c[1], "small argument"));
         }
@@ -260,9 +270,7 @@ namespace Mods.Tests
         public void J6_DateDriverOfRomanceOnTheRimIsPatchedByName()
         {
             using var c = new Colonists("Kit", "Kai");
-            JobDef kiss = new JobDef { defName = "InitiateKiss", driverClass = AccessTools.TypeByName("RomanceOnTheRim.JobDriver_InitiateKiss") };
-
-            c[0].jobs.StartJob(new Job(kiss, LocalTargetInfo.Invalid, c[1]));
+            c[0].jobs.StartJob(new Job(DefDatabase<JobDef>.GetNamed("InitiateKiss"), LocalTargetInfo.Invalid, c[1]));
 
             Assert.NotNull(Memory(c[0], c[1], "shared intimacy"));
         }
@@ -272,7 +280,7 @@ namespace Mods.Tests
         {
             using var c = new Colonists("War", "Pri");
             c[1].guest.isPrisoner = true;
-            c[1].guest.interactionMode = new PrisonerInteractionModeDef { defName = "ReduceResistanceRecruit" };
+            c[1].guest.interactionMode = DefDatabase<PrisonerInteractionModeDef>.GetNamed("AttemptRecruit");
 
             c[0].jobs.StartJob(new Job(DefDatabase<JobDef>.GetNamed("PrisonerAttemptRecruit"), c[1]));
 
