@@ -150,6 +150,22 @@ namespace Mods.Tests
         }
 
         [Fact]
+        public void J5_StrongOpinionOfRecordedEnemyIsBlocked()
+        {
+            Pawn p = Capture();
+            Pawn bob = host.Colonist("Bob"), alice = host.Colonist("Alice");
+            try
+            {
+                MemoField<List<int>>(p, "enmaID").Add(bob.thingIDNumber);
+                ThoughtDef adore = new ThoughtDef { defName = "Part009_Adore", label = "adore", thoughtClass = typeof(Thought_MemorySocial), durationDays = 1f, stages = new List<ThoughtStage> { new ThoughtStage { label = "adore", baseOpinionOffset = 120f } } };
+                p.needs.mood.thoughts.memories.TryGainMemory(adore, bob);
+                p.needs.mood.thoughts.memories.TryGainMemory(adore, alice);
+                Assert.Equal(new[] { alice }, p.needs.mood.thoughts.memories.Memories.Where(m => m.def == adore).Select(m => m.otherPawn));
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
         public void J6_ExtremeBreakRaisesCrack()
         {
             Pawn p = Capture();

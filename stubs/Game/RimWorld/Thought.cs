@@ -72,6 +72,7 @@ namespace RimWorld
         {
             Thought_Memory t = (Thought_Memory)Activator.CreateInstance(def.thoughtClass);
             t.def = def;
+            if (t is Thought_MemorySocial s) s.opinionOffset = s.CurStage?.baseOpinionOffset ?? 0f;
             return t;
         }
     }
@@ -83,7 +84,7 @@ namespace RimWorld
         private readonly List<Thought_Memory> memories = new List<Thought_Memory>();
         public List<Thought_Memory> Memories => memories;
         public MemoryThoughtHandler(Pawn pawn) { this.pawn = pawn; }
-        public void TryGainMemory(ThoughtDef def, Pawn otherPawn = null) => TryGainMemory(ThoughtMaker.MakeThought(def), otherPawn);
+        public void TryGainMemory(ThoughtDef def, Pawn otherPawn = null) { Thought_Memory t = ThoughtMaker.MakeThought(def); t.otherPawn = otherPawn; TryGainMemory(t, otherPawn); }
         public void TryGainMemory(Thought_Memory newThought, Pawn otherPawn = null)
         {
             newThought.pawn = pawn;

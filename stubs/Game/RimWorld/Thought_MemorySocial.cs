@@ -7,6 +7,6 @@ namespace RimWorld
     {
         public Pawn OtherPawn() => otherPawn;
         public float opinionOffset;
-        public virtual float OpinionOffset() => CurStage?.baseOpinionOffset ?? opinionOffset;
+        public virtual float OpinionOffset() => opinionOffset;
     }
 }
