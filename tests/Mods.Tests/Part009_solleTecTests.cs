@@ -180,25 +180,26 @@ namespace Mods.Tests
         }
 
         [Fact]
-        public void J7_WardenGetsEducationJobAndBeatsWithoutBlood()
+        public void J7_WardenEducationBeatsPrisonerWithoutBloodAndRaisesCrack()
         {
             Pawn p = Capture();
             Pawn warden = host.Colonist("Bob");
             try
             {
                 p.guest.interactionMode = DefDatabase<PrisonerInteractionModeDef>.GetNamed("KUKKOLO_EducationMode");
-                WorkGiverDef giverDef = DefDatabase<WorkGiverDef>.GetNamed("KUKKOLO_Warden_Education");
-                WorkGiver_Scanner giver = (WorkGiver_Scanner)giverDef.Worker;
-                Job job = giver.JobOnThing(warden, p);
-                Assert.NotNull(job);
+                Job job = ((WorkGiver_Scanner)DefDatabase<WorkGiverDef>.GetNamed("KUKKOLO_Warden_Education").Worker).JobOnThing(warden, p);
                 Assert.Equal("KUKKOLO_PrisonerEducation", job.def.defName);
-                Assert.IsType<solleTec.JobDriver_PrisonerEducation>(job.MakeDriver(warden));
-
+                float before = CrackOf(p).Severity;
+                float toughness = ((HediffWithComps)CrackOf(p)).comps.OfType<solleTec.KUKKOLO_HediffComp_Crack_Of_Unwaveringly_Loyal>().First().mentalTtoughness;
                 int blood = host.Map.listerThings.AllThings.Count(t => t.def.defName == "Filth_Blood");
-                p.TakeDamage(new DamageInfo(DamageDefOf.Blunt, 1f, 0f, -1f, warden));
+                warden.jobs.StartJob(job);
+                Assert.IsType<solleTec.JobDriver_PrisonerEducation>(warden.jobs.curDriver);
+                for (int i = 0; i < 3000 && warden.CurJob == job; i++) Find.TickManager.DoTicks(1);
+                Assert.Null(warden.CurJob);
+                Assert.Equal(before + 0.03f * toughness, CrackOf(p).Severity, 4);
                 Assert.Equal(blood, host.Map.listerThings.AllThings.Count(t => t.def.defName == "Filth_Blood"));
             }
-            finally { CleanUp(p); warden.jobs.EndCurrentJob(JobCondition.InterruptForced); }
+            finally { p.mindState.mentalStateHandler.ClearMentalStateDirect(); CleanUp(p); warden.jobs.EndCurrentJob(JobCondition.InterruptForced); }
         }
 
         [Fact]

@@ -11,17 +11,18 @@ namespace Verse.AI
         public LocalTargetInfo Destination => destination;
         public LocalTargetInfo destination = LocalTargetInfo.Invalid;
         private PathEndMode peMode;
-        public bool Moving => destination.IsValid;
-        public void StartPath(LocalTargetInfo dest, PathEndMode peMode) { destination = dest; this.peMode = peMode; }
-        /// <summary>The host's pather tick: one cell a tick toward the destination; on arrival the job driver hears of it.</summary>
+        private bool moving;
+        public bool Moving => moving;
+        public void StartPath(LocalTargetInfo dest, PathEndMode peMode) { destination = dest; this.peMode = peMode; moving = dest.IsValid; }
+        /// <summary>The host's pather tick: one cell a tick toward the destination; on arrival it stops (keeping the destination) and the job driver hears of it.</summary>
         public void PatherTick()
         {
-            if (!destination.IsValid || !pawn.Spawned) return;
+            if (!moving || !pawn.Spawned) return;
             IntVec3 c = destination.Cell;
             bool arrived = peMode == PathEndMode.OnCell ? pawn.Position == c : pawn.Position.AdjacentTo8WayOrInside(c);
             if (arrived)
             {
-                destination = LocalTargetInfo.Invalid;
+                moving = false;
                 pawn.jobs?.curDriver?.Notify_PatherArrived();
                 return;
             }
