@@ -26,7 +26,8 @@ namespace Mods.Tests
         {
             Faction f = Find.FactionManager.AllFactionsListForReading.FirstOrDefault(x => x.Name == "Part009 raiders");
             if (f != null) return f;
-            f = new Faction { def = new FactionDef { defName = "Part009Raiders", label = "raiders" }, Name = "Part009 raiders" };
+            PawnGroupMaker combat = new PawnGroupMaker { kindDef = PawnGroupKindDefOf.Combat, options = { new PawnGenOption { kind = PawnKindDefOf.Colonist } } };
+            f = new Faction { def = new FactionDef { defName = "Part009Raiders", label = "raiders", pawnGroupMakers = new List<PawnGroupMaker> { combat } }, Name = "Part009 raiders" };
             Find.FactionManager.Add(f);
             f.TryAffectGoodwillWith(Faction.OfPlayer, -100);
             return f;
@@ -624,6 +625,7 @@ namespace Mods.Tests
         {
             Pawn p = Capture();
             Traverse ready = Traverse.Create(typeof(solleTec.LoserCatalog)).Field("readyRecaptureTick");
+            List<Pawn> before = host.Map.mapPawns.AllPawns.ToList();
             try
             {
                 SetMemo(p, "capable", true);
@@ -636,23 +638,27 @@ namespace Mods.Tests
                 Assert.Equal(0, ready.GetValue<int>());
                 Assert.Equal(threats + 1, Find.StoryWatcher.statsRecord.numThreatBigs);
                 Assert.Equal(Find.TickManager.TicksGame, host.Map.storyState.LastThreatBigTick);
+                List<Pawn> raiders = host.Map.mapPawns.AllPawns.Where(x => !before.Contains(x)).ToList();
+                Assert.NotEmpty(raiders);
+                Assert.All(raiders, r => Assert.True(r.Faction == Enemy() && r.HostileTo(Faction.OfPlayer) && r.Position.OnEdge(host.Map)));
             }
-            finally { ready.SetValue(0); CleanUp(p); }
+            finally { ready.SetValue(0); CleanUp(host.Map.mapPawns.AllPawns.Where(x => !before.Contains(x)).ToArray()); CleanUp(p); }
         }
 
         [Fact]
-        public void J22_RecaptureRaidArrivesWithItsOwnLord()
+        public void J22_ColonistHittingRaiderBesideTwoCorpsesBringsRecaptureRaid()
         {
             Pawn p = Capture();
-            PawnKindDef raider = new PawnKindDef { defName = "Part009_Raider", label = "raider", race = ThingDefOf.Human, defaultFactionType = Enemy().def, combatPower = 50f };
-            DefDatabase<PawnKindDef>.Add(raider);
             List<Pawn> before = host.Map.mapPawns.AllPawns.ToList();
+            Pawn raider = Spawn(Enemy());
+            Pawn[] fallen = { Spawn(Enemy()), Spawn(Enemy()) };
             try
             {
                 SetMemo(p, "readyRecapture", true);
-                AccessTools.Method("solleTec.Tool:OperationRecapture").Invoke(null, new object[] { p });
+                foreach (Pawn f in fallen) f.Kill(null);
+                raider.TakeDamage(new DamageInfo(DamageDefOf.Blunt, 1f, 0f, -1f, host.Colonist("Alice")));
                 Assert.True(MemoField<bool>(p, "doneRecapture"));
-                List<Pawn> raiders = host.Map.mapPawns.AllPawns.Where(x => !before.Contains(x) && x.Faction == Enemy()).ToList();
+                List<Pawn> raiders = host.Map.mapPawns.AllPawns.Where(x => !before.Contains(x) && x != raider && x.Faction == Enemy()).ToList();
                 Assert.NotEmpty(raiders);
                 Verse.AI.Group.Lord lord = host.Map.lordManager.LordOf(raiders[0]);
                 Assert.Equal("KUKKOLO_LordJob_OperationRecapture", lord.LordJob.GetType().Name);
@@ -665,9 +671,9 @@ namespace Mods.Tests
             }
             finally
             {
-                foreach (Pawn r in host.Map.mapPawns.AllPawns.Where(x => !before.Contains(x)).ToList()) CleanUp(r);
+                foreach (Thing c in host.Map.listerThings.AllThings.OfType<Corpse>().Where(c => fallen.Contains(c.InnerPawn)).ToList()) c.Destroy();
+                CleanUp(host.Map.mapPawns.AllPawns.Where(x => !before.Contains(x)).ToArray());
                 foreach (Verse.AI.Group.Lord l in host.Map.lordManager.lords.Where(l => l.faction == Enemy()).ToList()) host.Map.lordManager.RemoveLord(l);
-                DefDatabase<PawnKindDef>.AllDefsListForReading.Remove(raider);
                 CleanUp(p);
             }
         }

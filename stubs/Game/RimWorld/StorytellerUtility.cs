@@ -1,5 +1,6 @@
 // Stand-in for the host game's story watching (StorytellerUtility, StoryDanger, StoryState, StoryWatcher).
 using System.Collections.Generic;
+using System.Linq;
 using Verse;
 
 namespace RimWorld
@@ -35,7 +36,8 @@ namespace RimWorld
     public partial class DangerWatcher
     {
         private readonly Map map;
-        public StoryDanger DangerRating = StoryDanger.None;
+        /// <summary>High while hostile pawns (not downed, not prisoners) are on the map.</summary>
+        public StoryDanger DangerRating => map.mapPawns.AllPawns.Any(p => !p.Downed && !p.IsPrisoner && p.HostileTo(Faction.OfPlayer)) ? StoryDanger.High : StoryDanger.None;
         public DangerWatcher(Map map) { this.map = map; }
     }
 }

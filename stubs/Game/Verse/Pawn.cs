@@ -80,11 +80,17 @@ namespace Verse
         public MentalStateDef MentalStateDef => mindState?.mentalStateHandler?.CurStateDef;
         public JobDef CurJobDef => jobs?.curJob?.def;
         public Job CurJob => jobs?.curJob;
-        /// <summary>Marks the pawn dead and takes it off the map.</summary>
+        private static readonly ThingDef CorpseDef = new ThingDef { defName = "Corpse", label = "corpse", thingClass = typeof(Corpse), category = ThingCategory.Item };
+        /// <summary>Marks the pawn dead and takes it off the map; a spawned pawn leaves its corpse at its cell.</summary>
         public virtual void Kill(DamageInfo? dinfo, Hediff exactCulprit = null)
         {
             health.SetDead();
-            if (Spawned) DeSpawn();
+            if (!Spawned) return;
+            Map map = Map;
+            DeSpawn();
+            Corpse corpse = (Corpse)ThingMaker.MakeThing(CorpseDef);
+            corpse.InnerPawn = this;
+            GenSpawn.Spawn(corpse, Position, map);
         }
         /// <summary>The host's pawn tick: comps, then hediffs, then the current job.</summary>
         protected override void Tick()
