@@ -215,8 +215,7 @@ namespace Mods.Tests
         [Fact]
         public void J6_SparkStopsAtAWall()
         {
-            ThingDef wallDef = new ThingDef { defName = "TestWall", thingClass = typeof(Building), category = ThingCategory.Building, fillPercent = 1f };
-            Thing wall = GenSpawn.Spawn(ThingMaker.MakeThing(wallDef), new IntVec3(14, 0, 10), Map);
+            Thing wall = Spawn("Wall", new IntVec3(14, 0, 10));
             ClearSparks();
             FleckCreationData data = new FleckCreationData
             {
