@@ -376,11 +376,13 @@ namespace Mods.Tests
         public void J11_BlindingBrightEffectTintsTheSkyForAWhile()
         {
             CleanUp();
+            if (GenCelestial.CurCelestialSunGlow(Map) > 0f) Find.TickManager.DoTicks(46000 - Find.TickManager.TicksGame % GenDate.TicksPerDay); // on to the night
+            Assert.Equal(0f, GenCelestial.CurCelestialSunGlow(Map));
             EffectRunner.CreateAt(Map.Center.ToVector3Shifted(), Map, Take("BluesBombBlast"));
 
             GameCondition_TintedSky tint = Assert.Single(Map.gameConditionManager.ActiveConditions.OfType<GameCondition_TintedSky>());
             Assert.InRange(tint.Duration, 70, 99);
-            Assert.Equal(Map.skyManager.CurSky.glow * 0.5f, tint.SkyTarget(Map).Value.glow);
+            Assert.Equal(GenCelestial.CurCelestialSunGlow(Map) * 0.5f, tint.SkyTarget(Map).Value.glow);
             Find.TickManager.DoTicks(tint.Duration + 1);
             Assert.Empty(Map.gameConditionManager.ActiveConditions.OfType<GameCondition_TintedSky>());
             CleanUp();

@@ -1,4 +1,4 @@
-// Stand-in for the host game's sky (SkyTarget, SkyColorSet, SkyManager): the map's current sky is a plain daylight sky.
+// Stand-in for the host game's sky (SkyTarget, SkyColorSet, SkyManager): the map's current sky is a plain sky whose glow follows the sun.
 using UnityEngine;
 
 namespace Verse
@@ -28,6 +28,6 @@ namespace Verse
     {
         private readonly Map map;
         public SkyManager(Map map) { this.map = map; }
-        public SkyTarget CurSky => new SkyTarget(1f, new SkyColorSet(Color.white, new Color(0.6f, 0.6f, 0.6f), Color.white, 1f), 1f, 1f);
+        public SkyTarget CurSky => new SkyTarget(RimWorld.GenCelestial.CurCelestialSunGlow(map), new SkyColorSet(Color.white, new Color(0.6f, 0.6f, 0.6f), Color.white, 1f), 1f, 1f);
     }
 }
