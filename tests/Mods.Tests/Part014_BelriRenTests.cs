@@ -192,12 +192,13 @@ namespace Mods.Tests
         }
 
         [Fact]
-        public void J6_SearchFiltersByWordCategoryAndApparelLayer()
+        public void J6_SearchFiltersByWordCategoryApparelLayerAndMod()
         {
             var all = Utils.GetAvailableRecipes(table);
             Assert.Equal(new[] { "Make revolver" }, TabBillsDrawer.FilterRecipes(all, "revolver").Select(h => h.label));
             Assert.Equal(new[] { "Make knife" }, TabBillsDrawer.FilterRecipes(all, "@melee").Select(h => h.label));
             Assert.Equal(new[] { "Make parka" }, TabBillsDrawer.FilterRecipes(all, "%shell").Select(h => h.label));
+            Assert.Equal(new[] { "Make autopistol" }, TabBillsDrawer.FilterRecipes(all, "#combat").Select(h => h.label));
 
             Draw();
             Drawn tip = GUIRecord.Frame.First(d => d.kind == "Tip" && d.text.StartsWith("BillFilterTip"));

@@ -54,9 +54,9 @@ namespace Verse
             MakePacks();
             LoadOutsideAssemblies();
             LoadDefs(Path.Combine(RootDir, "stubs", "Game", "Defs"), null);
-            // The defs of the outside mods' stand-ins: stubs/<Outside>/Defs.
+            // The defs of the outside mods' stand-ins: stubs/<Outside>/Defs, with the stand-in's pack where it runs as one.
             foreach (string dir in Directory.GetDirectories(Path.Combine(RootDir, "stubs")).OrderBy(d => d, StringComparer.Ordinal))
-                if (Path.GetFileName(dir) != "Game") LoadDefs(Path.Combine(dir, "Defs"), null);
+                if (Path.GetFileName(dir) != "Game") LoadDefs(Path.Combine(dir, "Defs"), LoadedModManager.runningMods.FirstOrDefault(p => p.RootDir == dir));
             foreach (PartReport r in Reports) Guard(r, () => LoadDefs(Path.Combine(r.pack.RootDir, "Defs"), r.pack));
             ResolveDefs();
             foreach (PartReport r in Reports) Guard(r, () => MakeModClasses(r));
@@ -148,7 +148,7 @@ namespace Verse
                     def.modContentPack = pack;
                     GenDefDatabase.AddDef(def, defType);
                     LoadedDefs.Add(def);
-                    if (pack != null) Reports.First(r => r.pack == pack).defs++;
+                    foreach (PartReport r in Reports) if (r.pack == pack) r.defs++;
                 }
             }
         }
