@@ -231,6 +231,17 @@ namespace Mods.Tests
         }
 
         [Fact]
+        public void J5_RebuffIsRememberedAsTheRecipientRejectingTheInitiator()
+        {
+            using var c = new Colonists("Reb", "Ren");
+
+            c[0].interactions.TryInteractWith(c[1], DefDatabase<InteractionDef>.GetNamed("Rebuff"));
+
+            SocialMemoryEntry m = Memory(c[0], c[1], "rejected me");
+            Assert.Equal((c[1].thingIDNumber, c[0].thingIDNumber), (m.ActorPawnId, m.TargetPawnId));
+        }
+
+        [Fact]
         public void J5_ArgumentIsMatchedByInteractionDefName()
         {
             using var c = new Colonists("Ari", "Ada");

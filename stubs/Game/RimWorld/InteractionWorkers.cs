@@ -6,5 +6,7 @@ namespace RimWorld
     public partial class InteractionWorker_Chitchat : InteractionWorker { }
     public partial class InteractionWorker_DeepTalk : InteractionWorker { }
     public partial class InteractionWorker_RomanceAttempt : InteractionWorker { }
+    public partial class InteractionWorker_Rebuff : InteractionWorker { }
     public partial class InteractionWorker_Breakup : InteractionWorker { }
+    public partial class InteractionWorker_Divorce : InteractionWorker { }
 }
