@@ -36,8 +36,7 @@ namespace UnityEngine
         /// <summary>Calls the method of this name, with these arguments, on each behaviour that has one, as the engine sends its frame messages.</summary>
         public void SendMessage(string methodName, params object[] args)
         {
-            foreach (Component c in components.ToArray())
-                if (c is MonoBehaviour) c.GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.Invoke(c, args);
+            foreach (Component c in components.ToArray()) (c as MonoBehaviour)?.Invoke(methodName, args);
         }
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
@@ -70,10 +69,10 @@ namespace UnityEngine
     public partial class MonoBehaviour : Behaviour
     {
         internal void Start_Internal() => Invoke("Awake");
-        public void Invoke(string method)
+        public void Invoke(string method, params object[] args)
         {
             var m = GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-            m?.Invoke(this, null);
+            m?.Invoke(this, args);
         }
     }
 
