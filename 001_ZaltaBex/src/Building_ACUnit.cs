@@ -87,6 +87,7 @@ namespace ZaltaBex
                     {
                         flag1 = true;
                         intVec.GetRoom(Map).Temperature += num3;
+                        GenTemperature.PushHeat(intVec2, Map, -num2);
                     }
                 }
 

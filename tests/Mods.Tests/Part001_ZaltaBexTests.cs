@@ -51,11 +51,16 @@ namespace Mods.Tests
         {
             using Spawned s = new Spawned(host.Map);
             Building_TempControl ac = RoomWithAC(s);
-            Room room = new IntVec3(36, 0, 10).GetRoom(host.Map);
+            for (int x = 34; x <= 41; x++)
+                for (int z = 12; z <= 17; z++)
+                    if (x == 34 || x == 41 || z == 17) s.Add("Wall", new IntVec3(x, 0, z));
+            Room room = new IntVec3(36, 0, 10).GetRoom(host.Map), hotRoom = new IntVec3(36, 0, 12).GetRoom(host.Map);
             Assert.False(room.UsesOutdoorTemperature);
             room.Temperature = 30f;
+            hotRoom.Temperature = 30f;
             Find.TickManager.DoTicks(GenTicks.TickRareInterval);
             Assert.InRange(room.Temperature, ac.compTempControl.targetTemperature, 29.9f);
+            Assert.True(hotRoom.Temperature > 30f);
             Assert.True(ac.compTempControl.operatingAtHighPower);
             Assert.Equal(-ac.compPowerTrader.Props.basePowerConsumption, ac.compPowerTrader.PowerOutput);
         }

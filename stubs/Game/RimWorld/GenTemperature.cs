@@ -1,4 +1,4 @@
-// Stand-in for the host game's temperature helpers (GenTemperature): a room's change toward a target, bounded by energy per cell.
+// Stand-in for the host game's temperature helpers (GenTemperature): a room's change toward a target, bounded by energy per cell, and heat pushed into a room.
 using UnityEngine;
 using Verse;
 
@@ -17,6 +17,15 @@ namespace RimWorld
             float perCell = energyLimit / room.CellCount;
             float toTarget = targetTemperature - room.Temperature;
             return energyLimit > 0f ? Mathf.Max(Mathf.Min(toTarget, perCell), 0f) : Mathf.Min(Mathf.Max(toTarget, perCell), 0f);
+        }
+
+        /// <summary>Spreads the energy over the cell's indoor room; outdoors it is lost.</summary>
+        public static bool PushHeat(IntVec3 c, Map map, float energy)
+        {
+            Room room = c.GetRoom(map);
+            if (room == null || room.UsesOutdoorTemperature) return false;
+            room.Temperature += energy / room.CellCount;
+            return true;
         }
     }
 }
