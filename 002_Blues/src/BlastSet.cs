@@ -54,6 +54,7 @@ public class BlastSet : ModSettings
 		Scribe_Values.Look(ref disableAt         , "disableAt"         , 15);
 		Scribe_Values.Look(ref fireDebug         , "fireDebug"         , false);
 		Scribe_Values.Look(ref vanillaEffects	 , "vanillaEffects"    , true);
+		Scribe_Values.Look(ref oneAtATime	 , "oneAtATime" , true);
 		Scribe_Values.Look(ref camCull		 , "camCull"    , true);
 		Scribe_Values.Look(ref oneAtEvery          , "oneAtEvery"        , 5);
 		Scribe_Values.Look(ref maxInEvery          , "maxInEvery"        , 1);
