@@ -127,8 +127,11 @@ namespace Blues {
             }
             foreach (var link in BlastCache.effectLinks) {
                 if (!string.IsNullOrEmpty(link.LinkedDefName)) {
-                    // This second pass assigns the lookup result even when it is null.
-                    link.UpdateEffectDef(DefDatabase<SingleTakeDef>.GetNamedSilentFail(link.LinkedDefName));
+                    // This second pass assigns the lookup result only when it is found.
+                    var reloadedDef = DefDatabase<SingleTakeDef>.GetNamedSilentFail(link.LinkedDefName);
+                    if (reloadedDef != null) {
+                        link.UpdateEffectDef(reloadedDef);
+                    }
                 }
             }
             string names = string.Join(", ", relevantMods.Select(mod => mod.Name));
