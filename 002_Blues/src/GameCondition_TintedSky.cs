@@ -43,7 +43,7 @@ public class GameCondition_TintedSky : GameCondition
 
 	public override SkyTarget? SkyTarget(Map map)
 	{
-		SkyTarget skyTarget = map.skyManager.CurSky;
+		SkyTarget skyTarget = Verse.SkyTarget.Lerp(map.weatherManager.lastWeather.Worker.CurSkyTarget(map), map.weatherManager.curWeather.Worker.CurSkyTarget(map), map.weatherManager.TransitionLerpFactor);
 		SkyColorSet colors = skyTarget.colors;
 
 		// Shadows are first pulled toward the sky colour, so the tint lands on a lighter base.

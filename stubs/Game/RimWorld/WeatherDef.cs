@@ -1,4 +1,4 @@
-// Stand-in for the host game's weathers (WeatherDef): its rates and its daytime sky colours.
+// Stand-in for the host game's weathers (WeatherDef): its rates, its daytime sky colours and its worker's sky.
 using Verse;
 
 namespace RimWorld
@@ -9,5 +9,13 @@ namespace RimWorld
         public float snowRate;
         public float sandRate;
         public SkyColorSet skyColorsDay;
+        private WeatherWorker worker;
+        public WeatherWorker Worker => worker ??= new WeatherWorker();
+    }
+
+    public partial class WeatherWorker
+    {
+        /// <summary>The weather's own sky: the map's plain sky, which here holds no condition's tint.</summary>
+        public SkyTarget CurSkyTarget(Map map) => map.skyManager.CurSky;
     }
 }

@@ -22,6 +22,9 @@ namespace Verse
         {
             this.glow = glow; colors = colorSet; this.lightsourceShineSize = lightsourceShineSize; this.lightsourceShineIntensity = lightsourceShineIntensity;
         }
+        public static SkyTarget Lerp(SkyTarget a, SkyTarget b, float t) => new SkyTarget(Mathf.Lerp(a.glow, b.glow, t),
+            new SkyColorSet(Color.Lerp(a.colors.sky, b.colors.sky, t), Color.Lerp(a.colors.shadow, b.colors.shadow, t), Color.Lerp(a.colors.overlay, b.colors.overlay, t), Mathf.Lerp(a.colors.saturation, b.colors.saturation, t)),
+            Mathf.Lerp(a.lightsourceShineSize, b.lightsourceShineSize, t), Mathf.Lerp(a.lightsourceShineIntensity, b.lightsourceShineIntensity, t));
     }
 
     public partial class SkyManager

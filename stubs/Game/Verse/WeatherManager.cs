@@ -1,4 +1,4 @@
-// Stand-in for the host game's map weather (WeatherManager): the map's current weather, clear at the start.
+// Stand-in for the host game's map weather (WeatherManager): the map's current and last weather, clear at the start, with no transition between them.
 using RimWorld;
 
 namespace Verse
@@ -7,6 +7,8 @@ namespace Verse
     {
         public Map map;
         public WeatherDef curWeather = DefDatabase<WeatherDef>.GetNamedSilentFail("Clear");
+        public WeatherDef lastWeather = DefDatabase<WeatherDef>.GetNamedSilentFail("Clear");
+        public float TransitionLerpFactor => 1f;
         public WeatherManager(Map map) { this.map = map; }
     }
 }
