@@ -57,7 +57,7 @@ namespace solleTec
 
                 MethodInfo mWriteSettings = AccessTools.Method(AccessTools.TypeByName("Mod_CherryPicker"), "WriteSettings");
                 Mod mPicker = null;
-                if (LoadedModManager.RunningModsListForReading.Any(x => x.PackageId.StartsWith("Owlchemist.CherryPicker".ToLower())))
+                if (LoadedModManager.RunningModsListForReading.Any(x => x.PackageId.ToLower() == "Owlchemist.CherryPicker".ToLower()))
                 {
                     mPicker = LoadedModManager.ModHandles.Where(x => x?.Content?.PackageId.ToLower() == "Owlchemist.CherryPicker".ToLower()).FirstOrDefault();
                 }
