@@ -38,7 +38,7 @@ namespace solleTec
                         severityAdjustment += 0.000417f * mentalTtoughness;
                         LoserCatalog.loserDictionary[base.Pawn.thingIDNumber].severity = this.parent.Severity + severityAdjustment;
                     }
-                    else if (base.Pawn.needs?.mood?.CurInstantLevel >= 1f && severityAdjustment > 0.01f)
+                    else if (base.Pawn.needs?.mood?.CurInstantLevel >= 1f && this.parent.Severity > 0.01f)
                     {
                         severityAdjustment -= 0.000417f;
                         LoserCatalog.loserDictionary[base.Pawn.thingIDNumber].severity = this.parent.Severity + severityAdjustment;

@@ -137,6 +137,20 @@ namespace Mods.Tests
         }
 
         [Fact]
+        public void J4_ContentPrisonerCrackFallsEveryHour()
+        {
+            Pawn p = Capture();
+            try
+            {
+                SetMemo(p, "severity", 0.5f);
+                p.needs.mood.thoughts.memories.TryGainMemory(MoodThought("Part009_Content", 60f));
+                Find.TickManager.DoTicks(2600);
+                Assert.True(MemoField<float>(p, "severity") < 0.5f);
+            }
+            finally { CleanUp(p); }
+        }
+
+        [Fact]
         public void J5_BadMemoryRaisesCrack()
         {
             Pawn p = Capture();
