@@ -40,6 +40,8 @@ namespace solleTec
 
         private HostilityResponseMode hostilityResponseBackUp = HostilityResponseMode.Flee;
 
+        private bool hostilityResponseCaptured;
+
         private Pawn Prisoner
         {
             get
@@ -120,10 +122,10 @@ namespace solleTec
                 {
                     Prisoner.mindState.mentalStateHandler.CurState.RecoverFromState();
                 }
-                if (pawn.playerSettings != null)
+                if (pawn.playerSettings != null && hostilityResponseCaptured)
                 {
                     // Restores the value captured before the attack. If the job ends before that
-                    // capture, the field initializer sets Flee.
+                    // capture, the warden's setting is left untouched.
                     pawn.playerSettings.hostilityResponse = hostilityResponseBackUp;
                 }
 
@@ -270,6 +272,7 @@ namespace solleTec
                     // Captured immediately before being replaced with Ignore, so the finish action
                     // restores the warden's own setting.
                     hostilityResponseBackUp = pawn.playerSettings.hostilityResponse;
+                    hostilityResponseCaptured = true;
                     // Ignore keeps the warden from fleeing or returning fire at the prisoner while
                     // the beating proceeds.
                     pawn.playerSettings.hostilityResponse = HostilityResponseMode.Ignore;
