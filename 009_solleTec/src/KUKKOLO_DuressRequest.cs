@@ -18,7 +18,7 @@ public class KUKKOLO_DuressRequest : GameComponent
 
     /// <summary>
     /// Both dictionaries map faction def names to the tick when the term ends, and are static so
-    /// they outlive any one component instance.
+    /// they can be read without the component instance; each new game starts them empty.
     /// </summary>
     internal static Dictionary<string, int> truceTermsDictionary = new();
     internal static Dictionary<string, int> rancorTermsDictionary = new();
@@ -31,7 +31,11 @@ public class KUKKOLO_DuressRequest : GameComponent
 
     private List<string> keys2;
     private List<int> values2;
-    public KUKKOLO_DuressRequest(Game game) { }
+    public KUKKOLO_DuressRequest(Game game)
+    {
+        truceTermsDictionary = new();
+        rancorTermsDictionary = new();
+    }
     internal static void StartQuest(Pawn pawn)
     {
         if (pawn == null) return;
