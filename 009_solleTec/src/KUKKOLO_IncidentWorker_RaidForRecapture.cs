@@ -107,6 +107,10 @@ namespace solleTec
 			{
 				requiredWorkTags = parms.pawnKind.requiredWorkTags;
 			}
+			if (parms.pawnKind == null)
+			{
+				return false;
+			}
 			// temporarily override work tags and skills of the pawn kind
 			if (parms.pawnKind.skills != null)
 			{
