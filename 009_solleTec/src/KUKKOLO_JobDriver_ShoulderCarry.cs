@@ -236,6 +236,10 @@ namespace solleTec
                             // This can free the thing for this pawn.
                             for (int i = toil.actor.Map.reservationManager.ReservationsReadOnly.Count() - 1; i >= 0; i--)
                             {
+                                if (i >= toil.actor.Map.reservationManager.ReservationsReadOnly.Count())
+                                {
+                                    continue;
+                                }
                                 if (toil.actor.Map.reservationManager.ReservationsReadOnly[i].Target != null)
                                 {
                                     if (toil.actor.Map.reservationManager.ReservationsReadOnly[i].Target.Thing == thing
