@@ -200,7 +200,11 @@ namespace solleTec
                         List<Building> destructTargets = new List<Building>();
                         float deconstructRadius = 3f;
 
-                        if (targetCorpsePawn.Position.x >= thing.Position.x && targetCorpsePawn.Position.z >= thing.Position.z)
+                        if (targetCorpsePawn == null)
+                        {
+                            // No rescue target to orient the search by.
+                        }
+                        else if (targetCorpsePawn.Position.x >= thing.Position.x && targetCorpsePawn.Position.z >= thing.Position.z)
                         {
                             destructTargets = thing.Map.listerBuildings.allBuildingsColonist.Where(b => b.Position.x >= thing.Position.x && b.Position.z >= thing.Position.z && b.def != null && b.def.passability == Traversability.Impassable && (b.Position - thing.Position).LengthHorizontal <= deconstructRadius).ToList();
                         }
