@@ -49,8 +49,8 @@ namespace solleTec
 
             if (pawn2 == null) { return null; }
 
-            // The base follow job is built from the escort target, not from the follower.
-            Verse.AI.Job job = base.TryGiveJob(pawn2);
+            // The base follow job is built from the follower, which resolves the escort target itself.
+            Verse.AI.Job job = base.TryGiveJob(pawn);
 
             if(job != null)
             {
