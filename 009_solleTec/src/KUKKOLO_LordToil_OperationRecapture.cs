@@ -136,7 +136,7 @@ namespace solleTec
                     // three nearest able comrades become carriers, and kidnapping is disabled so
                     // nobody else wanders off.
                     carrier = lord.ownedPawns
-                        .Where(x => x != null && x.carryTracker != null && x.carryTracker.innerContainer != null && x.carryTracker.CarriedThing != null && x.carryTracker.CarriedThing.thingIDNumber == this.TargetThing.thingIDNumber).FirstOrDefault();
+                        .Where(x => x != null && x.carryTracker != null && x.carryTracker.innerContainer != null && x.carryTracker.CarriedThing != null && x.carryTracker.CarriedThing.thingIDNumber == this.rescueTarget.thingIDNumber).FirstOrDefault();
 
 
                     if (carrier != null)
