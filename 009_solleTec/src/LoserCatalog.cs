@@ -58,6 +58,10 @@ namespace solleTec
         private const int readyKeep = 190000;
         public LoserCatalog(Game game)
         {
+            loserDictionary = new Dictionary<int, LoserMemo>();
+            nightmareDictionary = new Dictionary<int, int>();
+            gunyaaMoteDictionary = new Dictionary<int, Mote>();
+            readyRecaptureTick = 0;
         }
         public override void GameComponentTick()
         {
@@ -115,7 +119,7 @@ namespace solleTec
                                 // 2-second lifespan gives now + 120 + 20 = now + 140.
                                 Mote mote = MoteMaker.MakeStaticMote(enumerable[num].TrueCenter(), enumerable[num].Map, KUKKOLO_DefOf.KUKKOLO_Mote_Bestow);
                                 FieldInfo fi = AccessTools.Field(typeof(Mote), "lastMaintainTick");
-                                if (fi != null)
+                                if (fi != null && mote != null)
                                 {
                                     float ticksToTakeInSeconds = 1f;
                                     if (mote.def.mote != null) ticksToTakeInSeconds = mote.def.mote.Lifespan;
@@ -128,7 +132,7 @@ namespace solleTec
                             {
                                 Mote mote = MoteMaker.MakeStaticMote(enumerable[num].TrueCenter(), enumerable[num].Map, KUKKOLO_DefOf.KUKKOLO_Mote_Bestow);
                                 FieldInfo fi = AccessTools.Field(typeof(Mote), "lastMaintainTick");
-                                if (fi != null)
+                                if (fi != null && mote != null)
                                 {
                                     float ticksToTakeInSeconds = 1f;
                                     if (mote.def.mote != null) ticksToTakeInSeconds = mote.def.mote.Lifespan;
@@ -364,8 +368,8 @@ namespace solleTec
             }
         }
         /// <summary>
-        /// The dictionaries and ticks are static, so they outlive a single game. They are reset or
-        /// rebuilt here on every load or new game.
+        /// The dictionaries and ticks are static, so they outlive a single game. They are reset when
+        /// the component is created and rebuilt here on every load or new game.
         /// </summary>
         public override void FinalizeInit()
         {
@@ -412,7 +416,7 @@ namespace solleTec
                     if (leaderRole != null && leaderRole is Precept_RoleSingle)
                     {
                         Pawn pawn = (leaderRole as Precept_RoleSingle).ChosenPawnValue;
-                        if (!foundingMemberValue.Contains(pawn))
+                        if (pawn != null && !foundingMemberValue.Contains(pawn))
                         {
                             foundingMemberValue.Add(pawn);
                         }
@@ -421,7 +425,7 @@ namespace solleTec
                     if (moralistRole != null && moralistRole is Precept_RoleSingle)
                     {
                         Pawn pawn = (moralistRole as Precept_RoleSingle).ChosenPawnValue;
-                        if (!foundingMemberValue.Contains(pawn))
+                        if (pawn != null && !foundingMemberValue.Contains(pawn))
                         {
                             foundingMemberValue.Add(pawn);
                         }
