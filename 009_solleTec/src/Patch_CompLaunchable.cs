@@ -83,7 +83,7 @@ namespace solleTec
         [HarmonyPrefix]
         [HarmonyPriority(int.MaxValue)]
         [HarmonyPatch(typeof(CompLaunchable), "TryLaunch")]
-        static void TryLaunch_Prefix(int destinationTile, TransportPodsArrivalAction arrivalAction)
+        static void TryLaunch_Prefix(int destinationTile, TransportPodsArrivalAction arrivalAction, CompLaunchable __instance)
         {
             try
             {
@@ -100,7 +100,7 @@ namespace solleTec
                                             where x != null && x.root != null && x.root.defName == "KUKKOLO_DuressRequest" && x.State == QuestState.Ongoing
                                             select x)
                         {
-                            if (q != null && q.AccepterPawn != null && q.AccepterPawn.Faction != null && !q.AccepterPawn.Faction.IsPlayer && q.AccepterPawn.Faction.HostileTo(Faction.OfPlayer) && primePrisoners.Any(x => x.thingIDNumber == q.AccepterPawn.thingIDNumber))
+                            if (q != null && q.AccepterPawn != null && q.AccepterPawn.Faction != null && !q.AccepterPawn.Faction.IsPlayer && q.AccepterPawn.Faction.HostileTo(Faction.OfPlayer) && primePrisoners.Any(x => x.thingIDNumber == q.AccepterPawn.thingIDNumber) && __instance.TransportersInGroup.Any(t => t.innerContainer.Contains(q.AccepterPawn)))
                             {
                                 // Passing false here marks the release as not a banishment, unlike
                                 // the caravan banish path.
