@@ -35,13 +35,13 @@ namespace solleTec
                 {
                     __result = false;
                 }
-                else if (___def.forcedTraits != null)
+                else if (___def.forcedTraits != null || ___def.suppressedTraits != null)
                 {
-                    if (___def.forcedTraits.Any(x => x != null && x.def != null && x.def.defName == "Kind"))
+                    if (___def.forcedTraits != null && ___def.forcedTraits.Any(x => x != null && x.def != null && x.def.defName == "Kind"))
                     {
                         __result = false;
                     }
-                    else if (___def.forcedTraits.Any(x => x != null && x.def != null && x.def.defName == "Nerves" && x.degree > 0))
+                    else if (___def.forcedTraits != null && ___def.forcedTraits.Any(x => x != null && x.def != null && x.def.defName == "Nerves" && x.degree > 0))
                     {
                         __result = false;
                     }
@@ -59,7 +59,7 @@ namespace solleTec
                                     break;
                                 }
                             }
-                            if (___def.forcedTraits.Any(x => x.def.conflictingTraits.Any(y => y.defName == trait.traitDef.defName)))
+                            if (___def.forcedTraits != null && ___def.forcedTraits.Any(x => x.def.conflictingTraits.Any(y => y.defName == trait.traitDef.defName)))
                             {
                                 __result = false;
                                 break;
