@@ -9,10 +9,10 @@ namespace solleTec
 	internal class Patch_Need_Rest
 	{
 		// 做噩梦
-		[HarmonyPostfix]
+		[HarmonyPrefix]
 		[HarmonyPriority(int.MinValue)]
 		[HarmonyPatch(typeof(Need_Rest), nameof(Need_Rest.TickResting))]
-		private static void TickResting_Postfix(ref float restEffectiveness, Pawn ___pawn)
+		private static void TickResting_Prefix(ref float restEffectiveness, Pawn ___pawn)
 		{
 			// This only slows rest that is actually being gained. The dictionary is keyed by
 			// thingIDNumber.

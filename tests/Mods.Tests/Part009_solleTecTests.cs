@@ -330,6 +330,9 @@ namespace Mods.Tests
                 Find.TickManager.DoTicks(60);
                 Assert.Contains(host.Map.listerThings.AllThings, t => t.def.defName == "KUKKOLO_Mote_Bestow");
                 Assert.Equal("KUKKOLO_Nightmare", sleep.GetReport());
+                p.needs.rest.CurLevel = 0.5f;
+                p.needs.rest.TickResting(1f);
+                Assert.Equal(0.5f + 0.005714286f / 2f, p.needs.rest.CurLevel, 5);
             }
             finally
             {
