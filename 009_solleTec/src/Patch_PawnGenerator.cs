@@ -53,24 +53,24 @@ namespace solleTec
 		}
 
 		// 不得使用已有特殊对象作为重生士兵
-		[HarmonyPrefix]
+		[HarmonyPostfix]
 		[HarmonyPriority(int.MaxValue)]
 		[HarmonyPatch(typeof(PawnGenerator), nameof(PawnGenerator.GetValidCandidatesToRedress))]
-		private static void GetValidCandidatesToRedress_Prefix(ref System.Collections.Generic.IEnumerable<Pawn> __result)
+		private static void GetValidCandidatesToRedress_Postfix(ref System.Collections.Generic.IEnumerable<Pawn> __result)
 		{
 			try
 			{
 				if (__result != null)
 				{
-					// This runs as a prefix on __result, so it only filters when another patch has
-					// already set a result. A pawn is excluded only if it is capable, recaptured,
+					// This runs as a postfix on __result, so it filters the candidates returned by
+					// the original method. A pawn is excluded only if it is capable, recaptured,
 					// and force-kept all at once.
 					__result = __result.Where(x => x == null || !LoserCatalog.loserDictionary.ContainsKey(x.thingIDNumber) || !LoserCatalog.loserDictionary[x.thingIDNumber].capable || !LoserCatalog.loserDictionary[x.thingIDNumber].recaptured || !Find.WorldPawns.ForcefullyKeptPawns.Where(y => y != null && y.thingIDNumber == x.thingIDNumber).Any());
 				}
 			}
 			catch (System.Exception ex)
 			{
-				Log.Warning(" threw exception in Patch_PawnGenerator.GetValidCandidatesToRedress_Prefix " + ex.ToString());
+				Log.Warning(" threw exception in Patch_PawnGenerator.GetValidCandidatesToRedress_Postfix " + ex.ToString());
 			}
 		}
 	}
