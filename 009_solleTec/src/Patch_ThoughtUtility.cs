@@ -21,18 +21,18 @@ namespace solleTec
         {
             try {
                 // With missing data the original is skipped and no nullifying trait is reported.
-                if(def == null || def.nullifyingTraits == null || def.nullifyingTraitDegrees == null || pawn == null || pawn.story == null || pawn.story.traits == null)
+                if(def == null || pawn == null || pawn.story == null || pawn.story.traits == null)
                 {
                     __result = null;
                     return false;
                 }
                 // Removal edits the shared def in place, so the cleanup happens once and later
                 // calls find nothing to remove.
-                if (def.nullifyingTraits.Any(x => x == null))
+                if (def.nullifyingTraits != null && def.nullifyingTraits.Any(x => x == null))
                 {
                     def.nullifyingTraits.RemoveAll(x => x == null);
                 }
-                if (def.nullifyingTraitDegrees.Any(x => x == null))
+                if (def.nullifyingTraitDegrees != null && def.nullifyingTraitDegrees.Any(x => x == null))
                 {
                     def.nullifyingTraitDegrees.RemoveAll(x => x == null);
                 }

@@ -778,6 +778,10 @@ namespace Mods.Tests
             {
                 ThoughtDef def = MoodThought("Part009_Nullify", -5f);
                 Assert.Null(ThoughtUtility.NullifyingTrait(def, p));
+                TraitDef kind = DefDatabase<TraitDef>.GetNamed("Kind");
+                p.story.traits.GainTrait(new Trait(kind));
+                def.nullifyingTraits = new List<TraitDef> { kind };
+                Assert.Equal(kind, ThoughtUtility.NullifyingTrait(def, p).def);
             }
             finally { CleanUp(p); }
         }
