@@ -1,4 +1,5 @@
 using HarmonyLib;
+using RimWorld;
 using Verse;
 
 namespace solleTec
@@ -14,9 +15,9 @@ namespace solleTec
 		{
 			try
 			{
-				// The cancel key only dismisses the effect on immediate windows. Unlike closing a
+				// The cancel key dismisses the effect on immediate windows and the inspect pane. Unlike closing a
 				// tab, it also requires that the tab was actually opened for the selected pawn.
-				if (__instance is ImmediateWindow)
+				if (__instance is ImmediateWindow || __instance is MainTabWindow_Inspect)
 				{
 					if (Find.Selector.SingleSelectedThing is Pawn instance)
 					{
