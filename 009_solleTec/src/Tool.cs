@@ -313,9 +313,9 @@ namespace solleTec
                             }
                         }
                         int n = 0;
-                        while (!(symptoms.Count >= 2) || !(symptoms.Count >= contentList.Count))
+                        while (!(symptoms.Count >= 2) && !(symptoms.Count >= contentList.Count))
                         {
-                            TraitDef traitDef = DefDatabase<TraitDef>.GetNamed(contentList[UnityEngine.Random.Range(0, contentList.Count - 1)]);
+                            TraitDef traitDef = DefDatabase<TraitDef>.GetNamed(contentList[UnityEngine.Random.Range(0, contentList.Count)]);
                             if (traitDef.defName == "Nerves")
                             {
                                 TraitDefAndDegree traitDefAndDegree = new TraitDefAndDegree(traitDef, UnityEngine.Random.Range(-2, -1));
@@ -325,6 +325,10 @@ namespace solleTec
                             {
                                 TraitDefAndDegree traitDefAndDegree = new TraitDefAndDegree(traitDef, 0);
                                 symptoms.Add(traitDefAndDegree);
+                            }
+                            if (n > 10)
+                            {
+                                break;
                             }
                             n++;
                         }
@@ -1214,7 +1218,7 @@ namespace solleTec
                 foreach (PawnCapacityDef def in DefDatabase<PawnCapacityDef>.AllDefs)
                 {
                     result = PawnCapacityUtility.CalculateCapacityLevel(pawn.health.hediffSet, def, null, false);
-                    if (upperLimit < result)
+                    if (upperLimit > result)
                     {
                         upperLimit = result;
                     }
@@ -1952,8 +1956,8 @@ namespace solleTec
                 if (DefDatabase<TraitDef>.GetNamed(symptom, false) == null)
                 {
                     // A missing symptom trait is recreated as a MemberwiseClone of Tough. The
-                    // clone is renamed, its degreeDatas and exclusionTags are emptied, and it is
-                    // registered, so GetNamed lookups on symptomsGatya succeed.
+                    // clone is renamed, its degreeDatas, exclusionTags and conflictingTraits are
+                    // emptied, and it is registered, so GetNamed lookups on symptomsGatya succeed.
                     TraitDef trait = DefDatabase<TraitDef>.GetNamed("Tough", false);
                     if (trait != null)
                     {
@@ -1970,8 +1974,9 @@ namespace solleTec
                                     TraitDef tempDef = (TraitDef)tempObj;
                                     tempDef.defName = symptom;
                                     tempDef.label = symptom;
-                                    tempDef.degreeDatas.Clear();
-                                    tempDef.exclusionTags.Clear();
+                                    tempDef.degreeDatas = new List<TraitDegreeData>();
+                                    tempDef.exclusionTags = new List<string>();
+                                    tempDef.conflictingTraits = new List<TraitDef>();
                                     SetNewShortHash(tempDef);
                                     DefDatabase<TraitDef>.Add(tempDef);
                                 }
@@ -2002,6 +2007,8 @@ namespace solleTec
                                 ThoughtDef tempDef = (ThoughtDef)tempObj;
                                 tempDef.defName = "MoodOffsetTorturedArtist";
                                 tempDef.label = "MoodOffsetTorturedArtist";
+                                tempDef.stages = new List<ThoughtStage>();
+                                tempDef.requiredTraits = new List<TraitDef>();
                                 SetNewShortHash(tempDef);
                                 DefDatabase<ThoughtDef>.Add(tempDef);
                             }
@@ -2316,6 +2323,7 @@ namespace solleTec
                     else
                     {
                         tortZStage = new ThoughtStage();
+                        tortZMood.stages.Add(tortZStage);
                     }
                 }
                 tortZStage.label = "Tortured artist";
