@@ -511,6 +511,14 @@ internal static class AbilityCommandHelper
                 Reflected.ActionWhenFinishedRef(targeter) = delegate
                 {
                     originalAction?.Invoke();
+                    // The finish action also runs when targeting is cancelled, so only a left
+                    // click sends the others.
+                    Event current = Event.current;
+                    if (current == null || current.type != EventType.MouseDown || current.button != 0)
+                    {
+                        return;
+                    }
+
                     LocalTargetInfo localTargetInfo =
                         (LocalTargetInfo)Reflected.MI_CurrentTargetUnderMouse.Invoke(targeter, new object[] { false });
                     if (localTargetInfo.IsValid)

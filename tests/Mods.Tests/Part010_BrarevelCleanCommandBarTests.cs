@@ -46,11 +46,11 @@ namespace Mods.Tests
             HostFixture.Click(menu, label);
         }
 
-        /// <summary>A left click on a map cell while targeting.</summary>
-        internal static void ClickMap(IntVec3 cell)
+        /// <summary>A click on a map cell while targeting: left by default, right to cancel.</summary>
+        internal static void ClickMap(IntVec3 cell, int button = 0)
         {
             Input.mousePosition = new Vector3(cell.x, cell.z, 0f);
-            Event.current = new Event { type = EventType.MouseDown };
+            Event.current = new Event { type = EventType.MouseDown, button = button };
             Find.Targeter.ProcessInputEvents();
         }
 
@@ -183,6 +183,9 @@ namespace Mods.Tests
 
                 Pick(ClickGrid(ca, cb), "CleanCommandBar.CastAll: 2");
                 IntVec3 cell = new IntVec3(10, 0, 10);
+                ClickMap(cell, 1);
+                Assert.False(b.verb.orderedTarget.IsValid);
+                Pick(ClickGrid(ca, cb), "CleanCommandBar.CastAll: 2");
                 ClickMap(cell);
                 Assert.Equal(cell, a.verb.orderedTarget.Cell);
                 Assert.Equal(cell, b.verb.orderedTarget.Cell);

@@ -1,4 +1,4 @@
-// Stand-in for the host game's Targeter: aims a targeting source; a click on the map orders it at the target under the mouse.
+// Stand-in for the host game's Targeter: aims a targeting source; a left click on the map orders it at the target under the mouse, a right click cancels; either way the finish action runs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,9 +23,11 @@ namespace RimWorld
 
         public void StopTargeting()
         {
+            Action action = actionWhenFinished;
             targetingSource = null;
             targetingSourceAdditionalPawns.Clear();
             actionWhenFinished = null;
+            action?.Invoke();
         }
 
         public bool IsPawnTargeting(Pawn p) => targetingSource?.GetVerb?.CasterPawn == p || targetingSourceAdditionalPawns.Contains(p);
@@ -38,16 +40,14 @@ namespace RimWorld
             return pawn != null ? new LocalTargetInfo(pawn) : new LocalTargetInfo(cell);
         }
 
-        /// <summary>The host's input pass while targeting: a left click orders the source at the target under the mouse, then the finish action runs.</summary>
+        /// <summary>The host's input pass while targeting: a left click orders the source at the target under the mouse, a right click cancels; targeting then stops.</summary>
         public void ProcessInputEvents()
         {
-            if (!IsTargeting || Event.current.type != EventType.MouseDown || Event.current.button != 0) return;
-            Event.current.Use();
-            LocalTargetInfo target = CurrentTargetUnderMouse(true);
-            targetingSource.OrderForceTarget(target);
-            Action action = actionWhenFinished;
+            if (!IsTargeting || Event.current.type != EventType.MouseDown) return;
+            if (Event.current.button == 0) targetingSource.OrderForceTarget(CurrentTargetUnderMouse(true));
+            else if (Event.current.button != 1) return;
             StopTargeting();
-            action?.Invoke();
+            Event.current.Use();
         }
     }
 }
