@@ -340,12 +340,15 @@ namespace Brarevel.CleanCommandBar
                         }
                         StartCast(first.Command);
                         var targeter = Find.Targeter;
-                        // The targeter's finish action is wrapped: the original runs first, then
-                        // every other usable pawn casts on the target under the mouse.
+                        // The targeter's finish action is wrapped: the original runs first, then,
+                        // when targeting ended with a left click, every other usable pawn casts on
+                        // the target under the mouse.
                         var originalAction = Reflected.ActionWhenFinishedRef(targeter);
                         Reflected.ActionWhenFinishedRef(targeter) = delegate
                         {
                             originalAction?.Invoke();
+                            Event current = Event.current;
+                            if (current == null || current.type != EventType.MouseDown || current.button != 0) return;
                             var currentTarget = (LocalTargetInfo)Reflected.MI_CurrentTargetUnderMouse.Invoke(targeter, new object[] { false });
                             if (!currentTarget.IsValid) return;
                             for (int i = 0; i < entries.Count; i++)

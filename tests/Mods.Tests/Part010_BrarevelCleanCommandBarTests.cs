@@ -261,6 +261,9 @@ namespace Mods.Tests
 
                 Pick(ClickGrid(va, vb), "CleanCommandBar.CastAll: 2");
                 IntVec3 cell = new IntVec3(12, 0, 8);
+                ClickMap(cell, 1);
+                Assert.False(vb.verb.currentTarget.IsValid);
+                Pick(ClickGrid(va, vb), "CleanCommandBar.CastAll: 2");
                 ClickMap(cell);
                 Assert.Equal(cell, va.verb.orderedTarget.Cell);
                 Assert.Equal(cell, vb.verb.currentTarget.Cell);
