@@ -118,6 +118,7 @@ namespace MIFB.Utilities {
 
             if (!status.IsFullHealth) {
                 EnsureHediff(pawn, MIFB_HediffDefOf.MIFB_TraumaticHeartCardiacArrest);
+                RemoveHediffIfPresent(pawn, MIFB_HediffDefOf.MIFB_MissingHeartCardiacArrest);
             } else {
                 RemoveHediffIfPresent(pawn, MIFB_HediffDefOf.MIFB_MissingHeartCardiacArrest);
                 RemoveHediffIfPresent(pawn, MIFB_HediffDefOf.MIFB_TraumaticHeartCardiacArrest);
@@ -151,6 +152,7 @@ namespace MIFB.Utilities {
 
             if (OrganStatusUtility.HeartSeverelyDamaged(pawn, 0.25f)) {
                 EnsureHediff(pawn, MIFB_HediffDefOf.MIFB_TraumaticHeartCardiacArrest);
+                RemoveHediffIfPresent(pawn, MIFB_HediffDefOf.MIFB_MissingHeartCardiacArrest);
             } else if (status.IsFullHealth) {
                 RemoveHediffIfPresent(pawn, MIFB_HediffDefOf.MIFB_MissingHeartCardiacArrest);
                 RemoveHediffIfPresent(pawn, MIFB_HediffDefOf.MIFB_TraumaticHeartCardiacArrest);
@@ -181,6 +183,7 @@ namespace MIFB.Utilities {
 
             if (OrganStatusUtility.HeartSeverelyDamaged(pawn, 0.25f)) {
                 EnsureHediff(pawn, MIFB_HediffDefOf.MIFB_TraumaticHeartCardiacArrest);
+                RemoveHediffIfPresent(pawn, MIFB_HediffDefOf.MIFB_MissingHeartCardiacArrest);
                 return;
             }
 
