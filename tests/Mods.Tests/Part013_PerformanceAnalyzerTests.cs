@@ -105,6 +105,7 @@ namespace Mods.Tests
             Assert.Equal(2, lines.Count);
             Assert.StartsWith($"{nameof(Kiln013)}: {PerformanceData.PatchData[nameof(Kiln013)].Runtime} - 1", lines[0]);
             Assert.StartsWith(nameof(Mill013) + ": ", lines[1]);
+            Assert.True(GUIRecord.Texts.ElementAt(1).rect.y >= GUIRecord.Texts.ElementAt(0).rect.yMax);
             Assert.True(OverlayShown());
 
             Chainloader.RunFrame(KeyCode.PageUp);

@@ -39,8 +39,9 @@ public class PerformanceAnalyzer : BaseUnityPlugin
                         orderby -data.Value.Runtime
                         select $"{data.Key}: {data.Value.Runtime} - {data.Value.Changes}\n").ToList();
 
-            // Every label uses the same rectangle, so lines draw over one another.
-            lines.ForEach(line => GUI.Label(new Rect(50, 10, 400, 50), line));
+            // Each label gets its own rectangle, one row below the previous one.
+            for (int i = 0; i < lines.Count; i++)
+                GUI.Label(new Rect(50, 10 + i * 50, 400, 50), lines[i]);
         }
     }
 
