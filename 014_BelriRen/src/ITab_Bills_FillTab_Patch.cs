@@ -96,7 +96,8 @@ public static class ITab_Bills_FillTab_Patch
         );
 
         var mainRect = new Rect(new Vector2(0f, 0f), (Vector2)fieldSize.GetValue(__instance));
-        Log.Message(mainRect.position);
+        if (Utils.InDevMode)
+            Log.Message(mainRect.position.ToString());
         mainRect = mainRect.ContractedBy(4f);
 
         var leftRect = mainRect;

@@ -17,7 +17,6 @@ namespace Verse
             if (Echo) Console.WriteLine($"[{level}] {text}");
         }
         public static void Message(string text) => Add("Message", text);
-        public static void Message(object obj) => Add("Message", obj?.ToString());
         public static void Warning(string text) => Add("Warning", text);
         public static void Error(string text) => Add("Error", text);
         public static void ErrorOnce(string text, int key) { if (onceKeys.Add(key)) Error(text); }
