@@ -218,6 +218,7 @@ namespace BelriRen
             base.ExposeData();
             // A missing key loads 0 here, while the field starts at 1. Each key string must stay
             // unchanged, or saved values will fall back to the default given here.
+            Scribe_Values.Look(ref EnabledMod, "EnabledMod", true);
             Scribe_Values.Look(ref RecipeListMode, "RecipeListMode", 0);
             Scribe_Values.Look(ref CompareBarsWithColors, "CompareBarsWithColors", true);
             Scribe_Values.Look(ref CompareWhenSelectMaterial, "CompareWhenSelectMaterial", true);
