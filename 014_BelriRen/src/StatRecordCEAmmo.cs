@@ -15,10 +15,10 @@ namespace BelriRen;
 public class StatRecordCEAmmo : StatCache.StatRecord
 {
     public static readonly int AmmoPerRow = 6;
-    public List<(ThingDef, bool)> AmmoDefs;
+    public List<(ThingDef, bool)> AmmoDefs = new List<(ThingDef, bool)>();
 
     /// <summary>
-    /// AmmoDefs stays null when the weapon has no ammo defs, and Draw reads AmmoDefs.Count without
+    /// AmmoDefs stays empty when the weapon has no ammo defs, so Draw can read AmmoDefs.Count without
     /// a check.
     /// </summary>
     public StatRecordCEAmmo(ThingDef weapon) 
