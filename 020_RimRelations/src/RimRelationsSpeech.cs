@@ -139,7 +139,7 @@ namespace RimRelations
             // blocks further lines from that speaker.
             int now = Find.TickManager == null ? 0 : Find.TickManager.TicksGame;
             int lastSpeechTicks;
-            if (LastSpeechTicks.TryGetValue(speaker.thingIDNumber, out lastSpeechTicks) && now - lastSpeechTicks < SpeechCooldownTicks)
+            if (LastSpeechTicks.TryGetValue(speaker.thingIDNumber, out lastSpeechTicks) && now >= lastSpeechTicks && now - lastSpeechTicks < SpeechCooldownTicks)
             {
                 return;
             }
