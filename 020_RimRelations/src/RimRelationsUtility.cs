@@ -247,7 +247,7 @@ public static class RimRelationsUtility
 
     /// <summary>
     /// Only pawns already at a voluntary gathering are steered. The target is a reachable cell
-    /// within 4 of the nearest able circle member on the same map that is still inside the
+    /// within 4 of the nearest able circle member at the same gathering that is still inside the
     /// gathering area.
     /// </summary>
     public static bool TryFindSocialCircleGatheringCell(Pawn pawn, out IntVec3 cell)
@@ -264,8 +264,9 @@ public static class RimRelationsUtility
             return false;
         }
 
+        Lord lord = pawn.GetLord();
         Pawn anchor = circle
-            .Where(member => member != pawn && member.Map == pawn.Map && member.Spawned && !member.DeadOrDowned)
+            .Where(member => member != pawn && member.Map == pawn.Map && member.Spawned && !member.DeadOrDowned && member.GetLord() == lord)
             .OrderBy(member => member.Position.DistanceTo(pawn.Position))
             .FirstOrDefault();
         if (anchor == null)
@@ -273,6 +274,7 @@ public static class RimRelationsUtility
             return false;
         }
 
+        IntVec3 spot = lord.LordJob is LordJob_Joinable_Gathering gathering ? gathering.Spot : anchor.Position;
         return CellFinder.TryRandomClosewalkCellNear(
             anchor.Position,
             pawn.Map,
@@ -280,7 +282,7 @@ public static class RimRelationsUtility
             out cell,
             candidate => candidate.Standable(pawn.Map)
                 && pawn.CanReserveAndReach(candidate, PathEndMode.OnCell, Danger.None)
-                && GatheringsUtility.InGatheringArea(candidate, anchor.Position, pawn.Map));
+                && GatheringsUtility.InGatheringArea(candidate, spot, pawn.Map));
     }
 
     /// <summary>
@@ -1093,7 +1095,7 @@ public static class RimRelationsUtility
 
     private static bool RomanticRelationName(string name)
     {
-        return name != null && (name.Contains("Spouse") || name.Contains("Husband") || name.Contains("Wife") || name.Contains("Lover") || name.Contains("Fiance"));
+        return name != null && !name.StartsWith("Ex", StringComparison.Ordinal) && (name.Contains("Spouse") || name.Contains("Husband") || name.Contains("Wife") || name.Contains("Lover") || name.Contains("Fiance"));
     }
 
     private static bool MarriageRelationName(string name)
