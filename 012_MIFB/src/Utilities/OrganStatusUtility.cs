@@ -1,103 +1,349 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using RimWorld;
 using Verse;
 
 namespace MIFB.Utilities
 {
-    /// <summary>
-    /// Sums health over all lungs; HasLungs needs both a lung and positive max health, which also
-    /// prevents division by zero.
-    /// </summary>
-    public readonly struct LungStatus
-    {
-        public LungStatus(int lungCount, int missingOrDestroyedCount, float totalCurrentHealth, float totalMaxHealth)
-        {
-            LungCount = lungCount;
-            MissingOrDestroyedCount = missingOrDestroyedCount;
-            TotalCurrentHealth = totalCurrentHealth;
-            TotalMaxHealth = totalMaxHealth;
-        }
+	public static class OrganStatusUtility
+	{
+		public const float DefaultSevereHeartDamageThreshold = 0.25f;
 
-        public int LungCount { get; }
+		public const float RespiratoryFailureTriggerThreshold = 0.25f;
 
-        public int MissingOrDestroyedCount { get; }
+		public const float RespiratoryFailureRecoveryThreshold = 0.5f;
 
-        public float TotalCurrentHealth { get; }
+		public const float RenalFailureTriggerThreshold = 0.25f;
 
-        public float TotalMaxHealth { get; }
+		public const float RenalFailureRecoveryThreshold = 0.5f;
 
-        public bool HasLungs
-        {
-            get
-            {
-                return LungCount > 0 && TotalMaxHealth > 0f;
-            }
-        }
+		public const float LiverFailureTriggerThreshold = 0.25f;
 
-        public bool AllMissingOrDestroyed
-        {
-            get
-            {
-                // A total health at or below 0.001 counts as all lost even when some lungs remain.
-                return !HasLungs || MissingOrDestroyedCount >= LungCount || TotalCurrentHealth <= 0.001f;
-            }
-        }
+		public const float LiverFailureRecoveryThreshold = 0.6f;
 
-        public float FunctionFraction
-        {
-            get
-            {
-                // Example: 10 of 40 total health gives 0.25; no lungs gives 0.
-                return HasLungs ? TotalCurrentHealth / TotalMaxHealth : 0f;
-            }
-        }
-    }
+		public const float RequiredCapacityDeathThreshold = 0.001f;
 
-    /// <summary>
-    /// Same rules as LungStatus, for any organ group.
-    /// </summary>
-    public readonly struct OrganFunctionStatus
-    {
-        public OrganFunctionStatus(int organCount, int missingOrDestroyedCount, float totalCurrentHealth, float totalMaxHealth)
-        {
-            OrganCount = organCount;
-            MissingOrDestroyedCount = missingOrDestroyedCount;
-            TotalCurrentHealth = totalCurrentHealth;
-            TotalMaxHealth = totalMaxHealth;
-        }
+		public static HeartStatus GetHeartStatus(Pawn pawn)
+		{
+			// With no health data or body definition, the pawn is treated as having no heart at
+			// all.
+			if (((pawn != null) ? pawn.health?.hediffSet : null) == null || pawn.RaceProps?.body == null)
+			{
+				return new HeartStatus(null, 0f, 0f, missingOrDestroyed: true);
+			}
+			// A part counts as a heart by its def, by the defName "Heart", or by a
+			// "BloodPumpingSource" tag, so race defs that only set the tag still match.
+			List<BodyPartRecord> heartSourceParts = Enumerable.ToList<BodyPartRecord>(Enumerable.Where<BodyPartRecord>((IEnumerable<BodyPartRecord>)pawn.RaceProps.body.AllParts, (Func<BodyPartRecord, bool>)IsBloodPumpingSourcePart));
+			if (heartSourceParts.Count == 0)
+			{
+				return new HeartStatus(null, 0f, 0f, missingOrDestroyed: true);
+			}
+			List<BodyPartRecord> notMissingParts = Enumerable.ToList<BodyPartRecord>(pawn.health.hediffSet.GetNotMissingParts(BodyPartHeight.Undefined, BodyPartDepth.Undefined, null, null));
+			BodyPartRecord bestIntegrityHeartPart = null;
+			float bestIntegrityCurrentHealth = 0f;
+			float bestIntegrityMaxHealth = 0f;
+			for (int i = 0; i < heartSourceParts.Count; i++)
+			{
+				BodyPartRecord heartPart = heartSourceParts[i];
+				float maxHealth = GetMaxHealth(heartPart, pawn);
+				// Only parts that are still present count; a missing heart is skipped rather than
+				// scored as zero health.
+				if (!Enumerable.Any<BodyPartRecord>((IEnumerable<BodyPartRecord>)notMissingParts, (Func<BodyPartRecord, bool>)((BodyPartRecord existingPart) => existingPart == heartPart)))
+				{
+					continue;
+				}
+				float partHealth = pawn.health.hediffSet.GetPartHealth(heartPart);
+				// A heart at or below 0.001 health counts as destroyed. Among the rest, the
+				// highest health-to-max ratio wins, so a healthy second heart outranks a damaged
+				// first one, e.g. 20/30 beats 5/10.
+				if (!(partHealth <= 0.001f) && (bestIntegrityHeartPart == null || partHealth / maxHealth > bestIntegrityCurrentHealth / bestIntegrityMaxHealth))
+				{
+					bestIntegrityHeartPart = heartPart;
+					bestIntegrityCurrentHealth = partHealth;
+					bestIntegrityMaxHealth = maxHealth;
+				}
+			}
+			if (bestIntegrityHeartPart != null)
+			{
+				return new HeartStatus(bestIntegrityHeartPart, bestIntegrityCurrentHealth, bestIntegrityMaxHealth, missingOrDestroyed: false);
+			}
+			// Every heart is missing or destroyed. The first heart is still returned with its max
+			// health so callers can report on a real part.
+			BodyPartRecord firstHeartPart = heartSourceParts[0];
+			return new HeartStatus(firstHeartPart, 0f, GetMaxHealth(firstHeartPart, pawn), missingOrDestroyed: true);
+		}
 
-        public int OrganCount { get; }
+		public static LungStatus GetLungStatus(Pawn pawn)
+		{
+			OrganFunctionStatus organStatus = GetOrganFunctionStatus(pawn, "Lung");
+			return new LungStatus(organStatus.OrganCount, organStatus.MissingOrDestroyedCount, organStatus.TotalCurrentHealth, organStatus.TotalMaxHealth);
+		}
 
-        public int MissingOrDestroyedCount { get; }
+		public static OrganFunctionStatus GetKidneyStatus(Pawn pawn)
+		{
+			return GetOrganFunctionStatus(pawn, "Kidney");
+		}
 
-        public float TotalCurrentHealth { get; }
+		public static OrganFunctionStatus GetLiverStatus(Pawn pawn)
+		{
+			return GetOrganFunctionStatus(pawn, "Liver");
+		}
 
-        public float TotalMaxHealth { get; }
+		public static OrganFunctionStatus GetOrganFunctionStatus(Pawn pawn, string bodyPartDefName)
+		{
+			// Each empty case returns zero organs and zero health. Callers then read whatever
+			// FunctionFraction gives for a zero total.
+			if (((pawn != null) ? pawn.health?.hediffSet : null) == null || pawn.RaceProps?.body == null)
+			{
+				return new OrganFunctionStatus(0, 0, 0f, 0f);
+			}
+			BodyPartDef organDef = DefDatabase<BodyPartDef>.GetNamedSilentFail(bodyPartDefName);
+			if (organDef == null)
+			{
+				return new OrganFunctionStatus(0, 0, 0f, 0f);
+			}
+			List<BodyPartRecord> organParts = Enumerable.ToList<BodyPartRecord>(Enumerable.Where<BodyPartRecord>((IEnumerable<BodyPartRecord>)pawn.RaceProps.body.AllParts, (Func<BodyPartRecord, bool>)((BodyPartRecord part) => part.def == organDef)));
+			if (organParts.Count == 0)
+			{
+				return new OrganFunctionStatus(0, 0, 0f, 0f);
+			}
+			List<BodyPartRecord> notMissingParts = Enumerable.ToList<BodyPartRecord>(pawn.health.hediffSet.GetNotMissingParts(BodyPartHeight.Undefined, BodyPartDepth.Undefined, null, null));
+			float totalMaxHealth = 0f;
+			float totalCurrentHealth = 0f;
+			int missingOrDestroyedCount = 0;
+			for (int i = 0; i < organParts.Count; i++)
+			{
+				BodyPartRecord organ = organParts[i];
+				float maxHealth = GetMaxHealth(organ, pawn);
+				// Max health is summed for every organ, including missing ones, so losing one of
+				// two equal kidneys caps function at half.
+				totalMaxHealth += maxHealth;
+				if (!Enumerable.Any<BodyPartRecord>((IEnumerable<BodyPartRecord>)notMissingParts, (Func<BodyPartRecord, bool>)((BodyPartRecord part) => part == organ)))
+				{
+					missingOrDestroyedCount++;
+					continue;
+				}
+				float partHealth = pawn.health.hediffSet.GetPartHealth(organ);
+				// Uses the same 0.001 floor as the heart check; an organ at zero health counts
+				// toward the missing count and adds nothing to current health.
+				if (partHealth <= 0.001f)
+				{
+					missingOrDestroyedCount++;
+				}
+				else
+				{
+					totalCurrentHealth += partHealth;
+				}
+			}
+			return new OrganFunctionStatus(organParts.Count, missingOrDestroyedCount, totalCurrentHealth, totalMaxHealth);
+		}
 
-        public bool HasOrgan
-        {
-            get
-            {
-                return OrganCount > 0 && TotalMaxHealth > 0f;
-            }
-        }
+		public static bool HeartMissingOrDestroyed(Pawn pawn)
+		{
+			return GetHeartStatus(pawn).MissingOrDestroyed;
+		}
 
-        public bool AllMissingOrDestroyed
-        {
-            get
-            {
-                // A total health at or below 0.001 counts as all lost even when some organs
-                // remain.
-                return !HasOrgan || MissingOrDestroyedCount >= OrganCount || TotalCurrentHealth <= 0.001f;
-            }
-        }
+		/// <summary>
+		/// A heart at full health never counts as severely damaged, even when the threshold is 1.
+		/// </summary>
+		public static bool HeartSeverelyDamaged(Pawn pawn, float threshold = 0.25f)
+		{
+			HeartStatus heartStatus = GetHeartStatus(pawn);
+			return heartStatus.Exists && !heartStatus.IsFullHealth && heartStatus.HealthFraction <= threshold;
+		}
 
-        public float FunctionFraction
-        {
-            get
-            {
-                // Example: 15 of 30 total health gives 0.5; no organ gives 0.
-                return HasOrgan ? TotalCurrentHealth / TotalMaxHealth : 0f;
-            }
-        }
-    }
+		/// <summary>
+		/// A trigger of 0.25 and recovery at 0.5 leave a gap, so a pawn near one cutoff does not
+		/// switch back and forth between failing and recovered.
+		/// </summary>
+		public static bool LungFunctionCriticallyLow(Pawn pawn)
+		{
+			return GetLungStatus(pawn).FunctionFraction <= 0.25f;
+		}
+
+		public static bool LungFunctionRecovered(Pawn pawn)
+		{
+			return GetLungStatus(pawn).FunctionFraction >= 0.5f;
+		}
+
+		public static bool KidneyFunctionCriticallyLow(Pawn pawn)
+		{
+			return GetKidneyStatus(pawn).FunctionFraction <= 0.25f;
+		}
+
+		public static bool KidneyFunctionRecovered(Pawn pawn)
+		{
+			return GetKidneyStatus(pawn).FunctionFraction >= 0.5f;
+		}
+
+		public static bool LiverFunctionCriticallyLow(Pawn pawn)
+		{
+			return GetLiverStatus(pawn).FunctionFraction <= 0.25f;
+		}
+
+		public static bool LiverFunctionRecovered(Pawn pawn)
+		{
+			return GetLiverStatus(pawn).FunctionFraction >= 0.6f;
+		}
+
+		/// <summary>
+		/// Severity is 0 at or above the 0.5 recovery level and rises linearly to 1 at zero
+		/// function; for example, a function of 0.25 gives 0.5.
+		/// </summary>
+		public static float RespiratoryFailureSeverityFromLungFunction(float lungFunctionFraction)
+		{
+			return Clamp01((0.5f - lungFunctionFraction) / 0.5f);
+		}
+
+		public static float RenalFailureSeverityFromKidneyFunction(float kidneyFunctionFraction)
+		{
+			return Clamp01((0.5f - kidneyFunctionFraction) / 0.5f);
+		}
+
+		/// <summary>
+		/// The scale uses the liver's 0.6 recovery level, so a function of 0.3 gives a severity of
+		/// 0.5.
+		/// </summary>
+		public static float LiverFailureSeverityFromLiverFunction(float liverFunctionFraction)
+		{
+			return Clamp01((0.6f - liverFunctionFraction) / 0.6f);
+		}
+
+		/// <summary>
+		/// A capacity level of 1 or more gives severity 0; a level of 0.2 gives 0.8.
+		/// </summary>
+		public static float FailureSeverityFromCapacityLevel(float capacityLevel)
+		{
+			return Clamp01(1f - capacityLevel);
+		}
+
+		public static float Max(float a, float b)
+		{
+			if (!(a > b))
+			{
+				return b;
+			}
+			return a;
+		}
+
+		public static bool CapacityCriticallyLow(Pawn pawn, PawnCapacityDef capacity)
+		{
+			// A pawn or capacity that can't be resolved falls back to level 1, so it is never
+			// reported as critically low.
+			return GetCapacityLevel(pawn, capacity, 1f) <= 0.001f;
+		}
+
+		public static bool CapacityCriticallyLow(Pawn pawn, string defName)
+		{
+			return GetCapacityLevel(pawn, defName, 1f) <= 0.001f;
+		}
+
+		public static float GetCapacityLevel(Pawn pawn, PawnCapacityDef capacity, float fallback = 1f)
+		{
+			if (((pawn != null) ? pawn.health?.capacities : null) == null || capacity == (PawnCapacityDef)null)
+			{
+				return fallback;
+			}
+			return pawn.health.capacities.GetLevel(capacity);
+		}
+
+		/// <summary>
+		/// If the capacity def name is unknown, the fallback is returned before the pawn is looked
+		/// at.
+		/// </summary>
+		public static float GetCapacityLevel(Pawn pawn, string defName, float fallback = 1f)
+		{
+			PawnCapacityDef capacity = DefDatabase<PawnCapacityDef>.GetNamedSilentFail(defName);
+			if (capacity == (PawnCapacityDef)null)
+			{
+				return fallback;
+			}
+			return GetCapacityLevel(pawn, capacity, fallback);
+		}
+
+		/// <summary>
+		/// Unlike the heart and organ checks, this method and the next dereference pawn.health and
+		/// RaceProps directly, so the pawn must not be null.
+		/// </summary>
+		public static bool BrainMissingOrDestroyed(Pawn pawn)
+		{
+			BodyPartRecord brainPart = pawn.health.hediffSet.GetBrain();
+			if (brainPart == null)
+			{
+				return true;
+			}
+			if (!Enumerable.Any<BodyPartRecord>((IEnumerable<BodyPartRecord>)pawn.health.hediffSet.GetNotMissingParts(BodyPartHeight.Undefined, BodyPartDepth.Undefined, null, null), (Func<BodyPartRecord, bool>)((BodyPartRecord part) => part == brainPart)))
+			{
+				return true;
+			}
+			return pawn.health.hediffSet.GetPartHealth(brainPart) <= 0.001f;
+		}
+
+		public static bool CorePartMissingOrDestroyed(Pawn pawn)
+		{
+			BodyPartRecord corePart = pawn.RaceProps.body.corePart;
+			if (corePart == null)
+			{
+				return true;
+			}
+			if (!Enumerable.Any<BodyPartRecord>((IEnumerable<BodyPartRecord>)pawn.health.hediffSet.GetNotMissingParts(BodyPartHeight.Undefined, BodyPartDepth.Undefined, null, null), (Func<BodyPartRecord, bool>)((BodyPartRecord part) => part == corePart)))
+			{
+				return true;
+			}
+			// The core part is judged by part efficiency rather than raw health, with a smaller
+			// 0.0001 cutoff.
+			return PawnCapacityUtility.CalculatePartEfficiency(pawn.health.hediffSet, corePart, false, null) <= 0.0001f;
+		}
+
+		public static bool CapacityNamed(PawnCapacityDef capacity, string defName)
+		{
+			// An unknown def name never matches, even if the capacity passed in is null.
+			PawnCapacityDef otherCapacity = DefDatabase<PawnCapacityDef>.GetNamedSilentFail(defName);
+			if (otherCapacity != (PawnCapacityDef)null)
+			{
+				return capacity == otherCapacity;
+			}
+			return false;
+		}
+
+		private static bool IsBloodPumpingSourcePart(BodyPartRecord part)
+		{
+			if (((part != null) ? part.def : null) == null)
+			{
+				return false;
+			}
+			if (part.def == BodyPartDefOf.Heart)
+			{
+				return true;
+			}
+			if (part.def.defName == "Heart")
+			{
+				return true;
+			}
+			if (part.def.tags != null && Enumerable.Any<BodyPartTagDef>((IEnumerable<BodyPartTagDef>)part.def.tags, (Func<BodyPartTagDef, bool>)((BodyPartTagDef tag) => tag.defName == "BloodPumpingSource")))
+			{
+				return true;
+			}
+			return false;
+		}
+
+		private static float GetMaxHealth(BodyPartRecord part, Pawn pawn)
+		{
+			return part.def.GetMaxHealth(pawn);
+		}
+
+		private static float Clamp01(float value)
+		{
+			if (value < 0f)
+			{
+				return 0f;
+			}
+			if (value > 1f)
+			{
+				return 1f;
+			}
+			return value;
+		}
+	}
 }
