@@ -580,10 +580,10 @@ namespace BelriRen
             // Without a tolerance giver the ratio is 0, so any drug with a non-zero interval reads
             // as never safe; e.g. threshold 0.6 and severity 0.3 give 2, which yields the day
             // count.
-            float num = toleranceGiver != null ? DrugStatsUtility.GetDrugComp(thing).minToleranceToAddict / toleranceGiver.severity : 0f;
+            float toleranceRatio = toleranceGiver != null ? DrugStatsUtility.GetDrugComp(thing).minToleranceToAddict / toleranceGiver.severity : 0f;
             if (safeDoseInterval == 0f)
                 return ((string)"AlwaysSafe".Translate(), Assets.ColorGood);
-            if (num < 1f)
+            if (toleranceRatio < 1f)
                 return ((string)"NeverSafe".Translate(), Assets.ColorBad);
             return ((string)"PeriodDays".Translate(safeDoseInterval.ToString("F1")), Assets.ColorWarning);
         }
@@ -615,7 +615,7 @@ namespace BelriRen
 
         public static IEnumerable<StatDrawEntry> InvokeSpecialDisplayStats(IngestibleProperties instance)
         {
-            return (IEnumerable<StatDrawEntry>)StatRequestWorker.specialDisplayStatsMethod.Invoke((object)instance, null);
+            return (IEnumerable<StatDrawEntry>)StatRequestWorker.specialDisplayStatsMethod.Invoke(instance, null);
         }
 
         public static float? GetApparelInsulation(ThingDef thing, ThingDef material, StatDef stat)
@@ -786,9 +786,9 @@ namespace BelriRen
             // Time for one cycle is cooldown plus gaps between burst shots; warmup is left out.
             // E.g. cooldown 1.5 s, 3 shots, 8 ticks apart: 1.5 + 16/60 ≈ 1.77 s, so 3/1.77 ≈ 1.7
             // shots per second.
-            float num = cooldownTime + GenTicks.TicksToSeconds((burstShotCount - 1) * ticksBetweenBurstShots);
+            float cycleSeconds = cooldownTime + GenTicks.TicksToSeconds((burstShotCount - 1) * ticksBetweenBurstShots);
 
-            float value = (float)burstShotCount / num;
+            float value = (float)burstShotCount / cycleSeconds;
 
             // Rates at or below 0.01 are shown as 0.
             if (value > 0.01f)
@@ -818,9 +818,9 @@ namespace BelriRen
             // own.
             float timeTick = GenTicks.TicksToSeconds((burstShotCount - 1) * ticksBetweenBurstShots);
 
-            float num = cooldownTime + timeTick;
+            float cycleSeconds = cooldownTime + timeTick;
 
-            float value = (float)burstShotCount / num;
+            float value = (float)burstShotCount / cycleSeconds;
 
             var r = Assets.ColorString($"{"BurstShotCount".Translate()} ({burstShotCount})", "ffa6c1");
             var y = Assets.ColorString($"{"CooldownReload".Translate()} ({cooldownTime:F1} {"SecondShort".Translate()})", "bceafa");
@@ -839,17 +839,17 @@ namespace BelriRen
 
             var meleeVerbProperties = allVerbProperties.Where(x => x.verbProps.IsMeleeAttack);
 
-            float num = 0f;
+            float totalCooldown = 0f;
             foreach (var item in meleeVerbProperties)
             {
                 Tool tool = item.tool;
                 VerbProperties verb = item.verbProps;
-                float num2 = verb.AdjustedCooldown(tool, null, thing, material);
-                num += num2;
+                float cooldown = verb.AdjustedCooldown(tool, null, thing, material);
+                totalCooldown += cooldown;
             }
             // With no melee verbs the count is zero and the division gives NaN (0/0) rather than
             // null, so callers see a NaN attack speed.
-            return num / meleeVerbProperties.Count();
+            return totalCooldown / meleeVerbProperties.Count();
         }
 
         // HospitalityTweaks - TweakExtraStats.cs 참고
@@ -866,25 +866,25 @@ namespace BelriRen
             HediffDef techHediff = FindTechHediffHediff(def);
             if (techHediff != null)
             {
-                HediffCompProperties_VerbGiver hediffCompProperties_VerbGiver = techHediff.CompProps<HediffCompProperties_VerbGiver>();
-                if (hediffCompProperties_VerbGiver != null)
+                HediffCompProperties_VerbGiver verbGiver = techHediff.CompProps<HediffCompProperties_VerbGiver>();
+                if (verbGiver != null)
                 {
-                    verbs = hediffCompProperties_VerbGiver.verbs;
-                    tools = hediffCompProperties_VerbGiver.tools;
+                    verbs = verbGiver.verbs;
+                    tools = verbGiver.tools;
                 }
             }
         }
 
         private static HediffDef FindTechHediffHediff(ThingDef techHediff)
         {
-            List<RecipeDef> allDefsListForReading = DefDatabase<RecipeDef>.AllDefsListForReading;
-            for (int i = 0; i < allDefsListForReading.Count; i++)
+            List<RecipeDef> allRecipes = DefDatabase<RecipeDef>.AllDefsListForReading;
+            for (int i = 0; i < allRecipes.Count; i++)
             {
                 // Returns the hediff of the first recipe that uses the item as an ingredient;
                 // later recipes are ignored.
-                if (allDefsListForReading[i].addsHediff != null && allDefsListForReading[i].IsIngredient(techHediff))
+                if (allRecipes[i].addsHediff != null && allRecipes[i].IsIngredient(techHediff))
                 {
-                    return allDefsListForReading[i].addsHediff;
+                    return allRecipes[i].addsHediff;
                 }
             }
             return null;
@@ -927,10 +927,10 @@ namespace BelriRen
 
                 // Under Combat Extended its DPS wins when present; otherwise the vanilla formula
                 // runs.
-                var ceFlat = CombatExtendedIntegration.GetRangedWeaponDPS(thing, ammo);
-                if (ceFlat != null)
+                var ceDps = CombatExtendedIntegration.GetRangedWeaponDPS(thing, ammo);
+                if (ceDps != null)
                 {
-                    return ceFlat;
+                    return ceDps;
                 }
                 return GetRangedDPS(thing, null, null);
             }
@@ -959,18 +959,18 @@ namespace BelriRen
                 return 0f;
             }
 
-            float num = 0f;
+            float maxDamage = 0f;
             foreach (var item in meleeVerbProperties)
             {
                 Tool tool = item.tool;
                 VerbProperties verb = item.verbProps;
-                float num2 = verb.AdjustedMeleeDamageAmount(tool, null, weapon, stuff);
-                if (num2 > num)
+                float damage = verb.AdjustedMeleeDamageAmount(tool, null, weapon, stuff);
+                if (damage > maxDamage)
                 {
-                    num = num2;
+                    maxDamage = damage;
                 }
             }
-            return num;
+            return maxDamage;
         }
 
         // 원거리
@@ -990,7 +990,7 @@ namespace BelriRen
                 damageShot = primaryVerb.defaultProjectile.projectile.GetDamageAmount(null);
             }
             float dmgMult = thing.GetStatValueAbstract(StatDefOf.RangedWeapon_DamageMultiplier);
-            float damageShot2 = damageShot * dmgMult;
+            float scaledDamageShot = damageShot * dmgMult;
 
             float damageSecond = 0f;
             if (IsIgnitingWeapon(thing))
@@ -998,7 +998,7 @@ namespace BelriRen
                 damageSecond += GetFireDPS();
             }
 
-            return (damageShot2, damageSecond);
+            return (scaledDamageShot, damageSecond);
         }
 
         // 원거리
@@ -1036,9 +1036,9 @@ namespace BelriRen
             // Unlike fire rate, DPS counts warmup too, scaled by the shooter's aiming delay factor
             // or by 1 with no shooter. E.g. 10 damage, 3 shots, warmup 1 s, cooldown 1.5 s, 8-tick
             // gaps: 30 / 2.77 ≈ 10.8.
-            float num = (warmupTime * aimingDelayFactor) + cooldownTime + GenTicks.TicksToSeconds((burstShotCount - 1) * ticksBetweenBurstShots);
+            float cycleSeconds = (warmupTime * aimingDelayFactor) + cooldownTime + GenTicks.TicksToSeconds((burstShotCount - 1) * ticksBetweenBurstShots);
 
-            float flamingFac = (damageShot * dmgMult * burstShotCount) / num;
+            float shotDps = (damageShot * dmgMult * burstShotCount) / cycleSeconds;
             float secondDamage = 0f;
             if (IsIgnitingWeapon(thing))
             {
@@ -1050,13 +1050,13 @@ namespace BelriRen
             if (overrideSecondDamage != null)
             {
                 secondDamage = overrideSecondDamage.Value;
-                secondDamage = (secondDamage * dmgMult * burstShotCount) / num;
+                secondDamage = (secondDamage * dmgMult * burstShotCount) / cycleSeconds;
             }
 
             // Shot DPS of 0.1 or less makes the whole result (0, 0), dropping any fire part too.
-            if (flamingFac > 0.1f)
+            if (shotDps > 0.1f)
             {
-                return (flamingFac, secondDamage);
+                return (shotDps, secondDamage);
             }
             return (0,0);
         }
@@ -1093,19 +1093,19 @@ namespace BelriRen
             {
                 if (ModIntegration.CombatExtendedActive)
                 {
-                    var ceFlat = CombatExtendedIntegration.GetRangedWeaponArmorPenetration(thing, ammo);
-                    if (ceFlat != null)
+                    var cePenetration = CombatExtendedIntegration.GetRangedWeaponArmorPenetration(thing, ammo);
+                    if (cePenetration != null)
                     {
                         // Bullet penetration is preferred and shell penetration is used only if
                         // bullet is not above zero; if neither is, the vanilla projectile value is
                         // used.
-                        if (ceFlat.Value.pullet > 0)
+                        if (cePenetration.Value.pullet > 0)
                         {
-                            return ceFlat.Value.pullet;
+                            return cePenetration.Value.pullet;
                         }
-                        if (ceFlat.Value.shell > 0)
+                        if (cePenetration.Value.shell > 0)
                         {
-                            return ceFlat.Value.shell;
+                            return cePenetration.Value.shell;
                         }
                     }
                 }
@@ -1132,10 +1132,10 @@ namespace BelriRen
 
                 // Under Combat Extended the melee figure comes from GetMeleeDPS, and the average
                 // penetration stat is read only when that is null.
-                var ceFlat = CombatExtendedIntegration.GetMeleeDPS(thing, material);
-                if (ceFlat != null)
+                var cePenetration = CombatExtendedIntegration.GetMeleeDPS(thing, material);
+                if (cePenetration != null)
                 {
-                    return ceFlat;
+                    return cePenetration;
                 }
                 return thing.GetStatValueAbstract(MeleeWeapon_AverageArmorPenetration, material);
             }
