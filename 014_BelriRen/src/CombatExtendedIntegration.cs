@@ -47,12 +47,12 @@ namespace BelriRen
         /// </summary>
         public static float GetPenetrationFactorMelee(ThingDef weapon, ThingDef material)
         {
-            float k1 = 1f;
+            float baseFactor = 1f;
             StatDef statMeleePenetrationFactor = StatDef.Named("MeleePenetrationFactor");
-            float k2 = (material?.stuffProps?.statFactors?.FirstOrDefault(t => t.stat == statMeleePenetrationFactor)?.value ?? 1f);
-            float k3 = (material?.stuffProps?.statOffsets?.FirstOrDefault(t => t.stat == statMeleePenetrationFactor)?.value ?? 0f);
+            float materialFactor = (material?.stuffProps?.statFactors?.FirstOrDefault(t => t.stat == statMeleePenetrationFactor)?.value ?? 1f);
+            float materialOffset = (material?.stuffProps?.statOffsets?.FirstOrDefault(t => t.stat == statMeleePenetrationFactor)?.value ?? 0f);
 
-            return k1 * k2 + k3;
+            return baseFactor * materialFactor + materialOffset;
         }
 
         /// <summary>
@@ -123,13 +123,13 @@ namespace BelriRen
             }
 
             // weapon.comps is read without a null check.
-            var CEProp = weapon.comps.FirstOrDefault(x => CompProperties_AmmoUser.IsAssignableFrom(x.GetType()));
-            if (CEProp != null)
+            var ammoUserProps = weapon.comps.FirstOrDefault(x => CompProperties_AmmoUser.IsAssignableFrom(x.GetType()));
+            if (ammoUserProps != null)
             {
-                var f = CompProperties_AmmoUser.GetField("magazineSize");
-                if (f != null)
+                var magazineSizeField = CompProperties_AmmoUser.GetField("magazineSize");
+                if (magazineSizeField != null)
                 {
-                    int magazineSize = (int)f.GetValue(CEProp);
+                    int magazineSize = (int)magazineSizeField.GetValue(ammoUserProps);
                     // A magazine size of 0 or less is reported as no capacity.
                     if (magazineSize > 0)
                         return magazineSize;
@@ -146,22 +146,21 @@ namespace BelriRen
                 return null;
             }
 
-            var CEProp = weapon.comps.FirstOrDefault(x => CompProperties_AmmoUser.IsAssignableFrom(x.GetType()));
-            return CEProp;
+            return weapon.comps.FirstOrDefault(x => CompProperties_AmmoUser.IsAssignableFrom(x.GetType()));
         }
 
         public static object GetAmmoSet(ThingDef weapon)
         {
-            var CEProp = GetCompProperties_AmmoUser(weapon);
-            if (CEProp == null)
+            var ammoUserProps = GetCompProperties_AmmoUser(weapon);
+            if (ammoUserProps == null)
             {
                 return null;
             }
 
-            var f = CompProperties_AmmoUser.GetField("ammoSet");
-            if (f != null)
+            var ammoSetField = CompProperties_AmmoUser.GetField("ammoSet");
+            if (ammoSetField != null)
             {
-                return f.GetValue(CEProp);
+                return ammoSetField.GetValue(ammoUserProps);
             }
 
             return null;
@@ -173,37 +172,37 @@ namespace BelriRen
         /// </summary>
         public static List<(ThingDef, ThingDef)> GetAmmoLinkList(ThingDef weapon)
         {
-            var ammoDef = GetAmmoSet(weapon);
-            if (ammoDef == null)
+            var ammoSet = GetAmmoSet(weapon);
+            if (ammoSet == null)
             {
                 return null;
             }
 
-            var f = AmmoSetDef.GetField("ammoTypes");
-            if (f == null)
+            var ammoTypesField = AmmoSetDef.GetField("ammoTypes");
+            if (ammoTypesField == null)
             {
                 return null;
             }
             // The field value is read without a null check, so a null ammoTypes list throws in the
             // loop below.
-            var ammos = (IList)f.GetValue(ammoDef);
+            var ammoLinks = (IList)ammoTypesField.GetValue(ammoSet);
 
-            var f1 = AmmoLink.GetField("ammo");
-            var f2 = AmmoLink.GetField("projectile");
+            var ammoField = AmmoLink.GetField("ammo");
+            var projectileField = AmmoLink.GetField("projectile");
 
-            if (f1 == null || f2 == null)
+            if (ammoField == null || projectileField == null)
             {
                 return null; 
             }
 
             List<(ThingDef, ThingDef)> ammoTypes = new List<(ThingDef, ThingDef)>();
 
-            foreach (var item in ammos)
+            foreach (var item in ammoLinks)
             {
-                var v1 = (ThingDef)f1.GetValue(item);
-                var v2 = (ThingDef)f2.GetValue(item);
+                var ammo = (ThingDef)ammoField.GetValue(item);
+                var projectile = (ThingDef)projectileField.GetValue(item);
 
-                ammoTypes.Add((v1, v2));
+                ammoTypes.Add((ammo, projectile));
             }
 
             return ammoTypes;
@@ -247,22 +246,22 @@ namespace BelriRen
 
         public static float? GetSecondaryDamage(ProjectileProperties prop)
         {
-            var f3 = ProjectilePropertiesCE.GetField("secondaryDamage");
-            if (f3 == null)
+            var secondaryDamageField = ProjectilePropertiesCE.GetField("secondaryDamage");
+            if (secondaryDamageField == null)
             {
                 return null;
             }
 
             // The field is read from prop without first checking that prop is a
             // ProjectilePropertiesCE.
-            var secdmg_list = (IList)f3.GetValue(prop);
+            var secondaryDamages = (IList)secondaryDamageField.GetValue(prop);
 
             int secondary = 0;
 
             // Adds the amount of every secondary damage entry, so an empty list gives 0.
-            foreach (var dmg_stats in secdmg_list)
+            foreach (var secondaryDamage in secondaryDamages)
             {
-                secondary += Utils.ReflectValue<int>(CEAssembly, "CombatExtended.SecondaryDamage", "amount", dmg_stats);
+                secondary += Utils.ReflectValue<int>(CEAssembly, "CombatExtended.SecondaryDamage", "amount", secondaryDamage);
             }
 
             return secondary;
@@ -300,16 +299,16 @@ namespace BelriRen
 
             var link = ammoLinks.First(x => ammo == null || x.Item1 == ammo);
 
-            var f1 = ProjectilePropertiesCE.GetField("armorPenetrationSharp");
-            var f2 = ProjectilePropertiesCE.GetField("armorPenetrationBlunt");
+            var sharpField = ProjectilePropertiesCE.GetField("armorPenetrationSharp");
+            var bluntField = ProjectilePropertiesCE.GetField("armorPenetrationBlunt");
 
-            if (f1 == null || f2 == null)
+            if (sharpField == null || bluntField == null)
             {
                 return null;
             }
 
-            float armorPenetrationSharp = (float)f1.GetValue(link.Item2.projectile);
-            float armorPenetrationBlunt = (float)f2.GetValue(link.Item2.projectile);
+            float armorPenetrationSharp = (float)sharpField.GetValue(link.Item2.projectile);
+            float armorPenetrationBlunt = (float)bluntField.GetValue(link.Item2.projectile);
 
             return (armorPenetrationSharp, armorPenetrationBlunt);
         }
