@@ -69,8 +69,8 @@ namespace BelriRen
         /// </summary>
         public static float GetPrice(ThingDef td, int cnt = 1)
         {
-            var statValue = td.GetStatValueAbstract(StatDefOf.SellPriceFactor);
-            return td.BaseMarketValue * cnt * statValue;
+            var sellPriceFactor = td.GetStatValueAbstract(StatDefOf.SellPriceFactor);
+            return td.BaseMarketValue * cnt * sellPriceFactor;
         }
 
         /// <summary>
@@ -99,19 +99,19 @@ namespace BelriRen
             if (recipe.products != null)
             {
                 minimalSellPriceFactor = float.MaxValue;
-                float num = 0f;
-                foreach (ThingDefCountClass thingDefCountClass in recipe.products)
+                float totalValue = 0f;
+                foreach (ThingDefCountClass product in recipe.products)
                 {
-                    if (thingDefCountClass.thingDef != null)
+                    if (product.thingDef != null)
                     {
-                        var sellPriceFactor = thingDefCountClass.thingDef.GetStatValueAbstract(StatDefOf.SellPriceFactor, material);
+                        var sellPriceFactor = product.thingDef.GetStatValueAbstract(StatDefOf.SellPriceFactor, material);
                         if (sellPriceFactor < minimalSellPriceFactor)
                             minimalSellPriceFactor = sellPriceFactor;
 
-                        num += thingDefCountClass.thingDef.GetStatValueAbstract(StatDefOf.MarketValue, material) * (applyFactor ? sellPriceFactor : 1);
+                        totalValue += product.thingDef.GetStatValueAbstract(StatDefOf.MarketValue, material) * (applyFactor ? sellPriceFactor : 1);
                     }
                 }
-                return num;
+                return totalValue;
             }
             return 0f;
         }
@@ -122,13 +122,13 @@ namespace BelriRen
         /// </summary>
         public static float GetLowPrice(List<ThingDef> tds, int cnt = 1)
         {
-            var val = float.MaxValue;
+            var lowestValue = float.MaxValue;
             foreach (var td in tds)
             {
-                if (td.BaseMarketValue < val)
-                    val = td.BaseMarketValue;
+                if (td.BaseMarketValue < lowestValue)
+                    lowestValue = td.BaseMarketValue;
             }
-            return cnt * val;
+            return cnt * lowestValue;
         }
 
         /// <summary>
@@ -239,17 +239,17 @@ namespace BelriRen
         /// </summary>
         public static void InsertBillBizarre(Building_WorkTable workTable, Action act, int index)
         {
-            List<Bill> list = new List<Bill>();
+            List<Bill> poppedBills = new List<Bill>();
             for (int i = workTable.billStack.Bills.Count; i > index; i--)
             {
-                list.Add(workTable.billStack.Bills.Pop());
+                poppedBills.Add(workTable.billStack.Bills.Pop());
             }
 
             act.Invoke();
 
-            for (int i = list.Count - 1; i >= 0; i--)
+            for (int i = poppedBills.Count - 1; i >= 0; i--)
             {
-                workTable.billStack.Bills.Add(list[i]);
+                workTable.billStack.Bills.Add(poppedBills[i]);
             }
 
             TabBillsDrawer.shouldRefreshFilter = true;
