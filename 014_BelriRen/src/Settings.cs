@@ -105,9 +105,9 @@ namespace BelriRen
             // Skips the 32-pixel band under the tab strip so the first row isn't drawn over the
             // tabs.
             rect.yMin += 32f;
-            Listing_Standard listing_Standard = new Listing_Standard();
-            listing_Standard.ColumnWidth = rect.width;
-            listing_Standard.Begin(rect);
+            Listing_Standard listing = new Listing_Standard();
+            listing.ColumnWidth = rect.width;
+            listing.Begin(rect);
             // Sets the font and anchor before any rows are drawn, so rows are not affected by text
             // state another window left behind.
             Text.Font = GameFont.Small;
@@ -116,18 +116,18 @@ namespace BelriRen
             switch (currentTab)
             {
                 case 0:
-                    listing_Standard.CheckboxLabeled("BelriRenEnabledMod".Translate(), ref EnabledMod);                    
-                    listing_Standard.Gap();
+                    listing.CheckboxLabeled("BelriRenEnabledMod".Translate(), ref EnabledMod);                    
+                    listing.Gap();
 
-                    if (listing_Standard.RadioButton("DefaultRecipeList".Translate(), RecipeListMode == 0))
+                    if (listing.RadioButton("DefaultRecipeList".Translate(), RecipeListMode == 0))
                     {
                         RecipeListMode = 0;
                     }
-                    if (listing_Standard.RadioButton("CompactRecipeList".Translate(), RecipeListMode == 1))
+                    if (listing.RadioButton("CompactRecipeList".Translate(), RecipeListMode == 1))
                     {
                         RecipeListMode = 1;
                     }
-                    if (listing_Standard.RadioButton("CategorizedRecipeList".Translate(), RecipeListMode == 2))
+                    if (listing.RadioButton("CategorizedRecipeList".Translate(), RecipeListMode == 2))
                     {
                         RecipeListMode = 2;
                     }
@@ -135,50 +135,50 @@ namespace BelriRen
                     // lists.
                     if (RecipeListMode != 0)
                     {
-                        listing_Standard.CheckboxLabeled("PreviewRecipeIngredients".Translate(), ref PreviewRecipeIngredients);
+                        listing.CheckboxLabeled("PreviewRecipeIngredients".Translate(), ref PreviewRecipeIngredients);
                     }
 
-                    listing_Standard.Gap(10f);
+                    listing.Gap(10f);
 
-                    listing_Standard.CheckboxLabeled("AddDetailsButtonToBillQueue".Translate(), ref ExtraWideQueue);
+                    listing.CheckboxLabeled("AddDetailsButtonToBillQueue".Translate(), ref ExtraWideQueue);
 
                     // The slider steps by 0.5 and the result is rounded, so the width and height
                     // are always whole numbers. Width stays within 0 to 200 and height within 400
                     // to 900.
-                    ListingExtraWidth = Mathf.Round(listing_Standard.SliderLabeled("BillTabListingExtraWidth".Translate(ListingExtraWidth), ListingExtraWidth, 0f, 200f, 0.5f));
-                    TabHeight = Mathf.Round(listing_Standard.SliderLabeled("BillTabHeight".Translate(TabHeight), TabHeight, 400f, 900f, 0.5f));
+                    ListingExtraWidth = Mathf.Round(listing.SliderLabeled("BillTabListingExtraWidth".Translate(ListingExtraWidth), ListingExtraWidth, 0f, 200f, 0.5f));
+                    TabHeight = Mathf.Round(listing.SliderLabeled("BillTabHeight".Translate(TabHeight), TabHeight, 400f, 900f, 0.5f));
 
-                    listing_Standard.CheckboxLabeled("EnableScrollUpWhenBillAdded".Translate(), ref EnableScrollUpWhenBillAdded);
-                    listing_Standard.CheckboxLabeled("EnableClassicSuspendButton".Translate(), ref EnableClassicSuspendButton);
-                    listing_Standard.CheckboxLabeled("CompareBarsWithColors".Translate(), ref CompareBarsWithColors);
-                    listing_Standard.CheckboxLabeled("CompareWhenSelectMaterial".Translate(), ref CompareWhenSelectMaterial);
-                    listing_Standard.CheckboxLabeled("GlowingYellowHintEnabled".Translate(), ref GlowingYellowHintEnabled);
+                    listing.CheckboxLabeled("EnableScrollUpWhenBillAdded".Translate(), ref EnableScrollUpWhenBillAdded);
+                    listing.CheckboxLabeled("EnableClassicSuspendButton".Translate(), ref EnableClassicSuspendButton);
+                    listing.CheckboxLabeled("CompareBarsWithColors".Translate(), ref CompareBarsWithColors);
+                    listing.CheckboxLabeled("CompareWhenSelectMaterial".Translate(), ref CompareWhenSelectMaterial);
+                    listing.CheckboxLabeled("GlowingYellowHintEnabled".Translate(), ref GlowingYellowHintEnabled);
 
-                    listing_Standard.Gap(10f);
+                    listing.Gap(10f);
                     
-                    listing_Standard.CheckboxLabeled("UseSpecialSymbolToFilterByCategory".Translate(
+                    listing.CheckboxLabeled("UseSpecialSymbolToFilterByCategory".Translate(
                                 "(" + FilterMappingHelper.CategorySymbolColored +
                                 "/" + FilterMappingHelper.ApparelSymbolColored +
                                 "/" + FilterMappingHelper.ModSymbolColored + ")")
                         , ref UseSpecialSymbolToFilterByCategory);
                     break;
                 case 1:
-                    listing_Standard.CheckboxLabeled("ShowFlatDamageForRanged".Translate(), ref ShowFlatDamageForRanged);
-                    listing_Standard.CheckboxLabeled("ShowFlatDamageForMelee".Translate(), ref ShowFlatDamageForMelee);
-                    listing_Standard.CheckboxLabeled("ShowStatInfoUniversal".Translate("StoppingPowerShort".Translate()), ref ShowStoppingPower);
+                    listing.CheckboxLabeled("ShowFlatDamageForRanged".Translate(), ref ShowFlatDamageForRanged);
+                    listing.CheckboxLabeled("ShowFlatDamageForMelee".Translate(), ref ShowFlatDamageForMelee);
+                    listing.CheckboxLabeled("ShowStatInfoUniversal".Translate("StoppingPowerShort".Translate()), ref ShowStoppingPower);
                     // This option is listed only when ModIntegration.VEFActive is true. Its saved
                     // value is still kept and loaded either way.
                     if(ModIntegration.VEFActive)
                     {
-                        listing_Standard.CheckboxLabeled("ShowStatInfoUniversal".Translate("VanillaFactionsExpanded.UsableWithShield".Translate()), ref ShowUsableWithShieldsInfo);                    
+                        listing.CheckboxLabeled("ShowStatInfoUniversal".Translate("VanillaFactionsExpanded.UsableWithShield".Translate()), ref ShowUsableWithShieldsInfo);                    
                     }
                     break;
                 case 2:
-                    listing_Standard.CheckboxLabeled("EnableColorlessMode".Translate(), ref ColorlessMode);
-                    listing_Standard.CheckboxLabeled("EnableAutoBillNaming".Translate(), ref EnableAutoNaming);
-                    listing_Standard.CheckboxLabeled("ReplaceInfinityTextToSymbol".Translate(), ref ReplaceInfinityTextToSymbol);
-                    listing_Standard.CheckboxLabeled("ShowBarTicks".Translate(), ref ShowBarTicks);
-                    listing_Standard.CheckboxLabeled("UseNonLinearBars".Translate(), ref UseNonLinearBars);
+                    listing.CheckboxLabeled("EnableColorlessMode".Translate(), ref ColorlessMode);
+                    listing.CheckboxLabeled("EnableAutoBillNaming".Translate(), ref EnableAutoNaming);
+                    listing.CheckboxLabeled("ReplaceInfinityTextToSymbol".Translate(), ref ReplaceInfinityTextToSymbol);
+                    listing.CheckboxLabeled("ShowBarTicks".Translate(), ref ShowBarTicks);
+                    listing.CheckboxLabeled("UseNonLinearBars".Translate(), ref UseNonLinearBars);
 
                     // GUI.color tints the white texture. It is reset right after so the checkboxes
                     // and bars that follow are not drawn blue.
@@ -186,26 +186,26 @@ namespace BelriRen
                     // The 94-pixel background is drawn before the bars so it sits behind them. It
                     // starts 6 pixels below the last checkbox and spans the full width of the
                     // listing.
-                    GUI.DrawTexture(new Rect(rect.x, listing_Standard.CurHeight + 6, rect.width, 94), BaseContent.WhiteTex);
+                    GUI.DrawTexture(new Rect(rect.x, listing.CurHeight + 6, rect.width, 94), BaseContent.WhiteTex);
                     GUI.color = Color.white;
-                    listing_Standard.Gap();
-                    float num = 0f;                    
+                    listing.Gap();
+                    float statY = 0f;                    
                     
-                    // All three bars get the same rect and share the same num by ref, so anything
-                    // a Draw call writes to num carries into the next call. The 18-pixel cut
+                    // All three bars get the same rect and share the same statY by ref, so anything
+                    // a Draw call writes to statY carries into the next call. The 18-pixel cut
                     // leaves a margin on the right.
-                    BarForTest1.Draw(selectionForTest1, new Rect(rect.x, listing_Standard.CurHeight, rect.width - 18, Assets.BarHeight), ref num);
-                    BarForTest2.Draw(selectionForTest1, new Rect(rect.x, listing_Standard.CurHeight, rect.width - 18, Assets.BarHeight), ref num);
-                    BarForTest3.Draw(selectionForTest1, new Rect(rect.x, listing_Standard.CurHeight, rect.width - 18, Assets.BarHeight), ref num);
+                    BarForTest1.Draw(selectionForTest1, new Rect(rect.x, listing.CurHeight, rect.width - 18, Assets.BarHeight), ref statY);
+                    BarForTest2.Draw(selectionForTest1, new Rect(rect.x, listing.CurHeight, rect.width - 18, Assets.BarHeight), ref statY);
+                    BarForTest3.Draw(selectionForTest1, new Rect(rect.x, listing.CurHeight, rect.width - 18, Assets.BarHeight), ref statY);
                     // Resets the color again in case a bar's Draw left GUI.color changed.
                     GUI.color = Color.white;
                     // The preview bars are drawn with raw rects outside the listing, so CurHeight
                     // never moved for them. This gap reserves their space by hand.
-                    listing_Standard.Gap(80);
+                    listing.Gap(80);
                     break;
             }
 
-            listing_Standard.End();
+            listing.End();
         }
 
         /// <summary>
