@@ -74,9 +74,9 @@ namespace BelriRen
 
                 if (ing.IsFixedIngredient)
                 {
-                    int cfoh = ing.CountRequiredOfFor(ing.FixedIngredient, SelectedRecipe, null);
-                    IngredientsSummaryCost += Utils.GetPrice(ing.FixedIngredient, cfoh);
-                    IngredientsCache.Add(new IngredientBake(cfoh, ing.SummaryFor(SelectedRecipe), ing.FixedIngredient.ToTextureAndColor(), ing.FixedIngredient));
+                    int requiredCount = ing.CountRequiredOfFor(ing.FixedIngredient, SelectedRecipe, null);
+                    IngredientsSummaryCost += Utils.GetPrice(ing.FixedIngredient, requiredCount);
+                    IngredientsCache.Add(new IngredientBake(requiredCount, ing.SummaryFor(SelectedRecipe), ing.FixedIngredient.ToTextureAndColor(), ing.FixedIngredient));
                 }
                 else
                 {
@@ -108,26 +108,26 @@ namespace BelriRen
                         IngredientBake batch = new IngredientBake();
                         // True if at least one allowed def is not an egg; only then are eggs
                         // merged below.
-                        bool existegg = allAllowed.Any(x => !x.IsEgg);
-                        bool added = false;
+                        bool hasNonEgg = allAllowed.Any(x => !x.IsEgg);
+                        bool eggAdded = false;
                         foreach (ThingDef tdef in allAllowed)
                         {
                             if (IsAllowedByBill(tdef))
                             {
-                                int cfoh = ing.CountRequiredOfFor(tdef, SelectedRecipe, null);
+                                int requiredCount = ing.CountRequiredOfFor(tdef, SelectedRecipe, null);
                                 var tc = tdef.ToTextureAndColor();
                                 // When other options exist, all eggs collapse into a single
                                 // white-tinted entry. The first egg stands for the rest and later
                                 // eggs are skipped.
-                                if (tdef.IsEgg && existegg)
+                                if (tdef.IsEgg && hasNonEgg)
                                 {
-                                    if (added)
+                                    if (eggAdded)
                                         continue;
 
                                     tc = new TextureAndColor(tc.Texture, Color.white);
-                                    added = true;
+                                    eggAdded = true;
                                 }
-                                batch.Add(cfoh, tc, tdef);
+                                batch.Add(requiredCount, tc, tdef);
                             }
                         }
                         // A lone option replaces the generic requirement text with a concrete
@@ -160,10 +160,10 @@ namespace BelriRen
                         {
                             if (tdef == mat)
                             {
-                                int cfoh = ing.CountRequiredOfFor(tdef, SelectedRecipe, null);
+                                int requiredCount = ing.CountRequiredOfFor(tdef, SelectedRecipe, null);
                                 var tc = tdef.ToTextureAndColor();
-                                batch.Add(cfoh, tc, tdef);
-                                IngredientsSummaryCost += Utils.GetPrice(tdef, cfoh);
+                                batch.Add(requiredCount, tc, tdef);
+                                IngredientsSummaryCost += Utils.GetPrice(tdef, requiredCount);
                             }
                         }
                         if (batch.Batch.Count == 1)
@@ -382,11 +382,11 @@ namespace BelriRen
                                     // Counts stock when the option is clicked, not when the menu
                                     // opens, so it reflects the map at that moment.
                                     var ingredients = AllMaterials.ToList().Where(x => LastSelTable.Map.listerThings.ThingsOfDef(x).Sum((Thing t) => t.stackCount) >= GetCountRequiredOfFor(x));
-                                    ThingDef id = StatCache.QueryMaximize(SelectedRecipe.ProducedThingDef, ingredients.ToList(), stat.category, stat.label, stat.valueRaw);
+                                    ThingDef betterMaterial = StatCache.QueryMaximize(SelectedRecipe.ProducedThingDef, ingredients.ToList(), stat.category, stat.label, stat.valueRaw);
                                     // Finding the material already in use counts as a failure, the
                                     // same as finding nothing.
-                                    if (id != null && id != material)
-                                        SelectBetterMaterial(id);
+                                    if (betterMaterial != null && betterMaterial != material)
+                                        SelectBetterMaterial(betterMaterial);
                                     else
                                     {
                                         Messages.Message("SearchBetterMaterialFail".Translate(), MessageTypeDefOf.RejectInput, false);
@@ -398,9 +398,9 @@ namespace BelriRen
                                 () =>
                                 {
                                     var ingredients = AllMaterials;
-                                    ThingDef id = StatCache.QueryMaximize(SelectedRecipe.ProducedThingDef, ingredients, stat.category, stat.label, stat.valueRaw);
-                                    if (id != null && id != material)
-                                        SelectBetterMaterial(id);
+                                    ThingDef betterMaterial = StatCache.QueryMaximize(SelectedRecipe.ProducedThingDef, ingredients, stat.category, stat.label, stat.valueRaw);
+                                    if (betterMaterial != null && betterMaterial != material)
+                                        SelectBetterMaterial(betterMaterial);
                                     else
                                     {
                                         Messages.Message("SearchBetterMaterialFail".Translate(), MessageTypeDefOf.RejectInput, false);
@@ -448,8 +448,8 @@ namespace BelriRen
                         case SpecialProductType.Butchery:
                             {
                                 if (!td.butcherProducts.NullOrEmpty())
-                                    foreach (var product2 in td.butcherProducts)
-                                        outProducts.Add(product2.thingDef);
+                                    foreach (var butcherProduct in td.butcherProducts)
+                                        outProducts.Add(butcherProduct.thingDef);
 
                                 if (td.race?.meatDef != null)
                                     outProducts.Add(td.race.meatDef);
@@ -461,13 +461,13 @@ namespace BelriRen
                         case SpecialProductType.Smelted:
                             {
                                 if (!td.CostList.NullOrEmpty())
-                                    foreach (var product2 in td.CostList)
-                                        if (!product2.thingDef.intricate && Mathf.Round(product2.count * 0.25f) > 0)
-                                            outProducts.Add(product2.thingDef);
+                                    foreach (var cost in td.CostList)
+                                        if (!cost.thingDef.intricate && Mathf.Round(cost.count * 0.25f) > 0)
+                                            outProducts.Add(cost.thingDef);
 
                                 if (!td.smeltProducts.NullOrEmpty())
-                                    foreach (var product2 in td.smeltProducts)
-                                        outProducts.Add(product2.thingDef);
+                                    foreach (var smeltProduct in td.smeltProducts)
+                                        outProducts.Add(smeltProduct.thingDef);
                                 break;
                             }
                     }
