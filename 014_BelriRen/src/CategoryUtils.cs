@@ -42,13 +42,13 @@ namespace BelriRen
                 // Only the direct parent is added, not the grandparents, so filtering by a
                 // high-level category only matches items one level below it.
                 if (cat.parent != null){
-                    string? pg = FilterMappingHelper.MapCategory(cat.parent.defName.ToLower().Replace(" ", ""));
-                    if (pg !=null){names.Add(pg);}
+                    string? parentTag = FilterMappingHelper.MapCategory(cat.parent.defName.ToLower().Replace(" ", ""));
+                    if (parentTag !=null){names.Add(parentTag);}
 
                 }
 
-                string? cm = FilterMappingHelper.MapCategory(cat.defName.ToLower().Replace(" ", ""));
-                if (cm != null){names.Add(cm);}
+                string? tag = FilterMappingHelper.MapCategory(cat.defName.ToLower().Replace(" ", ""));
+                if (tag != null){names.Add(tag);}
             }
             // The HashSet removes duplicates when several categories share a parent.
             categoryCache[item] = names.ToList();
@@ -106,11 +106,11 @@ namespace BelriRen
                 uniqueCategories.AddRange(names);
                 if (thing.IsApparel && thing.apparel != null)
                 {
-                    var as1 = thing.apparel.layers.Select(x => FilterMappingHelper.MapApparelLayer(x.LabelCap.ToString())).ToList() ?? null;
+                    var layerTags = thing.apparel.layers.Select(x => FilterMappingHelper.MapApparelLayer(x.LabelCap.ToString())).ToList() ?? null;
                     // Continue only skips the apparel layers; the item's categories were already
                     // added above.
-                    if (as1.NullOrEmpty()){continue;}
-                    uniqueApparelLayerCategories.AddRange(as1);
+                    if (layerTags.NullOrEmpty()){continue;}
+                    uniqueApparelLayerCategories.AddRange(layerTags);
                 }
             }
 
