@@ -35,7 +35,7 @@ public class StatRecordCEAmmo : StatCache.StatRecord
         Y += 8f;
         // Ceiling division, so a partial last row still counts: 7 ammo types give (7 + 5) / 6 = 2
         // rows.
-        int AmmosRowNum = (this.AmmoDefs.Count + 6 - 1) / 6;
+        int AmmosRowNum = (this.AmmoDefs.Count + AmmoPerRow - 1) / AmmoPerRow;
         // Rows are 45 high here but are laid out 46 apart below, so the reserved height is 1 unit
         // short per row.
         initialRect.height = AmmosRowNum * 45f;
