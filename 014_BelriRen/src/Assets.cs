@@ -116,9 +116,9 @@ internal static class Assets
     {
         // The returned tuple puts the left remainder first and the fixed right part second. The
         // remainder's width is negative if rightPart_pix plus gap exceeds org.width.
-        var _r1 = new Rect(org.xMax - rightPart_pix, org.y, rightPart_pix, org.height);
-        var _r2 = new Rect(org.x, org.y, _r1.x - gap - org.x, org.height);
-        return (_r2, _r1);
+        var rightRect = new Rect(org.xMax - rightPart_pix, org.y, rightPart_pix, org.height);
+        var leftRect = new Rect(org.x, org.y, rightRect.x - gap - org.x, org.height);
+        return (leftRect, rightRect);
     }
 
     public static (Rect, Rect) SplitRect(Rect org, float ratio, float gap = 0f)

@@ -59,9 +59,9 @@ namespace BelriRen {
         {
             // The storage object is fetched again on every call, not cached, because the other mod
             // may replace it between calls.
-            var br = GetExtendedBillDataStorageMI.Invoke(MainInstance, null);
+            var storage = GetExtendedBillDataStorageMI.Invoke(MainInstance, null);
             // A missing storage counts as "not linked" rather than as an error.
-            return br != null && (bool)IsLinkedBillMI.Invoke(br, new object[] {bill});
+            return storage != null && (bool)IsLinkedBillMI.Invoke(storage, new object[] {bill});
         }
         
         public static void RemoveBillFromLinkSets(Bill_Production bill)

@@ -122,10 +122,10 @@ namespace BelriRen
                     {
                         // Forbidden items and unreachable items are excluded, and whole stack
                         // counts are summed across the map.
-                        var availableItems = pawn.Map.listerThings.ThingsOfDef(allowedDef).ToList().Where(t => !t.IsForbidden(pawn) && pawn.CanReach(t, PathEndMode.ClosestTouch, Danger.Deadly, false, false)).Sum(t => t.stackCount);
+                        var availableCount = pawn.Map.listerThings.ThingsOfDef(allowedDef).ToList().Where(t => !t.IsForbidden(pawn) && pawn.CanReach(t, PathEndMode.ClosestTouch, Danger.Deadly, false, false)).Sum(t => t.stackCount);
                         
-                        totalAvailable += availableItems;
-                        if (availableItems > 0) { canReachAny = true; }
+                        totalAvailable += availableCount;
+                        if (availableCount > 0) { canReachAny = true; }
                         
                     }
 

@@ -36,8 +36,8 @@ public static class ITab_Bills_FillTab_Patch
 
         // A hard cast throws if the single selected thing is not a work table; only a missing
         // selection returns early.
-        var selTab = (Building_WorkTable)Find.Selector.SingleSelectedThing;
-        if (selTab == null)
+        var selTable = (Building_WorkTable)Find.Selector.SingleSelectedThing;
+        if (selTable == null)
             return false;
 
         var selCount = TabBillsDrawer.Selections.Count;
@@ -68,11 +68,11 @@ public static class ITab_Bills_FillTab_Patch
             if (Widgets.ButtonText(devRect, "DEV"))
             {
                 int idx = 0;
-                foreach(var bill in selTab.BillStack)
+                foreach(var bill in selTable.BillStack)
                 {
                     Log.Message($"Bill[{idx++}] {bill.LabelCap} : {bill.ToString()} {bill.GetType().ToString()}");
                 }
-                var recipes = Utils.GetAvailableRecipes(selTab);
+                var recipes = Utils.GetAvailableRecipes(selTable);
                 idx = 0;
                 foreach(var recipe in recipes)
                 {
@@ -114,8 +114,8 @@ public static class ITab_Bills_FillTab_Patch
         fieldSize.SetValue(__instance, new Vector2(totalWidth, ITab_Bills_Constructor_Patch.clampedTabHeight));
 
         TabBillsDrawer.DoAnimations();
-        TabBillsDrawer.DrawLeftPart(leftRect, selTab);
-        TabBillsDrawer.DrawRightPart(rightRect, selTab);
+        TabBillsDrawer.DrawLeftPart(leftRect, selTable);
+        TabBillsDrawer.DrawRightPart(rightRect, selTable);
 
         // Rebuilt uncontracted so the settings button aligns with the outer edge, like the toggle.
         mainRect = new Rect(new Vector2(0f, 0f), new Vector2(totalWidth, ITab_Bills_Constructor_Patch.sizeRect.y));

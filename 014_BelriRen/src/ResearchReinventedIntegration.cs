@@ -58,9 +58,9 @@ namespace BelriRen
                     result.Add(new RecipeHolder("RR_PrototypePrefix".Translate() + " " + recipe.LabelCap, recipe));
                     // Also adds one entry per ideology building style that produces the same
                     // thing, so styled prototypes can be chosen.
-                    foreach (var i in Faction.OfPlayer.ideos.AllIdeos)
+                    foreach (var ideo in Faction.OfPlayer.ideos.AllIdeos)
                     {
-                        foreach (var building in i.cachedPossibleBuildings)
+                        foreach (var building in ideo.cachedPossibleBuildings)
                             if (building.ThingDef == recipe.ProducedThingDef)
                             {
                                 string label = "RR_PrototypePrefix".Translate() + " " + "RecipeMake".Translate(building.LabelCap).CapitalizeFirst();
