@@ -191,19 +191,19 @@ namespace Blues
 					var spw = f.spawner;
 
 					// Rotate from launcher
-					float sum = (720 + lowAngleBefore - spw.direction) % 360f;
+					float launcherAngle = (720 + lowAngleBefore - spw.direction) % 360f;
 
 					// Rotate from base
-					float sum2 = (sum + lowAngleNow) % 360f;
+					float angle = (launcherAngle + lowAngleNow) % 360f;
 					// Modulo can still leave a negative result when baseAngle is negative.
-					if (sum2 < 0) sum2 += 360f;
+					if (angle < 0) angle += 360f;
 
 					// Get cos,sin once
 					float cosA, sinA;
-					if (sum2 == 0f) { cosA = 1f; sinA = 0f; }
+					if (angle == 0f) { cosA = 1f; sinA = 0f; }
 					else
 					{
-						var u = BlastTrig.UnitDir(sum2);
+						var u = BlastTrig.UnitDir(angle);
 						// UnitDir returns x as sine and y as cosine, matching an angle measured
 						// from north toward east.
 						cosA = u.y; sinA = u.x;
@@ -214,17 +214,17 @@ namespace Blues
 					// The offset turns by the launcher angle only, not the base angle, so a beam
 					// angle does not move the spawn point.
 					if (!spw.hasOffset) { xo = 0f; zo = 0f; }
-					else if (sum == 0f) { xo = spw.lx; zo = spw.lz; }
+					else if (launcherAngle == 0f) { xo = spw.lx; zo = spw.lz; }
 					else
 					{
-						var v = BlastTrig.UnitDir(sum);
+						var v = BlastTrig.UnitDir(launcherAngle);
 						float cs = v.y, sn = v.x;
 						xo = spw.lx * cs + spw.lz * sn;
 						zo = -spw.lx * sn + spw.lz * cs;
 					}
 
 					ref var dst = ref rt[k];
-					dst.angle0 = sum2;
+					dst.angle0 = angle;
 					dst.cosA = cosA;
 					dst.sinA = sinA;
 					dst.xo = xo;
@@ -316,7 +316,7 @@ namespace Blues
 				{ tick += 1; return; }
 			}
 
-			int v = tick;
+			int beatTick = tick;
 
 			var inst = rDef.fleckInstructions;
 			int count = inst.Count;
@@ -324,14 +324,14 @@ namespace Blues
 			// Cache
 			int collisionCap = BlastSet.collision; // Ship collision caps
 			float particleMult = BlastSet.ParticleMult; // Settings
-			float s2 = scale; // So we don't have to access an arg every time
+			float runScale = scale; // So we don't have to access an arg every time
 
 			for (int k = 0; k < count; k++)
 			{
 				var f = inst[k];
 				if (f.isFlash && !BlastSet.doFlash) continue; // Skip flashes if the user disables them
 
-				if (!f.CanFleck(v)) continue; // Check if this instruction is active at this tick
+				if (!f.CanFleck(beatTick)) continue; // Check if this instruction is active at this tick
 
 				ref var runt = ref rt[k]; // Cached values used from here on
 											 
@@ -342,18 +342,18 @@ namespace Blues
 				bool flick = f.isFlicker;
 				// At scale 1 the factor is 1; at scale 0.5 it is 0.75, shrinking both spawn rate
 				// and spawn area.
-				float flick2 = flick ? 1f : 0.5f + (s2 * 0.5f); // Flickers have their alpha overriden, everything else is brightened and dimmed based on scale
+				float spawnScale = flick ? 1f : 0.5f + (runScale * 0.5f); // Flickers have their alpha overriden, everything else is brightened and dimmed based on scale
 
 				if (sp.burstTickInterval.min + sp.burstTickInterval.max > 0)
 				{
 					// Tick zero restarts the burst timer, so looping attached runners begin
 					// bursting again each cycle.
-					if (v == 0) runt.nextBurstTick = 0;
-					if (v < runt.nextBurstTick) continue;
+					if (beatTick == 0) runt.nextBurstTick = 0;
+					if (beatTick < runt.nextBurstTick) continue;
 
 					int rep = BlastRand.InRange(sp.burstTickInterval);
 					// The interval is at least one tick, so a rolled zero still waits one tick.
-					runt.nextBurstTick = v + Mathf.Max(1, rep);
+					runt.nextBurstTick = beatTick + Mathf.Max(1, rep);
 
 					// A random interval makes every fleck of the burst share one spawn point,
 					// sampled once below.
@@ -370,10 +370,10 @@ namespace Blues
 					int span = Mathf.Max(1, f.ActiveTicks.max - f.ActiveTicks.min);
 					// t is the instruction's progress through its active window, 0 to 1; a span of
 					// at least 1 prevents dividing by zero.
-					float t = Mathf.Clamp01((float)(v - f.ActiveTicks.min) / span);
+					float t = Mathf.Clamp01((float)(beatTick - f.ActiveTicks.min) / span);
 					spawnCurveMult = sp.spawnCurve.Evaluate(t);
 				}
-				float per = sp.spawnPerTick * spawnCurveMult * particleMult * flick2;
+				float per = sp.spawnPerTick * spawnCurveMult * particleMult * spawnScale;
 
 				// With 0.3 per tick the remainder climbs 0.3, 0.6, 0.9, 1.2, and one fleck spawns
 				// on the fourth tick, leaving 0.2.
@@ -389,16 +389,16 @@ namespace Blues
 				
 				if (f.modifiesRot) // Skip is optimization in case there is no mod
                 {
-					f.behavior.Process(v, ref currAngle); // <-- Modified angle
+					f.behavior.Process(beatTick, ref currAngle); // <-- Modified angle
 					var u = BlastTrig.UnitDir(currAngle);
 					cosA = u.y;
 					sinA = u.x;
                 }
 
-				float lx = runt.xo * flick2;
-				float lz = runt.zo * flick2;
-				float rx = sp.xr * flick2;
-				float rz = sp.zr * flick2;
+				float lx = runt.xo * spawnScale;
+				float lz = runt.zo * spawnScale;
+				float rx = sp.xr * spawnScale;
+				float rz = sp.zr * spawnScale;
 
 				float halfArc = sp.halfArc;
 
@@ -414,14 +414,14 @@ namespace Blues
 				// both ends, in place of its own.
 				if (progectile && projRang > 0)
 				{
-					projectileRange = projRang * s2;
-					projectileRangeMin = projRang * s2;
+					projectileRange = projRang * runScale;
+					projectileRangeMin = projRang * runScale;
 					hasSpeed = (projSped > 0 || phys.speed.min > 0); // Override if this effect has been propagated from a projectile
 				}
 				else
 				{
-					projectileRange = phys.range.max * s2;
-					projectileRangeMin = phys.range.min * s2;
+					projectileRange = phys.range.max * runScale;
+					projectileRangeMin = phys.range.min * runScale;
 					hasSpeed = phys.speed.min > 0;
 				}
 				// The settings cap limits how many hits a ray may register.
@@ -430,49 +430,47 @@ namespace Blues
 				ThingDef projectile = phys.projectile;
 
 				//Pre-defined ellipse dist
-				float rpMin = 0f, rpMax = 0f;
+				float burstSampleX = 0f, burstSampleZ = 0f;
 				if (fleckingBreak && sp.hasRange)
                 {
-					var tpl = SampleInEllipse(rx, rz);
-					rpMin = tpl.x;
-					rpMax = tpl.y;
+					var sample = SampleInEllipse(rx, rz);
+					burstSampleX = sample.x;
+					burstSampleZ = sample.y;
                 }
 				
 
-				// Store for multiple passes
-				int toDo = todo;
 				int i = 0; 
-				while (i < toDo) 
+				while (i < todo) 
 				{
-					var fdef = f.Def(v);
+					var fdef = f.Def(beatTick);
 					if (fdef == null) { i++; continue; }
 
 					//Determine spawn point
 
-					float v2 = 0f;
-					float w = 0f;
+					float sampleX = 0f;
+					float sampleZ = 0f;
                     if (!sp.hasRange)
                     {
-						v2 = 0f;
-						w = 0f;
+						sampleX = 0f;
+						sampleZ = 0f;
 					}
 					else if (fleckingBreak)
                     {
-						v2 = rpMin;
-						w = rpMax;
+						sampleX = burstSampleX;
+						sampleZ = burstSampleZ;
                     }
 					else
                     {
-						var tpl = SampleInEllipse(rx, rz);
-						v2 = tpl.x;
-						w = tpl.y;
+						var sample = SampleInEllipse(rx, rz);
+						sampleX = sample.x;
+						sampleZ = sample.y;
                     }
 
 					Vector3 spawnPos = origin;
 					// The sampled ellipse point is turned by the instruction angle before being
 					// added to the offset origin.
-					spawnPos.x += lx + (v2 * cosA) + (w * sinA);
-					spawnPos.z += lz - (v2 * sinA) + (w * cosA);
+					spawnPos.x += lx + (sampleX * cosA) + (sampleZ * sinA);
+					spawnPos.z += lz - (sampleX * sinA) + (sampleZ * cosA);
 
 					var c = spawnPos.ToIntVec3();
 					if (!c.InBounds(map)) goto NextIter;
@@ -491,9 +489,9 @@ namespace Blues
 
 					//Spawn direction
 					BlastRand.Unit();
-					float w2 = BlastRand.Sym();
+					float spreadRoll = BlastRand.Sym();
 					// The squared spread packs directions toward the center of the arc.
-					float parab = w2 * Mathf.Abs(w2) * halfArc;
+					float parab = spreadRoll * Mathf.Abs(spreadRoll) * halfArc;
 
 					float ang;
 					if (sp.outward)
@@ -539,7 +537,7 @@ namespace Blues
 						if (collSet >= 1)
 						{
 							// Raytrace - less wasteful than using SP from def (which also causes Flecks to bypass walls)
-							float hity = BlastRay.Raycast(map, spawnPos, ang, dist + 0.5f, collSet, out int blocked, out Vector3 normal, originCell);
+							float hitDist = BlastRay.Raycast(map, spawnPos, ang, dist + 0.5f, collSet, out int blocked, out Vector3 normal, originCell);
 
 							// 0 = empty
 							// 1 - hit things
@@ -548,7 +546,7 @@ namespace Blues
 							{
 								// Only hits within 0.8 of the start bounce back; farther hits cut
 								// the path short instead.
-								if (hity <= 0.8f)
+								if (hitDist <= 0.8f)
 								{
 									// Visible ricochet
 									if (normal != Vector3.zero)
@@ -568,20 +566,20 @@ namespace Blues
 									// Recompute dist down the new angle
 									if (projectile != null)
 									{
-										hity = BlastRay.Raycast(map, spawnPos, ang, dist + 0.5f, collSet, out blocked, out _);
-										if (blocked == 1) distAdjust = Mathf.Max(0.1f, hity + BlastRand.Range(0.05f, 0.35f));
+										hitDist = BlastRay.Raycast(map, spawnPos, ang, dist + 0.5f, collSet, out blocked, out _);
+										if (blocked == 1) distAdjust = Mathf.Max(0.1f, hitDist + BlastRand.Range(0.05f, 0.35f));
 									}
 								}
 								else if (projectile != null)
 								{
 									// Cap the projectile to a position on the wall
-									distAdjust = Mathf.Max(0.1f, hity + BlastRand.Range(0.05f, 0.35f));
+									distAdjust = Mathf.Max(0.1f, hitDist + BlastRand.Range(0.05f, 0.35f));
 								}
 							}
 							else if (blocked == 2 && !BlastRand.Chance(0.5f))
 							{
 								// Partially solve the problem - elevate fleck position
-								distAdjust = Mathf.Max(0.1f, hity + BlastRand.Range(-0.3f, 0.3f));
+								distAdjust = Mathf.Max(0.1f, hitDist + BlastRand.Range(-0.3f, 0.3f));
 								dist = distAdjust;
 							}
 						}
@@ -602,7 +600,7 @@ namespace Blues
 					if (f.orbit != null)
                     {
 
-						(omega, anchor) = f.orbit.GetBent(v);
+						(omega, anchor) = f.orbit.GetBent(beatTick);
 						center = f.orbit.orbitCenter;
 						orbitRMin = f.orbit.radiusBand.min;
 						orbitRMax = f.orbit.radiusBand.max;
@@ -626,7 +624,7 @@ namespace Blues
 			for (int k = 0; k < scount; k++)
             {
 				var s = sounds[k];
-				if (v == s.startTick) s.soundDef.PlayOneShot(MakeSoundInfo(s, s.attachToLauncher));
+				if (beatTick == s.startTick) s.soundDef.PlayOneShot(MakeSoundInfo(s, s.attachToLauncher));
 			}
 
 			tick++;
@@ -645,43 +643,42 @@ namespace Blues
 			float omega = 0f, float anchor = 0f, float angler = 0, float recoilChance = 0f)
         {
 
-			var aos = f.visuals;
+			var visuals = f.visuals;
 
 			//Size
-			float fsize = aos.scale.min > 0f ? BlastRand.Range(aos.scale.min, aos.scale.max) : aos.scale.max;
+			float fsize = visuals.scale.min > 0f ? BlastRand.Range(visuals.scale.min, visuals.scale.max) : visuals.scale.max;
 
 			if (BlastSet.timeSkip)
             {
 				TimeSpeed time = Find.TickManager.CurTimeSpeed;
-				float t = time switch
+				fsize = time switch
 				{
 					TimeSpeed.Fast => fsize * 1.2f,
 					TimeSpeed.Superfast => fsize * 1.4f,
 					TimeSpeed.Ultrafast => fsize * 1.6f,
 					_ => fsize
 				};
-				fsize = t;
 			}
 				
 			//Time
-			float airTimeLeft = 0f;
+			float flightSpeed = 0f;
 			float flightTime = 0f;
 			float solidTime = 0f;
 			
 			if (dist != 0f)
             {
 				//Projectile
-				float maxs = f.physics.matchProjectile && projSped > 0f ? projSped : f.physics.speed.max;
-				float mins = f.physics.matchProjectile && projSped > 0f ? projSped : f.physics.speed.min > 0f ? f.physics.speed.min : maxs;
+				float maxSpeed = f.physics.matchProjectile && projSped > 0f ? projSped : f.physics.speed.max;
+				float minSpeed = f.physics.matchProjectile && projSped > 0f ? projSped : f.physics.speed.min > 0f ? f.physics.speed.min : maxSpeed;
 
-				airTimeLeft = BlastRand.Range(mins, maxs);
+				flightSpeed = BlastRand.Range(minSpeed, maxSpeed);
 				float distAdjust = dist;
 				// Non-projectile flecks end 0.3 to 0.7 tiles (times scale) early so they stop
 				// short of where they were aimed.
 				if (!f.physics.matchProjectile) distAdjust = Mathf.Max(0f, distAdjust - BlastRand.Range(0.3f, 0.7f) * scale); // Shorten the visuals a bit
 
 				//Calc time
-				flightTime = airTimeLeft != 0 ? distAdjust / airTimeLeft : 0f;
+				flightTime = flightSpeed != 0 ? distAdjust / flightSpeed : 0f;
 				
 				// Fade times come out of the flight time, and solid time never goes below zero.
 				solidTime += Mathf.Max(0f, flightTime - fdef.fadeInTime - fdef.fadeOutTime);
@@ -701,7 +698,7 @@ namespace Blues
 				spawnPosition = spawnPos,
 				ageTicksOverride = -1,
 				scale = fsize,
-				velocitySpeed = airTimeLeft,
+				velocitySpeed = flightSpeed,
 				velocityAngle = angle,
 				rotationRate = BlastRand.Range(f.physics.rotation.min, f.physics.rotation.max),
 				rotation = f.physics.rotation.min != f.physics.rotation.max ? BlastRand.Range(0f, 360f) : angle,
@@ -713,7 +710,7 @@ namespace Blues
 				orbitSnapStrength = anchor
 			};
 
-			var manProps = new ForgedFleckPayload
+			var payload = new ForgedFleckPayload
 			{
 				angler = angler,
 				recoilChance = recoilChance,
@@ -740,34 +737,34 @@ namespace Blues
 
 			// Color
 
-			int clist = aos.colors.Count;
+			int clist = visuals.colors.Count;
 
 
 			// The instruction must list at least one color.
-			Color c = aos.colors[0];
+			Color c = visuals.colors[0];
 			if (f.isFlicker)
             {
 				//Override based on the emitter
-				var f2 = emitter?.FlickerPalette.RandomElement() ?? Color.white;
+				var flickerColor = emitter?.FlickerPalette.RandomElement() ?? Color.white;
 				// An opaque first color means none was set, so flickers fall back to a faint 0.02
 				// alpha.
-				float alpha = aos.colors[0].a != 1f ? aos.colors[0].a : 0.02f;
+				float alpha = visuals.colors[0].a != 1f ? visuals.colors[0].a : 0.02f;
 				// Each step of the contrast setting above 1 adds 0.01 alpha.
 				alpha += (BlastSet.FlickerContr - 1f) * 0.01f;
-				fdata.instanceColor = new Color(f2.r, f2.g, f2.b, alpha);
+				fdata.instanceColor = new Color(flickerColor.r, flickerColor.g, flickerColor.b, alpha);
 
 			}
 			else if (f.absorbsLight)
             {
 				Color ambient = actMan?.AmbientPalette.RandomElement() ?? Color.white;
-				fdata.instanceColor = BlastColor.Multiply(ambient, aos.colors[0]);
+				fdata.instanceColor = BlastColor.Multiply(ambient, visuals.colors[0]);
             }
 			else
 			{
 				Color col = Color.white;
 				if (clist == 1)
 				{
-					col = aos.colors[0];
+					col = visuals.colors[0];
 				}
 				else if (clist >= 2) // >2 is deprecated
 				{
@@ -782,11 +779,11 @@ namespace Blues
 					// The first two colors blend; any further color is picked as is.
 					if (idx < 2)
 					{
-						col = Color.Lerp(aos.colors[0], aos.colors[1], mix);
+						col = Color.Lerp(visuals.colors[0], visuals.colors[1], mix);
 					}
 					else
 					{
-						col = aos.colors[idx];
+						col = visuals.colors[idx];
 					}
 				}
 				fdata.instanceColor = col;
@@ -794,7 +791,7 @@ namespace Blues
 
 
 
-			FleckManExtension.CreateForgedFleck(map.flecks, fdata, in manProps);
+			FleckManExtension.CreateForgedFleck(map.flecks, fdata, in payload);
 
 			return;
 		}
