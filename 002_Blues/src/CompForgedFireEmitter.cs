@@ -33,17 +33,17 @@ namespace Blues
 			switch (rot.AsInt)
 			{
 				case 0:
-					Vector3? vector3_1 = offsetNorth;
-					return vector3_1.HasValue ? vector3_1.GetValueOrDefault() : offset;
+					Vector3? north = offsetNorth;
+					return north.HasValue ? north.GetValueOrDefault() : offset;
 				case 1:
-					Vector3? vector3_2 = offsetEast;
-					return vector3_2.HasValue ? vector3_2.GetValueOrDefault() : offset;
+					Vector3? east = offsetEast;
+					return east.HasValue ? east.GetValueOrDefault() : offset;
 				case 2:
-					Vector3? vector3_3 = offsetSouth;
-					return vector3_3.HasValue ? vector3_3.GetValueOrDefault() : offset;
+					Vector3? south = offsetSouth;
+					return south.HasValue ? south.GetValueOrDefault() : offset;
 				case 3:
-					Vector3? vector3_4 = offsetWest;
-					return vector3_4.HasValue ? vector3_4.GetValueOrDefault() : offset;
+					Vector3? west = offsetWest;
+					return west.HasValue ? west.GetValueOrDefault() : offset;
 				default:
 					return offset;
 			}
@@ -55,14 +55,14 @@ namespace Blues
 		/// Only assigned in PostSpawnSetup, so Scale and CheckStatus rely on the comp having been
 		/// spawned first.
 		/// </summary>
-		private CompProperties_ForgedFireEmitter Frops;
+		private CompProperties_ForgedFireEmitter fireProps;
 
-		protected override float Scale => Frops.fireSize;
+		protected override float Scale => fireProps.fireSize;
 
 		public override void PostSpawnSetup(bool respawningAfterLoad)
 		{
 			// Cast before calling base, because the base spawn setup may already read Scale.
-			Frops = (CompProperties_ForgedFireEmitter)props;
+			fireProps = (CompProperties_ForgedFireEmitter)props;
 			base.PostSpawnSetup(respawningAfterLoad);
 		}
 
@@ -75,7 +75,7 @@ namespace Blues
 			// Lifts the origin a little above the parent's draw height.
 			drawPos.y += 0.03658537f;
 			Vector3 graphicOffset = parent.def.graphicData != null ? parent.def.graphicData.DrawOffsetForRot(parent.Rotation) : Vector3.zero;
-			Vector3 propsOffset = Frops.DrawOffsetForRot(parent.Rotation);
+			Vector3 propsOffset = fireProps.DrawOffsetForRot(parent.Rotation);
 
 			// A props offset within 0.05 of the graphic offset on an axis is treated as the same
 			// shift and dropped, so it is not applied twice.
@@ -87,7 +87,7 @@ namespace Blues
 
 			drawPos += graphicOffset + propsOffset;
 
-			if (Frops.fireSize == 1f)
+			if (fireProps.fireSize == 1f)
             {
 				drawPos.z -= 0.1f;
 
@@ -95,7 +95,7 @@ namespace Blues
 
 			// Small fires shrink hard and larger ones grow: fireSize 0.5 gives 0.2, fireSize 2
 			// gives 2.6.
-			activeRunner.scale = Frops.fireSize < 1f ? Frops.fireSize * 0.4f : Frops.fireSize * 1.3f;
+			activeRunner.scale = fireProps.fireSize < 1f ? fireProps.fireSize * 0.4f : fireProps.fireSize * 1.3f;
 
 			// Runs on every check, so a moved or rotated parent keeps the runner in place.
 			activeRunner.ResetOrigin(drawPos);
