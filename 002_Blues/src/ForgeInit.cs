@@ -31,15 +31,15 @@ namespace Blues {
             resolver = AccessTools.Method(typeof(DesignationCategoryDef), "ResolveDesignators");
             // The patch method is named Postfix and is applied as a postfix to both explosion
             // methods.
-            HarmonyMethod prefix = new HarmonyMethod(typeof(Patch_Explosion_AddCustomVFX), "Postfix");
+            HarmonyMethod postfix = new HarmonyMethod(typeof(Patch_Explosion_AddCustomVFX), "Postfix");
             var vanillaExplosionMethod = AccessTools.Method(typeof(Explosion), "StartExplosion");
             if (vanillaExplosionMethod != null)
-                patchbank.Patch(vanillaExplosionMethod, postfix: prefix);
+                patchbank.Patch(vanillaExplosionMethod, postfix: postfix);
             // A string lookup avoids a compile-time reference to Combat Extended; the result is
             // null when that mod is absent.
             var ceExplosionMethod = AccessTools.Method("CombatExtended.ExplosionCE:StartExplosionCE");
             if (ceExplosionMethod != null) {
-                patchbank.Patch(ceExplosionMethod, postfix: prefix);
+                patchbank.Patch(ceExplosionMethod, postfix: postfix);
                 Log.Message("[Forge] applied explosion patch for Combat Extended.");
             }
             
