@@ -50,9 +50,9 @@ public class GameCondition_TintedSky : GameCondition
 		float s = Mathf.Clamp01(strength);
 		Color outgoingShadow = Color.Lerp(colors.shadow, colors.sky, s);
 		SkyColorSet tinted = new SkyColorSet(
-			ac(colors.sky,     tint, s),
-			ac(outgoingShadow, tint, s),
-			ac(colors.overlay, tint, s * overlayFactor),
+			DarkenToward(colors.sky,     tint, s),
+			DarkenToward(outgoingShadow, tint, s),
+			DarkenToward(colors.overlay, tint, s * overlayFactor),
 			colors.saturation  // <- threads through what was there before tint
 		);
 		// The current glow is halved, e.g. 0.8 becomes 0.4.
@@ -64,7 +64,7 @@ public class GameCondition_TintedSky : GameCondition
 	/// Darkens a by darkenMul, lerps toward the tint, then takes the per-channel minimum, so no
 	/// channel ever gets brighter than a; alpha is forced to 1.
 	/// </summary>
-	internal static Color ac(Color a, Color toward, float strength, float darkenMul = 0.75f)
+	internal static Color DarkenToward(Color a, Color toward, float strength, float darkenMul = 0.75f)
 	{
 		float outR = Mathf.Lerp(a.r * darkenMul, toward.r, strength);
 		float outG = Mathf.Lerp(a.g * darkenMul, toward.g, strength);
