@@ -44,7 +44,7 @@ namespace Blues
             {
                 // Wobble vectors are stored as (cos, sin) of a small offset, a rotation pair
                 // rather than a heading in the unitDir convention.
-                float off = ((float)BlastRand.Unit() * 2f - 1f) * MAX_WOBBLE_DEG;
+                float off = (BlastRand.Unit() * 2f - 1f) * MAX_WOBBLE_DEG;
                 float rad = off * Mathf.Deg2Rad;
                 wobbleBank[i] = new Vector2(Mathf.Cos(rad), Mathf.Sin(rad));
             }

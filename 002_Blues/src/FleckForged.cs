@@ -297,7 +297,7 @@ namespace Blues
             if (jitterCurve)
             {
                 float jitterRate = 10f + randomPhase % 10f;
-                float jitterAngle = ((float)ticksAlive * jitterRate + randomPhase) % 360f;
+                float jitterAngle = (ticksAlive * jitterRate + randomPhase) % 360f;
                 // The tilt swings within ±4 degrees around the heading.
                 float jitterTilt = BlastTrig.UnitDir(jitterAngle).x * 4f;
                 Vector2 tiltDir = BlastTrig.UnitDir(jitterTilt);
@@ -420,23 +420,23 @@ namespace Blues
             normal = Vector3.zero;
             if (dir.x > 1e-06f)
             {
-                float tx = ((float)cell.x - from.x) / dir.x;
+                float tx = (cell.x - from.x) / dir.x;
                 if (tx > 0f && tx < t) { t = tx; normal = new Vector3(-1f, 0f, 0f); }
             }
             else if (dir.x < -1e-06f)
             {
-                float tx = ((float)cell.x + 1f - from.x) / dir.x;
+                float tx = (cell.x + 1f - from.x) / dir.x;
                 if (tx > 0f && tx < t) { t = tx; normal = new Vector3(1f, 0f, 0f); }
             }
 
             if (dir.z > 1e-06f)
             {
-                float tz = ((float)cell.z - from.z) / dir.z;
+                float tz = (cell.z - from.z) / dir.z;
                 if (tz > 0f && tz < t) { t = tz; normal = new Vector3(0f, 0f, -1f); }
             }
             else if (dir.z < -1e-06f)
             {
-                float tz = ((float)cell.z + 1f - from.z) / dir.z;
+                float tz = (cell.z + 1f - from.z) / dir.z;
                 if (tz > 0f && tz < t) { t = tz; normal = new Vector3(0f, 0f, 1f); }
             }
 
