@@ -11,8 +11,8 @@ namespace Blues
 		{
 			// One sway cycle per swayRate ticks; rotation swings between -swayAngle and
 			// +swayAngle.
-			float val = (float)tick / (float)swayRate * 360f;
-			rot += BlastTrig.UnitDir(val).x * swayAngle;
+			float cycleAngle = (float)tick / (float)swayRate * 360f;
+			rot += BlastTrig.UnitDir(cycleAngle).x * swayAngle;
 		}
 	}
 }
