@@ -931,15 +931,15 @@ namespace Quartermaster
                 float burstTicks  = verbProps.ticksBetweenBurstShots;
 
                 float ticksNonBurst = (cooldown + warmup) * 60f;
-                // Despite the name, ticksPerCycle ends up in seconds after the division by 60.
+                // secondsPerCycle below is the cycle in ticks divided by 60, so it is in seconds.
                 float burstExtra    = (burstCount - 1) * burstTicks;
                 // Example: cooldown 1.5 s, warmup 1 s, burst 3, 10 ticks apart gives (150 + 20) /
                 // 60 ≈ 2.83 s per cycle. At 10 damage this is 30 / 2.83 ≈ 10.6 DPS before
                 // accuracy.
-                float ticksPerCycle = (ticksNonBurst + burstExtra) / 60f;
-                if (ticksPerCycle <= 0f) return 0f;
+                float secondsPerCycle = (ticksNonBurst + burstExtra) / 60f;
+                if (secondsPerCycle <= 0f) return 0f;
 
-                float rawDPS = (projDmgSingle * burstCount) / ticksPerCycle;
+                float rawDPS = (projDmgSingle * burstCount) / secondsPerCycle;
 
                 float minR = verbProps.minRange;
                 float maxR = verbProps.range;
