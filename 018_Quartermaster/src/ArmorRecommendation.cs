@@ -43,9 +43,9 @@ namespace Quartermaster
                 // "?" stands for a missing body-part list; a missing or empty layer list just
                 // leaves the bracket part out.
                 string bodyParts = apparel.bodyPartGroups == null ? "?" :
-                    string.Join(", ", System.Linq.Enumerable.Select(apparel.bodyPartGroups, g => ((Def)g).label.CapitalizeFirst()));
+                    string.Join(", ", System.Linq.Enumerable.Select(apparel.bodyPartGroups, g => g.label.CapitalizeFirst()));
                 string layers = apparel.layers != null && apparel.layers.Count > 0
-                    ? "[" + string.Join(", ", System.Linq.Enumerable.Select(apparel.layers, l => l.label.NullOrEmpty() ? ((Def)l).defName : ((Def)l).label.CapitalizeFirst())) + "]"
+                    ? "[" + string.Join(", ", System.Linq.Enumerable.Select(apparel.layers, l => l.label.NullOrEmpty() ? l.defName : l.label.CapitalizeFirst())) + "]"
                     : "";
                 // For example "Torso, Shoulders [OnSkin, Middle]", or just "Torso, Shoulders" when
                 // there are no layers.
