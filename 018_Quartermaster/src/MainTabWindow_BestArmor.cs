@@ -403,17 +403,17 @@ namespace Quartermaster
             var key = (preset, rounded, showBestPossible);
             if (!_presetCache.TryGetValue(key, out var cached)) {
                 var map = Find.CurrentMap;
-                bool ignoreAvailability = !showBestPossible;
-                var set = ArmorEvaluator.GetBestArmorSetForPreset(allRecommendations, preset, ignoreAvailability);
+                bool requireMaterials = !showBestPossible;
+                var set = ArmorEvaluator.GetBestArmorSetForPreset(allRecommendations, preset, requireMaterials);
                 WeaponRecommendation melee = null, thrown = null;
                 // Ranged presets fill both weapon slots. The "melee" slot then holds the best
                 // non-thrown ranged weapon, and the thrown pick is made separately. Melee presets
                 // leave thrown null, which DrawArmorRows skips.
                 if (preset.IsRanged) {
-                    melee = ArmorEvaluator.GetBestWeapon(map, ranged: true, ignoreAvailability, RangedFilter.NonThrown);
-                    thrown = ArmorEvaluator.GetBestWeapon(map, ranged: true, ignoreAvailability, RangedFilter.Thrown);
+                    melee = ArmorEvaluator.GetBestWeapon(map, ranged: true, requireMaterials, RangedFilter.NonThrown);
+                    thrown = ArmorEvaluator.GetBestWeapon(map, ranged: true, requireMaterials, RangedFilter.Thrown);
                 } else {
-                    melee = ArmorEvaluator.GetBestWeapon(map, ranged: false, ignoreAvailability, RangedFilter.Any);
+                    melee = ArmorEvaluator.GetBestWeapon(map, ranged: false, requireMaterials, RangedFilter.Any);
                 }
                 cached = (set, melee, thrown);
                 _presetCache[key] = cached;
