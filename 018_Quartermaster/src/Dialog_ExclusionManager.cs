@@ -333,14 +333,14 @@ namespace Quartermaster
             if (Mouse.IsOver(rect)) Widgets.DrawHighlight(rect);
 
             float x = rect.x + 2f;
-            string def     = c.Def.defName;
-            bool   checked_ = checkedSet.Contains(def);
+            string defName   = c.Def.defName;
+            bool   isChecked = checkedSet.Contains(defName);
 
             var checkRect = new Rect(x, rect.y + (rect.height - Widgets.CheckboxSize) / 2f,
                 Widgets.CheckboxSize, Widgets.CheckboxSize);
-            Widgets.CheckboxDraw(checkRect.x, checkRect.y, checked_, false,
+            Widgets.CheckboxDraw(checkRect.x, checkRect.y, isChecked, false,
                 Widgets.CheckboxSize, null, null);
-            HandleRowDragSelect(rect, def, checkedSet, checked_);
+            HandleRowDragSelect(rect, defName, checkedSet, isChecked);
             x += 30f;
 
             float iconSize = rect.height - 2f;
@@ -621,12 +621,12 @@ namespace Quartermaster
             if (Mouse.IsOver(rect)) Widgets.DrawHighlight(rect);
 
             float x = rect.x + 2f;
-            string def = m.Def.defName;
-            bool isChecked = checkedSet.Contains(def);
+            string defName = m.Def.defName;
+            bool isChecked = checkedSet.Contains(defName);
 
             Widgets.CheckboxDraw(x, rect.y + (rect.height - Widgets.CheckboxSize) / 2f, isChecked,
                 false, Widgets.CheckboxSize, null, null);
-            HandleRowDragSelect(rect, def, checkedSet, isChecked);
+            HandleRowDragSelect(rect, defName, checkedSet, isChecked);
             x += 30f;
 
             // Icon: drawn without stuff.
