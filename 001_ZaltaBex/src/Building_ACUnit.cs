@@ -12,87 +12,86 @@ namespace ZaltaBex
     {
         public override void TickRare()
         {
-            var flag = compPowerTrader.PowerOn;
-            if (flag)
+            if (compPowerTrader.PowerOn)
             {
-                var intVec = Position + IntVec3.South.RotatedBy(Rotation);
-                var intVec1 = intVec;
+                var coldCell = Position + IntVec3.South.RotatedBy(Rotation);
+                var secondColdCell = coldCell;
                 // The second cell is one step along the rotated east axis, e.g. x + 1 when facing
                 // north.
                 if (Rotation == Rot4.East)
                 {
-                    intVec1 = new IntVec3(intVec.x, intVec.y, intVec.z - 1);
+                    secondColdCell = new IntVec3(coldCell.x, coldCell.y, coldCell.z - 1);
                 }
                 else if (Rotation == Rot4.West)
                 {
-                    intVec1 = new IntVec3(intVec.x, intVec.y, intVec.z + 1);
+                    secondColdCell = new IntVec3(coldCell.x, coldCell.y, coldCell.z + 1);
                 }
                 else if (Rotation == Rot4.North)
                 {
-                    intVec1 = new IntVec3(intVec.x + 1, intVec.y, intVec.z);
+                    secondColdCell = new IntVec3(coldCell.x + 1, coldCell.y, coldCell.z);
                 }
                 else if (Rotation == Rot4.South)
                 {
-                    intVec1 = new IntVec3(intVec.x - 1, intVec.y, intVec.z);
+                    secondColdCell = new IntVec3(coldCell.x - 1, coldCell.y, coldCell.z);
                 }
 
-                var intVec2 = Position + IntVec3.North.RotatedBy(Rotation);
-                var intVec3 = intVec2;
+                var hotCell = Position + IntVec3.North.RotatedBy(Rotation);
+                var secondHotCell = hotCell;
                 if (Rotation == Rot4.East)
                 {
-                    intVec3 = new IntVec3(intVec2.x, intVec2.y, intVec2.z - 1);
+                    secondHotCell = new IntVec3(hotCell.x, hotCell.y, hotCell.z - 1);
                 }
                 else if (Rotation == Rot4.West)
                 {
-                    intVec3 = new IntVec3(intVec2.x, intVec2.y, intVec2.z + 1);
+                    secondHotCell = new IntVec3(hotCell.x, hotCell.y, hotCell.z + 1);
                 }
                 else if (Rotation == Rot4.North)
                 {
-                    intVec3 = new IntVec3(intVec2.x + 1, intVec2.y, intVec2.z);
+                    secondHotCell = new IntVec3(hotCell.x + 1, hotCell.y, hotCell.z);
                 }
                 else if (Rotation == Rot4.South)
                 {
-                    intVec3 = new IntVec3(intVec2.x - 1, intVec2.y, intVec2.z);
+                    secondHotCell = new IntVec3(hotCell.x - 1, hotCell.y, hotCell.z);
                 }
 
-                var flag1 = false;
+                var operatingAtHighPower = false;
                 // If any of the four cells is impassable, cooling is skipped and the unit stays at
                 // low power.
-                if (!intVec2.Impassable(Map) && !intVec3.Impassable(Map) && !intVec.Impassable(Map) &&
-                    !intVec1.Impassable(Map))
+                if (!hotCell.Impassable(Map) && !secondHotCell.Impassable(Map) && !coldCell.Impassable(Map) &&
+                    !secondColdCell.Impassable(Map))
                 {
-                    var temperature = intVec2.GetTemperature(Map);
-                    var temperature1 = intVec.GetTemperature(Map);
-                    var num = temperature - temperature1;
+                    var hotTemperature = hotCell.GetTemperature(Map);
+                    var coldTemperature = coldCell.GetTemperature(Map);
+                    var temperatureGap = hotTemperature - coldTemperature;
                     // Above 40 on the cold side, the gap is measured from 40 instead: hot 60, cold
                     // 45 gives 20, not 15.
-                    if (temperature - 40f > num)
+                    if (hotTemperature - 40f > temperatureGap)
                     {
-                        num = temperature - 40f;
+                        temperatureGap = hotTemperature - 40f;
                     }
 
                     // Hot 50, cold 20: 1 - 30 × 0.0076923 ≈ 0.77. A gap of 130 or more clamps this
                     // to 0.
-                    var num1 = 1f - (num * 0.0076923077f);
-                    if (num1 < 0f)
+                    var efficiency = 1f - (temperatureGap * 0.0076923077f);
+                    if (efficiency < 0f)
                     {
-                        num1 = 0f;
+                        efficiency = 0f;
                     }
 
-                    var num2 = compTempControl.Props.energyPerSecond * num1 * 4.1666665f;
-                    var num3 = GenTemperature.ControlTemperatureTempChange(intVec, Map, num2,
+                    var energyLimit = compTempControl.Props.energyPerSecond * efficiency * 4.1666665f;
+                    var temperatureChange = GenTemperature.ControlTemperatureTempChange(coldCell, Map, energyLimit,
                         compTempControl.targetTemperature);
                     // Full power is drawn only while the cold room's temperature actually changes.
-                    if (!Mathf.Approximately(num3, 0f))
+                    if (!Mathf.Approximately(temperatureChange, 0f))
                     {
-                        flag1 = true;
-                        intVec.GetRoom(Map).Temperature += num3;
-                        GenTemperature.PushHeat(intVec2, Map, -num2);
+                        operatingAtHighPower = true;
+                        coldCell.GetRoom(Map).Temperature += temperatureChange;
+                        GenTemperature.PushHeat(hotCell, Map, -energyLimit);
                     }
                 }
 
                 var props = compPowerTrader.Props;
-                if (flag1)
+                if (operatingAtHighPower)
                 {
                     compPowerTrader.PowerOutput = -props.basePowerConsumption;
                 }
@@ -102,7 +101,7 @@ namespace ZaltaBex
                                                   compTempControl.Props.lowPowerConsumptionFactor;
                 }
 
-                compTempControl.operatingAtHighPower = flag1;
+                compTempControl.operatingAtHighPower = operatingAtHighPower;
             }
         }
     }

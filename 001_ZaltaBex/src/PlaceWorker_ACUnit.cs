@@ -17,63 +17,63 @@ namespace ZaltaBex
 		{
 			// The cold pair is on the rotated south side and the hot pair on the rotated north
 			// side. Each pair's second cell is one step along the rotated east axis.
-			var intVec = center + IntVec3.South.RotatedBy(rot);
-			var intVec1 = intVec;
+			var coldCell = center + IntVec3.South.RotatedBy(rot);
+			var secondColdCell = coldCell;
 			if (rot == Rot4.East)
 			{
-				intVec1 = new IntVec3(intVec.x, intVec.y, intVec.z - 1);
+				secondColdCell = new IntVec3(coldCell.x, coldCell.y, coldCell.z - 1);
 			}
 			else if (rot == Rot4.West)
 			{
-				intVec1 = new IntVec3(intVec.x, intVec.y, intVec.z + 1);
+				secondColdCell = new IntVec3(coldCell.x, coldCell.y, coldCell.z + 1);
 			}
 			else if (rot == Rot4.North)
 			{
-				intVec1 = new IntVec3(intVec.x + 1, intVec.y, intVec.z);
+				secondColdCell = new IntVec3(coldCell.x + 1, coldCell.y, coldCell.z);
 			}
 			else if (rot == Rot4.South)
 			{
-				intVec1 = new IntVec3(intVec.x - 1, intVec.y, intVec.z);
+				secondColdCell = new IntVec3(coldCell.x - 1, coldCell.y, coldCell.z);
 			}
 
-			var intVec2 = center + IntVec3.North.RotatedBy(rot);
-			var intVec3 = intVec2;
+			var hotCell = center + IntVec3.North.RotatedBy(rot);
+			var secondHotCell = hotCell;
 			if (rot == Rot4.East)
 			{
-				intVec3 = new IntVec3(intVec2.x, intVec2.y, intVec2.z - 1);
+				secondHotCell = new IntVec3(hotCell.x, hotCell.y, hotCell.z - 1);
 			}
 			else if (rot == Rot4.West)
 			{
-				intVec3 = new IntVec3(intVec2.x, intVec2.y, intVec2.z + 1);
+				secondHotCell = new IntVec3(hotCell.x, hotCell.y, hotCell.z + 1);
 			}
 			else if (rot == Rot4.North)
 			{
-				intVec3 = new IntVec3(intVec2.x + 1, intVec2.y, intVec2.z);
+				secondHotCell = new IntVec3(hotCell.x + 1, hotCell.y, hotCell.z);
 			}
 			else if (rot == Rot4.South)
 			{
-				intVec3 = new IntVec3(intVec2.x - 1, intVec2.y, intVec2.z);
+				secondHotCell = new IntVec3(hotCell.x - 1, hotCell.y, hotCell.z);
 			}
 
 			AcceptanceReport result;
 			// Placement is rejected if any of the four cells is impassable now.
-			if (!intVec.Impassable(map) && !intVec2.Impassable(map) && !intVec1.Impassable(map) &&
-			    !intVec3.Impassable(map))
+			if (!coldCell.Impassable(map) && !hotCell.Impassable(map) && !secondColdCell.Impassable(map) &&
+			    !secondHotCell.Impassable(map))
 			{
 				// A frame of an impassable thing, such as a wall under construction, also blocks
 				// placement.
-				var first = GetFirst(intVec, map) as Frame;
-				var first2 = GetFirst(intVec2, map) as Frame;
-				var first3 = GetFirst(intVec1, map) as Frame;
-				var first4 = GetFirst(intVec3, map) as Frame;
-				if ((first != null && first.def.entityDefToBuild != null &&
-				     first.def.entityDefToBuild.passability == Traversability.Impassable) ||
-				    (first2 != null && first2.def.entityDefToBuild != null &&
-				     first2.def.entityDefToBuild.passability == Traversability.Impassable) ||
-				    (first3 != null && first3.def.entityDefToBuild != null &&
-				     first3.def.entityDefToBuild.passability == Traversability.Impassable) || (first4 != null &&
-					first4.def.entityDefToBuild != null &&
-					first4.def.entityDefToBuild.passability == Traversability.Impassable))
+				var coldFrame = GetFirst(coldCell, map) as Frame;
+				var hotFrame = GetFirst(hotCell, map) as Frame;
+				var secondColdFrame = GetFirst(secondColdCell, map) as Frame;
+				var secondHotFrame = GetFirst(secondHotCell, map) as Frame;
+				if ((coldFrame != null && coldFrame.def.entityDefToBuild != null &&
+				     coldFrame.def.entityDefToBuild.passability == Traversability.Impassable) ||
+				    (hotFrame != null && hotFrame.def.entityDefToBuild != null &&
+				     hotFrame.def.entityDefToBuild.passability == Traversability.Impassable) ||
+				    (secondColdFrame != null && secondColdFrame.def.entityDefToBuild != null &&
+				     secondColdFrame.def.entityDefToBuild.passability == Traversability.Impassable) || (secondHotFrame != null &&
+					secondHotFrame.def.entityDefToBuild != null &&
+					secondHotFrame.def.entityDefToBuild.passability == Traversability.Impassable))
 				{
 					// All rejections share the message keyed ACUnit.
 					result = "ACUnit".Translate();
@@ -82,18 +82,18 @@ namespace ZaltaBex
 				{
 					// A blueprint of an impassable thing likewise blocks, so a planned wall counts
 					// as a wall.
-					var first5 = GetFirst(intVec, map) as Blueprint;
-					var first6 = GetFirst(intVec2, map) as Blueprint;
-					var first7 = GetFirst(intVec1, map) as Blueprint;
-					var first8 = GetFirst(intVec3, map) as Blueprint;
-					if ((first5 != null && first5.def.entityDefToBuild != null &&
-					     first5.def.entityDefToBuild.passability == Traversability.Impassable) ||
-					    (first6 != null && first6.def.entityDefToBuild != null &&
-					     first6.def.entityDefToBuild.passability == Traversability.Impassable) ||
-					    (first7 != null && first7.def.entityDefToBuild != null &&
-					     first7.def.entityDefToBuild.passability == Traversability.Impassable) || (first8 != null &&
-						first8.def.entityDefToBuild != null &&
-						first8.def.entityDefToBuild.passability == Traversability.Impassable))
+					var coldBlueprint = GetFirst(coldCell, map) as Blueprint;
+					var hotBlueprint = GetFirst(hotCell, map) as Blueprint;
+					var secondColdBlueprint = GetFirst(secondColdCell, map) as Blueprint;
+					var secondHotBlueprint = GetFirst(secondHotCell, map) as Blueprint;
+					if ((coldBlueprint != null && coldBlueprint.def.entityDefToBuild != null &&
+					     coldBlueprint.def.entityDefToBuild.passability == Traversability.Impassable) ||
+					    (hotBlueprint != null && hotBlueprint.def.entityDefToBuild != null &&
+					     hotBlueprint.def.entityDefToBuild.passability == Traversability.Impassable) ||
+					    (secondColdBlueprint != null && secondColdBlueprint.def.entityDefToBuild != null &&
+					     secondColdBlueprint.def.entityDefToBuild.passability == Traversability.Impassable) || (secondHotBlueprint != null &&
+						secondHotBlueprint.def.entityDefToBuild != null &&
+						secondHotBlueprint.def.entityDefToBuild.passability == Traversability.Impassable))
 					{
 						result = "ACUnit".Translate();
 					}
@@ -114,75 +114,75 @@ namespace ZaltaBex
 		public override void DrawGhost(ThingDef def, IntVec3 center, Rot4 rot, Color ghostCol, Thing thing = null)
 		{
 			var currentMap = Find.CurrentMap;
-			var intVec = center + IntVec3.South.RotatedBy(rot);
-			var intVec1 = intVec;
+			var coldCell = center + IntVec3.South.RotatedBy(rot);
+			var secondColdCell = coldCell;
 			if (rot == Rot4.East)
 			{
-				intVec1 = new IntVec3(intVec.x, intVec.y, intVec.z - 1);
+				secondColdCell = new IntVec3(coldCell.x, coldCell.y, coldCell.z - 1);
 			}
 			else if (rot == Rot4.West)
 			{
-				intVec1 = new IntVec3(intVec.x, intVec.y, intVec.z + 1);
+				secondColdCell = new IntVec3(coldCell.x, coldCell.y, coldCell.z + 1);
 			}
 			else if (rot == Rot4.North)
 			{
-				intVec1 = new IntVec3(intVec.x + 1, intVec.y, intVec.z);
+				secondColdCell = new IntVec3(coldCell.x + 1, coldCell.y, coldCell.z);
 			}
 			else if (rot == Rot4.South)
 			{
-				intVec1 = new IntVec3(intVec.x - 1, intVec.y, intVec.z);
+				secondColdCell = new IntVec3(coldCell.x - 1, coldCell.y, coldCell.z);
 			}
 
-			var intVec2 = center + IntVec3.North.RotatedBy(rot);
-			var intVec3 = intVec2;
+			var hotCell = center + IntVec3.North.RotatedBy(rot);
+			var secondHotCell = hotCell;
 			if (rot == Rot4.East)
 			{
-				intVec3 = new IntVec3(intVec2.x, intVec2.y, intVec2.z - 1);
+				secondHotCell = new IntVec3(hotCell.x, hotCell.y, hotCell.z - 1);
 			}
 			else if (rot == Rot4.West)
 			{
-				intVec3 = new IntVec3(intVec2.x, intVec2.y, intVec2.z + 1);
+				secondHotCell = new IntVec3(hotCell.x, hotCell.y, hotCell.z + 1);
 			}
 			else if (rot == Rot4.North)
 			{
-				intVec3 = new IntVec3(intVec2.x + 1, intVec2.y, intVec2.z);
+				secondHotCell = new IntVec3(hotCell.x + 1, hotCell.y, hotCell.z);
 			}
 			else if (rot == Rot4.South)
 			{
-				intVec3 = new IntVec3(intVec2.x - 1, intVec2.y, intVec2.z);
+				secondHotCell = new IntVec3(hotCell.x - 1, hotCell.y, hotCell.z);
 			}
 
 			// Cold cells are outlined in the cold color, hot cells in translucent grey.
 			GenDraw.DrawFieldEdges(
 				new List<IntVec3>
 				{
-					intVec,
-					intVec1
+					coldCell,
+					secondColdCell
 				}, GenTemperature.ColorSpotCold);
 			GenDraw.DrawFieldEdges(
 				new List<IntVec3>
 				{
-					intVec2,
-					intVec3
+					hotCell,
+					secondHotCell
 				}, new Color(0.9f, 0.9f, 0.9f, 0.5f));
-			var room = intVec2.GetRoom(currentMap);
-			var room2 = intVec.GetRoom(currentMap);
+			var hotRoom = hotCell.GetRoom(currentMap);
+			var coldRoom = coldCell.GetRoom(currentMap);
 			// One shared indoor room is outlined cold. Otherwise the hot room is outlined grey if
 			// indoors, else the cold room is outlined cold if indoors. Outdoor rooms are never
 			// outlined.
-			if (room != null && room2 != null)
+			if (hotRoom != null && coldRoom != null)
 			{
-				if (room == room2 && !room.UsesOutdoorTemperature)
+				if (hotRoom == coldRoom && !hotRoom.UsesOutdoorTemperature)
 				{
-					GenDraw.DrawFieldEdges(room.Cells.ToList(), GenTemperature.ColorRoomCold);
+					GenDraw.DrawFieldEdges(hotRoom.Cells.ToList(), GenTemperature.ColorRoomCold);
 				}
-				else if (!room.UsesOutdoorTemperature)
+				else if (!hotRoom.UsesOutdoorTemperature)
 				{
-					GenDraw.DrawFieldEdges(room.Cells.ToList(), new Color(0.9f, 0.9f, 0.9f, 0.5f));
+					GenDraw.DrawFieldEdges(hotRoom.Cells.ToList(), new Color(0.9f, 0.9f, 0.9f, 0.5f));
 				}
-				else if (!room2.UsesOutdoorTemperature)
+				else if (!coldRoom.UsesOutdoorTemperature)
 				{
-					GenDraw.DrawFieldEdges(room2.Cells.ToList(), GenTemperature.ColorRoomCold);
+					GenDraw.DrawFieldEdges(coldRoom.Cells.ToList(), GenTemperature.ColorRoomCold);
 				}
 			}
 		}
@@ -197,8 +197,7 @@ namespace ZaltaBex
 			for (var i = 0; i < thingList.Count; i++)
 			{
 				var thing = thingList[i];
-				var flag = thing != null && (thing is Blueprint || thing is Building);
-				if (flag)
+				if (thing != null && (thing is Blueprint || thing is Building))
 				{
 					return thing;
 				}
