@@ -14,16 +14,14 @@ namespace ZaltaBex
 		{
 			TicksCounted++;
 			// This fires only on exact equality, so a TimerInTicks of zero or less never fires.
-			var flag = TicksCounted == Cleanprops.TimerInTicks;
-			if (flag)
+			if (TicksCounted == Cleanprops.TimerInTicks)
 			{
 				TicksCounted = 0;
 				var map = parent.Map;
 				var filthInHomeArea = map.listerFilthInHomeArea.FilthInHomeArea;
 				for (var i = 0; i < filthInHomeArea.Count; i++)
 				{
-					var flag2 = filthInHomeArea[i].Position.InHorDistOf(parent.Position, Cleanprops.Radius);
-					if (flag2)
+					if (filthInHomeArea[i].Position.InHorDistOf(parent.Position, Cleanprops.Radius))
 					{
 						filthInHomeArea[i].Destroy();
 						// At most one filth is removed per cycle.

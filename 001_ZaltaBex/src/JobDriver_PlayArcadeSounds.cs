@@ -13,13 +13,10 @@ namespace ZaltaBex
 		{
 			var Rnd = new Random();
 			// The interval is redrawn every tick as 400–499, so sounds come at irregular times.
-			var flag = pawn.IsHashIntervalTick(400 + Rnd.Next(0, 100));
-			if (flag)
+			if (pawn.IsHashIntervalTick(400 + Rnd.Next(0, 100)))
 			{
 				// Next(0, 4) yields 0–3. Zero lands in default and plays SFXOne.
-				var num = Rnd.Next(0, 4);
-				var num2 = num;
-				switch (num2)
+				switch (Rnd.Next(0, 4))
 				{
 					case 1:
 						SoundDefOf.Arcade_SFXTwo.PlayOneShot(new TargetInfo(pawn.Position, pawn.Map));

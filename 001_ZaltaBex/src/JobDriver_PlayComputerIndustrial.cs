@@ -10,26 +10,22 @@ namespace ZaltaBex
 		protected override void WatchTickAction()
 		{
 			var Rnd = new Random();
-			var flag = pawn.IsHashIntervalTick(400 + Rnd.Next(0, 100));
-			if (flag)
+			if (pawn.IsHashIntervalTick(400 + Rnd.Next(0, 100)))
 			{
 				// The first hit adds the boost at its initial severity. Later hits raise it by
 				// 0.04.
-				var firstHediffOfDef = pawn.health.hediffSet.GetFirstHediffOfDef(HediffDefOf.Computer_LearningBoost, false);
-				var flag2 = firstHediffOfDef == null;
-				if (flag2)
+				var learningBoost = pawn.health.hediffSet.GetFirstHediffOfDef(HediffDefOf.Computer_LearningBoost, false);
+				if (learningBoost == null)
 				{
 					pawn.health.AddHediff(HediffDefOf.Computer_LearningBoost);
 				}
 				else
 				{
-					firstHediffOfDef.Severity += 0.04f;
+					learningBoost.Severity += 0.04f;
 				}
 
 				// Next(0, 2) yields 0 or 1, an even split between the two sounds.
-				var num = Rnd.Next(0, 2);
-				var num2 = num;
-				if (num2 == 1)
+				if (Rnd.Next(0, 2) == 1)
 				{
 					SoundDefOf.Computer_SFXTwo.PlayOneShot(new TargetInfo(pawn.Position, pawn.Map));
 				}

@@ -14,15 +14,12 @@ namespace ZaltaBex
 		{
 			var Rnd = new Random();
 			// Interval is 400 + 0–99 - 10 × Melee level; level 10 gives 300–399 ticks.
-			var flag = pawn.IsHashIntervalTick(PunchSoundInterval + Rnd.Next(0, 100) - Convert.ToInt32(pawn.skills.GetSkill(SkillDefOf.Melee).Level) *
-			                                   10);
-			if (flag)
+			if (pawn.IsHashIntervalTick(PunchSoundInterval + Rnd.Next(0, 100) - Convert.ToInt32(pawn.skills.GetSkill(SkillDefOf.Melee).Level) *
+			                                   10))
 			{
 				// Even odds of a miss or hit sound. RimWorld.SoundDefOf is written out because
 				// this namespace has its own SoundDefOf.
-				var num = Rnd.Next(0, 2);
-				var num2 = num;
-				if (num2 == 1)
+				if (Rnd.Next(0, 2) == 1)
 				{
 					RimWorld.SoundDefOf.Pawn_Melee_Punch_Miss.PlayOneShot(new TargetInfo(pawn.Position, pawn.Map));
 				}

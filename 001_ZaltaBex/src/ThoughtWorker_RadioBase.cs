@@ -13,40 +13,35 @@ namespace ZaltaBex
 		protected override ThoughtState CurrentStateInternal(Pawn p)
 		{
 			var flag = false;
-			// Unspawned pawns get no radio thought.
-			var flag2 = !p.Spawned;
 			ThoughtState result;
-			if (flag2)
+			// Unspawned pawns get no radio thought.
+			if (!p.Spawned)
 			{
 				result = false;
 			}
 			else
 			{
-				List<Thing> list = p.Map.listerThings.ThingsOfDef(ThingDefOf.Radio_Spacer);
-				for (var i = 0; i < list.Count; i++)
+				List<Thing> spacerRadios = p.Map.listerThings.ThingsOfDef(ThingDefOf.Radio_Spacer);
+				for (var i = 0; i < spacerRadios.Count; i++)
 				{
-					var powerTrader = list[i].TryGetComp<CompPowerTrader>();
+					var powerTrader = spacerRadios[i].TryGetComp<CompPowerTrader>();
 					// A radio without CompPowerTrader counts as powered.
-					var flag3 = powerTrader == null || powerTrader.PowerOn;
-					if (flag3)
+					if (powerTrader == null || powerTrader.PowerOn)
 					{
-						var flag4 = p.Position.InHorDistOf(list[i].Position, 8f);
-						if (flag4)
+						if (p.Position.InHorDistOf(spacerRadios[i].Position, 8f))
 						{
 							return ThoughtState.ActiveAtStage(1);
 						}
 					}
 				}
 
-				List<Thing> list2 = p.Map.listerThings.ThingsOfDef(ThingDefOf.Radio_Industrial);
-				for (var j = 0; j < list2.Count; j++)
+				List<Thing> industrialRadios = p.Map.listerThings.ThingsOfDef(ThingDefOf.Radio_Industrial);
+				for (var j = 0; j < industrialRadios.Count; j++)
 				{
-					var powerTrader2 = list2[j].TryGetComp<CompPowerTrader>();
-					var flag5 = powerTrader2 == null || (powerTrader2.PowerOn && !flag);
-					if (flag5)
+					var powerTrader = industrialRadios[j].TryGetComp<CompPowerTrader>();
+					if (powerTrader == null || (powerTrader.PowerOn && !flag))
 					{
-						var flag6 = p.Position.InHorDistOf(list2[j].Position, 5f);
-						if (flag6)
+						if (p.Position.InHorDistOf(industrialRadios[j].Position, 5f))
 						{
 							return ThoughtState.ActiveAtStage(0);
 						}
