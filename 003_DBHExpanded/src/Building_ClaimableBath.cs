@@ -30,12 +30,11 @@ namespace DBH_Expanded
 
 			if (waterLevel > 0f)
 			{
-				Graphic graphic = Graphic;
-				string path = graphic?.path;
-				string text = path + "Water";
-				string text2 = path + "Over";
-				Graphic graphic2 = GraphicDatabase.Get<Graphic_Multi>(text, ShaderDatabase.Transparent, new Vector2(2f, 3f), Color.white);
-				Graphic graphic3 = GraphicDatabase.Get<Graphic_Multi>(text2, ShaderDatabase.CutoutComplex, new Vector2(2f, 3f), Color.white);
+				string path = Graphic?.path;
+				string waterPath = path + "Water";
+				string overPath = path + "Over";
+				Graphic waterGraphic = GraphicDatabase.Get<Graphic_Multi>(waterPath, ShaderDatabase.Transparent, new Vector2(2f, 3f), Color.white);
+				Graphic overGraphic = GraphicDatabase.Get<Graphic_Multi>(overPath, ShaderDatabase.CutoutComplex, new Vector2(2f, 3f), Color.white);
 				var drawPos = DrawPos;
 				// Water is raised by WaterOffset so it draws above the tub body.
 				drawPos.y += WaterOffset;
@@ -44,17 +43,17 @@ namespace DBH_Expanded
 				// Alpha scales with fill, e.g. waterLevel 0.5 gives a half-transparent water
 				// surface.
 				color.a *= waterLevel;
-				var mat = graphic2.MatAt(Rotation, null);
+				var mat = waterGraphic.MatAt(Rotation, null);
 				// A new material is fetched only when the colour differs from the cached one.
 				if (color != mat.color)
 				{
 					mat = MaterialPool.MatFrom((Texture2D) mat.mainTexture, ShaderDatabase.Transparent, color);
 				}
-				var graphic4 = graphic3.GetColoredVersion(Graphic.Shader, DrawColor, DrawColorTwo);
-				Graphics.DrawMesh(graphic4.MeshAt(Rotation), drawPos, rot, graphic4.MatAt(Rotation), 0);
+				var coloredOverGraphic = overGraphic.GetColoredVersion(Graphic.Shader, DrawColor, DrawColorTwo);
+				Graphics.DrawMesh(coloredOverGraphic.MeshAt(Rotation), drawPos, rot, coloredOverGraphic.MatAt(Rotation), 0);
 				// Water sits 0.01 below the overlay layer, so the rim draws over it.
 				drawPos.y -= 0.01f;
-				Graphics.DrawMesh(graphic2.MeshAt(Rotation), drawPos, rot, mat, 0);
+				Graphics.DrawMesh(waterGraphic.MeshAt(Rotation), drawPos, rot, mat, 0);
 			}
 
 			// The occupant is drawn last, on top of the water.
