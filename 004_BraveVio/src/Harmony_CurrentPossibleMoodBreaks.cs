@@ -20,12 +20,12 @@ namespace BraveVio
             bool extremeBreak = false;
             foreach (var thought in thoughts)
             {
-                float num3 = thoughtHandler.MoodOffsetOfGroup(thought);
+                float groupMoodOffset = thoughtHandler.MoodOffsetOfGroup(thought);
                 // With limits -10/-15/-20, a group at -17 counts as Major and one at -9 counts for
                 // nothing.
-                if (num3 <= MentalManagementMod.Settings.ExtremeLimit) extremeBreak = true;
-                else if (num3 <= MentalManagementMod.Settings.MajorLimit) majorBreak = true;
-                else if (num3 <= MentalManagementMod.Settings.MinorLimit) minorBreak = true;
+                if (groupMoodOffset <= MentalManagementMod.Settings.ExtremeLimit) extremeBreak = true;
+                else if (groupMoodOffset <= MentalManagementMod.Settings.MajorLimit) majorBreak = true;
+                else if (groupMoodOffset <= MentalManagementMod.Settings.MinorLimit) minorBreak = true;
                 // Extreme is the top level, so scanning further cannot change the result.
                 if (extremeBreak) break;
             }
@@ -48,57 +48,57 @@ namespace BraveVio
 
             // The game's desired intensity is the upper bound; the thought groups can only lower
             // it.
-            MentalBreakIntensity mentalBreakIntensity = __instance.CurrentDesiredMoodBreakIntensity;
-            if (mentalBreakIntensity == MentalBreakIntensity.None)
+            MentalBreakIntensity desiredIntensity = __instance.CurrentDesiredMoodBreakIntensity;
+            if (desiredIntensity == MentalBreakIntensity.None)
             {
                 __result = __instance.GetBreaksForIntensity(MentalBreakIntensity.None, __instance.ChooseAnomalyBreak);
                 return false;
             }
 
             ThoughtHandler thoughts = __instance.pawn.needs.mood.thoughts;
-            List<Thought> list = new List<Thought>();
+            List<Thought> thoughtGroups = new List<Thought>();
             // Groups are distinct so stacked copies of one thought are measured once, as a whole
             // group.
-            thoughts.GetDistinctMoodThoughtGroups(list);
-            MentalBreakIntensity mentalBreakIntensity2 = DetermineHighestIntensity(list, thoughts);
+            thoughts.GetDistinctMoodThoughtGroups(thoughtGroups);
+            MentalBreakIntensity highestGroupIntensity = DetermineHighestIntensity(thoughtGroups, thoughts);
             // If the desired level is Minor but no group reaches the minor limit, control falls
             // through to None.
-            if (mentalBreakIntensity == MentalBreakIntensity.Minor && mentalBreakIntensity2 >= MentalBreakIntensity.Minor)
+            if (desiredIntensity == MentalBreakIntensity.Minor && highestGroupIntensity >= MentalBreakIntensity.Minor)
             {
                 __result = __instance.GetBreaksForIntensity(MentalBreakIntensity.Minor, __instance.ChooseAnomalyBreak);
                 return false;
             }
 
-            if (mentalBreakIntensity == MentalBreakIntensity.Major)
+            if (desiredIntensity == MentalBreakIntensity.Major)
             {
-                if (mentalBreakIntensity2 >= MentalBreakIntensity.Major)
+                if (highestGroupIntensity >= MentalBreakIntensity.Major)
                 {
                     __result = __instance.GetBreaksForIntensity(MentalBreakIntensity.Major, __instance.ChooseAnomalyBreak);
                     return false;
                 }
 
-                if (mentalBreakIntensity2 >= MentalBreakIntensity.Minor)
+                if (highestGroupIntensity >= MentalBreakIntensity.Minor)
                 {
                     __result = __instance.GetBreaksForIntensity(MentalBreakIntensity.Minor, __instance.ChooseAnomalyBreak);
                     return false;
                 }
             }
 
-            if (mentalBreakIntensity == MentalBreakIntensity.Extreme)
+            if (desiredIntensity == MentalBreakIntensity.Extreme)
             {
-                if (mentalBreakIntensity2 >= MentalBreakIntensity.Extreme)
+                if (highestGroupIntensity >= MentalBreakIntensity.Extreme)
                 {
                     __result = __instance.GetBreaksForIntensity(MentalBreakIntensity.Extreme, __instance.ChooseAnomalyBreak);
                     return false;
                 }
 
-                if (mentalBreakIntensity2 >= MentalBreakIntensity.Major)
+                if (highestGroupIntensity >= MentalBreakIntensity.Major)
                 {
                     __result = __instance.GetBreaksForIntensity(MentalBreakIntensity.Major, __instance.ChooseAnomalyBreak);
                     return false;
                 }
 
-                if (mentalBreakIntensity2 >= MentalBreakIntensity.Minor)
+                if (highestGroupIntensity >= MentalBreakIntensity.Minor)
                 {
                     __result = __instance.GetBreaksForIntensity(MentalBreakIntensity.Minor, __instance.ChooseAnomalyBreak);
                     return false;
