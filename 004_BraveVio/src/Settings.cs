@@ -21,33 +21,33 @@ public class Settings : ModSettings
 
     public bool ColonistsOnly = false;
 
-    private Listing_Standard listing_Standard;
+    private Listing_Standard listing;
 
     public void DoWindowContents(Rect canvas)
     {
         var outRect = canvas.ContractedBy(40f);
 
-        listing_Standard = new Listing_Standard();
+        listing = new Listing_Standard();
         // Half of the inner width less a 40-pixel gap; with an 800-pixel canvas, (720 - 40) / 2 =
         // 340.
-        listing_Standard.ColumnWidth = (outRect.width - 40f) / 2f;
-        listing_Standard.Begin(canvas.ContractedBy(60f));
+        listing.ColumnWidth = (outRect.width - 40f) / 2f;
+        listing.Begin(canvas.ContractedBy(60f));
 
-        listing_Standard.LabelDouble("Minor break thought", MinorLimit.ToString());
+        listing.LabelDouble("Minor break thought", MinorLimit.ToString());
         // The cast truncates toward zero, so a slider value of -10.7 is stored as -10.
-        MinorLimit = (int)listing_Standard.Slider(MinorLimit, -100, 0);
+        MinorLimit = (int)listing.Slider(MinorLimit, -100, 0);
 
-        listing_Standard.LabelDouble("Major break thought", MajorLimit.ToString());
-        MajorLimit = (int)listing_Standard.Slider(MajorLimit, -100, 0);
+        listing.LabelDouble("Major break thought", MajorLimit.ToString());
+        MajorLimit = (int)listing.Slider(MajorLimit, -100, 0);
 
         // Nothing keeps Extreme at or below Major at or below Minor; the patch checks Extreme
         // first.
-        listing_Standard.LabelDouble("Extreme break thought", ExtremeLimit.ToString());
-        ExtremeLimit = (int)listing_Standard.Slider(ExtremeLimit, -100, 0);
+        listing.LabelDouble("Extreme break thought", ExtremeLimit.ToString());
+        ExtremeLimit = (int)listing.Slider(ExtremeLimit, -100, 0);
 
-        listing_Standard.CheckboxLabeled("Colonists only", ref ColonistsOnly);
+        listing.CheckboxLabeled("Colonists only", ref ColonistsOnly);
 
-        listing_Standard.End();
+        listing.End();
     }
 
     public void ResetSettings()
