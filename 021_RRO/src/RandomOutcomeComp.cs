@@ -17,8 +17,7 @@ namespace RRO
             // Only the first tag filters candidates; any further tags have no effect here.
             var allPossibleWeapons = ThingStuffPair.AllWith((ThingDef td) => td.equipmentType == EquipmentType.Primary && td.weaponTags != null && td.weaponTags.Contains(this.Props.canProvideTags[0]));
             ThingStuffPair pair = allPossibleWeapons.RandomElement<ThingStuffPair>();
-            Thing thing = ThingMaker.MakeThing(pair.thing, pair.stuff);
-            return thing;
+            return ThingMaker.MakeThing(pair.thing, pair.stuff);
         }
         public override void CompTick()
         {
