@@ -20,10 +20,10 @@ namespace TinkerMod
 	{
 		public override void ConsumeIngredient(Thing ingredient, RecipeDef recipe, Map map)
 		{
-			ThingDef i = ingredient.def;
+			ThingDef ingredientDef = ingredient.def;
 			// Only single items are despawned whole; stacked ingredients fall back to the base
 			// consumption so counts are reduced normally.
-			if (ingredient.stackCount == 1 && (i.IsWeapon || i.IsApparel))
+			if (ingredient.stackCount == 1 && (ingredientDef.IsWeapon || ingredientDef.IsApparel))
 				ingredient.DeSpawn();
 			else
 				base.ConsumeIngredient(ingredient, recipe, map);
