@@ -34,7 +34,7 @@ namespace MIFB.Utilities
 			}
 			// A part counts as a heart by its def, by the defName "Heart", or by a
 			// "BloodPumpingSource" tag, so race defs that only set the tag still match.
-			List<BodyPartRecord> heartSourceParts = Enumerable.ToList<BodyPartRecord>(Enumerable.Where<BodyPartRecord>((IEnumerable<BodyPartRecord>)pawn.RaceProps.body.AllParts, (Func<BodyPartRecord, bool>)IsBloodPumpingSourcePart));
+			List<BodyPartRecord> heartSourceParts = Enumerable.ToList<BodyPartRecord>(Enumerable.Where<BodyPartRecord>(pawn.RaceProps.body.AllParts, IsBloodPumpingSourcePart));
 			if (heartSourceParts.Count == 0)
 			{
 				return new HeartStatus(null, 0f, 0f, missingOrDestroyed: true);
@@ -49,7 +49,7 @@ namespace MIFB.Utilities
 				float maxHealth = GetMaxHealth(heartPart, pawn);
 				// Only parts that are still present count; a missing heart is skipped rather than
 				// scored as zero health.
-				if (!Enumerable.Any<BodyPartRecord>((IEnumerable<BodyPartRecord>)notMissingParts, (Func<BodyPartRecord, bool>)((BodyPartRecord existingPart) => existingPart == heartPart)))
+				if (!Enumerable.Any<BodyPartRecord>(notMissingParts, (BodyPartRecord existingPart) => existingPart == heartPart))
 				{
 					continue;
 				}
@@ -103,7 +103,7 @@ namespace MIFB.Utilities
 			{
 				return new OrganFunctionStatus(0, 0, 0f, 0f);
 			}
-			List<BodyPartRecord> organParts = Enumerable.ToList<BodyPartRecord>(Enumerable.Where<BodyPartRecord>((IEnumerable<BodyPartRecord>)pawn.RaceProps.body.AllParts, (Func<BodyPartRecord, bool>)((BodyPartRecord part) => part.def == organDef)));
+			List<BodyPartRecord> organParts = Enumerable.ToList<BodyPartRecord>(Enumerable.Where<BodyPartRecord>(pawn.RaceProps.body.AllParts, (BodyPartRecord part) => part.def == organDef));
 			if (organParts.Count == 0)
 			{
 				return new OrganFunctionStatus(0, 0, 0f, 0f);
@@ -119,7 +119,7 @@ namespace MIFB.Utilities
 				// Max health is summed for every organ, including missing ones, so losing one of
 				// two equal kidneys caps function at half.
 				totalMaxHealth += maxHealth;
-				if (!Enumerable.Any<BodyPartRecord>((IEnumerable<BodyPartRecord>)notMissingParts, (Func<BodyPartRecord, bool>)((BodyPartRecord part) => part == organ)))
+				if (!Enumerable.Any<BodyPartRecord>(notMissingParts, (BodyPartRecord part) => part == organ))
 				{
 					missingOrDestroyedCount++;
 					continue;
@@ -241,7 +241,7 @@ namespace MIFB.Utilities
 
 		public static float GetCapacityLevel(Pawn pawn, PawnCapacityDef capacity, float fallback = 1f)
 		{
-			if (((pawn != null) ? pawn.health?.capacities : null) == null || capacity == (PawnCapacityDef)null)
+			if (((pawn != null) ? pawn.health?.capacities : null) == null || capacity == null)
 			{
 				return fallback;
 			}
@@ -255,7 +255,7 @@ namespace MIFB.Utilities
 		public static float GetCapacityLevel(Pawn pawn, string defName, float fallback = 1f)
 		{
 			PawnCapacityDef capacity = DefDatabase<PawnCapacityDef>.GetNamedSilentFail(defName);
-			if (capacity == (PawnCapacityDef)null)
+			if (capacity == null)
 			{
 				return fallback;
 			}
@@ -273,7 +273,7 @@ namespace MIFB.Utilities
 			{
 				return true;
 			}
-			if (!Enumerable.Any<BodyPartRecord>((IEnumerable<BodyPartRecord>)pawn.health.hediffSet.GetNotMissingParts(BodyPartHeight.Undefined, BodyPartDepth.Undefined, null, null), (Func<BodyPartRecord, bool>)((BodyPartRecord part) => part == brainPart)))
+			if (!Enumerable.Any<BodyPartRecord>(pawn.health.hediffSet.GetNotMissingParts(BodyPartHeight.Undefined, BodyPartDepth.Undefined, null, null), (BodyPartRecord part) => part == brainPart))
 			{
 				return true;
 			}
@@ -287,7 +287,7 @@ namespace MIFB.Utilities
 			{
 				return true;
 			}
-			if (!Enumerable.Any<BodyPartRecord>((IEnumerable<BodyPartRecord>)pawn.health.hediffSet.GetNotMissingParts(BodyPartHeight.Undefined, BodyPartDepth.Undefined, null, null), (Func<BodyPartRecord, bool>)((BodyPartRecord part) => part == corePart)))
+			if (!Enumerable.Any<BodyPartRecord>(pawn.health.hediffSet.GetNotMissingParts(BodyPartHeight.Undefined, BodyPartDepth.Undefined, null, null), (BodyPartRecord part) => part == corePart))
 			{
 				return true;
 			}
@@ -300,7 +300,7 @@ namespace MIFB.Utilities
 		{
 			// An unknown def name never matches, even if the capacity passed in is null.
 			PawnCapacityDef otherCapacity = DefDatabase<PawnCapacityDef>.GetNamedSilentFail(defName);
-			if (otherCapacity != (PawnCapacityDef)null)
+			if (otherCapacity != null)
 			{
 				return capacity == otherCapacity;
 			}
@@ -321,7 +321,7 @@ namespace MIFB.Utilities
 			{
 				return true;
 			}
-			if (part.def.tags != null && Enumerable.Any<BodyPartTagDef>((IEnumerable<BodyPartTagDef>)part.def.tags, (Func<BodyPartTagDef, bool>)((BodyPartTagDef tag) => tag.defName == "BloodPumpingSource")))
+			if (part.def.tags != null && Enumerable.Any<BodyPartTagDef>(part.def.tags, (BodyPartTagDef tag) => tag.defName == "BloodPumpingSource"))
 			{
 				return true;
 			}
