@@ -71,7 +71,7 @@ namespace MIFB.Utilities {
             }
 
             if (hediff.Severity < targetSeverity) {
-                hediff.Severity += severityPerDay * tickInterval / 60000f;
+                hediff.Severity += severityPerDay * tickInterval / GenDate.TicksPerDay;
 
                 if (hediff.Severity > targetSeverity) {
                     hediff.Severity = targetSeverity;
