@@ -61,7 +61,7 @@ namespace MIFB.Health
 
             // Recovery needs at least 60% liver function and some remaining metabolism; anything
             // less keeps the condition.
-            if (liver.FunctionFraction >= 0.6f && !capacityLost)
+            if (liver.FunctionFraction >= OrganStatusUtility.LiverFailureRecoveryThreshold && !capacityLost)
             {
                 pawn.health.RemoveHediff(parent);
                 return;

@@ -57,7 +57,7 @@ namespace MIFB.Health
 
             // Recovery needs at least 50% kidney function and either remaining filtration capacity
             // or a liver cause.
-            if (kidney.FunctionFraction >= 0.5f && (liverLost || !capacityLost))
+            if (kidney.FunctionFraction >= OrganStatusUtility.RenalFailureRecoveryThreshold && (liverLost || !capacityLost))
             {
                 pawn.health.RemoveHediff(parent);
                 return;

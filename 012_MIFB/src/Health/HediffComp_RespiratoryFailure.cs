@@ -54,7 +54,7 @@ namespace MIFB.Health
             bool capacityLost = effectiveCapacity <= 0.001f;
 
             // Recovery needs at least 50% lung function and some breathing capacity.
-            if (lung.FunctionFraction >= 0.5f && !capacityLost)
+            if (lung.FunctionFraction >= OrganStatusUtility.RespiratoryFailureRecoveryThreshold && !capacityLost)
             {
                 pawn.health.RemoveHediff(parent);
                 return;

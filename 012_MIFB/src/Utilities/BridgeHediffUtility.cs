@@ -150,7 +150,7 @@ namespace MIFB.Utilities {
                 return;
             }
 
-            if (OrganStatusUtility.HeartSeverelyDamaged(pawn, 0.25f)) {
+            if (OrganStatusUtility.HeartSeverelyDamaged(pawn, OrganStatusUtility.DefaultSevereHeartDamageThreshold)) {
                 EnsureHediff(pawn, MIFB_HediffDefOf.MIFB_TraumaticHeartCardiacArrest);
                 RemoveHediffIfPresent(pawn, MIFB_HediffDefOf.MIFB_MissingHeartCardiacArrest);
             } else if (status.IsFullHealth) {
@@ -181,7 +181,7 @@ namespace MIFB.Utilities {
                 return;
             }
 
-            if (OrganStatusUtility.HeartSeverelyDamaged(pawn, 0.25f)) {
+            if (OrganStatusUtility.HeartSeverelyDamaged(pawn, OrganStatusUtility.DefaultSevereHeartDamageThreshold)) {
                 EnsureHediff(pawn, MIFB_HediffDefOf.MIFB_TraumaticHeartCardiacArrest);
                 RemoveHediffIfPresent(pawn, MIFB_HediffDefOf.MIFB_MissingHeartCardiacArrest);
                 return;
@@ -211,7 +211,7 @@ namespace MIFB.Utilities {
 
             // At or below the 0.25 threshold severity follows lung function alone, even if the
             // breathing capacity reading would give a higher value.
-            if (lungStatus.FunctionFraction <= 0.25f) {
+            if (lungStatus.FunctionFraction <= OrganStatusUtility.RespiratoryFailureTriggerThreshold) {
                 float lungSeverity = OrganStatusUtility.RespiratoryFailureSeverityFromLungFunction(
                     lungStatus.FunctionFraction
                 );
@@ -220,7 +220,7 @@ namespace MIFB.Utilities {
             } else if (existing != null) {
                 // Clear the synthetic failure only after the actual reading has
                 // recovered, unless capacity itself is still critically low.
-                bool shouldClear = lungStatus.FunctionFraction >= 0.50f &&
+                bool shouldClear = lungStatus.FunctionFraction >= OrganStatusUtility.RespiratoryFailureRecoveryThreshold &&
                                    !LifeSupportBridgeUtility.EffectiveCapacityCriticallyLow(
                                        pawn,
                                        PawnCapacityDefOf.Breathing
@@ -310,7 +310,7 @@ namespace MIFB.Utilities {
             Hediff existing = pawn.health.hediffSet.GetFirstHediffOfDef(renalDef);
 
             // Severity here follows kidney function alone.
-            if (kidneyStatus.FunctionFraction <= 0.25f) {
+            if (kidneyStatus.FunctionFraction <= OrganStatusUtility.RenalFailureTriggerThreshold) {
                 float kidneySeverity = OrganStatusUtility.RenalFailureSeverityFromKidneyFunction(
                     kidneyStatus.FunctionFraction
                 );
@@ -320,7 +320,7 @@ namespace MIFB.Utilities {
                 // Clear the synthetic renal-failure bridge once the kidneys have
                 // recovered and either the liver is carrying the failure or blood
                 // filtration is no longer critically low.
-                bool shouldClear = kidneyStatus.FunctionFraction >= 0.50f &&
+                bool shouldClear = kidneyStatus.FunctionFraction >= OrganStatusUtility.RenalFailureRecoveryThreshold &&
                                    (
                                        OrganStatusUtility.LiverFunctionCriticallyLow(pawn) ||
                                        HasLiverFailureBridge(pawn) ||
@@ -374,7 +374,7 @@ namespace MIFB.Utilities {
 
             // If real liver damage is already routing the death, do not ALSO
             // synthesize renal failure. Keep the causal chain singular.
-            if (kidneyStatus.FunctionFraction >= 0.50f &&
+            if (kidneyStatus.FunctionFraction >= OrganStatusUtility.RenalFailureRecoveryThreshold &&
                 (OrganStatusUtility.LiverFunctionCriticallyLow(pawn) || HasLiverFailureBridge(pawn))) {
                 EnsureLiverFailureForCapacityDeath(pawn);
                 return;
@@ -421,7 +421,7 @@ namespace MIFB.Utilities {
             OrganFunctionStatus liverStatus = OrganStatusUtility.GetLiverStatus(pawn);
             Hediff existing = pawn.health.hediffSet.GetFirstHediffOfDef(liverDef);
 
-            if (liverStatus.FunctionFraction <= 0.25f) {
+            if (liverStatus.FunctionFraction <= OrganStatusUtility.LiverFailureTriggerThreshold) {
                 float liverSeverity = OrganStatusUtility.LiverFailureSeverityFromLiverFunction(
                     liverStatus.FunctionFraction
                 );
@@ -430,7 +430,7 @@ namespace MIFB.Utilities {
             } else if (existing != null) {
                 // Preserve the synthetic liver-failure bridge while Metabolism is
                 // still critically low.
-                bool shouldClear = liverStatus.FunctionFraction >= 0.60f &&
+                bool shouldClear = liverStatus.FunctionFraction >= OrganStatusUtility.LiverFailureRecoveryThreshold &&
                                    !LifeSupportBridgeUtility.EffectiveCapacityCriticallyLow(
                                        pawn,
                                        "Metabolism"

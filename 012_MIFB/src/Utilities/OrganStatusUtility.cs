@@ -147,7 +147,7 @@ namespace MIFB.Utilities
 		/// <summary>
 		/// A heart at full health never counts as severely damaged, even when the threshold is 1.
 		/// </summary>
-		public static bool HeartSeverelyDamaged(Pawn pawn, float threshold = 0.25f)
+		public static bool HeartSeverelyDamaged(Pawn pawn, float threshold = DefaultSevereHeartDamageThreshold)
 		{
 			HeartStatus heartStatus = GetHeartStatus(pawn);
 			return heartStatus.Exists && !heartStatus.IsFullHealth && heartStatus.HealthFraction <= threshold;
@@ -159,32 +159,32 @@ namespace MIFB.Utilities
 		/// </summary>
 		public static bool LungFunctionCriticallyLow(Pawn pawn)
 		{
-			return GetLungStatus(pawn).FunctionFraction <= 0.25f;
+			return GetLungStatus(pawn).FunctionFraction <= RespiratoryFailureTriggerThreshold;
 		}
 
 		public static bool LungFunctionRecovered(Pawn pawn)
 		{
-			return GetLungStatus(pawn).FunctionFraction >= 0.5f;
+			return GetLungStatus(pawn).FunctionFraction >= RespiratoryFailureRecoveryThreshold;
 		}
 
 		public static bool KidneyFunctionCriticallyLow(Pawn pawn)
 		{
-			return GetKidneyStatus(pawn).FunctionFraction <= 0.25f;
+			return GetKidneyStatus(pawn).FunctionFraction <= RenalFailureTriggerThreshold;
 		}
 
 		public static bool KidneyFunctionRecovered(Pawn pawn)
 		{
-			return GetKidneyStatus(pawn).FunctionFraction >= 0.5f;
+			return GetKidneyStatus(pawn).FunctionFraction >= RenalFailureRecoveryThreshold;
 		}
 
 		public static bool LiverFunctionCriticallyLow(Pawn pawn)
 		{
-			return GetLiverStatus(pawn).FunctionFraction <= 0.25f;
+			return GetLiverStatus(pawn).FunctionFraction <= LiverFailureTriggerThreshold;
 		}
 
 		public static bool LiverFunctionRecovered(Pawn pawn)
 		{
-			return GetLiverStatus(pawn).FunctionFraction >= 0.6f;
+			return GetLiverStatus(pawn).FunctionFraction >= LiverFailureRecoveryThreshold;
 		}
 
 		/// <summary>
@@ -193,12 +193,12 @@ namespace MIFB.Utilities
 		/// </summary>
 		public static float RespiratoryFailureSeverityFromLungFunction(float lungFunctionFraction)
 		{
-			return Clamp01((0.5f - lungFunctionFraction) / 0.5f);
+			return Clamp01((RespiratoryFailureRecoveryThreshold - lungFunctionFraction) / RespiratoryFailureRecoveryThreshold);
 		}
 
 		public static float RenalFailureSeverityFromKidneyFunction(float kidneyFunctionFraction)
 		{
-			return Clamp01((0.5f - kidneyFunctionFraction) / 0.5f);
+			return Clamp01((RenalFailureRecoveryThreshold - kidneyFunctionFraction) / RenalFailureRecoveryThreshold);
 		}
 
 		/// <summary>
@@ -207,7 +207,7 @@ namespace MIFB.Utilities
 		/// </summary>
 		public static float LiverFailureSeverityFromLiverFunction(float liverFunctionFraction)
 		{
-			return Clamp01((0.6f - liverFunctionFraction) / 0.6f);
+			return Clamp01((LiverFailureRecoveryThreshold - liverFunctionFraction) / LiverFailureRecoveryThreshold);
 		}
 
 		/// <summary>
