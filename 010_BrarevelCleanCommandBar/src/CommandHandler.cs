@@ -118,17 +118,15 @@ internal static class Patch_CommandAbility
     {
         // Grouping is decided here only during multi-selection: commands group exactly when they
         // share a non-null ability def, and the original method is skipped.
-        bool flag = !TimeThrottle.IsMultiSelectionActive(0.5f);
         bool result;
-        if (flag)
+        if (!TimeThrottle.IsMultiSelectionActive(0.5f))
         {
             result = true;
         }
         else
         {
-            Command_Ability commandAbility = other as Command_Ability;
-            bool flag2 = commandAbility == null;
-            if (flag2)
+            Command_Ability otherCommand = other as Command_Ability;
+            if (otherCommand == null)
             {
                 __result = false;
                 result = false;
@@ -136,8 +134,8 @@ internal static class Patch_CommandAbility
             else
             {
                 AbilityDef def = __instance.Ability?.def;
-                AbilityDef def2 = commandAbility.Ability?.def;
-                __result = def != null && def == def2;
+                AbilityDef otherDef = otherCommand.Ability?.def;
+                __result = def != null && def == otherDef;
                 result = false;
             }
         }
@@ -148,9 +146,8 @@ internal static class Patch_CommandAbility
     [HarmonyPrefix]
     public static bool Prefix_DisabledCheck(Command_Ability __instance)
     {
-        bool flag = __instance is Command_Psycast;
         bool result;
-        if (flag)
+        if (__instance is Command_Psycast)
         {
             result = true;
         }
@@ -158,8 +155,7 @@ internal static class Patch_CommandAbility
         {
             // Disabled checks are skipped for plain abilities during multi-selection, because
             // PrepareGroupUiState sets the disabled flag for the whole group.
-            bool flag2 = !TimeThrottle.IsMultiSelectionActive(0.5f);
-            result = flag2;
+            result = !TimeThrottle.IsMultiSelectionActive(0.5f);
         }
         return result;
     }
@@ -168,14 +164,13 @@ internal static class Patch_CommandAbility
     [HarmonyPostfix]
     public static void Postfix_TopRightLabel(Command_Ability __instance, ref string __result)
     {
-        bool flag = !TimeThrottle.IsMultiSelectionActive(0.5f);
-        if (!flag)
+        bool singleSelection = !TimeThrottle.IsMultiSelectionActive(0.5f);
+        if (!singleSelection)
         {
-            bool flag2 = !AbilityCommandHelper.TryGetPreparedUiState(__instance, out var available, out var total, out string topRightLabel);
-            if (!flag2)
+            bool unprepared = !AbilityCommandHelper.TryGetPreparedUiState(__instance, out var available, out var total, out string topRightLabel);
+            if (!unprepared)
             {
-                bool flag3 = total > 1;
-                if (flag3)
+                if (total > 1)
                 {
                     // Falls back to building the label when no cached one exists, while still
                     // requiring more than one ability.
@@ -209,9 +204,8 @@ internal static class Patch_CommandPsycast
     public static bool Prefix_DisabledCheck(Command_Psycast __instance)
     {
         // Psycast disabled checks are skipped only during multi-selection.
-        bool flag = !TimeThrottle.IsMultiSelectionActive(0.5f);
         bool result;
-        if (flag)
+        if (!TimeThrottle.IsMultiSelectionActive(0.5f))
         {
             result = true;
         }
@@ -226,14 +220,13 @@ internal static class Patch_CommandPsycast
     [HarmonyPostfix]
     public static void Postfix_TopRightLabel(Command_Psycast __instance, ref string __result)
     {
-        bool flag = !TimeThrottle.IsMultiSelectionActive(0.5f);
-        if (!flag)
+        bool singleSelection = !TimeThrottle.IsMultiSelectionActive(0.5f);
+        if (!singleSelection)
         {
-            bool flag2 = !AbilityCommandHelper.TryGetPreparedUiState(__instance, out var available, out var total, out string topRightLabel);
-            if (!flag2)
+            bool unprepared = !AbilityCommandHelper.TryGetPreparedUiState(__instance, out var available, out var total, out string topRightLabel);
+            if (!unprepared)
             {
-                bool flag3 = total > 1;
-                if (flag3)
+                if (total > 1)
                 {
                     __result = !topRightLabel.NullOrEmpty() ? topRightLabel : $"{"CleanCommandBar.CastableCount".Translate()}:\n{available} / {total}";
                 }
