@@ -419,8 +419,8 @@ internal static class AbilityCommandHelper
     /// </summary>
     internal static bool ProcessInputMultiCaster(Command_Ability command, Event ev)
     {
-        var anchorState = CleanCommandBarState.AbilityStates.GetOrCreateValue(command);
-        var candidates = GetCandidates(command, anchorState);
+        var state = CleanCommandBarState.AbilityStates.GetOrCreateValue(command);
+        var candidates = GetCandidates(command, state);
         if (candidates.Count <= 1)
         {
             return true;
@@ -464,13 +464,13 @@ internal static class AbilityCommandHelper
             return true;
         }
 
-        var list = new List<FloatMenuOption>(entries.Count + 1);
+        var options = new List<FloatMenuOption>(entries.Count + 1);
         bool hasDestinationTarget = command.Ability?.verb?.DestinationSelector != null;
         // Cast All is offered only for local targets with no destination selector, since one
         // shared target is reused for every caster.
         if (castableCount > 1 && !command.Ability.def.targetWorldCell && !hasDestinationTarget)
         {
-            list.Add(new FloatMenuOption($"{"CleanCommandBar.CastAll".Translate() + $": {castableCount}"}", delegate
+            options.Add(new FloatMenuOption($"{"CleanCommandBar.CastAll".Translate() + $": {castableCount}"}", delegate
             {
                 MenuEntry first = default;
                 for (int j = 0; j < entries.Count; j++)
@@ -519,16 +519,16 @@ internal static class AbilityCommandHelper
                         return;
                     }
 
-                    LocalTargetInfo localTargetInfo =
+                    LocalTargetInfo currentTarget =
                         (LocalTargetInfo)Reflected.MI_CurrentTargetUnderMouse.Invoke(targeter, new object[] { false });
-                    if (localTargetInfo.IsValid)
+                    if (currentTarget.IsValid)
                     {
                         for (int j = 0; j < entries.Count; j++)
                         {
                             var entry = entries[j];
                             if (!entry.Unusable && entry.Ability != first.Ability)
                             {
-                                entry.Ability.verb.OrderForceTarget(localTargetInfo);
+                                entry.Ability.verb.OrderForceTarget(currentTarget);
                             }
                         }
                     }
@@ -540,8 +540,8 @@ internal static class AbilityCommandHelper
         // after Cast All is built, so its "first" is taken from the order before sorting.
         entries.Sort(delegate(MenuEntry x, MenuEntry y)
         {
-            int num = x.Unusable.CompareTo(y.Unusable);
-            return num != 0 ? num : string.CompareOrdinal(x.PawnName, y.PawnName);
+            int usabilityOrder = x.Unusable.CompareTo(y.Unusable);
+            return usabilityOrder != 0 ? usabilityOrder : string.CompareOrdinal(x.PawnName, y.PawnName);
         });
         for (int i = 0; i < entries.Count; i++)
         {
@@ -553,13 +553,13 @@ internal static class AbilityCommandHelper
             string optionText = entry.PawnName + (statusText.NullOrEmpty() && extraText.NullOrEmpty() ? "" : " - ") + statusText + extraText;
             if (entry.Unusable)
             {
-                list.Add(new FloatMenuOption(optionText, null));
+                options.Add(new FloatMenuOption(optionText, null));
                 continue;
             }
 
             // A per-entry copy keeps each delegate bound to its own ability.
             var captured = ability;
-            list.Add(new FloatMenuOption(
+            options.Add(new FloatMenuOption(
                 optionText,
                 delegate
                 {
@@ -572,7 +572,7 @@ internal static class AbilityCommandHelper
                 delegate { FloatMenuHoverPreview.SetAbility(captured); }));
         }
 
-        Find.WindowStack.Add(new FloatMenu(list));
+        Find.WindowStack.Add(new FloatMenu(options));
         return false;
     }
 }
