@@ -184,24 +184,24 @@ namespace Brarevel.CleanCommandBar
             int version = anchorState.GroupVersion;
             for (int i = 0; i < group.Count; i++)
             {
-                var c = group[i];
-                if (c == null) continue;
-                var s = CleanCommandBarState.VerbOwnerStates.GetOrCreateValue(c);
-                s.GroupAnchor = anchorCommand;
-                s.GroupVersionSeen = version;
-                SyncSingleCandidate(c, s);
-                s.CachedTotal = total;
-                s.CachedAvailable = available;
-                s.CachedFirstReason = firstReason;
-                s.CachedTopRightLabel = anchorState.CachedTopRightLabel;
-                bool changed = s.PreparedDisabled != disabled || !string.Equals(s.PreparedDisabledReason, reason, System.StringComparison.Ordinal);
-                s.PreparedDisabled = disabled;
-                s.PreparedDisabledReason = reason;
+                var member = group[i];
+                if (member == null) continue;
+                var memberState = CleanCommandBarState.VerbOwnerStates.GetOrCreateValue(member);
+                memberState.GroupAnchor = anchorCommand;
+                memberState.GroupVersionSeen = version;
+                SyncSingleCandidate(member, memberState);
+                memberState.CachedTotal = total;
+                memberState.CachedAvailable = available;
+                memberState.CachedFirstReason = firstReason;
+                memberState.CachedTopRightLabel = anchorState.CachedTopRightLabel;
+                bool changed = memberState.PreparedDisabled != disabled || !string.Equals(memberState.PreparedDisabledReason, reason, System.StringComparison.Ordinal);
+                memberState.PreparedDisabled = disabled;
+                memberState.PreparedDisabledReason = reason;
                 // The private disabled field and reason are written only when they differ from the
                 // last prepared values.
                 if (!changed) continue;
-                Reflected.DisabledRef(c) = disabled;
-                c.disabledReason = reason;
+                Reflected.DisabledRef(member) = disabled;
+                member.disabledReason = reason;
             }
         }
         internal static bool TryGetPreparedUiState(Command_VerbOwner command, out int available, out int total, out string topRightLabel)
@@ -365,8 +365,8 @@ namespace Brarevel.CleanCommandBar
             // Usable entries are listed first, then ordered by pawn name, compared ordinally.
             entries.Sort((x, y) =>
             {
-                int c = x.Unusable.CompareTo(y.Unusable);
-                return c != 0 ? c : string.CompareOrdinal(x.PawnName, y.PawnName);
+                int usabilityOrder = x.Unusable.CompareTo(y.Unusable);
+                return usabilityOrder != 0 ? usabilityOrder : string.CompareOrdinal(x.PawnName, y.PawnName);
             });
             for (int i = 0; i < entries.Count; i++)
             {
