@@ -91,20 +91,20 @@ namespace Brarevel.CleanCommandBar.VPE
                 return;
 
             float nowSec = Time.realtimeSinceStartup;
-            int t = groups.Count;
-            for (int i = 0; i < t; i++)
+            int groupCount = groups.Count;
+            for (int i = 0; i < groupCount; i++)
             {
                 var grp = groups[i];
-                int c = grp?.Count ?? 0;
+                int gizmoCount = grp?.Count ?? 0;
                 // A group is treated as an ability group only when its first gizmo is a
                 // Command_Ability; other entries of a mixed group are filtered out below.
-                if (c == 0 || !(grp[0] is Command_Ability))
+                if (gizmoCount == 0 || !(grp[0] is Command_Ability))
                     continue;
 
                 // ScratchVPE is one shared list reused for every group, so it must be cleared per
                 // group and must not be kept by the callee.
                 ScratchVPE.Clear();
-                for (int x = 0; x < c; x++)
+                for (int x = 0; x < gizmoCount; x++)
                 {
                     if (grp[x] is Command_Ability ca)
                         ScratchVPE.Add(ca);
@@ -553,21 +553,21 @@ namespace Brarevel.CleanCommandBar.VPE
 
             for (int i = 0; i < toProcess.Count; i++)
             {
-                var a = toProcess[i];
-                if (a == null) continue;
+                var ability = toProcess[i];
+                if (ability == null) continue;
 
                 // The menu checks availability live, not through the one-second cache, so the
                 // options match the state at the moment of the click.
-                bool unusable = !a.IsEnabledForPawn(out string reason);
+                bool unusable = !ability.IsEnabledForPawn(out string reason);
 
                 string pawnName =
-                    a.pawn?.Name?.ToStringShort ??
-                    ((Entity)a.pawn)?.LabelShortCap ??
+                    ability.pawn?.Name?.ToStringShort ??
+                    ability.pawn?.LabelShortCap ??
                     "Unknown".Translate().ToString();
 
                 entries.Add(new MenuEntry
                 {
-                    Ability = a,
+                    Ability = ability,
                     Unusable = unusable,
                     Reason = reason,
                     PawnName = pawnName
