@@ -44,9 +44,9 @@ public static class Patches
     /// </summary>
     private static TypePatchInformation GetPatchInformation(object __instance)
     {
-        var instance = __instance.GetType();
+        var type = __instance.GetType();
 
-        if (!PerformanceData.PatchData.TryGetValue(instance.Name, out TypePatchInformation value))
+        if (!PerformanceData.PatchData.TryGetValue(type.Name, out TypePatchInformation value))
         {
             // A new entry is stored immediately so later calls in the same frame find the same
             // map.
@@ -58,7 +58,7 @@ public static class Patches
                 BuildingToStateMap = [],
             });
 
-            PerformanceData.PatchData[instance.Name] = value;
+            PerformanceData.PatchData[type.Name] = value;
         }
 
         return value;
@@ -101,8 +101,7 @@ public static class Patches
 
             s_watch.Stop();
 
-            var ts = s_watch.Elapsed;
-            var msTime = ts.TotalMilliseconds;
+            var msTime = s_watch.Elapsed.TotalMilliseconds;
 
             var patchInformation = GetPatchInformation(__instance);
             patchInformation.Runtime += msTime;
@@ -147,19 +146,18 @@ public static class Patches
 
             s_stopWatch.Stop();
 
-            var ts = s_stopWatch.Elapsed;
-            var msTime = ts.TotalMilliseconds;
+            var msTime = s_stopWatch.Elapsed.TotalMilliseconds;
 
             var patchInformation = GetPatchInformation(__instance);
             patchInformation.Runtime += msTime;
 
             // A frame with two pools updating adds 1 to each pool's RenderedCount and the two
             // elapsed times to the type total.
-            var did = __instance.GetInstanceID();
+            var instanceId = __instance.GetInstanceID();
 
-            if (!patchInformation.BuildingToStateMap.ContainsKey(did))
+            if (!patchInformation.BuildingToStateMap.ContainsKey(instanceId))
             {
-                patchInformation.BuildingToStateMap.Add(did, (new PatchState
+                patchInformation.BuildingToStateMap.Add(instanceId, (new PatchState
                 {
                     RenderedCount = 0,
                     Runtime = 0.0,
@@ -167,7 +165,7 @@ public static class Patches
             }
 
             // PatchState is a struct, so the updated value must be reassigned into the map.
-            var info = patchInformation.BuildingToStateMap[did];
+            var info = patchInformation.BuildingToStateMap[instanceId];
 
             var existing = info.Runtime;
             var renderCount = info.RenderedCount + 1;
@@ -178,7 +176,7 @@ public static class Patches
                 Runtime = existing + msTime,
             };
 
-            patchInformation.BuildingToStateMap[did] = info;
+            patchInformation.BuildingToStateMap[instanceId] = info;
 
             PerformanceData.PatchData[__instance.GetType().Name] = patchInformation;
         }
