@@ -91,14 +91,14 @@ namespace SelriNex
                 {
                     List<FloatMenuOption> options = new List<FloatMenuOption>();
                     // Add your predefined options first
-                    var temp = set;
+                    var capturedSet = set;
                     options.Add(new FloatMenuOption("OGIFDefaultFilter".Translate(), delegate
                     {
-                        temp.Filter = "OGIFDefaultFilter";
+                        capturedSet.Filter = "OGIFDefaultFilter";
                     }, MenuOptionPriority.Default));
                     options.Add(new FloatMenuOption("OGIFCustomFilter".Translate(), delegate
                     {
-                        temp.Filter = "OGIFCustomFilter";
+                        capturedSet.Filter = "OGIFCustomFilter";
                     }, MenuOptionPriority.Default));
 
                     // Add Def-based dropdown options
@@ -108,7 +108,7 @@ namespace SelriNex
                         {
                             // filterDef is the foreach variable, which C# 5 and later captures
                             // fresh for each iteration, so each option writes its own defName.
-                            temp.Filter = filterDef.defName;
+                            capturedSet.Filter = filterDef.defName;
                         }, MenuOptionPriority.Default));
                     }
 
@@ -172,14 +172,14 @@ namespace SelriNex
                     {
                         List<FloatMenuOption> options = new List<FloatMenuOption>();
                         // Add your predefined options first
-                        var temp = set;
+                        var capturedSet = set;
                         options.Add(new FloatMenuOption("OGIFDefaultFilter".Translate(), delegate
                         {
-                            temp.Filter = "OGIFDefaultFilter";
+                            capturedSet.Filter = "OGIFDefaultFilter";
                         }, MenuOptionPriority.Default));
                         options.Add(new FloatMenuOption("OGIFCustomFilter".Translate(), delegate
                         {
-                            temp.Filter = "OGIFCustomFilter";
+                            capturedSet.Filter = "OGIFCustomFilter";
                         }, MenuOptionPriority.Default));
 
                         // Add Def-based dropdown options
@@ -187,7 +187,7 @@ namespace SelriNex
                         {
                             options.Add(new FloatMenuOption(filterDef.label, delegate
                             {
-                                temp.Filter = filterDef.defName;
+                                capturedSet.Filter = filterDef.defName;
                             }, MenuOptionPriority.Default));
                         }
 
@@ -266,14 +266,14 @@ namespace SelriNex
                     {
                         List<FloatMenuOption> options = new List<FloatMenuOption>();
                         // Add your predefined options first
-                        var temp = set;
+                        var capturedSet = set;
                         options.Add(new FloatMenuOption("OGIFDefaultFilter".Translate(), delegate
                         {
-                            temp.Filter = "OGIFDefaultFilter";
+                            capturedSet.Filter = "OGIFDefaultFilter";
                         }, MenuOptionPriority.Default));
                         options.Add(new FloatMenuOption("OGIFCustomFilter".Translate(), delegate
                         {
-                            temp.Filter = "OGIFCustomFilter";
+                            capturedSet.Filter = "OGIFCustomFilter";
                         }, MenuOptionPriority.Default));
 
                         // Add Def-based dropdown options
@@ -281,7 +281,7 @@ namespace SelriNex
                         {
                             options.Add(new FloatMenuOption(filterDef.label, delegate
                             {
-                                temp.Filter = filterDef.defName;
+                                capturedSet.Filter = filterDef.defName;
                             }, MenuOptionPriority.Default));
                         }
 
@@ -342,14 +342,14 @@ namespace SelriNex
 
             // The font is switched to Tiny only for this row and restored after, so later controls
             // keep the caller's font.
-            GameFont temp = Text.Font;
+            GameFont previousFont = Text.Font;
             Text.Font = GameFont.Tiny;
             // Draw the label with value
             Widgets.Label(labelRect, (label + ": " + value.ToString("0.00")).Truncate(labelRect.width));
 
             // Draw the slider next to the label
             value = (float)System.Math.Round(Widgets.HorizontalSlider(sliderRect, value, min, max), 2, System.MidpointRounding.AwayFromZero);
-            Text.Font = temp;
+            Text.Font = previousFont;
         }
         // 菜单名称
         public override string SettingsCategory()
