@@ -32,7 +32,7 @@ namespace solleTec
         {
             // Requires the hediff to carry a KUKKOLO_HediffComp_Crack_Of_Unwaveringly_Loyal comp,
             // whose mentalTtoughness scales every raise below.
-            var mentalT = crack_Of_Unwaveringly_Loyal.comps.Where(x => (object)x is KUKKOLO_HediffComp_Crack_Of_Unwaveringly_Loyal).Cast<KUKKOLO_HediffComp_Crack_Of_Unwaveringly_Loyal>().FirstOrDefault().mentalTtoughness;
+            var mentalT = crack_Of_Unwaveringly_Loyal.comps.Where(x => x is KUKKOLO_HediffComp_Crack_Of_Unwaveringly_Loyal).Cast<KUKKOLO_HediffComp_Crack_Of_Unwaveringly_Loyal>().FirstOrDefault().mentalTtoughness;
             // An overlapping thought counts for only a fifth of the normal raise.
             var broken = overlap ? 0.2f : 1f;
             // Hope damps the raise further, more strongly as severity climbs. Worked: with overlap
@@ -62,7 +62,7 @@ namespace solleTec
             }
             // Nothing happens for an unregistered pawn or a thought without stages, not even the
             // reset from the catalog.
-            if ((object)pawn != null && LoserCatalog.loserDictionary.ContainsKey(pawn.thingIDNumber) && (object)newThought != null && (object)newThought.def != null && newThought.def.stages != null && (object)newThought.pawn != null)
+            if (pawn != null && LoserCatalog.loserDictionary.ContainsKey(pawn.thingIDNumber) && newThought != null && newThought.def != null && newThought.def.stages != null && newThought.pawn != null)
             {
                 crack_Of_Unwaveringly_Loyal.Severity = LoserCatalog.loserDictionary[pawn.thingIDNumber].severity;
 
@@ -137,11 +137,11 @@ namespace solleTec
                             LoserCatalog.loserDictionary[pawn.thingIDNumber].severity = crack_Of_Unwaveringly_Loyal.Severity;
                             return;
                         }
-                        else if ((object)pawn.needs != null && (object)pawn.needs.mood != null && pawn.needs.mood.CurInstantLevel <= 0f)
+                        else if (pawn.needs != null && pawn.needs.mood != null && pawn.needs.mood.CurInstantLevel <= 0f)
                         {
-                            if ((object)pawn.story != null && (object)pawn.story.traits != null && pawn.story.traits.allTraits != null)
+                            if (pawn.story != null && pawn.story.traits != null && pawn.story.traits.allTraits != null)
                             {
-                                if (!pawn.story.traits.allTraits.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Cannibal"))
+                                if (!pawn.story.traits.allTraits.Any(x => x != null && x.def != null && x.def.defName == "Cannibal"))
                                 {
                                     // The Cannibal trait needs all of these: mood at or below 0,
                                     // no Cannibal trait already, severity of at least 0.7, and a
@@ -179,13 +179,13 @@ namespace solleTec
         /// </summary>
         internal static void SetUpCrack_Of_Unwaveringly_Loyal(Pawn prisoner)
         {
-            if ((object)prisoner != null && (object)prisoner.guest != null && !prisoner.guest.Recruitable && (object)prisoner.RaceProps != null && prisoner.RaceProps.Humanlike && (object)prisoner.health != null && (object)prisoner.health.hediffSet != null && prisoner.health.hediffSet.hediffs != null)
+            if (prisoner != null && prisoner.guest != null && !prisoner.guest.Recruitable && prisoner.RaceProps != null && prisoner.RaceProps.Humanlike && prisoner.health != null && prisoner.health.hediffSet != null && prisoner.health.hediffSet.hediffs != null)
             {
-                if (!prisoner.health.hediffSet.hediffs.Any(x => (object)x != null && (object)x.def != null && x.def.defName == KUKKOLO_DefOf.KUKKOLO_Crack_Of_Unwaveringly_Loyal.defName))
+                if (!prisoner.health.hediffSet.hediffs.Any(x => x != null && x.def != null && x.def.defName == KUKKOLO_DefOf.KUKKOLO_Crack_Of_Unwaveringly_Loyal.defName))
                 {
-                    if ((object)prisoner.story != null && (object)prisoner.story.traits != null && prisoner.story.traits.allTraits != null)
+                    if (prisoner.story != null && prisoner.story.traits != null && prisoner.story.traits.allTraits != null)
                     {
-                        if ((object)prisoner.Faction == null || ((object)prisoner.Faction != null && !prisoner.Faction.IsPlayer))
+                        if (prisoner.Faction == null || (prisoner.Faction != null && !prisoner.Faction.IsPlayer))
                         {
                             if (prisoner.IsPrisonerOfColony)
                             {
@@ -194,12 +194,12 @@ namespace solleTec
                                     return;
                                 }
                                 BodyPartRecord brainPart = null;
-                                if ((object)prisoner.RaceProps.body != null && prisoner.RaceProps.body.AllParts != null)
+                                if (prisoner.RaceProps.body != null && prisoner.RaceProps.body.AllParts != null)
                                 {
                                     // The hediff attaches to the first part named Brain. If there
                                     // is none, the part stays null and the hediff covers the whole
                                     // body.
-                                    brainPart = prisoner.RaceProps.body.AllParts.Where(x => (object)x != null && (object)x.def != null && x.def.defName == "Brain").FirstOrDefault();
+                                    brainPart = prisoner.RaceProps.body.AllParts.Where(x => x != null && x.def != null && x.def.defName == "Brain").FirstOrDefault();
                                 }
                                 KUKKOLO_Hediff_Crack_Of_Unwaveringly_Loyal crack_Of_Unwaveringly_Loyal = (KUKKOLO_Hediff_Crack_Of_Unwaveringly_Loyal)HediffMaker.MakeHediff(KUKKOLO_DefOf.KUKKOLO_Crack_Of_Unwaveringly_Loyal, prisoner, brainPart);
                                 crack_Of_Unwaveringly_Loyal.Severity = 0.001f;
@@ -253,12 +253,12 @@ namespace solleTec
                 Pawn pawn = PawnsFinder.AllMapsWorldAndTemporary_AliveOrDead.Where(x => x.thingIDNumber == thingIDNumbers[i]).FirstOrDefault();
 
                 //因為某些創世紀修改器會修改thingIDNumber所以必須加上這修復(當然還是不能保證萬無一失?) part1
-                if ((object)pawn == null)
+                if (pawn == null)
                 {
                     string fugitive = LoserCatalog.loserDictionary[thingIDNumbers[i]].fullName;
                     // Falls back to matching by full name, and the first pawn with that name wins.
-                    pawn = PawnsFinder.AllMapsWorldAndTemporary_AliveOrDead.Where(x => (object)x.Name != null && x.Name.ToStringFull == fugitive).FirstOrDefault();
-                    if ((object)pawn != null)
+                    pawn = PawnsFinder.AllMapsWorldAndTemporary_AliveOrDead.Where(x => x.Name != null && x.Name.ToStringFull == fugitive).FirstOrDefault();
+                    if (pawn != null)
                     {
                         LoserCatalog.loserDictionary[pawn.thingIDNumber] = LoserCatalog.loserDictionary[thingIDNumbers[i]];
                         LoserCatalog.loserDictionary.Remove(thingIDNumbers[i]);
@@ -266,7 +266,7 @@ namespace solleTec
                     }
                 }
 
-                if ((object)pawn == null)
+                if (pawn == null)
                 {
                     // A pawn that matches neither by id nor by name loses its memo for good.
                     LoserCatalog.loserDictionary.Remove(thingIDNumbers[i]);
@@ -275,12 +275,12 @@ namespace solleTec
                 {
                     // The set is rebuilt when any symptom has a null traitDef or names a trait
                     // that is no longer in symptomsGatya.
-                    if (!LoserCatalog.loserDictionary[thingIDNumbers[i]].symptoms.All(x => LoserCatalog.symptomsGatya.Any(y => (object)x.traitDef != null && y == x.traitDef.defName)))
+                    if (!LoserCatalog.loserDictionary[thingIDNumbers[i]].symptoms.All(x => LoserCatalog.symptomsGatya.Any(y => x.traitDef != null && y == x.traitDef.defName)))
                     {
                         HashSet<TraitDefAndDegree> symptoms = new HashSet<TraitDefAndDegree>();
                         // A pawn with a positive Nerves degree always gets a negative Nerves
                         // symptom on top of the drawn ones.
-                        if (pawn.story.traits.allTraits.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Nerves" && !(x.Degree < 1)))
+                        if (pawn.story.traits.allTraits.Any(x => x != null && x.def != null && x.def.defName == "Nerves" && !(x.Degree < 1)))
                         {
                             TraitDefAndDegree traitDefAndDegree = new TraitDefAndDegree(TraitDefOf.Nerves, UnityEngine.Random.Range(-2, -1));
                             symptoms.Add(traitDefAndDegree);
@@ -289,25 +289,25 @@ namespace solleTec
 
                         // Traits the pawn already has, or that clash with one it has, are taken
                         // out of the pool before drawing.
-                        if (pawn.story.traits.allTraits.Any(x => ((object)x != null && (object)x.def != null && x.def.defName == "Nerves") || x.def.defName == "TooSmart"))
+                        if (pawn.story.traits.allTraits.Any(x => (x != null && x.def != null && x.def.defName == "Nerves") || x.def.defName == "TooSmart"))
                         {
                             contentList.RemoveAll(x => x == "Nerves");
                         }
 
-                        if (pawn.story.traits.allTraits.Any(x => ((object)x != null && (object)x.def != null && x.def.defName == "Wimp") || x.def.defName == "Brawler" || x.def.defName == "Masochist"))
+                        if (pawn.story.traits.allTraits.Any(x => (x != null && x.def != null && x.def.defName == "Wimp") || x.def.defName == "Brawler" || x.def.defName == "Masochist"))
                         {
                             contentList.RemoveAll(x => x == "Wimp");
                         }
-                        if (pawn.story.traits.allTraits.Any(x => ((object)x != null && ((object)x.def != null && (x.def.defName == "TorturedArtist")))))
+                        if (pawn.story.traits.allTraits.Any(x => (x != null && (x.def != null && (x.def.defName == "TorturedArtist")))))
                         {
                             contentList.RemoveAll(x => x == "TorturedArtist");
                         }
-                        else if ((object)pawn.skills != null && pawn.skills.skills != null)
+                        else if (pawn.skills != null && pawn.skills.skills != null)
                         {
-                            var NobleArtPassion= pawn.skills.skills.Where(x => ((object)x != null && ((object)x.def != null && (x.def.defName == "Artistic")))).FirstOrDefault();
+                            var NobleArtPassion= pawn.skills.skills.Where(x => (x != null && (x.def != null && (x.def.defName == "Artistic")))).FirstOrDefault();
                             // TorturedArtist leaves the pool when the pawn has no Artistic skill
                             // record or already has an Artistic passion.
-                            if ((object)NobleArtPassion == null || ((object)NobleArtPassion != null && PassionCheck(NobleArtPassion.passion)))
+                            if (NobleArtPassion == null || (NobleArtPassion != null && PassionCheck(NobleArtPassion.passion)))
                             {
                                 contentList.RemoveAll(x => x == "TorturedArtist");
                             }
@@ -338,7 +338,7 @@ namespace solleTec
                     // repair; EngraveSymptoms then reapplies the whole set.
                     foreach (var traitDefAndDegree in LoserCatalog.loserDictionary[thingIDNumbers[i]].symptoms)
                     {
-                        if (!pawn.story.traits.allTraits.Any(x => (object)x != null && (object)x.def != null && x.def.defName == traitDefAndDegree.traitDef.defName && x.Degree == traitDefAndDegree.degree))
+                        if (!pawn.story.traits.allTraits.Any(x => x != null && x.def != null && x.def.defName == traitDefAndDegree.traitDef.defName && x.Degree == traitDefAndDegree.degree))
                         {
                             LoserCatalog.loserDictionary[thingIDNumbers[i]].erased = true;
                             LoserCatalog.loserDictionary[thingIDNumbers[i]].erasedTrait = true;
@@ -361,7 +361,7 @@ namespace solleTec
                     {
                         // This is a lazy query, so the Count and Any calls below re-run it against
                         // the current memories.
-                        IEnumerable<Pawn> enmaList = pawn.needs.mood.thoughts.memories.Memories.Where(x => (object)x != null && (object)x.def != null && x.def.defName == Rancor().defName && (object)x is Thought_MemorySocial).Cast<Thought_MemorySocial>().Where(x => (object)x.otherPawn != null && (object)x.otherPawn.Name != null).Select(x => x.otherPawn);
+                        IEnumerable<Pawn> enmaList = pawn.needs.mood.thoughts.memories.Memories.Where(x => x != null && x.def != null && x.def.defName == Rancor().defName && x is Thought_MemorySocial).Cast<Thought_MemorySocial>().Where(x => x.otherPawn != null && x.otherPawn.Name != null).Select(x => x.otherPawn);
                         // Repair starts only when there are fewer rancor memories than recorded
                         // enemies. j walks backwards, and the loop stops after the first enemy it
                         // acts on.
@@ -374,7 +374,7 @@ namespace solleTec
                                     // An enemy still found by id means the memory itself was lost,
                                     // so Remember reissues every rancor memory.
                                     var temp = PawnsFinder.AllMapsWorldAndTemporary_AliveOrDead.Where(x => x.thingIDNumber == LoserCatalog.loserDictionary[thingIDNumbers[i]].enmaID[j]).FirstOrDefault();
-                                    if ((object)temp != null)
+                                    if (temp != null)
                                     {
                                         LoserCatalog.loserDictionary[thingIDNumbers[i]].erased = true;
                                         LoserCatalog.loserDictionary[thingIDNumbers[i]].erasedThought = true;
@@ -394,9 +394,9 @@ namespace solleTec
                                         // the stored id is updated to that pawn before the same
                                         // repair runs.
                                         string fugitive = LoserCatalog.loserDictionary[thingIDNumbers[i]].enmaName[j];
-                                        temp = PawnsFinder.AllMapsWorldAndTemporary_AliveOrDead.Where(x => (object)x.Name != null && x.Name.ToStringFull == fugitive).FirstOrDefault();
+                                        temp = PawnsFinder.AllMapsWorldAndTemporary_AliveOrDead.Where(x => x.Name != null && x.Name.ToStringFull == fugitive).FirstOrDefault();
                                     }
-                                    if ((object)temp != null)
+                                    if (temp != null)
                                     {
                                         LoserCatalog.loserDictionary[thingIDNumbers[i]].enmaID[j] = temp.thingIDNumber;
                                         LoserCatalog.loserDictionary[thingIDNumbers[i]].erased = true;
@@ -427,15 +427,15 @@ namespace solleTec
         internal static bool CheckNeverSleep(Pawn pawn)
         {
             // 取自人物滑鼠移動到休息值上會顯示的的資訊
-            if ((object)pawn == null)
+            if (pawn == null)
             {
                 return false;
             }
-            if ((object)pawn.needs == null)
+            if (pawn.needs == null)
             {
                 return true;
             }
-            if (!pawn.needs.AllNeeds.Any(x => (object)x != null && (object)x.def != null && x.def.defName == NeedDefOf.Rest.defName))
+            if (!pawn.needs.AllNeeds.Any(x => x != null && x.def != null && x.def.defName == NeedDefOf.Rest.defName))
             {
                 return true;
             }
@@ -462,7 +462,7 @@ namespace solleTec
                     }
                 }
             }
-            if ((object)pawn.needs.rest != null && (object)pawn.health != null && (object)pawn.health.hediffSet != null)
+            if (pawn.needs.rest != null && pawn.health != null && pawn.health.hediffSet != null)
             {
                 float num = 1f;
                 // lastRestEffectiveness is taken as 1 when the field cannot be found.
@@ -636,41 +636,41 @@ namespace solleTec
         /// </summary>
         internal static void Register(Pawn prisoner)
         {
-            if ((object)prisoner != null && (object)prisoner.story != null && (object)prisoner.story.traits != null && prisoner.story.traits.allTraits != null && !LoserCatalog.loserDictionary.ContainsKey(prisoner.thingIDNumber))
+            if (prisoner != null && prisoner.story != null && prisoner.story.traits != null && prisoner.story.traits.allTraits != null && !LoserCatalog.loserDictionary.ContainsKey(prisoner.thingIDNumber))
             {
                 HashSet<TraitDefAndDegree> symptoms = new HashSet<TraitDefAndDegree>();
-                if (prisoner.story.traits.allTraits.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Nerves" && !(x.Degree < 1)))
+                if (prisoner.story.traits.allTraits.Any(x => x != null && x.def != null && x.def.defName == "Nerves" && !(x.Degree < 1)))
                 {
                     TraitDefAndDegree traitDefAndDegree = new TraitDefAndDegree(TraitDefOf.Nerves, UnityEngine.Random.Range(-2, -1));
                     symptoms.Add(traitDefAndDegree);
                 }
                 List<string> numList = new List<string>(LoserCatalog.symptomsGatya);
 
-                if (prisoner.story.traits.allTraits.Any(x => ((object)x != null && (object)x.def != null && x.def.defName == "Nerves") || x.def.defName == "TooSmart"))
+                if (prisoner.story.traits.allTraits.Any(x => (x != null && x.def != null && x.def.defName == "Nerves") || x.def.defName == "TooSmart"))
                 {
                     numList.RemoveAll(x => x == "Nerves");
                 }
 
-                if (prisoner.story.traits.allTraits.Any(x => ((object)x != null && (object)x.def != null && x.def.defName == "Wimp") || x.def.defName == "Brawler" || x.def.defName == "Masochist"))
+                if (prisoner.story.traits.allTraits.Any(x => (x != null && x.def != null && x.def.defName == "Wimp") || x.def.defName == "Brawler" || x.def.defName == "Masochist"))
                 {
                     numList.RemoveAll(x => x == "Wimp");
                 }
                 // A pawn with Psychopath, DislikesMen or DislikesWomen loses Psychopath from the
                 // pool.
-                if (prisoner.story.traits.allTraits.Any(x => ((object)x != null && (object)x.def != null && x.def.defName == "Psychopath") || x.def.defName == "DislikesMen" || x.def.defName == "DislikesWomen"))
+                if (prisoner.story.traits.allTraits.Any(x => (x != null && x.def != null && x.def.defName == "Psychopath") || x.def.defName == "DislikesMen" || x.def.defName == "DislikesWomen"))
                 {
                     numList.RemoveAll(x => x == "Psychopath");
                 }
                 SkillRecord NobleArtPassion = null;
-                if ((object)prisoner.skills != null && prisoner.skills.skills != null)
+                if (prisoner.skills != null && prisoner.skills.skills != null)
                 {
-                    NobleArtPassion = prisoner.skills.skills.Where(x => ((object)x != null && ((object)x.def != null && (x.def.defName == "Artistic")))).FirstOrDefault();
+                    NobleArtPassion = prisoner.skills.skills.Where(x => (x != null && (x.def != null && (x.def.defName == "Artistic")))).FirstOrDefault();
                 }
-                if (prisoner.story.traits.allTraits.Any(x => ((object)x != null && ((object)x.def != null && (x.def.defName == "TorturedArtist")))))
+                if (prisoner.story.traits.allTraits.Any(x => (x != null && (x.def != null && (x.def.defName == "TorturedArtist")))))
                 {
                     numList.RemoveAll(x => x == "TorturedArtist");
                 }
-                else if ((object)NobleArtPassion != null && PassionCheck(NobleArtPassion.passion))
+                else if (NobleArtPassion != null && PassionCheck(NobleArtPassion.passion))
                 {
                     numList.RemoveAll(x => x == "TorturedArtist");
                 }
@@ -724,11 +724,11 @@ namespace solleTec
         /// </summary>
         internal static void EngraveSymptoms(Pawn pawn)
         {
-            if ((object)pawn == null || (object)pawn.story == null || (object)pawn.story.traits == null || pawn.story.traits.allTraits == null)
+            if (pawn == null || pawn.story == null || pawn.story.traits == null || pawn.story.traits.allTraits == null)
             {
                 return;
             }
-            pawn.story.traits.allTraits.RemoveAll(x => (object)x != null && (object)x.def != null && x.def.defName == "Kind");
+            pawn.story.traits.allTraits.RemoveAll(x => x != null && x.def != null && x.def.defName == "Kind");
 
             if (LoserCatalog.loserDictionary.ContainsKey(pawn.thingIDNumber))
             {
@@ -740,21 +740,21 @@ namespace solleTec
                     // symptom's degree wins. Nerves also removes TooSmart.
                     if (trait.def.defName == TraitDefOf.NaturalMood.defName)
                     {
-                        pawn.story.traits.allTraits.RemoveAll(x => (object)x != null && (object)x.def != null && x.def.defName == "NaturalMood");
+                        pawn.story.traits.allTraits.RemoveAll(x => x != null && x.def != null && x.def.defName == "NaturalMood");
                         pawn.story.traits.allTraits.Add(trait);
                     }
                     else if (trait.def.defName == TraitDefOf.Nerves.defName)
                     {
-                        pawn.story.traits.allTraits.RemoveAll(x => (object)x != null && (object)x.def != null && x.def.defName == "Nerves");
-                        pawn.story.traits.allTraits.RemoveAll(x => (object)x != null && (object)x.def != null && x.def.defName == "TooSmart");
+                        pawn.story.traits.allTraits.RemoveAll(x => x != null && x.def != null && x.def.defName == "Nerves");
+                        pawn.story.traits.allTraits.RemoveAll(x => x != null && x.def != null && x.def.defName == "TooSmart");
                         pawn.story.traits.allTraits.Add(trait);
                     }
                     else if (trait.def.defName == TraitDefOf.Wimp.defName)
                     {
-                        if (!pawn.story.traits.allTraits.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Wimp"))
+                        if (!pawn.story.traits.allTraits.Any(x => x != null && x.def != null && x.def.defName == "Wimp"))
                         {
-                            pawn.story.traits.allTraits.RemoveAll(x => (object)x != null && (object)x.def != null && x.def.defName == "Brawler");
-                            pawn.story.traits.allTraits.RemoveAll(x => (object)x != null && (object)x.def != null && x.def.defName == "Masochist");
+                            pawn.story.traits.allTraits.RemoveAll(x => x != null && x.def != null && x.def.defName == "Brawler");
+                            pawn.story.traits.allTraits.RemoveAll(x => x != null && x.def != null && x.def.defName == "Masochist");
                             pawn.story.traits.allTraits.Add(trait);
                         }
                     }
@@ -762,7 +762,7 @@ namespace solleTec
                     {
                         // Any other symptom is added only when the pawn lacks that def at every
                         // degree.
-                        if (!pawn.story.traits.allTraits.Any(x => (object)x != null && (object)x.def != null && x.def.defName == trait.def.defName))
+                        if (!pawn.story.traits.allTraits.Any(x => x != null && x.def != null && x.def.defName == trait.def.defName))
                         {
                             pawn.story.traits.allTraits.Add(trait);
                         }
@@ -771,9 +771,9 @@ namespace solleTec
                 // raped adds DislikesMen unless the pawn already has it or is a Psychopath.
                 if (LoserCatalog.loserDictionary[pawn.thingIDNumber].raped == true)
                 {
-                    if (!pawn.story.traits.allTraits.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "DislikesMen"))
+                    if (!pawn.story.traits.allTraits.Any(x => x != null && x.def != null && x.def.defName == "DislikesMen"))
                     {
-                        if (!pawn.story.traits.allTraits.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Psychopath"))
+                        if (!pawn.story.traits.allTraits.Any(x => x != null && x.def != null && x.def.defName == "Psychopath"))
                         {
                             Trait trait = new Trait(TraitDefOf.DislikesMen);
                             pawn.story.traits.allTraits.Add(trait);
@@ -791,16 +791,16 @@ namespace solleTec
         /// </summary>
         internal static void Remember(Pawn pawn)
         {
-            if ((object)pawn != null && (object)pawn.needs != null && (object)pawn.needs.mood != null && (object)pawn.needs.mood.thoughts != null && (object)pawn.needs.mood.thoughts.memories != null && LoserCatalog.loserDictionary.ContainsKey(pawn.thingIDNumber))
+            if (pawn != null && pawn.needs != null && pawn.needs.mood != null && pawn.needs.mood.thoughts != null && pawn.needs.mood.thoughts.memories != null && LoserCatalog.loserDictionary.ContainsKey(pawn.thingIDNumber))
             {
                 IEnumerable<Pawn> enmaList = PawnsFinder.AllMapsWorldAndTemporary_AliveOrDead.Where(x => LoserCatalog.loserDictionary[pawn.thingIDNumber].enmaID != null && LoserCatalog.loserDictionary[pawn.thingIDNumber].enmaID.Any(y => y == x.thingIDNumber));
                 var memories = pawn.needs.mood.thoughts.memories.Memories;
                 foreach (var enemy in enmaList)
                 {
-                    var existingMemory = pawn.needs.mood.thoughts.memories.Memories.Where(x => (object)x != null && (object)x.def != null && x.def.defName == Rancor().defName && x.otherPawn.thingIDNumber == enemy.thingIDNumber).FirstOrDefault();
+                    var existingMemory = pawn.needs.mood.thoughts.memories.Memories.Where(x => x != null && x.def != null && x.def.defName == Rancor().defName && x.otherPawn.thingIDNumber == enemy.thingIDNumber).FirstOrDefault();
                     if (existingMemory == null)
                     {
-                        if ((object)enemy != null)
+                        if (enemy != null)
                         {
                             pawn.needs.mood.thoughts.memories.TryGainMemory(Rancor(), enemy);
                         }
@@ -859,7 +859,7 @@ namespace solleTec
                         if (i == femaleFertilityAgeFactor.Count() - 1)
                         {
                             var lifeExpectancy = DefDatabase<ThingDef>.AllDefs.Where(x => x.defName == defName).FirstOrDefault();
-                            if ((object)lifeExpectancy != null && (object)lifeExpectancy.race != null)
+                            if (lifeExpectancy != null && lifeExpectancy.race != null)
                             {
                                 return (int)(lifeExpectancy.race.lifeExpectancy - 54);
                             }
@@ -883,7 +883,7 @@ namespace solleTec
         { 
             if (traitDef != null)
             {
-                if ((object)pawn?.def != null)
+                if (pawn?.def != null)
                 {
                     if (pawn.story?.traits?.allTraits != null)
                     {
@@ -891,14 +891,14 @@ namespace solleTec
 
                         if (trait != null && LoserCatalog.races != null)
                         {
-                            if (LoserCatalog.races.Any(x => x == pawn.def) && LoserCatalog.forcedRaceTraitEntriesDictionary.ContainsKey(pawn.def.defName) && (object)LoserCatalog.forcedRaceTraitEntriesDictionary[pawn.def.defName] != null && LoserCatalog.forcedRaceTraitEntriesDictionary[pawn.def.defName].Any(x => x?.traitDef == traitDef && x.degree >= minDegree && x.degree <= maxDegree && x.chance >= 0.5f))
+                            if (LoserCatalog.races.Any(x => x == pawn.def) && LoserCatalog.forcedRaceTraitEntriesDictionary.ContainsKey(pawn.def.defName) && LoserCatalog.forcedRaceTraitEntriesDictionary[pawn.def.defName] != null && LoserCatalog.forcedRaceTraitEntriesDictionary[pawn.def.defName].Any(x => x?.traitDef == traitDef && x.degree >= minDegree && x.degree <= maxDegree && x.chance >= 0.5f))
                             {
                                 return true;
                             }
                             else if (LoserCatalog.races.Any(x => x == pawn.def) && LoserCatalog.traverseRaceRestrictionDictionary.ContainsKey(pawn.def.defName))
                             {
                                 var traverse = LoserCatalog.traverseRaceRestrictionDictionary[pawn.def.defName];
-                                if ((object)traverse != null)
+                                if (traverse != null)
                                 {
                                     var onlyGetRaceRestrictedTraits = traverse.Field("onlyGetRaceRestrictedTraits").GetValue<bool>();
                                     if (onlyGetRaceRestrictedTraits)
@@ -925,11 +925,11 @@ namespace solleTec
                             }
                             if (ModsConfig.BiotechActive)
                             {
-                                if ((object)trait.sourceGene?.def != null)
+                                if (trait.sourceGene?.def != null)
                                 {
-                                    if (pawn.genes?.Xenotype?.AllGenes != null && pawn.genes.Xenotype != XenotypeDefOf.Baseliner && pawn.genes.Xenotype.AllGenes.Any(x => (object)x != null && x == trait.sourceGene.def))
+                                    if (pawn.genes?.Xenotype?.AllGenes != null && pawn.genes.Xenotype != XenotypeDefOf.Baseliner && pawn.genes.Xenotype.AllGenes.Any(x => x != null && x == trait.sourceGene.def))
                                     {
-                                        if (LoserCatalog.races.Any(x => x == pawn.def) && LoserCatalog.raceGenesDictionary.ContainsKey(pawn.def.defName) && (object)LoserCatalog.raceGenesDictionary[pawn.def.defName] != null)
+                                        if (LoserCatalog.races.Any(x => x == pawn.def) && LoserCatalog.raceGenesDictionary.ContainsKey(pawn.def.defName) && LoserCatalog.raceGenesDictionary[pawn.def.defName] != null)
                                         {
                                             if (LoserCatalog.raceGenesDictionary[pawn.def.defName].Any(x => x?.geneDef == trait.sourceGene.def && x.chance >= 0.5f))
                                             {
@@ -958,7 +958,7 @@ namespace solleTec
         {
             if (!traitDefName.NullOrEmpty())
             {
-                if ((object)pawn?.def != null)
+                if (pawn?.def != null)
                 {
                     if (pawn.story?.traits?.allTraits != null)
                     {
@@ -966,14 +966,14 @@ namespace solleTec
 
                         if (trait != null && LoserCatalog.races != null)
                         {
-                            if (LoserCatalog.races.Any(x => x == pawn.def) && LoserCatalog.forcedRaceTraitEntriesDictionary.ContainsKey(pawn.def.defName) && (object)LoserCatalog.forcedRaceTraitEntriesDictionary[pawn.def.defName] != null && LoserCatalog.forcedRaceTraitEntriesDictionary[pawn.def.defName].Any(x => x?.traitDef?.defName == traitDefName && x.degree >= minDegree && x.degree <= maxDegree && x.chance >= 0.5f))
+                            if (LoserCatalog.races.Any(x => x == pawn.def) && LoserCatalog.forcedRaceTraitEntriesDictionary.ContainsKey(pawn.def.defName) && LoserCatalog.forcedRaceTraitEntriesDictionary[pawn.def.defName] != null && LoserCatalog.forcedRaceTraitEntriesDictionary[pawn.def.defName].Any(x => x?.traitDef?.defName == traitDefName && x.degree >= minDegree && x.degree <= maxDegree && x.chance >= 0.5f))
                             {
                                 return true;
                             }
                             else if (LoserCatalog.races.Any(x => x == pawn.def) && LoserCatalog.traverseRaceRestrictionDictionary.ContainsKey(pawn.def.defName))
                             {
                                 var traverse = LoserCatalog.traverseRaceRestrictionDictionary[pawn.def.defName];
-                                if ((object)traverse != null)
+                                if (traverse != null)
                                 {
                                     var onlyGetRaceRestrictedTraits = traverse.Field("onlyGetRaceRestrictedTraits").GetValue<bool>();
                                     if (onlyGetRaceRestrictedTraits)
@@ -998,13 +998,13 @@ namespace solleTec
                             }
                             if (ModsConfig.BiotechActive)
                             {
-                                if ((object)trait.sourceGene?.def != null)
+                                if (trait.sourceGene?.def != null)
                                 {
-                                    if (pawn.genes?.Xenotype?.AllGenes != null && pawn.genes.Xenotype != XenotypeDefOf.Baseliner && pawn.genes.Xenotype.AllGenes.Any(x => (object)x != null && x == trait.sourceGene.def))
+                                    if (pawn.genes?.Xenotype?.AllGenes != null && pawn.genes.Xenotype != XenotypeDefOf.Baseliner && pawn.genes.Xenotype.AllGenes.Any(x => x != null && x == trait.sourceGene.def))
                                     {
 
 
-                                        if (LoserCatalog.races.Any(x => x == pawn.def) && LoserCatalog.raceGenesDictionary.ContainsKey(pawn.def.defName) && (object)LoserCatalog.raceGenesDictionary[pawn.def.defName] != null)
+                                        if (LoserCatalog.races.Any(x => x == pawn.def) && LoserCatalog.raceGenesDictionary.ContainsKey(pawn.def.defName) && LoserCatalog.raceGenesDictionary[pawn.def.defName] != null)
                                         {
                                             if (LoserCatalog.raceGenesDictionary[pawn.def.defName].Any(x => x?.geneDef == trait.sourceGene.def && x.chance >= 0.5f))
                                             {
@@ -1033,7 +1033,7 @@ namespace solleTec
         /// </summary>
         internal static bool IsBeautiful(Pawn pawn)
         {
-            if ((object)pawn != null && (object)pawn.def != null && (object)pawn.def.race != null && pawn.def.race.Humanlike && (object)pawn.kindDef != null && pawn.kindDef != PawnKindDefOf.WildMan && pawn.gender == Gender.Female && pawn.story != null
+            if (pawn != null && pawn.def != null && pawn.def.race != null && pawn.def.race.Humanlike && pawn.kindDef != null && pawn.kindDef != PawnKindDefOf.WildMan && pawn.gender == Gender.Female && pawn.story != null
                 && pawn.story.bodyType != null && pawn.story.bodyType.defName != "Hulk" && pawn.story.bodyType.defName != "Fat")
             {
                 var color = pawn.story.SkinColor;
@@ -1046,28 +1046,28 @@ namespace solleTec
                     pawn.story.SkinColor.g >= skincolorG / 255f && //0.627451
                     pawn.story.SkinColor.b >= skincolorB / 255f) //0.5294118
                 {
-                    if ((object)pawn.story.traits != null && pawn.story.traits.TraitsSorted != null)
+                    if (pawn.story.traits != null && pawn.story.traits.TraitsSorted != null)
                     {
-                        if (!pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Beauty" && x.Degree < 0))
+                        if (!pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && x.def.defName == "Beauty" && x.Degree < 0))
                         {
-                            if ((object)pawn.kindDef != null && (object)pawn.kindDef.race != null)
+                            if (pawn.kindDef != null && pawn.kindDef.race != null)
                             {
                                 // Humans use ages 13 to 26, or 29 with positive Beauty. Other
                                 // races use GetHarRaceBeautyAge, which returns 0 for both bounds
                                 // when the race is not in the catalog, leaving only ages 0 to 0,
                                 // or 0 to 3.
-                                if (pawn.kindDef.race.defName == "Human" && pawn.ageTracker != null && pawn.ageTracker.AgeBiologicalYears >= 13 && pawn.ageTracker.AgeBiologicalYears <= (26+(pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Beauty" && x.Degree > 0)? 3 : 0)) ||
-                                    pawn.kindDef.race.defName != "Human" && pawn.ageTracker != null && pawn.ageTracker.AgeBiologicalYears >= GetHarRaceBeautyAge(pawn.kindDef.race.defName, true) && pawn.ageTracker.AgeBiologicalYears <= GetHarRaceBeautyAge(pawn.kindDef.race.defName, false)+ (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Beauty" && x.Degree > 0) ? 3 : 0))
+                                if (pawn.kindDef.race.defName == "Human" && pawn.ageTracker != null && pawn.ageTracker.AgeBiologicalYears >= 13 && pawn.ageTracker.AgeBiologicalYears <= (26+(pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && x.def.defName == "Beauty" && x.Degree > 0)? 3 : 0)) ||
+                                    pawn.kindDef.race.defName != "Human" && pawn.ageTracker != null && pawn.ageTracker.AgeBiologicalYears >= GetHarRaceBeautyAge(pawn.kindDef.race.defName, true) && pawn.ageTracker.AgeBiologicalYears <= GetHarRaceBeautyAge(pawn.kindDef.race.defName, false)+ (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && x.def.defName == "Beauty" && x.Degree > 0) ? 3 : 0))
                                 {
                                     // Passes when Biotech is off, when genes or the gene list are
                                     // missing, or when none of the listed genes is present.
-                                    if (!ModsConfig.BiotechActive || (ModsConfig.BiotechActive && (object)pawn.genes == null || (ModsConfig.BiotechActive && (object)pawn.genes != null && pawn.genes.GenesListForReading == null ||
-                                        (ModsConfig.BiotechActive && (object)pawn.genes != null && pawn.genes.GenesListForReading != null && !pawn.genes.GenesListForReading.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Beauty_Ugly") &&
-                                        !pawn.genes.GenesListForReading.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Beauty_VeryUgly") && !pawn.genes.GenesListForReading.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Hair_BaldOnly") &&
-                                        !pawn.genes.GenesListForReading.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Beard_Always") && !pawn.genes.GenesListForReading.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Jaw_Heavy") &&
-                                        !pawn.genes.GenesListForReading.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Head_Gaunt") && !pawn.genes.GenesListForReading.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Brow_Heavy") &&
-                                        !pawn.genes.GenesListForReading.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "FacialRidges") && !pawn.genes.GenesListForReading.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Furskin") &&
-                                        !pawn.genes.GenesListForReading.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Nose_Pig"))))) return true;
+                                    if (!ModsConfig.BiotechActive || (ModsConfig.BiotechActive && pawn.genes == null || (ModsConfig.BiotechActive && pawn.genes != null && pawn.genes.GenesListForReading == null ||
+                                        (ModsConfig.BiotechActive && pawn.genes != null && pawn.genes.GenesListForReading != null && !pawn.genes.GenesListForReading.Any(x => x != null && x.def != null && x.def.defName == "Beauty_Ugly") &&
+                                        !pawn.genes.GenesListForReading.Any(x => x != null && x.def != null && x.def.defName == "Beauty_VeryUgly") && !pawn.genes.GenesListForReading.Any(x => x != null && x.def != null && x.def.defName == "Hair_BaldOnly") &&
+                                        !pawn.genes.GenesListForReading.Any(x => x != null && x.def != null && x.def.defName == "Beard_Always") && !pawn.genes.GenesListForReading.Any(x => x != null && x.def != null && x.def.defName == "Jaw_Heavy") &&
+                                        !pawn.genes.GenesListForReading.Any(x => x != null && x.def != null && x.def.defName == "Head_Gaunt") && !pawn.genes.GenesListForReading.Any(x => x != null && x.def != null && x.def.defName == "Brow_Heavy") &&
+                                        !pawn.genes.GenesListForReading.Any(x => x != null && x.def != null && x.def.defName == "FacialRidges") && !pawn.genes.GenesListForReading.Any(x => x != null && x.def != null && x.def.defName == "Furskin") &&
+                                        !pawn.genes.GenesListForReading.Any(x => x != null && x.def != null && x.def.defName == "Nose_Pig"))))) return true;
                                 }
                             }
                         }
@@ -1088,36 +1088,36 @@ namespace solleTec
         {
             score = 0;
             bool flag = false;
-            if ((object)pawn != null && (object)pawn.def != null && (object)pawn.def.race != null && pawn.def.race.Humanlike && (object)pawn.story != null && (object)pawn.story.traits != null && pawn.story.traits.TraitsSorted != null && (object)pawn.skills != null
-                && pawn.skills.skills != null && (object)pawn.health != null && (object)pawn.health.hediffSet != null && pawn.health.hediffSet.hediffs != null)
+            if (pawn != null && pawn.def != null && pawn.def.race != null && pawn.def.race.Humanlike && pawn.story != null && pawn.story.traits != null && pawn.story.traits.TraitsSorted != null && pawn.skills != null
+                && pawn.skills.skills != null && pawn.health != null && pawn.health.hediffSet != null && pawn.health.hediffSet.hediffs != null)
             {
                 // Leaders of non-player factions and their relatives return score 4 before any
                 // trait or health check, so none of the disqualifiers below apply to them.
-                if ((object)pawn.Faction != null && (object)pawn.Faction.def != null && !pawn.Faction.IsPlayer && (object)pawn.Faction.leader != null)
+                if (pawn.Faction != null && pawn.Faction.def != null && !pawn.Faction.IsPlayer && pawn.Faction.leader != null)
                 {
                     if (pawn.Faction.leader.thingIDNumber == pawn.thingIDNumber)
                     {
                         score = 4;
                         return true;
                     }
-                    else if ((object)pawn.Faction.leader.relations != null && pawn.Faction.leader.relations.PotentiallyRelatedPawns != null && pawn.Faction.leader.relations.PotentiallyRelatedPawns.Any(x => (object)x != null && x.thingIDNumber == pawn.thingIDNumber))
+                    else if (pawn.Faction.leader.relations != null && pawn.Faction.leader.relations.PotentiallyRelatedPawns != null && pawn.Faction.leader.relations.PotentiallyRelatedPawns.Any(x => x != null && x.thingIDNumber == pawn.thingIDNumber))
                     {
                         score = 4;
                         return true;
                     }
                 }
-                bool ModsConfigBiotechActiveGeneCheck = ModsConfig.BiotechActive && (object)pawn.genes != null && pawn.genes.GenesListForReading != null;
+                bool ModsConfigBiotechActiveGeneCheck = ModsConfig.BiotechActive && pawn.genes != null && pawn.genes.GenesListForReading != null;
                 // Each of these traits disqualifies outright; the check runs only while the mod
                 // with this package id is active.
                 if (ModsConfig.IsActive("VanillaExpanded.VanillaTraitsExpanded".ToLower()))
                 {
                     //awful
-                    if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "VTE_Rebel") ||
-                        pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "VTE_Submissive") ||
-                        pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "VTE_AbsentMinded") ||
-                        pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "VTE_Dunce") ||
-                        pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "VTE_Coward") ||
-                        pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "VTE_Technophobe"))
+                    if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "VTE_Rebel") ||
+                        pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "VTE_Submissive") ||
+                        pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "VTE_AbsentMinded") ||
+                        pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "VTE_Dunce") ||
+                        pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "VTE_Coward") ||
+                        pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "VTE_Technophobe"))
                     {
                         score = 0;
                         return false;
@@ -1125,7 +1125,7 @@ namespace solleTec
                 }
                 if (ModsConfigBiotechActiveGeneCheck)
                 {
-                    if (pawn.genes.GenesListForReading.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Learning_Slow"))
+                    if (pawn.genes.GenesListForReading.Any(x => x != null && x.def != null && x.def.defName == "Learning_Slow"))
                     {
                         score = 0;
                         return false;
@@ -1134,12 +1134,12 @@ namespace solleTec
                 // This tortured-artist-plus-pyromaniac route is tested before the general
                 // disqualifier list below, which rejects any Pyromaniac. It must stay ahead of
                 // that block or this +10 path can never fire.
-                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "TorturedArtist"))
+                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "TorturedArtist"))
                 {
-                    if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Pyromaniac"))
+                    if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Pyromaniac"))
                     {
 
-                        if (!pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "SlowLearner"))
+                        if (!pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "SlowLearner"))
                         {
                             if (PassionCheck(pawn.skills.GetSkill(SkillDefOf.Crafting)?.passion) && ((int)pawn.CombinedDisabledWorkTags & (int)WorkTags.Crafting) != (int)WorkTags.Crafting && UnaffectedByCriticalPassion(pawn, SkillDefOf.Crafting))
                             {
@@ -1159,17 +1159,17 @@ namespace solleTec
                 if (ModsConfig.IsActive("VanillaExpanded.VanillaTraitsExpanded".ToLower()))
                 {
                     //awful
-                    if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "VTE_Stoner") ||
-                        pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "VTE_Lush"))
+                    if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "VTE_Stoner") ||
+                        pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "VTE_Lush"))
                     {
                         score = 0;
                         return false;
                     }
                 }
-                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Pyromaniac") ||
-                    pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "SlowLearner") ||
-                    pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "DrugDesire" && x.Degree > 0) ||
-                    pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Immunity" && x.Degree < 0) ||
+                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Pyromaniac") ||
+                    pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "SlowLearner") ||
+                    pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "DrugDesire" && x.Degree > 0) ||
+                    pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Immunity" && x.Degree < 0) ||
                     ((int)pawn.CombinedDisabledWorkTags & (int)WorkTags.Violent) == (int)WorkTags.Violent)
                 {
                     score = 0;
@@ -1179,7 +1179,7 @@ namespace solleTec
                 // it skips every later penalty.
                 if (PassionCheck(pawn.skills.GetSkill(SkillDefOf.Crafting)?.passion) && ((int)pawn.CombinedDisabledWorkTags & (int)WorkTags.Crafting) != (int)WorkTags.Crafting && UnaffectedByCriticalPassion(pawn, SkillDefOf.Crafting))
                 {
-                    if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "VTE_Perfectionist") && !CheckTraitIsUniversal(pawn, "VTE_Perfectionist"))
+                    if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "VTE_Perfectionist") && !CheckTraitIsUniversal(pawn, "VTE_Perfectionist"))
                     {
                         score += 5;
                         return true;
@@ -1190,7 +1190,7 @@ namespace solleTec
                 if (VSEIsActive)
                 {
                     //計入專長魔怔評分將很難得到分數 NtR!
-                    if (pawn.skills.skills.Any(x => (object)x != null && x.passion == ((Passion)5)))
+                    if (pawn.skills.skills.Any(x => x != null && x.passion == ((Passion)5)))
                     {
                         score = 0;
                         return false;
@@ -1199,16 +1199,16 @@ namespace solleTec
                 bool canEquipWeapon = true;
                 if (ModsConfigBiotechActiveGeneCheck)
                 {
-                    if (pawn.genes.GenesListForReading.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Hands_Pig"))
+                    if (pawn.genes.GenesListForReading.Any(x => x != null && x.def != null && x.def.defName == "Hands_Pig"))
                     {
                         score -= 1;
                     }
-                    if (pawn.genes.GenesListForReading.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "WoundHealing_Slow"))
+                    if (pawn.genes.GenesListForReading.Any(x => x != null && x.def != null && x.def.defName == "WoundHealing_Slow"))
                     {
                         score -= 1;
                         canEquipWeapon = false;
                     }
-                    if (pawn.genes.GenesListForReading.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "MeleeDamage_Weak"))
+                    if (pawn.genes.GenesListForReading.Any(x => x != null && x.def != null && x.def.defName == "MeleeDamage_Weak"))
                     {
                         canEquipWeapon = false;
                     }
@@ -1241,12 +1241,12 @@ namespace solleTec
                 bool combatant = false;
                 if (PassionCheck(pawn.skills.GetSkill(SkillDefOf.Shooting)?.passion) && ((int)pawn.CombinedDisabledWorkTags & (int)WorkTags.Shooting) != (int)WorkTags.Shooting)
                 {
-                    if (!pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Brawler"))
+                    if (!pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Brawler"))
                     {
                         // The score >= 3 test reads the running total, so earlier gene penalties
                         // can stop this +3 from latching flag. Worked: one -1 gene penalty gives
                         // -1 + 3 = 2, and flag stays false.
-                        if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "ShootingAccuracy" && x.Degree < 0) && !CheckTraitIsUniversal(pawn, TraitDefOf.ShootingAccuracy, -1, -1) && UnaffectedByCriticalPassion(pawn, SkillDefOf.Shooting))
+                        if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "ShootingAccuracy" && x.Degree < 0) && !CheckTraitIsUniversal(pawn, TraitDefOf.ShootingAccuracy, -1, -1) && UnaffectedByCriticalPassion(pawn, SkillDefOf.Shooting))
                         {
                             score += 3;
                             if (score >= 3)
@@ -1255,23 +1255,23 @@ namespace solleTec
                             }
                         }
                         
-                        if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Wimp"))
+                        if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Wimp"))
                         {
                             score -= 1;
                         }
-                        if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "BodyPurist"))
+                        if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "BodyPurist"))
                         {
                             score -= 1;
                         }
-                        if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Delicate"))
+                        if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Delicate"))
                         {
                             score -= 1;
                         }
-                        if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Tough") && !CheckTraitIsUniversal(pawn, TraitDefOf.Tough))
+                        if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Tough") && !CheckTraitIsUniversal(pawn, TraitDefOf.Tough))
                         {
                             score += 2;
                         }
-                        if ((ModsConfigBiotechActiveGeneCheck && pawn.genes.GenesListForReading.Any(x => (object)x != null && (object)x.def != null && x.def.defName == "Nearsighted")))
+                        if ((ModsConfigBiotechActiveGeneCheck && pawn.genes.GenesListForReading.Any(x => x != null && x.def != null && x.def.defName == "Nearsighted")))
                         {
                             score -= 1;
                         }
@@ -1283,13 +1283,13 @@ namespace solleTec
                 // block the route instead of costing a point.
                 if (!combatant && PassionCheck(pawn.skills.GetSkill(SkillDefOf.Melee)?.passion) && canEquipWeapon)
                 {
-                    if (!pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Wimp"))
+                    if (!pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Wimp"))
                     {
-                        if (!pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "BodyPurist"))
+                        if (!pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "BodyPurist"))
                         {
-                            if (!pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Delicate"))
+                            if (!pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Delicate"))
                             {
-                                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Tough") && !CheckTraitIsUniversal(pawn, TraitDefOf.Tough))
+                                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Tough") && !CheckTraitIsUniversal(pawn, TraitDefOf.Tough))
                                 {
                                     score += 4;
                                     if (score >= 3)
@@ -1297,15 +1297,15 @@ namespace solleTec
                                         flag = true;
                                     }
                                 }
-                                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Brawler") && !CheckTraitIsUniversal(pawn, TraitDefOf.Brawler))
+                                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Brawler") && !CheckTraitIsUniversal(pawn, TraitDefOf.Brawler))
                                 {
                                     score += 1;
                                 }
-                                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Nimble") && !CheckTraitIsUniversal(pawn, KUKKOLO_DefOf.Nimble))
+                                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Nimble") && !CheckTraitIsUniversal(pawn, KUKKOLO_DefOf.Nimble))
                                 {
                                     score += 1;
                                 }
-                                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Transhumanist") && !CheckTraitIsUniversal(pawn, TraitDefOf.Transhumanist))
+                                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Transhumanist") && !CheckTraitIsUniversal(pawn, TraitDefOf.Transhumanist))
                                 {
                                     score += 1;
                                 }
@@ -1350,9 +1350,9 @@ namespace solleTec
                 // passion, where the colony's best is 1, gets +1 for beating it, +1 for 12 >= 1 +
                 // 10 and +1 for a best of 2 or less. flag also latches because the skill is
                 // Medicine.
-                foreach (var SkillRecord in pawn.skills.skills.Where(x => (object)x != null && (object)x.def != null && (x.def.defName != SkillDefOf.Shooting.defName && x.def.defName != SkillDefOf.Melee.defName)))
+                foreach (var SkillRecord in pawn.skills.skills.Where(x => x != null && x.def != null && (x.def.defName != SkillDefOf.Shooting.defName && x.def.defName != SkillDefOf.Melee.defName)))
                 {
-                    if ((object)pawn.Faction != null && pawn.Faction == Faction.OfPlayer)
+                    if (pawn.Faction != null && pawn.Faction == Faction.OfPlayer)
                     {
                         if (SkillRecord != null && SkillRecord.Level >= 3 && !SkillRecord.TotallyDisabled && PassionCheck(SkillRecord.passion) && SkillRecord.Level == GetTeamSkillLevel(SkillRecord.def))
                         {
@@ -1396,51 +1396,51 @@ namespace solleTec
                 }
                 // Bloodlust, Psychopath and Cannibal are alternatives: only the first one present
                 // scores. Kind adds a point only alongside Bloodlust.
-                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Bloodlust"))
+                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Bloodlust"))
                 {
                     if (!CheckTraitIsUniversal(pawn, TraitDefOf.Bloodlust))
                     {
                         score += 2;
                     }
-                    if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Kind") && !CheckTraitIsUniversal(pawn, TraitDefOf.Kind))
+                    if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Kind") && !CheckTraitIsUniversal(pawn, TraitDefOf.Kind))
                     {
                         score += 1;
                     }
                 }
-                else if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Psychopath") && !CheckTraitIsUniversal(pawn, TraitDefOf.Psychopath))
+                else if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Psychopath") && !CheckTraitIsUniversal(pawn, TraitDefOf.Psychopath))
                 {
                     score += 2;
                 }
-                else if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Cannibal") && !CheckTraitIsUniversal(pawn, TraitDefOf.Cannibal))
+                else if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Cannibal") && !CheckTraitIsUniversal(pawn, TraitDefOf.Cannibal))
                 {
                     score += 2;
                 }
-                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Masochist") && !CheckTraitIsUniversal(pawn, TraitDefOf.Masochist))
+                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Masochist") && !CheckTraitIsUniversal(pawn, TraitDefOf.Masochist))
                 {
                     score += 1;
                 }
-                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Abrasive"))
+                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Abrasive"))
                 {
                     score -= 1;
                 }
-                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Greedy"))
+                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Greedy"))
                 {
                     score -= 1;
                 }
-                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Jealous"))
+                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Jealous"))
                 {
                     score -= 1;
                 }
-                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "AnnoyingVoice"))
+                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "AnnoyingVoice"))
                 {
                     score -= 1;
                 }
-                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Gourmand"))
+                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Gourmand"))
                 {
                     score -= 2;
                 }
 
-                if (((int)pawn.CombinedDisabledWorkTags & (int)WorkTags.ManualSkilled) != (int)WorkTags.ManualSkilled && pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && ((x.def.defName == "FastLearner" && !CheckTraitIsUniversal(pawn, KUKKOLO_DefOf.FastLearner)) || (x.def.defName == "TooSmart" && !CheckTraitIsUniversal(pawn, TraitDefOf.TooSmart)))))
+                if (((int)pawn.CombinedDisabledWorkTags & (int)WorkTags.ManualSkilled) != (int)WorkTags.ManualSkilled && pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && ((x.def.defName == "FastLearner" && !CheckTraitIsUniversal(pawn, KUKKOLO_DefOf.FastLearner)) || (x.def.defName == "TooSmart" && !CheckTraitIsUniversal(pawn, TraitDefOf.TooSmart)))))
                 {
                     score += 1;
                     // The thresholds are game ticks: 60 and 120 days at 60,000 ticks per day. The
@@ -1449,44 +1449,44 @@ namespace solleTec
                     // two thresholds.
                     if (Find.TickManager.TicksGame < 3600000)
                     {
-                        score += Math.Min(pawn.skills.skills.Count(x => (object)x != null && PassionCheck(x.passion)) / 2, 4);
+                        score += Math.Min(pawn.skills.skills.Count(x => x != null && PassionCheck(x.passion)) / 2, 4);
                     }
                     else if (Find.TickManager.TicksGame < 7200000)
                     {
-                        score += Math.Min(pawn.skills.skills.Count(x => (object)x != null && PassionCheck(x.passion)) / 2, 3);
+                        score += Math.Min(pawn.skills.skills.Count(x => x != null && PassionCheck(x.passion)) / 2, 3);
                     }
                     else
                     {
-                        score += Math.Min(pawn.skills.skills.Count(x => (object)x != null && PassionCheck(x.passion)) / 2, 2);
+                        score += Math.Min(pawn.skills.skills.Count(x => x != null && PassionCheck(x.passion)) / 2, 2);
                     }
                 }
-                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "SpeedOffset") && !CheckTraitIsUniversal(pawn, TraitDefOf.SpeedOffset, 1))
+                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "SpeedOffset") && !CheckTraitIsUniversal(pawn, TraitDefOf.SpeedOffset, 1))
                 {
                     // The degree is added as it is, so a negative SpeedOffset lowers the score.
                     score += (pawn.story.traits.GetTrait(TraitDefOf.SpeedOffset) == null) ? 0 : pawn.story.traits.GetTrait(TraitDefOf.SpeedOffset).Degree;
                 }
-                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "NaturalMood") && !CheckTraitIsUniversal(pawn, TraitDefOf.NaturalMood, 1))
+                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "NaturalMood") && !CheckTraitIsUniversal(pawn, TraitDefOf.NaturalMood, 1))
                 {
                     // A positive degree adds at most 1, while a negative degree is subtracted in
                     // full, so degree -2 costs 2.
                     score += (pawn.story.traits.GetTrait(TraitDefOf.NaturalMood) == null) ? 0 : (pawn.story.traits.GetTrait(TraitDefOf.NaturalMood).Degree > 0) ? 1 : pawn.story.traits.GetTrait(TraitDefOf.NaturalMood).Degree;
                 }
-                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Nerves") && !CheckTraitIsUniversal(pawn, TraitDefOf.Nerves, 1))
+                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Nerves") && !CheckTraitIsUniversal(pawn, TraitDefOf.Nerves, 1))
                 {
                     score += (pawn.story.traits.GetTrait(TraitDefOf.Nerves) == null) ? 0 : (pawn.story.traits.GetTrait(TraitDefOf.Nerves).Degree > 0) ? 1 : pawn.story.traits.GetTrait(TraitDefOf.Nerves).Degree;
                 }
-                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Beauty") && !CheckTraitIsUniversal(pawn, TraitDefOf.Beauty, 1))
+                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Beauty") && !CheckTraitIsUniversal(pawn, TraitDefOf.Beauty, 1))
                 {
                     // Beauty counts as +1 or -1 whatever its magnitude.
                     score += (pawn.story.traits.GetTrait(TraitDefOf.Beauty) == null) ? 0 : (pawn.story.traits.GetTrait(TraitDefOf.Beauty).Degree > 0) ? 1 : -1;
                 }
-                if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "Industriousness") && !CheckTraitIsUniversal(pawn, TraitDefOf.Industriousness, 1))
+                if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Industriousness") && !CheckTraitIsUniversal(pawn, TraitDefOf.Industriousness, 1))
                 {
                     score += (pawn.story.traits.GetTrait(TraitDefOf.Industriousness) == null) ? 0 : pawn.story.traits.GetTrait(TraitDefOf.Industriousness).Degree;
                 }
                 if (ModsConfig.BiotechActive || ModsConfig.RoyaltyActive)
                 {
-                    if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "PsychicSensitivity" && x.Degree > 0) && !CheckTraitIsUniversal(pawn, TraitDefOf.PsychicSensitivity, 1))
+                    if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "PsychicSensitivity" && x.Degree > 0) && !CheckTraitIsUniversal(pawn, TraitDefOf.PsychicSensitivity, 1))
                     {
                         score += (pawn.story.traits.GetTrait(TraitDefOf.PsychicSensitivity) != null && pawn.story.traits.GetTrait(TraitDefOf.PsychicSensitivity).Degree > 0) ? 1 : 0;
                     }
@@ -1494,19 +1494,19 @@ namespace solleTec
 
                 if (ModsConfig.IsActive("VanillaExpanded.VanillaTraitsExpanded".ToLower()))
                 {
-                    if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "VTE_HeavySleeper"))
+                    if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "VTE_HeavySleeper"))
                     {
                         score -= 1;
                     }
-                    if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "VTE_Vengeful"))
+                    if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "VTE_Vengeful"))
                     {
                         score -= 1;
                     }
-                    if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "VTE_BigBoned"))
+                    if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "VTE_BigBoned"))
                     {
                         score -= 1;
                     }
-                    if (pawn.story.traits.TraitsSorted.Any(x => (object)x != null && (object)x.def != null && !x.Suppressed && x.def.defName == "VTE_Squeamish"))
+                    if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "VTE_Squeamish"))
                     {
                         score -= 1;
                     }
@@ -1583,19 +1583,19 @@ namespace solleTec
             {
                 return true;
             }
-            if ((object)pawn != null && (object)pawn.skills != null && pawn.skills.skills != null)
+            if (pawn != null && pawn.skills != null && pawn.skills.skills != null)
             {
                 var safe = pawn.skills.GetSkill(safeSkill);
 
-                if ((object)safeSkill == null || (object)safe == null)
+                if (safeSkill == null || safe == null)
                 {
-                    if (pawn.skills.skills.Any(x => (object)x != null && x.passion == ((Passion)5)))
+                    if (pawn.skills.skills.Any(x => x != null && x.passion == ((Passion)5)))
                     {
                         return false;
                     }
                     return true;
                 }
-                else if (pawn.skills.skills.Count(x => (object)x != null && x.passion == ((Passion)5)) == 1 && safe.passion == ((Passion)5) && ((int)pawn.CombinedDisabledWorkTags & (int)WorkTags.Hauling) != (int)WorkTags.Hauling && ((int)pawn.CombinedDisabledWorkTags & (int)WorkTags.Commoner) != (int)WorkTags.Commoner)
+                else if (pawn.skills.skills.Count(x => x != null && x.passion == ((Passion)5)) == 1 && safe.passion == ((Passion)5) && ((int)pawn.CombinedDisabledWorkTags & (int)WorkTags.Hauling) != (int)WorkTags.Hauling && ((int)pawn.CombinedDisabledWorkTags & (int)WorkTags.Commoner) != (int)WorkTags.Commoner)
                 {
                     return true;
                 }
@@ -1614,14 +1614,14 @@ namespace solleTec
         /// </summary>
         internal static int GetTeamSkillLevel(SkillDef skillDef)
         {
-            if ((object)skillDef != null)
+            if (skillDef != null)
             {
                 if (Find.World.PlayerPawnsForStoryteller.Count() != numberOfColonist)
                 {
                     numberOfColonist = Find.World.PlayerPawnsForStoryteller.Count();
                     foreach (SkillDef skillKind in DefDatabase<SkillDef>.AllDefs)
                     {
-                        teamSkills[skillKind.defName] = Find.World.PlayerPawnsForStoryteller.Where(x => (object)x != null && (object)x.skills != null && x.skills.skills != null && (object)x.skills.GetSkill(skillKind) != null).Select(x => x.skills.GetSkill(skillKind).Level).DefaultIfEmpty(0).Max();
+                        teamSkills[skillKind.defName] = Find.World.PlayerPawnsForStoryteller.Where(x => x != null && x.skills != null && x.skills.skills != null && x.skills.GetSkill(skillKind) != null).Select(x => x.skills.GetSkill(skillKind).Level).DefaultIfEmpty(0).Max();
                     }
                 }
                 if (teamSkills.ContainsKey(skillDef.defName))
@@ -1630,7 +1630,7 @@ namespace solleTec
                 }
                 // Skills missing from the cache, such as defs added after the last rebuild, are
                 // computed and stored one at a time.
-                teamSkills[skillDef.defName] = Find.World.PlayerPawnsForStoryteller.Where(x => (object)x != null && (object)x.skills != null && x.skills.skills != null && (object)x.skills.GetSkill(skillDef) != null).Select(x => x.skills.GetSkill(skillDef).Level).DefaultIfEmpty(0).Max();
+                teamSkills[skillDef.defName] = Find.World.PlayerPawnsForStoryteller.Where(x => x != null && x.skills != null && x.skills.skills != null && x.skills.GetSkill(skillDef) != null).Select(x => x.skills.GetSkill(skillDef).Level).DefaultIfEmpty(0).Max();
                 return teamSkills[skillDef.defName];
             }
             return 0;
@@ -1643,7 +1643,7 @@ namespace solleTec
         /// </summary>
         internal static Hediff AddHediff(Pawn pawn, HediffDef def, BodyPartRecord part = null, DamageInfo? dinfo = null, DamageWorker.DamageResult result = null, BodyPartRecord partRecord = null)
         {
-            if ((object)pawn == null || (object)def == null)
+            if (pawn == null || def == null)
             {
                 return null;
             }
@@ -1664,7 +1664,7 @@ namespace solleTec
         /// </summary>
         internal static void AddHediff(Pawn pawn, Hediff hediff, BodyPartRecord part = null, DamageInfo? dinfo = null, DamageWorker.DamageResult result = null)
         {
-            if ((object)pawn.health != null && (object)pawn.health.hediffSet != null)
+            if (pawn.health != null && pawn.health.hediffSet != null)
             {
                 if (part != null)
                 {
@@ -1674,7 +1674,7 @@ namespace solleTec
                 // giver of the race sees the new hediff already in the set.
                 pawn.health.hediffSet.AddDirect(hediff, dinfo, result);
                 pawn.health.CheckForStateChange(dinfo, hediff);
-                if ((object)pawn.RaceProps != null && pawn.RaceProps.hediffGiverSets != null)
+                if (pawn.RaceProps != null && pawn.RaceProps.hediffGiverSets != null)
                 {
                     for (int i = 0; i < pawn.RaceProps.hediffGiverSets.Count; i++)
                     {
@@ -1691,7 +1691,7 @@ namespace solleTec
 
         public static bool IsColonist(Pawn pawn)
         {
-            if ((object)pawn != null && (object)pawn.Faction != null && (object)pawn.Faction.def != null && (object)pawn.def != null && (object)pawn.def.race != null && (object)pawn.guest != null && (object)pawn.mindState != null && (object)pawn.mindState.mentalStateHandler != null && (object)pawn.health != null && (object)pawn.jobs != null)
+            if (pawn != null && pawn.Faction != null && pawn.Faction.def != null && pawn.def != null && pawn.def.race != null && pawn.guest != null && pawn.mindState != null && pawn.mindState.mentalStateHandler != null && pawn.health != null && pawn.jobs != null)
             {
                 try
                 {
@@ -1714,7 +1714,7 @@ namespace solleTec
         {
             // Player-controlled means spawned, a colonist, in no mental state, and either without
             // a host faction or a slave.
-            if ((object)pawn != null && pawn.Spawned && IsColonist(pawn) && (object)pawn.MentalStateDef == null && ((object)pawn.HostFaction == null || pawn.IsSlave))
+            if (pawn != null && pawn.Spawned && IsColonist(pawn) && pawn.MentalStateDef == null && (pawn.HostFaction == null || pawn.IsSlave))
             {
                 return true;
             }
@@ -1730,11 +1730,11 @@ namespace solleTec
         public static string GetpPersonalPronoun(Pawn pawn, int type = 1, bool uppercase = true)
         {
             string result = "";
-            if ((object)pawn != null)
+            if (pawn != null)
             {
                 if (type == 0)
                 {
-                    if ((object)pawn.Name != null && !pawn.Name.ToStringShort.NullOrEmpty())
+                    if (pawn.Name != null && !pawn.Name.ToStringShort.NullOrEmpty())
                     {
                         result = pawn.Name.ToStringShort;
                         return result;
@@ -1991,7 +1991,7 @@ namespace solleTec
                 // The new def is cloned from the first core MoodOffset thought so that it has a
                 // full set of fields. The tortZMood block further down then sets its stages,
                 // worker and required trait.
-                ThoughtDef thought = DefDatabase<ThoughtDef>.AllDefs.Where(x => (object)x.modContentPack != null && x.modContentPack.IsCoreMod && x.defName.StartsWith("MoodOffset")).FirstOrDefault();
+                ThoughtDef thought = DefDatabase<ThoughtDef>.AllDefs.Where(x => x.modContentPack != null && x.modContentPack.IsCoreMod && x.defName.StartsWith("MoodOffset")).FirstOrDefault();
                 if (thought != null)
                 {
                     MethodInfo method = AccessTools.Method(typeof(ThoughtDef), "MemberwiseClone");
@@ -2052,7 +2052,7 @@ namespace solleTec
                     negativ1.statOffsets = new List<StatModifier>();
                 }
                 StatModifier MentalBreakThreshold = (from StatModifier x in negativ1.statOffsets
-                                                     where (object)x.stat != null && x.stat.defName == StatDefOf.MentalBreakThreshold.defName
+                                                     where x.stat != null && x.stat.defName == StatDefOf.MentalBreakThreshold.defName
                                                      select x).FirstOrDefault<StatModifier>();
                 if (MentalBreakThreshold == null)
                 {
@@ -2068,7 +2068,7 @@ namespace solleTec
                         negativ1.statFactors = new List<StatModifier>();
                     }
                     StatModifier CertaintyLossFactor = (from StatModifier x in negativ1.statFactors
-                                                        where (object)x.stat != null && x.stat.defName == StatDefOf.CertaintyLossFactor.defName
+                                                        where x.stat != null && x.stat.defName == StatDefOf.CertaintyLossFactor.defName
                                                         select x).FirstOrDefault<StatModifier>();
                     if (CertaintyLossFactor == null)
                     {
@@ -2093,7 +2093,7 @@ namespace solleTec
                     negativ2.statOffsets = new List<StatModifier>();
                 }
                 StatModifier MentalBreakThreshold2 = (from StatModifier x in negativ2.statOffsets
-                                                      where (object)x.stat != null && x.stat.defName == StatDefOf.MentalBreakThreshold.defName
+                                                      where x.stat != null && x.stat.defName == StatDefOf.MentalBreakThreshold.defName
                                                       select x).FirstOrDefault<StatModifier>();
                 if (MentalBreakThreshold2 == null)
                 {
@@ -2109,7 +2109,7 @@ namespace solleTec
                         negativ2.statFactors = new List<StatModifier>();
                     }
                     StatModifier CertaintyLossFactor2 = (from StatModifier x in negativ2.statFactors
-                                                         where (object)x.stat != null && x.stat.defName == StatDefOf.CertaintyLossFactor.defName
+                                                         where x.stat != null && x.stat.defName == StatDefOf.CertaintyLossFactor.defName
                                                          select x).FirstOrDefault<StatModifier>();
                     if (CertaintyLossFactor2 == null)
                     {
@@ -2143,7 +2143,7 @@ namespace solleTec
                     degreeDatum.statOffsets = new List<StatModifier>();
                 }
                 StatModifier PainShockThreshold = (from StatModifier x in degreeDatum.statOffsets
-                                                   where (object)x.stat != null && x.stat.defName == StatDefOf.PainShockThreshold.defName
+                                                   where x.stat != null && x.stat.defName == StatDefOf.PainShockThreshold.defName
                                                    select x).FirstOrDefault<StatModifier>();
                 if (PainShockThreshold == null)
                 {
@@ -2159,7 +2159,7 @@ namespace solleTec
                         degreeDatum.statFactors = new List<StatModifier>();
                     }
                     StatModifier CertaintyLossFactor = (from StatModifier x in degreeDatum.statFactors
-                                                        where (object)x.stat != null && x.stat.defName == StatDefOf.CertaintyLossFactor.defName
+                                                        where x.stat != null && x.stat.defName == StatDefOf.CertaintyLossFactor.defName
                                                         select x).FirstOrDefault<StatModifier>();
                     if (CertaintyLossFactor == null)
                     {
@@ -2223,7 +2223,7 @@ namespace solleTec
                 if (ModsConfig.IdeologyActive)
                 {
                     StatModifier CertaintyLossFactor = (from StatModifier x in degreeDatum.statFactors
-                                                        where (object)x.stat != null && x.stat.defName == StatDefOf.CertaintyLossFactor.defName
+                                                        where x.stat != null && x.stat.defName == StatDefOf.CertaintyLossFactor.defName
                                                         select x).FirstOrDefault<StatModifier>();
                     if (CertaintyLossFactor == null)
                     {
@@ -2398,7 +2398,7 @@ namespace solleTec
         internal static void OperationRecapture(Pawn pawn)
         {
 
-            if ((object)pawn == null || (object)GetMyOwnerOrMe(pawn) == null)
+            if (pawn == null || GetMyOwnerOrMe(pawn) == null)
             {
                 return;
             }
@@ -2408,7 +2408,7 @@ namespace solleTec
                 LoserCatalog.loserDictionary[pawn.thingIDNumber].doneRecapture = true;
             }
             // No raid is sent for factionless or player-faction pawns.
-            if ((object)pawn.Faction == null || pawn.Faction == Faction.OfPlayer)
+            if (pawn.Faction == null || pawn.Faction == Faction.OfPlayer)
             {
                 return;
             }
@@ -2424,27 +2424,27 @@ namespace solleTec
             incidentParms.dontUseSingleUseRocketLaunchers = false;
             incidentParms.raidStrategy = KUKKOLO_DefOf.KUKKOLO_ImmediateAttackRecapture;
             incidentParms.raidArrivalMode = KUKKOLO_DefOf.KUKKOLO_EdgeWalkInPlus;
-            if ((object)pawn.Faction.ideos != null)
+            if (pawn.Faction.ideos != null)
             {
                 incidentParms.pawnIdeo = pawn.Faction.ideos.PrimaryIdeo;
             }
             // Candidate kinds are the options and guards of the faction's Combat group makers,
             // plus every fighter kind whose default faction type is this faction's def.
             HashSet<PawnKindDef> pawnKindDefs = new HashSet<PawnKindDef>();
-            if ((object)pawn.Faction.def != null)
+            if (pawn.Faction.def != null)
             {
                 if (pawn.Faction.def.pawnGroupMakers != null)
                 {
-                    foreach (var options in from x in pawn.Faction.def.pawnGroupMakers where x.options != null && (object)x.kindDef != null && x.kindDef.defName == PawnGroupKindDefOf.Combat.defName select x.options)
+                    foreach (var options in from x in pawn.Faction.def.pawnGroupMakers where x.options != null && x.kindDef != null && x.kindDef.defName == PawnGroupKindDefOf.Combat.defName select x.options)
                     {
-                        foreach (var option in options.Where(x => (object)x.kind != null))
+                        foreach (var option in options.Where(x => x.kind != null))
                         {
                             pawnKindDefs.Add(option.kind);
                         }
                     }
-                    foreach (var guards in from x in pawn.Faction.def.pawnGroupMakers where x.options != null && (object)x.kindDef != null && x.kindDef.defName == PawnGroupKindDefOf.Combat.defName select x.guards)
+                    foreach (var guards in from x in pawn.Faction.def.pawnGroupMakers where x.options != null && x.kindDef != null && x.kindDef.defName == PawnGroupKindDefOf.Combat.defName select x.guards)
                     {
-                        foreach (var guard in guards.Where(x => (object)x.kind != null))
+                        foreach (var guard in guards.Where(x => x.kind != null))
                         {
                             pawnKindDefs.Add(guard.kind);
                         }
@@ -2462,7 +2462,7 @@ namespace solleTec
             IEnumerable<PawnKindDef> shuffled = pawnKindDefs.OrderBy(x => randomFoeForRecapture.Next());
             incidentParms.pawnKind = shuffled.OrderByDescending(x => x.isGoodBreacher).FirstOrDefault();
             // With no candidate kind, no raid is sent.
-            if ((object)incidentParms.pawnKind == null)
+            if (incidentParms.pawnKind == null)
             {
                 return;
             }
@@ -2471,7 +2471,7 @@ namespace solleTec
 
             // Only after the raid does a leaderless, visible, permanent, humanlike non-player
             // faction get a new leader.
-            if ((object)pawn.Faction.def != null && !pawn.Faction.IsPlayer && !pawn.Faction.Hidden && !pawn.Faction.temporary && pawn.Faction.def.humanlikeFaction && (object)pawn.Faction.leader == null)
+            if (pawn.Faction.def != null && !pawn.Faction.IsPlayer && !pawn.Faction.Hidden && !pawn.Faction.temporary && pawn.Faction.def.humanlikeFaction && pawn.Faction.leader == null)
             {
                 pawn.Faction.TryGenerateNewLeader();
             }
@@ -2484,12 +2484,12 @@ namespace solleTec
         /// </summary>
         internal static IntVec3 SerchBestEntryPosison(Pawn pawn, out Rot4 spawnRotation, int breachRadius = 1)
         {
-            if ((object)pawn == null)
+            if (pawn == null)
             {
                 Log.Error("KUKKOLO error in SerchBestEntryPosison : pawn is null");
             }
             Thing thing = GetMyOwnerOrMe(pawn);
-            if ((object)thing == null)
+            if (thing == null)
             {
                 Log.Error("KUKKOLO error in SerchBestEntryPosison : pawn don't have map");
             }
@@ -2704,19 +2704,19 @@ namespace solleTec
             float hostilityRadiusSquared = 31 * 31;
             // Starts empty, so a map without a pawn list adds no penalty.
             List<Pawn> allPawnsOnTheMap = new List<Pawn>();
-            if ((object)map.mapPawns != null && map.mapPawns.AllPawnsSpawned != null)
+            if (map.mapPawns != null && map.mapPawns.AllPawnsSpawned != null)
             {
                 // Counted pawns are pawns of other factions that are hostile to the captive's
                 // faction and have combatPower above 50, plus any pawn in an aggressive mental
                 // state whatever its faction.
-                allPawnsOnTheMap = map.mapPawns.AllPawnsSpawned.Where(x => (object)x != null && ((x.Faction != pawn.Faction && x.HostileTo(pawn.Faction) && (object)x.kindDef != null && x.kindDef.combatPower > 50f) || ((object)x.RaceProps != null && (object)x.mindState != null && (object)x.mindState.mentalStateHandler != null && x.InAggroMentalState))).ToList();
+                allPawnsOnTheMap = map.mapPawns.AllPawnsSpawned.Where(x => x != null && ((x.Faction != pawn.Faction && x.HostileTo(pawn.Faction) && x.kindDef != null && x.kindDef.combatPower > 50f) || (x.RaceProps != null && x.mindState != null && x.mindState.mentalStateHandler != null && x.InAggroMentalState))).ToList();
             }
 
             List<PawnPath> cells = new List<PawnPath>();
             if (cell1 != IntVec3.Invalid && path1 != null && path1.Found)
             {
                 int addCost = 0;
-                if (fieldNodes != null && fieldTotalCost != null && (object)pawn.Faction != null)
+                if (fieldNodes != null && fieldTotalCost != null && pawn.Faction != null)
                 {
                     if (fieldNodes.GetValue(path1) is IEnumerable<IntVec3> tempIntVec3)
                     {
@@ -2760,7 +2760,7 @@ namespace solleTec
                                         else
                                         {
                                             int animalTrainedDemo = 1;
-                                            if ((object)xxxx.kindDef.race != null && (object)xxxx.kindDef.race.race != null && xxxx.kindDef.race.race.Animal && (object)xxxx.training != null && !xxxx.training.HasLearned(TrainableDefOf.Obedience))
+                                            if (xxxx.kindDef.race != null && xxxx.kindDef.race.race != null && xxxx.kindDef.race.race.Animal && xxxx.training != null && !xxxx.training.HasLearned(TrainableDefOf.Obedience))
                                             {
                                                 animalTrainedDemo = 2;
                                             }
@@ -2785,7 +2785,7 @@ namespace solleTec
             if (cell2 != IntVec3.Invalid && path2 != null && path2.Found)
             {
                 int addCost = 0;
-                if (fieldNodes != null && fieldTotalCost != null && (object)pawn.Faction != null)
+                if (fieldNodes != null && fieldTotalCost != null && pawn.Faction != null)
                 {
                     if (fieldNodes.GetValue(path2) is IEnumerable<IntVec3> tempIntVec3)
                     {
@@ -2821,7 +2821,7 @@ namespace solleTec
                                         else
                                         {
                                             int animalTrainedDemo = 1;
-                                            if ((object)xxxx.kindDef.race != null && (object)xxxx.kindDef.race.race != null && xxxx.kindDef.race.race.Animal && (object)xxxx.training != null && !xxxx.training.HasLearned(TrainableDefOf.Obedience))
+                                            if (xxxx.kindDef.race != null && xxxx.kindDef.race.race != null && xxxx.kindDef.race.race.Animal && xxxx.training != null && !xxxx.training.HasLearned(TrainableDefOf.Obedience))
                                             {
                                                 animalTrainedDemo = 3;
                                             }
@@ -2842,7 +2842,7 @@ namespace solleTec
             if (cell3 != IntVec3.Invalid && path3 != null && path3.Found)
             {
                 int addCost = 0;
-                if (fieldNodes != null && fieldTotalCost != null && (object)pawn.Faction != null)
+                if (fieldNodes != null && fieldTotalCost != null && pawn.Faction != null)
                 {
                     if (fieldNodes.GetValue(path3) is IEnumerable<IntVec3> tempIntVec3)
                     {
@@ -2878,7 +2878,7 @@ namespace solleTec
                                         else
                                         {
                                             int animalTrainedDemo = 1;
-                                            if ((object)xxxx.kindDef.race != null && (object)xxxx.kindDef.race.race != null && xxxx.kindDef.race.race.Animal && (object)xxxx.training != null && !xxxx.training.HasLearned(TrainableDefOf.Obedience))
+                                            if (xxxx.kindDef.race != null && xxxx.kindDef.race.race != null && xxxx.kindDef.race.race.Animal && xxxx.training != null && !xxxx.training.HasLearned(TrainableDefOf.Obedience))
                                             {
                                                 animalTrainedDemo = 3;
                                             }
@@ -2899,7 +2899,7 @@ namespace solleTec
             if (cell4 != IntVec3.Invalid && path4 != null && path4.Found)
             {
                 int addCost = 0;
-                if (fieldNodes != null && fieldTotalCost != null && (object)pawn.Faction != null)
+                if (fieldNodes != null && fieldTotalCost != null && pawn.Faction != null)
                 {
                     if (fieldNodes.GetValue(path4) is IEnumerable<IntVec3> tempIntVec3)
                     {
@@ -2935,7 +2935,7 @@ namespace solleTec
                                         else
                                         {
                                             int animalTrainedDemo = 1;
-                                            if ((object)xxxx.kindDef.race != null && (object)xxxx.kindDef.race.race != null && xxxx.kindDef.race.race.Animal && (object)xxxx.training != null && !xxxx.training.HasLearned(TrainableDefOf.Obedience))
+                                            if (xxxx.kindDef.race != null && xxxx.kindDef.race.race != null && xxxx.kindDef.race.race.Animal && xxxx.training != null && !xxxx.training.HasLearned(TrainableDefOf.Obedience))
                                             {
                                                 animalTrainedDemo = 3;
                                             }
@@ -2986,7 +2986,7 @@ namespace solleTec
         /// </summary>
         internal static Thing GetMyOwnerOrMe(this Thing thing)
         {
-            if ((object)thing == null)
+            if (thing == null)
             {
                 return null;
             }
@@ -2995,11 +2995,11 @@ namespace solleTec
                 return thing;
             }
             IThingHolder holder = thing.ParentHolder;
-            if ((object)holder == null)
+            if (holder == null)
             {
                 return null;
             }
-            if ((object)holder is Thing)
+            if (holder is Thing)
             {
                 Thing tempThing = (Thing)holder;
                 if (tempThing.Position.IsValid && tempThing.Map != null)
@@ -3007,10 +3007,10 @@ namespace solleTec
                     return tempThing;
                 }
             }
-            else if ((object)holder is ThingComp)
+            else if (holder is ThingComp)
             {
                 ThingComp tempComp = (ThingComp)holder;
-                if ((object)tempComp != null)
+                if (tempComp != null)
                 {
                     if (tempComp.parent.Position.IsValid && tempComp.parent.Map != null)
                     {
@@ -3028,11 +3028,11 @@ namespace solleTec
         private static Thing GetParent(IThingHolder holder)
         {
             IThingHolder parentHolder = holder.ParentHolder;
-            if ((object)parentHolder == null)
+            if (parentHolder == null)
             {
                 return null;
             }
-            if ((object)parentHolder is Thing)
+            if (parentHolder is Thing)
             {
                 Thing tempThing = (Thing)parentHolder;
                 if (tempThing.Position.IsValid && tempThing.Map != null)
@@ -3040,10 +3040,10 @@ namespace solleTec
                     return tempThing;
                 }
             }
-            else if ((object)parentHolder is ThingComp)
+            else if (parentHolder is ThingComp)
             {
                 ThingComp tempComp = (ThingComp)parentHolder;
-                if ((object)tempComp != null)
+                if (tempComp != null)
                 {
                     if (tempComp.parent.Position.IsValid && tempComp.parent.Map != null)
                     {
@@ -3063,7 +3063,7 @@ namespace solleTec
         /// </summary>
         public static ThingWithComps CreateWeapon(ThingDef blueprint, ThingDef stuff = null, QualityCategory quality = QualityCategory.Normal)
         {
-            if ((object)blueprint == null)
+            if (blueprint == null)
             {
                 return null;
             }
@@ -3101,7 +3101,7 @@ namespace solleTec
         /// </summary>
         internal static bool CanReservePlus(this Pawn pawn, Thing thing, int maxPawns = 1, int stackCount = -1, ReservationLayerDef layer = null, bool errorOnFailed = false)
         {
-            if ((object)thing != null && (object)pawn != null)
+            if (thing != null && pawn != null)
             {
                 if (pawn.Position.IsValid && pawn.Map != null && pawn.Map.reservationManager != null)
                 {
