@@ -312,7 +312,7 @@ namespace solleTec
                                 contentList.RemoveAll(x => x == "TorturedArtist");
                             }
                         }
-                        int n = 0;
+                        int draws = 0;
                         while (!(symptoms.Count >= 2) && !(symptoms.Count >= contentList.Count))
                         {
                             TraitDef traitDef = DefDatabase<TraitDef>.GetNamed(contentList[UnityEngine.Random.Range(0, contentList.Count)]);
@@ -326,11 +326,11 @@ namespace solleTec
                                 TraitDefAndDegree traitDefAndDegree = new TraitDefAndDegree(traitDef, 0);
                                 symptoms.Add(traitDefAndDegree);
                             }
-                            if (n > 10)
+                            if (draws > 10)
                             {
                                 break;
                             }
-                            n++;
+                            draws++;
                         }
                         LoserCatalog.loserDictionary[thingIDNumbers[i]].symptoms = symptoms;
                     }
@@ -373,8 +373,8 @@ namespace solleTec
                                 {
                                     // An enemy still found by id means the memory itself was lost,
                                     // so Remember reissues every rancor memory.
-                                    var temp = PawnsFinder.AllMapsWorldAndTemporary_AliveOrDead.Where(x => x.thingIDNumber == LoserCatalog.loserDictionary[thingIDNumbers[i]].enmaID[j]).FirstOrDefault();
-                                    if (temp != null)
+                                    var enemy = PawnsFinder.AllMapsWorldAndTemporary_AliveOrDead.Where(x => x.thingIDNumber == LoserCatalog.loserDictionary[thingIDNumbers[i]].enmaID[j]).FirstOrDefault();
+                                    if (enemy != null)
                                     {
                                         LoserCatalog.loserDictionary[thingIDNumbers[i]].erased = true;
                                         LoserCatalog.loserDictionary[thingIDNumbers[i]].erasedThought = true;
@@ -394,11 +394,11 @@ namespace solleTec
                                         // the stored id is updated to that pawn before the same
                                         // repair runs.
                                         string fugitive = LoserCatalog.loserDictionary[thingIDNumbers[i]].enmaName[j];
-                                        temp = PawnsFinder.AllMapsWorldAndTemporary_AliveOrDead.Where(x => x.Name != null && x.Name.ToStringFull == fugitive).FirstOrDefault();
+                                        enemy = PawnsFinder.AllMapsWorldAndTemporary_AliveOrDead.Where(x => x.Name != null && x.Name.ToStringFull == fugitive).FirstOrDefault();
                                     }
-                                    if (temp != null)
+                                    if (enemy != null)
                                     {
-                                        LoserCatalog.loserDictionary[thingIDNumbers[i]].enmaID[j] = temp.thingIDNumber;
+                                        LoserCatalog.loserDictionary[thingIDNumbers[i]].enmaID[j] = enemy.thingIDNumber;
                                         LoserCatalog.loserDictionary[thingIDNumbers[i]].erased = true;
                                         LoserCatalog.loserDictionary[thingIDNumbers[i]].erasedThought = true;
                                         LoserCatalog.loserDictionary[thingIDNumbers[i]].erasedtime = Find.TickManager.TicksGame;
@@ -464,17 +464,17 @@ namespace solleTec
             }
             if (pawn.needs.rest != null && pawn.health != null && pawn.health.hediffSet != null)
             {
-                float num = 1f;
+                float restRate = 1f;
                 // lastRestEffectiveness is taken as 1 when the field cannot be found.
                 FieldInfo field = AccessTools.Field(typeof(Need_Rest), "lastRestEffectiveness");
                 if (field != null)
                 {
-                    num = (float)field.GetValue(pawn.needs.rest);
+                    restRate = (float)field.GetValue(pawn.needs.rest);
                 }
-                num *= pawn.GetStatValue(StatDefOf.RestRateMultiplier);
+                restRate *= pawn.GetStatValue(StatDefOf.RestRateMultiplier);
                 // Recovering rest more than four times faster than normal counts as never needing
                 // sleep.
-                if (num > 4f)
+                if (restRate > 4f)
                 {
                     return true;
                 }
@@ -497,11 +497,11 @@ namespace solleTec
         /// </summary>
         internal static ThoughtDef Rancor()
         {
-            bool flag = false;
+            bool created = false;
             ThoughtDef thoughtDef = DefDatabase<ThoughtDef>.GetNamedSilentFail("KUKKOLO_RancorThought");
             if (thoughtDef == null)
             {
-                flag = true;
+                created = true;
                 thoughtDef = new ThoughtDef();
             }
             thoughtDef.defName = "KUKKOLO_RancorThought";
@@ -519,7 +519,7 @@ namespace solleTec
             thoughtStage.description = "KUKKOLO_RancorThought_Description".Translate();
             thoughtStage.baseOpinionOffset = -100;
             thoughtDef.stages = new List<ThoughtStage>() { thoughtStage };
-            if (flag)
+            if (created)
             {
                 SetNewShortHash(thoughtDef);
                 DefDatabase<ThoughtDef>.Add(thoughtDef);
@@ -532,11 +532,11 @@ namespace solleTec
         /// </summary>
         internal static ThoughtDef Nightmare()
         {
-            bool flag = false;
+            bool created = false;
             ThoughtDef thoughtDef = DefDatabase<ThoughtDef>.GetNamedSilentFail("KUKKOLO_NightmareThought");
             if (thoughtDef == null)
             {
-                flag = true;
+                created = true;
                 thoughtDef = new ThoughtDef();
             }
             thoughtDef.defName = "KUKKOLO_NightmareThought";
@@ -560,7 +560,7 @@ namespace solleTec
             thoughtStage.description = "KUKKOLO_NightmareThought_description".Translate();
             thoughtStage.baseMoodEffect = -8;
             thoughtDef.stages = new List<ThoughtStage>() { thoughtStage };
-            if (flag)
+            if (created)
             {
                 SetNewShortHash(thoughtDef);
                 DefDatabase<ThoughtDef>.Add(thoughtDef);
@@ -573,11 +573,11 @@ namespace solleTec
         /// </summary>
         internal static HediffDef InsomniaDueToNightmare()
         {
-            bool flag = false;
+            bool created = false;
             HediffDef hediffDef = DefDatabase<HediffDef>.GetNamedSilentFail("KUKKOLO_InsomniaDueToNightmare");
             if (hediffDef == null)
             {
-                flag = true;
+                created = true;
                 hediffDef = new HediffDef();
             }
             hediffDef.defName = "KUKKOLO_InsomniaDueToNightmare";
@@ -600,7 +600,7 @@ namespace solleTec
             hediffDef.blocksSocialInteraction = true;
             hediffDef.blocksSleeping = true;
             hediffDef.defaultLabelColor = new Color(0.6f, 0.5f, 1f);
-            if (flag)
+            if (created)
             {
                 SetNewShortHash(hediffDef);
                 DefDatabase<HediffDef>.Add(hediffDef);
@@ -616,17 +616,17 @@ namespace solleTec
         internal static void SetNewShortHash<T>(T def) where T : Def
         {
             //重點：使用defName獲取穩定hash值
-            ushort num = (ushort)(GenText.StableStringHash(def.defName) % 65535);
-            int num2 = 0;
+            ushort hash = (ushort)(GenText.StableStringHash(def.defName) % 65535);
+            int probes = 0;
             // The modulo keeps the start in 0..65534, and incrementing a ushort wraps from 65535
             // to 0, which this condition then skips. Worked: a hash that lands on 0 becomes 1 if 1
             // is free. Each probe scans every def of type T.
-            while (num == 0 || (from x in DefDatabase<T>.AllDefs select x.shortHash).Contains(num))
+            while (hash == 0 || (from x in DefDatabase<T>.AllDefs select x.shortHash).Contains(hash))
             {
-                num += 1;
-                num2++;
+                hash += 1;
+                probes++;
             }
-            def.shortHash = num;
+            def.shortHash = hash;
         }
 
         /// <summary>
@@ -644,22 +644,22 @@ namespace solleTec
                     TraitDefAndDegree traitDefAndDegree = new TraitDefAndDegree(TraitDefOf.Nerves, UnityEngine.Random.Range(-2, -1));
                     symptoms.Add(traitDefAndDegree);
                 }
-                List<string> numList = new List<string>(LoserCatalog.symptomsGatya);
+                List<string> symptomPool = new List<string>(LoserCatalog.symptomsGatya);
 
                 if (prisoner.story.traits.allTraits.Any(x => (x != null && x.def != null && x.def.defName == "Nerves") || x.def.defName == "TooSmart"))
                 {
-                    numList.RemoveAll(x => x == "Nerves");
+                    symptomPool.RemoveAll(x => x == "Nerves");
                 }
 
                 if (prisoner.story.traits.allTraits.Any(x => (x != null && x.def != null && x.def.defName == "Wimp") || x.def.defName == "Brawler" || x.def.defName == "Masochist"))
                 {
-                    numList.RemoveAll(x => x == "Wimp");
+                    symptomPool.RemoveAll(x => x == "Wimp");
                 }
                 // A pawn with Psychopath, DislikesMen or DislikesWomen loses Psychopath from the
                 // pool.
                 if (prisoner.story.traits.allTraits.Any(x => (x != null && x.def != null && x.def.defName == "Psychopath") || x.def.defName == "DislikesMen" || x.def.defName == "DislikesWomen"))
                 {
-                    numList.RemoveAll(x => x == "Psychopath");
+                    symptomPool.RemoveAll(x => x == "Psychopath");
                 }
                 SkillRecord NobleArtPassion = null;
                 if (prisoner.skills != null && prisoner.skills.skills != null)
@@ -668,21 +668,21 @@ namespace solleTec
                 }
                 if (prisoner.story.traits.allTraits.Any(x => (x != null && (x.def != null && (x.def.defName == "TorturedArtist")))))
                 {
-                    numList.RemoveAll(x => x == "TorturedArtist");
+                    symptomPool.RemoveAll(x => x == "TorturedArtist");
                 }
                 else if (NobleArtPassion != null && PassionCheck(NobleArtPassion.passion))
                 {
-                    numList.RemoveAll(x => x == "TorturedArtist");
+                    symptomPool.RemoveAll(x => x == "TorturedArtist");
                 }
 
                 // ran is 0 or 1 because the integer Random.Range excludes its upper bound, so the
                 // target is one or two symptoms. The loop also stops once the set is as large as
                 // the pool, or after 12 draws.
                 int ran = UnityEngine.Random.Range(0, 2);
-                int n = 0;
-                while (!(symptoms.Count >= 1+ran) && !(symptoms.Count >= numList.Count))
+                int draws = 0;
+                while (!(symptoms.Count >= 1+ran) && !(symptoms.Count >= symptomPool.Count))
                 {
-                    TraitDef traitDef = DefDatabase<TraitDef>.GetNamed(numList[UnityEngine.Random.Range(0, numList.Count)]);
+                    TraitDef traitDef = DefDatabase<TraitDef>.GetNamed(symptomPool[UnityEngine.Random.Range(0, symptomPool.Count)]);
                     if (traitDef.defName == "Nerves")
                     {
                         TraitDefAndDegree traitDefAndDegree = new TraitDefAndDegree(traitDef, UnityEngine.Random.Range(-2, -1));
@@ -693,11 +693,11 @@ namespace solleTec
                         TraitDefAndDegree traitDefAndDegree = new TraitDefAndDegree(traitDef, 0);
                         symptoms.Add(traitDefAndDegree);
                     }
-                    if (n > 10)
+                    if (draws > 10)
                     {
                         break;
                     }
-                    n++;
+                    draws++;
                 }
                 LoserMemo memo = new LoserMemo(symptoms);
                 // The full name is kept so TakeInventory can find the pawn again if its id
@@ -858,10 +858,10 @@ namespace solleTec
                         }
                         if (i == femaleFertilityAgeFactor.Count() - 1)
                         {
-                            var lifeExpectancy = DefDatabase<ThingDef>.AllDefs.Where(x => x.defName == defName).FirstOrDefault();
-                            if (lifeExpectancy != null && lifeExpectancy.race != null)
+                            var raceDef = DefDatabase<ThingDef>.AllDefs.Where(x => x.defName == defName).FirstOrDefault();
+                            if (raceDef != null && raceDef.race != null)
                             {
-                                return (int)(lifeExpectancy.race.lifeExpectancy - 54);
+                                return (int)(raceDef.race.lifeExpectancy - 54);
                             }
                         }
                     }
@@ -1078,8 +1078,8 @@ namespace solleTec
         }
 
         /// <summary>
-        /// Rates how useful a humanlike captive would be. The bool returned is the latched flag,
-        /// not a recomputation from the final score. Once a step sets flag, later penalties can
+        /// Rates how useful a humanlike captive would be. The bool returned is the latched capable value,
+        /// not a recomputation from the final score. Once a step sets capable, later penalties can
         /// lower score without clearing it. Such steps are a running total reaching 3 right after a
         /// combat, tough-melee or animal/social/medicine bonus, or an unmatched Medicine skill.
         /// Callers that also need a threshold must test score themselves, as Register does with 4.
@@ -1087,7 +1087,7 @@ namespace solleTec
         internal static bool IsCapable(Pawn pawn, out int score)
         {
             score = 0;
-            bool flag = false;
+            bool capable = false;
             if (pawn != null && pawn.def != null && pawn.def.race != null && pawn.def.race.Humanlike && pawn.story != null && pawn.story.traits != null && pawn.story.traits.TraitsSorted != null && pawn.skills != null
                 && pawn.skills.skills != null && pawn.health != null && pawn.health.hediffSet != null && pawn.health.hediffSet.hediffs != null)
             {
@@ -1244,14 +1244,14 @@ namespace solleTec
                     if (!pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Brawler"))
                     {
                         // The score >= 3 test reads the running total, so earlier gene penalties
-                        // can stop this +3 from latching flag. Worked: one -1 gene penalty gives
-                        // -1 + 3 = 2, and flag stays false.
+                        // can stop this +3 from latching capable. Worked: one -1 gene penalty gives
+                        // -1 + 3 = 2, and capable stays false.
                         if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "ShootingAccuracy" && x.Degree < 0) && !CheckTraitIsUniversal(pawn, TraitDefOf.ShootingAccuracy, -1, -1) && UnaffectedByCriticalPassion(pawn, SkillDefOf.Shooting))
                         {
                             score += 3;
                             if (score >= 3)
                             {
-                                flag = true;
+                                capable = true;
                             }
                         }
                         
@@ -1294,7 +1294,7 @@ namespace solleTec
                                     score += 4;
                                     if (score >= 3)
                                     {
-                                        flag = true;
+                                        capable = true;
                                     }
                                 }
                                 if (pawn.story.traits.TraitsSorted.Any(x => x != null && x.def != null && !x.Suppressed && x.def.defName == "Brawler") && !CheckTraitIsUniversal(pawn, TraitDefOf.Brawler))
@@ -1339,7 +1339,7 @@ namespace solleTec
                             score += 2;
                             if (score >= 3)
                             {
-                                flag = true;
+                                capable = true;
                             }
                         }
                     }
@@ -1348,41 +1348,41 @@ namespace solleTec
                 // For player-faction pawns a skill scores when it ties the colony's best; for
                 // anyone else it must beat it. Worked: an enemy captive with Medicine 12 and a
                 // passion, where the colony's best is 1, gets +1 for beating it, +1 for 12 >= 1 +
-                // 10 and +1 for a best of 2 or less. flag also latches because the skill is
+                // 10 and +1 for a best of 2 or less. capable also latches because the skill is
                 // Medicine.
-                foreach (var SkillRecord in pawn.skills.skills.Where(x => x != null && x.def != null && (x.def.defName != SkillDefOf.Shooting.defName && x.def.defName != SkillDefOf.Melee.defName)))
+                foreach (var skill in pawn.skills.skills.Where(x => x != null && x.def != null && (x.def.defName != SkillDefOf.Shooting.defName && x.def.defName != SkillDefOf.Melee.defName)))
                 {
                     if (pawn.Faction != null && pawn.Faction == Faction.OfPlayer)
                     {
-                        if (SkillRecord != null && SkillRecord.Level >= 3 && !SkillRecord.TotallyDisabled && PassionCheck(SkillRecord.passion) && SkillRecord.Level == GetTeamSkillLevel(SkillRecord.def))
+                        if (skill != null && skill.Level >= 3 && !skill.TotallyDisabled && PassionCheck(skill.passion) && skill.Level == GetTeamSkillLevel(skill.def))
                         {
                             score += 1;
                         }
                         // For player pawns every passionate non-combat skill counts toward
                         // passion; for others only skills that also scored count.
-                        if (PassionCheck(SkillRecord.passion))
+                        if (PassionCheck(skill.passion))
                         {
                             passion += 1;
                         }
                     }
                     else
                     {
-                        if (SkillRecord != null && SkillRecord.Level >= 3 && !SkillRecord.TotallyDisabled && PassionCheck(SkillRecord.passion) && SkillRecord.Level > GetTeamSkillLevel(SkillRecord.def))
+                        if (skill != null && skill.Level >= 3 && !skill.TotallyDisabled && PassionCheck(skill.passion) && skill.Level > GetTeamSkillLevel(skill.def))
                         {
                             score += 1;
-                            if (SkillRecord.Level >= GetTeamSkillLevel(SkillRecord.def) + 10)
+                            if (skill.Level >= GetTeamSkillLevel(skill.def) + 10)
                             {
                                 score += 1;
                             }
-                            if (GetTeamSkillLevel(SkillRecord.def) <= 2)
+                            if (GetTeamSkillLevel(skill.def) <= 2)
                             {
                                 score += 1;
-                                if (SkillRecord.def.defName == "Medicine")
+                                if (skill.def.defName == "Medicine")
                                 {
-                                    flag = true;
+                                    capable = true;
                                 }
                             }
-                            if (PassionCheck(SkillRecord.passion))
+                            if (PassionCheck(skill.passion))
                             {
                                 passion += 1;
                             }
@@ -1515,10 +1515,10 @@ namespace solleTec
                 // Final latch for pawns that reached 3 only through the later bonuses.
                 if (score >= 3)
                 {
-                    flag = true;
+                    capable = true;
                 }
             }
-            return flag;
+            return capable;
         }
         /// <summary>
         /// In this overload a null passion counts as no passion.
@@ -2369,10 +2369,10 @@ namespace solleTec
                 return;
             }
             Rect rect = new Rect(0f, 0f, texProportions.x, texProportions.y);
-            float num = ((rect.width / rect.height < outerRect.width / outerRect.height) ? (outerRect.height / rect.height) : (outerRect.width / rect.width));
-            num *= scale;
-            rect.width *= num;
-            rect.height *= num;
+            float fitScale = ((rect.width / rect.height < outerRect.width / outerRect.height) ? (outerRect.height / rect.height) : (outerRect.width / rect.width));
+            fitScale *= scale;
+            rect.width *= fitScale;
+            rect.height *= fitScale;
             rect.x = outerRect.x + outerRect.width / 2f - rect.width / 2f;
             rect.y = outerRect.y + outerRect.height / 2f - rect.height / 2f;
             Matrix4x4 matrix = Matrix4x4.identity;
@@ -2712,15 +2712,15 @@ namespace solleTec
                 allPawnsOnTheMap = map.mapPawns.AllPawnsSpawned.Where(x => x != null && ((x.Faction != pawn.Faction && x.HostileTo(pawn.Faction) && x.kindDef != null && x.kindDef.combatPower > 50f) || (x.RaceProps != null && x.mindState != null && x.mindState.mentalStateHandler != null && x.InAggroMentalState))).ToList();
             }
 
-            List<PawnPath> cells = new List<PawnPath>();
+            List<PawnPath> paths = new List<PawnPath>();
             if (cell1 != IntVec3.Invalid && path1 != null && path1.Found)
             {
                 int addCost = 0;
                 if (fieldNodes != null && fieldTotalCost != null && pawn.Faction != null)
                 {
-                    if (fieldNodes.GetValue(path1) is IEnumerable<IntVec3> tempIntVec3)
+                    if (fieldNodes.GetValue(path1) is IEnumerable<IntVec3> pathNodes)
                     {
-                        List<IntVec3> nodes = new List<IntVec3>(tempIntVec3);
+                        List<IntVec3> nodes = new List<IntVec3>(pathNodes);
                         List<IntVec3> calcNodes = new List<IntVec3>();
                         // Only every 15th node from index 15 on is sampled, so a path of 15 nodes
                         // or fewer gets no hostility penalty. Worked: a 40-node path is checked at
@@ -2740,11 +2740,11 @@ namespace solleTec
                         {
                             foreach (IntVec3 node in calcNodes)
                             {
-                                foreach (Pawn xxxx in allPawnsOnTheMap)
+                                foreach (Pawn watcher in allPawnsOnTheMap)
                                 {
-                                    if ((xxxx.Position - node).LengthHorizontalSquared <= hostilityRadiusSquared && GenSight.LineOfSight(xxxx.Position, node, map))
+                                    if ((watcher.Position - node).LengthHorizontalSquared <= hostilityRadiusSquared && GenSight.LineOfSight(watcher.Position, node, map))
                                     {
-                                        if (IsColonist(xxxx))
+                                        if (IsColonist(watcher))
                                         {
                                             // Per sighting, a colonist adds 200 and a pawn with no
                                             // kind adds 100. Any other pawn adds its combatPower
@@ -2753,18 +2753,18 @@ namespace solleTec
                                             // sampled nodes is counted once per node.
                                             addCost += 200;
                                         }
-                                        else if (xxxx.kindDef == null)
+                                        else if (watcher.kindDef == null)
                                         {
                                             addCost += 100;
                                         }
                                         else
                                         {
                                             int animalTrainedDemo = 1;
-                                            if (xxxx.kindDef.race != null && xxxx.kindDef.race.race != null && xxxx.kindDef.race.race.Animal && xxxx.training != null && !xxxx.training.HasLearned(TrainableDefOf.Obedience))
+                                            if (watcher.kindDef.race != null && watcher.kindDef.race.race != null && watcher.kindDef.race.race.Animal && watcher.training != null && !watcher.training.HasLearned(TrainableDefOf.Obedience))
                                             {
                                                 animalTrainedDemo = 2;
                                             }
-                                            addCost += (int)xxxx.kindDef.combatPower < 100 ? 100 / animalTrainedDemo : (int)xxxx.kindDef.combatPower / animalTrainedDemo;
+                                            addCost += (int)watcher.kindDef.combatPower < 100 ? 100 / animalTrainedDemo : (int)watcher.kindDef.combatPower / animalTrainedDemo;
                                         }
                                     }
                                 }
@@ -2780,16 +2780,16 @@ namespace solleTec
                         }
                     }
                 }
-                cells.Add(path1);
+                paths.Add(path1);
             }
             if (cell2 != IntVec3.Invalid && path2 != null && path2.Found)
             {
                 int addCost = 0;
                 if (fieldNodes != null && fieldTotalCost != null && pawn.Faction != null)
                 {
-                    if (fieldNodes.GetValue(path2) is IEnumerable<IntVec3> tempIntVec3)
+                    if (fieldNodes.GetValue(path2) is IEnumerable<IntVec3> pathNodes)
                     {
-                        List<IntVec3> nodes = new List<IntVec3>(tempIntVec3);
+                        List<IntVec3> nodes = new List<IntVec3>(pathNodes);
                         List<IntVec3> calcNodes = new List<IntVec3>();
                         int samplingCalc = 15;
                         if (nodes.Count() >= samplingCalc + 1)
@@ -2806,26 +2806,26 @@ namespace solleTec
                         {
                             foreach (IntVec3 node in calcNodes)
                             {
-                                foreach (Pawn xxxx in allPawnsOnTheMap)
+                                foreach (Pawn watcher in allPawnsOnTheMap)
                                 {
-                                    if ((xxxx.Position - node).LengthHorizontalSquared <= hostilityRadiusSquared && GenSight.LineOfSight(xxxx.Position, node, map))
+                                    if ((watcher.Position - node).LengthHorizontalSquared <= hostilityRadiusSquared && GenSight.LineOfSight(watcher.Position, node, map))
                                     {
-                                        if (IsColonist(xxxx))
+                                        if (IsColonist(watcher))
                                         {
                                             addCost += 200;
                                         }
-                                        else if (xxxx.kindDef == null)
+                                        else if (watcher.kindDef == null)
                                         {
                                             addCost += 100;
                                         }
                                         else
                                         {
                                             int animalTrainedDemo = 1;
-                                            if (xxxx.kindDef.race != null && xxxx.kindDef.race.race != null && xxxx.kindDef.race.race.Animal && xxxx.training != null && !xxxx.training.HasLearned(TrainableDefOf.Obedience))
+                                            if (watcher.kindDef.race != null && watcher.kindDef.race.race != null && watcher.kindDef.race.race.Animal && watcher.training != null && !watcher.training.HasLearned(TrainableDefOf.Obedience))
                                             {
                                                 animalTrainedDemo = 3;
                                             }
-                                            addCost += (int)xxxx.kindDef.combatPower < 100 ? 100 / animalTrainedDemo : (int)xxxx.kindDef.combatPower / animalTrainedDemo;
+                                            addCost += (int)watcher.kindDef.combatPower < 100 ? 100 / animalTrainedDemo : (int)watcher.kindDef.combatPower / animalTrainedDemo;
                                         }
                                     }
                                 }
@@ -2837,16 +2837,16 @@ namespace solleTec
                         }
                     }
                 }
-                cells.Add(path2);
+                paths.Add(path2);
             }
             if (cell3 != IntVec3.Invalid && path3 != null && path3.Found)
             {
                 int addCost = 0;
                 if (fieldNodes != null && fieldTotalCost != null && pawn.Faction != null)
                 {
-                    if (fieldNodes.GetValue(path3) is IEnumerable<IntVec3> tempIntVec3)
+                    if (fieldNodes.GetValue(path3) is IEnumerable<IntVec3> pathNodes)
                     {
-                        List<IntVec3> nodes = new List<IntVec3>(tempIntVec3);
+                        List<IntVec3> nodes = new List<IntVec3>(pathNodes);
                         List<IntVec3> calcNodes = new List<IntVec3>();
                         int samplingCalc = 15;
                         if (nodes.Count() >= samplingCalc + 1)
@@ -2863,26 +2863,26 @@ namespace solleTec
                         {
                             foreach (IntVec3 node in calcNodes)
                             {
-                                foreach (Pawn xxxx in allPawnsOnTheMap)
+                                foreach (Pawn watcher in allPawnsOnTheMap)
                                 {
-                                    if ((xxxx.Position - node).LengthHorizontalSquared <= hostilityRadiusSquared && GenSight.LineOfSight(xxxx.Position, node, map))
+                                    if ((watcher.Position - node).LengthHorizontalSquared <= hostilityRadiusSquared && GenSight.LineOfSight(watcher.Position, node, map))
                                     {
-                                        if (IsColonist(xxxx))
+                                        if (IsColonist(watcher))
                                         {
                                             addCost += 200;
                                         }
-                                        else if (xxxx.kindDef == null)
+                                        else if (watcher.kindDef == null)
                                         {
                                             addCost += 100;
                                         }
                                         else
                                         {
                                             int animalTrainedDemo = 1;
-                                            if (xxxx.kindDef.race != null && xxxx.kindDef.race.race != null && xxxx.kindDef.race.race.Animal && xxxx.training != null && !xxxx.training.HasLearned(TrainableDefOf.Obedience))
+                                            if (watcher.kindDef.race != null && watcher.kindDef.race.race != null && watcher.kindDef.race.race.Animal && watcher.training != null && !watcher.training.HasLearned(TrainableDefOf.Obedience))
                                             {
                                                 animalTrainedDemo = 3;
                                             }
-                                            addCost += (int)xxxx.kindDef.combatPower < 100 ? 100 / animalTrainedDemo : (int)xxxx.kindDef.combatPower / animalTrainedDemo;
+                                            addCost += (int)watcher.kindDef.combatPower < 100 ? 100 / animalTrainedDemo : (int)watcher.kindDef.combatPower / animalTrainedDemo;
                                         }
                                     }
                                 }
@@ -2894,16 +2894,16 @@ namespace solleTec
                         }
                     }
                 }
-                cells.Add(path3);
+                paths.Add(path3);
             }
             if (cell4 != IntVec3.Invalid && path4 != null && path4.Found)
             {
                 int addCost = 0;
                 if (fieldNodes != null && fieldTotalCost != null && pawn.Faction != null)
                 {
-                    if (fieldNodes.GetValue(path4) is IEnumerable<IntVec3> tempIntVec3)
+                    if (fieldNodes.GetValue(path4) is IEnumerable<IntVec3> pathNodes)
                     {
-                        List<IntVec3> nodes = new List<IntVec3>(tempIntVec3);
+                        List<IntVec3> nodes = new List<IntVec3>(pathNodes);
                         List<IntVec3> calcNodes = new List<IntVec3>();
                         int samplingCalc = 15;
                         if (nodes.Count() >= samplingCalc + 1)
@@ -2920,26 +2920,26 @@ namespace solleTec
                         {
                             foreach (IntVec3 node in calcNodes)
                             {
-                                foreach (Pawn xxxx in allPawnsOnTheMap)
+                                foreach (Pawn watcher in allPawnsOnTheMap)
                                 {
-                                    if ((xxxx.Position - node).LengthHorizontalSquared <= hostilityRadiusSquared && GenSight.LineOfSight(xxxx.Position, node, map))
+                                    if ((watcher.Position - node).LengthHorizontalSquared <= hostilityRadiusSquared && GenSight.LineOfSight(watcher.Position, node, map))
                                     {
-                                        if (IsColonist(xxxx))
+                                        if (IsColonist(watcher))
                                         {
                                             addCost += 200;
                                         }
-                                        else if (xxxx.kindDef == null)
+                                        else if (watcher.kindDef == null)
                                         {
                                             addCost += 100;
                                         }
                                         else
                                         {
                                             int animalTrainedDemo = 1;
-                                            if (xxxx.kindDef.race != null && xxxx.kindDef.race.race != null && xxxx.kindDef.race.race.Animal && xxxx.training != null && !xxxx.training.HasLearned(TrainableDefOf.Obedience))
+                                            if (watcher.kindDef.race != null && watcher.kindDef.race.race != null && watcher.kindDef.race.race.Animal && watcher.training != null && !watcher.training.HasLearned(TrainableDefOf.Obedience))
                                             {
                                                 animalTrainedDemo = 3;
                                             }
-                                            addCost += (int)xxxx.kindDef.combatPower < 100 ? 100 / animalTrainedDemo : (int)xxxx.kindDef.combatPower / animalTrainedDemo;
+                                            addCost += (int)watcher.kindDef.combatPower < 100 ? 100 / animalTrainedDemo : (int)watcher.kindDef.combatPower / animalTrainedDemo;
                                         }
                                     }
                                 }
@@ -2951,24 +2951,24 @@ namespace solleTec
                         }
                     }
                 }
-                cells.Add(path4);
+                paths.Add(path4);
             }
             // OrderBy is stable, so equal costs keep the edge order north, south, west, east.
-            var cellsCheapest = cells.OrderBy(x => x.TotalCost).FirstOrDefault();
+            var cheapestPath = paths.OrderBy(x => x.TotalCost).FirstOrDefault();
 
             // Paths are compared by reference. When no edge produced a path, every cell is
             // IntVec3.Invalid, so that is what the caller receives whichever branch matches.
-            if (cellsCheapest == path1)
+            if (cheapestPath == path1)
             {
                 spawnRotation = Rot4.South;
                 return cell1;
             }
-            else if (cellsCheapest == path2)
+            else if (cheapestPath == path2)
             {
                 spawnRotation = Rot4.North;
                 return cell2;
             }
-            else if (cellsCheapest == path3)
+            else if (cheapestPath == path3)
             {
                 spawnRotation = Rot4.East;
                 return cell3;
@@ -3168,9 +3168,9 @@ namespace solleTec
             List<T> things = new List<T>();
             // Comps are visited here and again inside GetCorrectNestedThingsImpl for the same
             // holder, so the same thing can be collected twice.
-            if (holder is ThingWithComps t2)
+            if (holder is ThingWithComps thingWithComps)
             {
-                foreach (var comp in t2.AllComps.Where(x => x is IThingHolder))
+                foreach (var comp in thingWithComps.AllComps.Where(x => x is IThingHolder))
                 {
                     GetCorrectNestedThingsImpl(comp as IThingHolder, things, conditionGetter, isRootOnly);
                 }
