@@ -75,15 +75,15 @@ namespace solleTec
             {
                 if (!Prisoner.WorkTagIsDisabled(WorkTags.Violent))
                 {
-                    float num = pawn.GetStatValue(StatDefOf.IncomingDamageFactor);
+                    float damageFactor = pawn.GetStatValue(StatDefOf.IncomingDamageFactor);
                     // A negative damage factor is treated as 1 so the threshold never goes below
                     // zero.
-                    num = ((num < 0f) ? 1f : num);
+                    damageFactor = ((damageFactor < 0f) ? 1f : damageFactor);
                     // Sedation is planned only when the prisoner's melee DPS exceeds twice the
                     // warden's incoming damage factor, and the prisoner either has no relaxant
                     // hediff or has one above severity 0.4. Example: factor 0.8 means a threshold
                     // of 1.6 DPS.
-                    if (Prisoner.GetStatValue(StatDefOf.MeleeDPS) > 2f * num && ((Prisoner.health != null && Prisoner.health.hediffSet != null && Prisoner.health.hediffSet.hediffs != null && Prisoner.health.hediffSet.hediffs.Any((Hediff x) => x != null && x.def != null && x.def.defName == KUKKOLO_DefOf.KUKKOLO_Relaxant.defName && x.Severity > 0.4f)) || !Prisoner.health.hediffSet.hediffs.Any((Hediff x) => x != null && x.def != null && x.def.defName == KUKKOLO_DefOf.KUKKOLO_Relaxant.defName)))
+                    if (Prisoner.GetStatValue(StatDefOf.MeleeDPS) > 2f * damageFactor && ((Prisoner.health != null && Prisoner.health.hediffSet != null && Prisoner.health.hediffSet.hediffs != null && Prisoner.health.hediffSet.hediffs.Any((Hediff x) => x != null && x.def != null && x.def.defName == KUKKOLO_DefOf.KUKKOLO_Relaxant.defName && x.Severity > 0.4f)) || !Prisoner.health.hediffSet.hediffs.Any((Hediff x) => x != null && x.def != null && x.def.defName == KUKKOLO_DefOf.KUKKOLO_Relaxant.defName)))
                     {
                         // Failing to reserve the herb does not fail the job; the warden then
                         // simply skips sedation and attacks directly.
@@ -235,10 +235,10 @@ namespace solleTec
                     {
                         // An existing relaxant is reset to full severity 1 rather than stacked
                         // with a second hediff.
-                        var flag = Prisoner.health.hediffSet.hediffs.Where((Hediff x) => x != null && x.def != null && x.def.defName == KUKKOLO_DefOf.KUKKOLO_Relaxant.defName).FirstOrDefault();
-                        if (flag != null)
+                        var relaxant = Prisoner.health.hediffSet.hediffs.Where((Hediff x) => x != null && x.def != null && x.def.defName == KUKKOLO_DefOf.KUKKOLO_Relaxant.defName).FirstOrDefault();
+                        if (relaxant != null)
                         {
-                            flag.Severity = 1f;
+                            relaxant.Severity = 1f;
                         }
                         else
                         {
@@ -247,10 +247,10 @@ namespace solleTec
                             Prisoner.health.forceDowned = true;
 
 
-                            flag = HediffMaker.MakeHediff(def: KUKKOLO_DefOf.KUKKOLO_Relaxant, pawn: Prisoner);
-                            if (flag != null)
+                            relaxant = HediffMaker.MakeHediff(def: KUKKOLO_DefOf.KUKKOLO_Relaxant, pawn: Prisoner);
+                            if (relaxant != null)
                             {
-                                Tool.AddHediff(Prisoner, flag);
+                                Tool.AddHediff(Prisoner, relaxant);
                             }
                             Prisoner.health.forceDowned = false;
 
@@ -489,40 +489,40 @@ namespace solleTec
                 {
                     throw new Exception("StartCarryThing job had count = " + curJob.count + ". Job: " + curJob);
                 }
-                int num = actor.carryTracker.AvailableStackSpace(thing.def);
-                if (num == 0)
+                int availableStackSpace = actor.carryTracker.AvailableStackSpace(thing.def);
+                if (availableStackSpace == 0)
                 {
-                    throw new Exception("StartCarryThing got availableStackSpace " + num + " for haulTarg " + thing + ". Job: " + curJob);
+                    throw new Exception("StartCarryThing got availableStackSpace " + availableStackSpace + " for haulTarg " + thing + ". Job: " + curJob);
                 }
                 if (failIfStackCountLessThanJobCount && thing.stackCount < curJob.count)
                 {
                     actor.jobs.curDriver.EndJobWith(JobCondition.Incompletable);
                     return;
                 }
-                int num2 = UnityEngine.Mathf.Min(curJob.count, num, thing.stackCount);
-                if (num2 <= 0)
+                int numToTake = UnityEngine.Mathf.Min(curJob.count, availableStackSpace, thing.stackCount);
+                if (numToTake <= 0)
                 {
-                    throw new Exception("StartCarryThing desiredNumToTake = " + num2);
+                    throw new Exception("StartCarryThing desiredNumToTake = " + numToTake);
                 }
                 int stackCount = thing.stackCount;
-                int num3 = actor.carryTracker.TryStartCarry(thing, num2, reserve);
-                if (num3 == 0)
+                int numTaken = actor.carryTracker.TryStartCarry(thing, numToTake, reserve);
+                if (numTaken == 0)
                 {
                     actor.jobs.EndCurrentJob(JobCondition.Incompletable);
                 }
                 // After a partial pickup, the remainder is either queued for later or the leftover
                 // stack's reservation is released.
-                if (num3 < stackCount)
+                if (numTaken < stackCount)
                 {
-                    int num4 = curJob.count - num3;
-                    if (putRemainderInQueue && num4 > 0)
+                    int remainder = curJob.count - numTaken;
+                    if (putRemainderInQueue && remainder > 0)
                     {
                         curJob.GetTargetQueue(haulableInd).Insert(0, thing);
                         if (curJob.countQueue == null)
                         {
                             curJob.countQueue = new List<int>();
                         }
-                        curJob.countQueue.Insert(0, num4);
+                        curJob.countQueue.Insert(0, remainder);
                     }
                     else if (actor.Map.reservationManager.ReservedBy(thing, actor, curJob))
                     {
@@ -531,7 +531,7 @@ namespace solleTec
                 }
                 if (subtractNumTakenFromJobCount)
                 {
-                    curJob.count -= num3;
+                    curJob.count -= numTaken;
                 }
                 // The target is repointed at the carried thing, because carrying part of a stack
                 // creates a separate thing.
@@ -550,13 +550,13 @@ namespace solleTec
             {
                 if (pawn.interactions.TryInteractWith(target, InteractionDefOf.Insult))
                 {
-                    MentalState_InsultingSpree obj = pawn.MentalState as MentalState_InsultingSpree;
-                    if (obj != null)
+                    MentalState_InsultingSpree spree = pawn.MentalState as MentalState_InsultingSpree;
+                    if (spree != null)
                     {
-                        obj.lastInsultTicks = Find.TickManager.TicksGame;
-                        if (obj.target == target)
+                        spree.lastInsultTicks = Find.TickManager.TicksGame;
+                        if (spree.target == target)
                         {
-                            obj.insultedTargetAtLeastOnce = true;
+                            spree.insultedTargetAtLeastOnce = true;
                         }
                     }
                 }
