@@ -47,10 +47,10 @@ public class KUKKOLO_DuressRequest : GameComponent
         quest.root = KUKKOLO_DefOf.KUKKOLO_DuressRequest;
         // accepterPawn has no public setter, so it is written by reflection; if the field is
         // missing the quest has no accepter.
-        FieldInfo field = AccessTools.Field(typeof(Quest), "accepterPawn");
-        if (field != null)
+        FieldInfo accepterPawnField = AccessTools.Field(typeof(Quest), "accepterPawn");
+        if (accepterPawnField != null)
         {
-            field.SetValue(quest, pawn);
+            accepterPawnField.SetValue(quest, pawn);
         }
 
         QuestPart_Choice questpart_choice = new QuestPart_Choice();
@@ -64,17 +64,16 @@ public class KUKKOLO_DuressRequest : GameComponent
         KUKKOLO_QuestPart_Delay questpart_delay = new KUKKOLO_QuestPart_Delay();
         // The delay part is enabled directly by reflection, so the countdown runs from now instead
         // of waiting for a quest signal.
-        FieldInfo field2 = AccessTools.Field(typeof(KUKKOLO_QuestPart_Delay), "state");
-        if (field2 != null)
+        FieldInfo stateField = AccessTools.Field(typeof(KUKKOLO_QuestPart_Delay), "state");
+        if (stateField != null)
         {
-            field2.SetValue(questpart_delay, QuestPartState.Enabled);
+            stateField.SetValue(questpart_delay, QuestPartState.Enabled);
         }
 
-        FieldInfo field3 = AccessTools.Field(typeof(KUKKOLO_QuestPart_Delay), "enableTick");
-        if (field3 != null)
+        FieldInfo enableTickField = AccessTools.Field(typeof(KUKKOLO_QuestPart_Delay), "enableTick");
+        if (enableTickField != null)
         {
-            int num = Find.TickManager.TicksGame;
-            field3.SetValue(questpart_delay, num);
+            enableTickField.SetValue(questpart_delay, Find.TickManager.TicksGame);
         }
         questpart_delay.delayTicks = KUKKOLO_DuressRequest.questtimelimit;
         quest.AddPart(questpart_delay);
