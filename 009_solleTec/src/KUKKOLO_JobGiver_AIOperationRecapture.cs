@@ -222,14 +222,14 @@ namespace solleTec
                         }
 
                         // Starts at index 1, so the first building in the list is never tried.
-                        for (int age = 1; age <= destructTargets.Count() - 1; age++)
+                        for (int index = 1; index <= destructTargets.Count() - 1; index++)
                         {
-                            if (!targetCorpsePawn.Position.IsValid || targetCorpsePawn.Map == null || !destructTargets[age].Position.IsValid || destructTargets[age].Map == null) { continue; }
-                            if (ReachabilityUtility.CanReach(pawn, destructTargets[age].Position, destructTargets[age] is Building_Trap ? PathEndMode.OnCell : PathEndMode.Touch, Danger.Deadly, false, false, TraverseMode.NoPassClosedDoors))
+                            if (!targetCorpsePawn.Position.IsValid || targetCorpsePawn.Map == null || !destructTargets[index].Position.IsValid || destructTargets[index].Map == null) { continue; }
+                            if (ReachabilityUtility.CanReach(pawn, destructTargets[index].Position, destructTargets[index] is Building_Trap ? PathEndMode.OnCell : PathEndMode.Touch, Danger.Deadly, false, false, TraverseMode.NoPassClosedDoors))
                             {
-                                if (Tool.CanReservePlus(pawn, destructTargets[age], 1, -1, null, false))
+                                if (Tool.CanReservePlus(pawn, destructTargets[index], 1, -1, null, false))
                                 {
-                                    Verse.AI.Job cantReachJob = JobMaker.MakeJob(KUKKOLO_DefOf.KUKKOLO_Deconstruct, destructTargets[age]);
+                                    Verse.AI.Job cantReachJob = JobMaker.MakeJob(KUKKOLO_DefOf.KUKKOLO_Deconstruct, destructTargets[index]);
                                     cantReachJob.count = 1;
                                     cantReachJob.locomotionUrgency = LocomotionUrgency.Jog;
                                     cantReachJob.ignoreDesignations = true;
@@ -294,7 +294,7 @@ namespace solleTec
                 LordToilData_AssaultColonyBreaching data = lordToil.Data;
                 BreachingGrid breachingGrid = lordToil.Data.breachingGrid;
                 BreachingTargetData breachingTargetData = pawn.mindState.breachingTarget;
-                bool flag = false;
+                bool changed = false;
 
 
                 if (breachingTargetData != null)
@@ -307,26 +307,26 @@ namespace solleTec
                         (data.soloAttacker != null && pawn != data.soloAttacker))
                     {
                         breachingTargetData = null;
-                        flag = true;
+                        changed = true;
                     }
 
                 }
 
                 if (breachingTargetData == null && data.currentTarget != null)
                 {
-                    flag = true;
+                    changed = true;
                     breachingTargetData = new BreachingTargetData(data.currentTarget, IntVec3.Invalid);
                 }
 
                 // Solo-attack verbs may fire only as the designated solo attacker; other verbs
                 // only when nobody holds that role.
-                bool flag2 = BreachingUtility.IsSoloAttackVerb(verb) ? data.soloAttacker == pawn : data.soloAttacker == null;
-                if (breachingTargetData != null && !breachingTargetData.firingPosition.IsValid && BreachingUtility.CanDamageTarget(verb, breachingTargetData.target) && flag2 && BreachingUtility.TryFindCastPosition(pawn, verb, breachingTargetData.target, out breachingTargetData.firingPosition))
+                bool mayFire = BreachingUtility.IsSoloAttackVerb(verb) ? data.soloAttacker == pawn : data.soloAttacker == null;
+                if (breachingTargetData != null && !breachingTargetData.firingPosition.IsValid && BreachingUtility.CanDamageTarget(verb, breachingTargetData.target) && mayFire && BreachingUtility.TryFindCastPosition(pawn, verb, breachingTargetData.target, out breachingTargetData.firingPosition))
                 {
-                    flag = true;
+                    changed = true;
                 }
 
-                if (flag)
+                if (changed)
                 {
                     pawn.mindState.breachingTarget = breachingTargetData;
                     breachingGrid.Notify_PawnStateChanged(pawn);

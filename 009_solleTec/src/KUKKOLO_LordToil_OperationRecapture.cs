@@ -101,7 +101,7 @@ namespace solleTec
 
         public override void UpdateAllDuties()
         {
-            // With no owned pawns there is nothing to assign, and list3[0] below would throw.
+            // With no owned pawns there is nothing to assign, and raiders[0] below would throw.
             if (lord == null || lord.ownedPawns == null || !lord.ownedPawns.Any())
             {
                 return;
@@ -146,7 +146,7 @@ namespace solleTec
                         allowOperation = true;
                         noPawnWantKidnap = true;
 
-                        var list2 = lord.ownedPawns
+                        var nearestToCarrier = lord.ownedPawns
                             .Where(x => x != null
                                                                 && x.health != null
                                                                 && !x.Dead && !x.Downed
@@ -156,13 +156,13 @@ namespace solleTec
                             .OrderBy(x => (x.Position - carrier.Position).LengthHorizontalSquared)
                             .ToList();
 
-                        if (list2.Any())
+                        if (nearestToCarrier.Any())
                         {
                             // Takes up to three nearby pawns; the carrier itself sorts first at
                             // distance zero, so this usually adds it twice.
-                            for (int i = 0; i <= Math.Min(2, list2.Count() - 1); i++)
+                            for (int i = 0; i <= Math.Min(2, nearestToCarrier.Count() - 1); i++)
                             {
-                                maybeCarriers.Add(list2[i]);
+                                maybeCarriers.Add(nearestToCarrier[i]);
                             }
                         }
                     }
@@ -170,7 +170,7 @@ namespace solleTec
                     {
                         // No one holds the captive yet, so able raiders are tried nearest-first as
                         // carriers.
-                        var list1 = lord.ownedPawns
+                        var ableRaiders = lord.ownedPawns
                             .Where(x => x != null
                                                                 && x.health != null
                                                                 && !x.Dead && !x.Downed
@@ -182,7 +182,7 @@ namespace solleTec
 
 
                         var ldJob = lord.LordJob as KUKKOLO_LordJob_OperationRecapture;
-                        foreach (Pawn p in list1)
+                        foreach (Pawn p in ableRaiders)
                         {
                             if (p.Map != null && p.Map.pathFinder != null && p.Map.pawnPathPool != null)
                             {
@@ -191,11 +191,11 @@ namespace solleTec
                                     if (TargetThing.Position.IsValid)
                                     {
 
-                                        PawnPath path2 = p.Map.pathFinder.FindPath(p.Position, TargetThing.Position, TraverseParms.For(p, Danger.Deadly, TraverseMode.NoPassClosedDoors), Verse.AI.PathEndMode.ClosestTouch);
+                                        PawnPath path = p.Map.pathFinder.FindPath(p.Position, TargetThing.Position, TraverseParms.For(p, Danger.Deadly, TraverseMode.NoPassClosedDoors), Verse.AI.PathEndMode.ClosestTouch);
                                         // Counted before checking Found, so an unfound path is
                                         // still measured but never marks the operation allowed.
-                                        var count = path2.NodesReversed.Count();
-                                        if (path2.Found)
+                                        var count = path.NodesReversed.Count();
+                                        if (path.Found)
                                         {
 
 
@@ -206,8 +206,8 @@ namespace solleTec
                                             // way, so breaching is used instead.
                                             if (count >= 2)
                                             {
-                                                var x_diff = Math.Abs(path2.NodesReversed[count - 1].x - path2.NodesReversed[0].x);
-                                                var z_diff = Math.Abs(path2.NodesReversed[count - 1].z - path2.NodesReversed[0].z);
+                                                var x_diff = Math.Abs(path.NodesReversed[count - 1].x - path.NodesReversed[0].x);
+                                                var z_diff = Math.Abs(path.NodesReversed[count - 1].z - path.NodesReversed[0].z);
                                                 if (count <= Math.Max(x_diff, z_diff) + 8)
                                                 {
                                                     allowOperation = true;
@@ -225,18 +225,18 @@ namespace solleTec
                                         // per map so it is only created once.
                                         if (!TraversePool.traversePawnPathPoolDictionary.ContainsKey(p.Map))
                                         {
-                                            var p2 = HarmonyLib.Traverse.Create(p.Map.pawnPathPool);
-                                            TraversePool.traversePawnPathPoolDictionary.Add(p.Map, p2);
+                                            var traverse = HarmonyLib.Traverse.Create(p.Map.pawnPathPool);
+                                            TraversePool.traversePawnPathPoolDictionary.Add(p.Map, traverse);
                                         }
                                         // The path is taken out of the pool's internal list by
                                         // reflection and is not disposed; the list is replaced
                                         // with a copy lacking it.
-                                        var col = TraversePool.traversePawnPathPoolDictionary[p.Map].Field("paths").GetValue<IEnumerable<PawnPath>>();
-                                        if (col != null)
+                                        var currentPaths = TraversePool.traversePawnPathPoolDictionary[p.Map].Field("paths").GetValue<IEnumerable<PawnPath>>();
+                                        if (currentPaths != null)
                                         {
-                                            var res = new List<PawnPath>(col);
-                                            res.Remove(path2);
-                                            TraversePool.traversePawnPathPoolDictionary[p.Map].Field("paths").SetValue(res);
+                                            var updatedPaths = new List<PawnPath>(currentPaths);
+                                            updatedPaths.Remove(path);
+                                            TraversePool.traversePawnPathPoolDictionary[p.Map].Field("paths").SetValue(updatedPaths);
                                         }
 
                                     }
@@ -318,13 +318,13 @@ namespace solleTec
                 }
 
                 //rescueTarget見つけられないなどでここまで来たらデフォの行動パターン
-                var list3 = lord.ownedPawns.Where(x => x != null).ToList();
+                var raiders = lord.ownedPawns.Where(x => x != null).ToList();
                 // The breach path is planned only once and reused until breachDest becomes
                 // invalid.
                 if (!base.Data.breachDest.IsValid)
                 {
                     base.Data.Reset();
-                    base.Data.breachStart = list3[0].PositionHeld;
+                    base.Data.breachStart = raiders[0].PositionHeld;
                     // Wall hit point cost is zeroed by reflection so the breach route ignores how
                     // tough walls are and goes for the shortest line.
                     var tweakWallHpCost = HarmonyLib.AccessTools.Field(typeof(Verse.AI.BreachingGrid), "tweakWallHpCost");
@@ -342,8 +342,8 @@ namespace solleTec
                         // position.
                         base.Data.breachDest = GenAI.RandomRaidDest(base.Data.breachStart, base.Map);
                     }
-                    int breachRadius = Mathf.RoundToInt(BreachRadiusFromNumRaiders.Evaluate(list3.Count));
-                    int walkMargin = Mathf.RoundToInt(WalkMarginFromNumRaiders.Evaluate(list3.Count));
+                    int breachRadius = Mathf.RoundToInt(BreachRadiusFromNumRaiders.Evaluate(raiders.Count));
+                    int walkMargin = Mathf.RoundToInt(WalkMarginFromNumRaiders.Evaluate(raiders.Count));
                     base.Data.breachingGrid.CreateBreachPath(base.Data.breachStart, base.Data.breachDest, breachRadius, walkMargin, useAvoidGrid);
                 }
                 pawnsRangedDestructive.Clear();
@@ -355,10 +355,10 @@ namespace solleTec
                 // Starts at 12 and is lowered to the shortest range among ranged destroyers, so
                 // they fire from where all of them can reach.
                 base.Data.maxRange = 12f;
-                int num = 0;
-                for (int j = 0; j < list3.Count; j++)
+                int destroyerCount = 0;
+                for (int j = 0; j < raiders.Count; j++)
                 {
-                    Pawn pawn = list3[j];
+                    Pawn pawn = raiders[j];
                     // Pawns that cannot reach the breach start are left out of the breach and just
                     // assault.
                     if (!pawn.CanReach(base.Data.breachStart, Verse.AI.PathEndMode.OnCell, Danger.Deadly))
@@ -369,7 +369,7 @@ namespace solleTec
                     Verb verb = pawn.FindVerbToUseForBreaching();
                     // At most 5 destroyers are counted for ranged pawns and 6 for melee pawns; the
                     // rest escort.
-                    if (verb == null || (!verb.IsMeleeAttack && num >= 5) || (verb.IsMeleeAttack && num >= 6))
+                    if (verb == null || (!verb.IsMeleeAttack && destroyerCount >= 5) || (verb.IsMeleeAttack && destroyerCount >= 6))
                     {
                         pawnsEscort.Add(pawn);
                     }
@@ -381,12 +381,12 @@ namespace solleTec
                     {
                         if (verb.IsMeleeAttack)
                         {
-                            num++;
+                            destroyerCount++;
                             pawnsMeleeDestructive.Add(pawn);
                         }
                         else
                         {
-                            num++;
+                            destroyerCount++;
                             pawnsRangedDestructive.Add(pawn);
                             base.Data.maxRange = Math.Min(base.Data.maxRange, verb.verbProps.range);
                         }
@@ -400,19 +400,19 @@ namespace solleTec
                         pawnsRangedGeneral.Add(pawn);
                     }
                 }
-                bool flag = pawnsMeleeDestructive.Any();
+                bool hasMeleeDestroyers = pawnsMeleeDestructive.Any();
                 if (pawnsRangedDestructive.Any())
                 {
                     // Ranged destroyers lead unless there are more melee destroyers than ranged
                     // ones.
-                    if (!flag || pawnsMeleeDestructive.Count <= pawnsRangedDestructive.Count)
+                    if (!hasMeleeDestroyers || pawnsMeleeDestructive.Count <= pawnsRangedDestructive.Count)
                     {
                         BalanceAndSetDuties(base.Data.breachDest, pawnsRangedDestructive, pawnSoloAttackers, pawnsRangedGeneral, pawnsMeleeDestructive, pawnsEscort, base.Data.breachDest);
                         SetBackupDuty(pawnsLost);
                         return;
                     }
                 }
-                if (flag)
+                if (hasMeleeDestroyers)
                 {
                     BalanceAndSetDuties(base.Data.breachDest, pawnsMeleeDestructive, pawnSoloAttackers, pawnsRangedDestructive, pawnsRangedGeneral, pawnsEscort, base.Data.breachDest);
                     SetBackupDuty(pawnsLost);
