@@ -45,9 +45,9 @@ namespace solleTec
 
         protected override Verse.AI.Job TryGiveJob(Pawn pawn)
         {
-            Pawn pawn2 = FindPawnToEscort(pawn);
+            Pawn escortee = FindPawnToEscort(pawn);
 
-            if (pawn2 == null) { return null; }
+            if (escortee == null) { return null; }
 
             // The base follow job is built from the follower, which resolves the escort target itself.
             Verse.AI.Job job = base.TryGiveJob(pawn);

@@ -23,11 +23,11 @@ namespace solleTec
             {
                 return false;
             }
-            Pawn pawn2 = (Pawn)targetA;
+            Pawn prisoner = (Pawn)targetA;
             PrisonerInteractionModeDef prisonerInteractionModeDef = null;
-            if (pawn2.guest != null)
+            if (prisoner.guest != null)
             {
-                prisonerInteractionModeDef = pawn2.guest.interactionMode;
+                prisonerInteractionModeDef = prisoner.guest.interactionMode;
             }
             if (prisonerInteractionModeDef == null)
             {
@@ -37,7 +37,7 @@ namespace solleTec
             {
                 return false;
             }
-            if (prisonerInteractionModeDef == KUKKOLO_DefOf.KUKKOLO_EducationMode && !pawn2.guest.ScheduledForInteraction)
+            if (prisonerInteractionModeDef == KUKKOLO_DefOf.KUKKOLO_EducationMode && !prisoner.guest.ScheduledForInteraction)
             {
                 JobFailReason.Is("KUKKOLO_WorkGiver_PrisonerInteractedTooRecently".Translate(), null);
                 return false;
@@ -55,10 +55,10 @@ namespace solleTec
                 JobFailReason.Is("KUKKOLO_TargetisNotPawn".Translate(), null);
                 return null;
             }
-            Pawn pawn2 = (Pawn)targetA;
+            Pawn prisoner = (Pawn)targetA;
             // Repeats the schedule check from HasJobOnThing, because JobOnThing can be called
             // without it.
-            if ((pawn2.guest.interactionMode == KUKKOLO_DefOf.KUKKOLO_EducationMode && !pawn2.guest.ScheduledForInteraction) || (!pawn.health.capacities.CapableOf(PawnCapacityDefOf.Manipulation) || !pawn.CanReserve(targetA, 1, -1, null, false)))
+            if ((prisoner.guest.interactionMode == KUKKOLO_DefOf.KUKKOLO_EducationMode && !prisoner.guest.ScheduledForInteraction) || (!pawn.health.capacities.CapableOf(PawnCapacityDefOf.Manipulation) || !pawn.CanReserve(targetA, 1, -1, null, false)))
             {
                 return null;
             }
@@ -99,21 +99,21 @@ namespace solleTec
             }
             // The int overload excludes the upper bound, so this gives 5 to 9 blows.
             job.maxNumMeleeAttacks = UnityEngine.Random.Range(5, 10);
-            if (pawn2.health != null && pawn2.health.hediffSet != null && pawn2.health.hediffSet.hediffs != null)
+            if (prisoner.health != null && prisoner.health.hediffSet != null && prisoner.health.hediffSet.hediffs != null)
             {
-                var num = pawn2.health.LethalDamageThreshold;
-                var num2 = 0f;
-                for (int i = 0; i < pawn2.health.hediffSet.hediffs.Count; i++)
+                var lethalThreshold = prisoner.health.LethalDamageThreshold;
+                var injurySeverity = 0f;
+                for (int i = 0; i < prisoner.health.hediffSet.hediffs.Count; i++)
                 {
-                    if (pawn2.health.hediffSet.hediffs[i] is Hediff_Injury)
+                    if (prisoner.health.hediffSet.hediffs[i] is Hediff_Injury)
                     {
-                        num2 += pawn2.health.hediffSet.hediffs[i].Severity;
+                        injurySeverity += prisoner.health.hediffSet.hediffs[i].Severity;
                     }
                 }
                 // Leaves a margin of 5 blows at 5 damage each. Example: threshold 100 with 40
                 // injury severity gives 60 / 5 - 5 = 7 blows. The int cast applies before the
                 // division.
-                var canhit = (int)(num - num2) / 5 - 5;
+                var canhit = (int)(lethalThreshold - injurySeverity) / 5 - 5;
                 if (canhit < 1)
                 {
                     JobFailReason.Is("KUKKOLO_PrisonerIsDying".Translate(), null);
