@@ -78,25 +78,25 @@ namespace solleTec
 				{
 					// Official factions scale loot points by 0.1 per non-animal player pawn of
 					// non-official race, capped at ×2, e.g. 3 such pawns gives ×1.3.
-					float num = Mathf.Min(1f + 
+					float lootFactor = Mathf.Min(1f + 
 					                      0.1f * parms.target.PlayerPawnsForStoryteller.Count(x => x != null &&
 						                      x.kindDef != null && x.kindDef.race != null && x.kindDef.race.race != null &&
 						                      !x.kindDef.race.race.Animal &&
 						                      x.kindDef.race != null && x.kindDef.race.modContentPack != null &&
 						                      !x.kindDef.race.modContentPack.IsOfficialMod), 2f);
-					points *= num;
+					points *= lootFactor;
 				}
 				if (parms.faction.def.modContentPack.PackageId != null && 
 				    !parms.faction.def.modContentPack.PackageId.StartsWith("Fablewright".ToLower()))
 				{
 					// Factions outside the given package prefix scale by 0.5 per player pawn of
 					// that prefix's races, capped at ×4. Both factors multiply.
-					float num = Mathf.Min(1f + 
+					float lootFactor = Mathf.Min(1f + 
 					                      0.5f * parms.target.PlayerPawnsForStoryteller.Count(x => x != null &&
 						                      x.kindDef != null && x.kindDef.race != null && x.kindDef.race != null && 
 						                      x.kindDef.race.modContentPack != null &&
 						                      x.kindDef.race.modContentPack.PackageId.StartsWith("Fablewright".ToLower())), 4f);
-					points *= num;
+					points *= lootFactor;
 				}
 			}
 

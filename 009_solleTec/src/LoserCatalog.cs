@@ -89,7 +89,7 @@ namespace solleTec
                 // pawns are kept.
                 if (LoserCatalog.loserDictionary.Values.Any(x => x.erasedtime + 180000 > Find.TickManager.TicksGame))
                 {
-                    List<Pawn> enumerable = PawnsFinder.AllMapsWorldAndTemporary_Alive.Where(delegate (Pawn x)
+                    List<Pawn> sleepers = PawnsFinder.AllMapsWorldAndTemporary_Alive.Where(delegate (Pawn x)
                     {
                         if (x != null && loserDictionary.ContainsKey(x.thingIDNumber))
                         {
@@ -106,18 +106,18 @@ namespace solleTec
 
                     // Walks the list backwards by index. The list is a snapshot, so nothing is
                     // removed from it here.
-                    for (int num = enumerable.Count() - 1; num >= 0; num--)
+                    for (int i = sleepers.Count() - 1; i >= 0; i--)
                     {
                         // Motes are only made for pawns on the map currently viewed. Nightmares
                         // below apply to every asleep pawn in the list.
-                        if (enumerable[num].Map == Current.Game.CurrentMap)
+                        if (sleepers[i].Map == Current.Game.CurrentMap)
                         {
-                            if (!gunyaaMoteDictionary.ContainsKey(enumerable[num].thingIDNumber))
+                            if (!gunyaaMoteDictionary.ContainsKey(sleepers[i].thingIDNumber))
                             {
                                 // Pushes the mote's lastMaintainTick past its lifespan plus 20
                                 // ticks, so it stays up between the 60-tick checks. For example, a
                                 // 2-second lifespan gives now + 120 + 20 = now + 140.
-                                Mote mote = MoteMaker.MakeStaticMote(enumerable[num].TrueCenter(), enumerable[num].Map, KUKKOLO_DefOf.KUKKOLO_Mote_Bestow);
+                                Mote mote = MoteMaker.MakeStaticMote(sleepers[i].TrueCenter(), sleepers[i].Map, KUKKOLO_DefOf.KUKKOLO_Mote_Bestow);
                                 FieldInfo fi = AccessTools.Field(typeof(Mote), "lastMaintainTick");
                                 if (fi != null && mote != null)
                                 {
@@ -126,11 +126,11 @@ namespace solleTec
                                     fi.SetValue(mote, Find.TickManager.TicksGame + (int)(ticksToTakeInSeconds * 60f) + 20);
                                 }
 
-                                gunyaaMoteDictionary[enumerable[num].thingIDNumber] = mote;
+                                gunyaaMoteDictionary[sleepers[i].thingIDNumber] = mote;
                             }
-                            else if (gunyaaMoteDictionary[enumerable[num].thingIDNumber] == null || gunyaaMoteDictionary[enumerable[num].thingIDNumber].Destroyed)
+                            else if (gunyaaMoteDictionary[sleepers[i].thingIDNumber] == null || gunyaaMoteDictionary[sleepers[i].thingIDNumber].Destroyed)
                             {
-                                Mote mote = MoteMaker.MakeStaticMote(enumerable[num].TrueCenter(), enumerable[num].Map, KUKKOLO_DefOf.KUKKOLO_Mote_Bestow);
+                                Mote mote = MoteMaker.MakeStaticMote(sleepers[i].TrueCenter(), sleepers[i].Map, KUKKOLO_DefOf.KUKKOLO_Mote_Bestow);
                                 FieldInfo fi = AccessTools.Field(typeof(Mote), "lastMaintainTick");
                                 if (fi != null && mote != null)
                                 {
@@ -139,42 +139,42 @@ namespace solleTec
                                     fi.SetValue(mote, Find.TickManager.TicksGame + (int)(ticksToTakeInSeconds * 60f) + 20);
                                 }
 
-                                gunyaaMoteDictionary[enumerable[num].thingIDNumber] = mote;
+                                gunyaaMoteDictionary[sleepers[i].thingIDNumber] = mote;
                             }
                         }
 
                         // Per sleeping pawn, this is a mean time of 10000 ticks checked over a
                         // 60-tick span. That gives roughly a 60/10000 chance on each 60-tick
                         // check.
-                        if (enumerable.Any() && Rand.MTBEventOccurs(10000, 1, 60))
+                        if (sleepers.Any() && Rand.MTBEventOccurs(10000, 1, 60))
                         {
                             // A pawn gets at most one nightmare per 25000 ticks. Its last
                             // nightmare tick is stored in nightmareDictionary at the end of this
                             // block.
-                            if (!nightmareDictionary.ContainsKey(enumerable[num].thingIDNumber) || (nightmareDictionary.ContainsKey(enumerable[num].thingIDNumber) && nightmareDictionary[enumerable[num].thingIDNumber] + (25000) < Find.TickManager.TicksGame))
+                            if (!nightmareDictionary.ContainsKey(sleepers[i].thingIDNumber) || (nightmareDictionary.ContainsKey(sleepers[i].thingIDNumber) && nightmareDictionary[sleepers[i].thingIDNumber] + (25000) < Find.TickManager.TicksGame))
                             {
-                                Hediff hediff = Tool.AddHediff(enumerable[num], Tool.InsomniaDueToNightmare());
+                                Hediff hediff = Tool.AddHediff(sleepers[i], Tool.InsomniaDueToNightmare());
                                 // Severity ends up in 0.6..1.0.
                                 hediff.Severity = 0.6f + Rand.Range(0f, 0.4f);
                                 //refresh
-                                if (gunyaaMoteDictionary.ContainsKey(enumerable[num].thingIDNumber) && gunyaaMoteDictionary[enumerable[num].thingIDNumber] != null && !gunyaaMoteDictionary[enumerable[num].thingIDNumber].Destroyed)
+                                if (gunyaaMoteDictionary.ContainsKey(sleepers[i].thingIDNumber) && gunyaaMoteDictionary[sleepers[i].thingIDNumber] != null && !gunyaaMoteDictionary[sleepers[i].thingIDNumber].Destroyed)
                                 {
                                     // Destroying the mote lets the next 60-tick pass create a
                                     // fresh one, which the "else if" branch handles.
-                                    gunyaaMoteDictionary[enumerable[num].thingIDNumber].Destroy(DestroyMode.Vanish);
+                                    gunyaaMoteDictionary[sleepers[i].thingIDNumber].Destroy(DestroyMode.Vanish);
                                 }
                                 // Only a pawn still flagged erased gets its memories back. The
                                 // flag is cleared first, so the symptoms and memories are applied
                                 // once. A pawn inside the 180000-tick window with the flag already
                                 // false only gets the insomnia.
-                                if (loserDictionary[enumerable[num].thingIDNumber].erased)//不幸にも記憶が蘇ってしまった
+                                if (loserDictionary[sleepers[i].thingIDNumber].erased)//不幸にも記憶が蘇ってしまった
                                 {
-                                    loserDictionary[enumerable[num].thingIDNumber].erased = false;
-                                    Tool.EngraveSymptoms(enumerable[num]);
-                                    Tool.Remember(enumerable[num]);
+                                    loserDictionary[sleepers[i].thingIDNumber].erased = false;
+                                    Tool.EngraveSymptoms(sleepers[i]);
+                                    Tool.Remember(sleepers[i]);
                                 }
 
-                                nightmareDictionary[enumerable[num].thingIDNumber] = Find.TickManager.TicksGame;
+                                nightmareDictionary[sleepers[i].thingIDNumber] = Find.TickManager.TicksGame;
                             }
                         }
                     }
