@@ -122,44 +122,44 @@ namespace solleTec
 
             if (savedRemovedDefs != null && ActionWriteSettings != null)
             {
-                var ar = savedRemovedDefs.GetValue(null) as IEnumerable<object>;
+                var removedEntries = savedRemovedDefs.GetValue(null) as IEnumerable<object>;
 
-                if (ar != null && ModOption.GetSettings() != null)
+                if (removedEntries != null && ModOption.GetSettings() != null)
                 {
-                    var ar2 = new HashSet<string>();
+                    var keptEntries = new HashSet<string>();
 
-                    var ar3 = new HashSet<string>();
+                    var allEntries = new HashSet<string>();
 
                     if (ModOption.GetSettings().defs == null)
                     {
                         ModOption.GetSettings().defs = new HashSet<string>();
                     }
 
-                    foreach (var item in ar)
+                    foreach (var item in removedEntries)
                     {
-                        if (item is string s1)
+                        if (item is string entry)
                         {
                             // Entries are read as "TypeName/defName": the type is the text before
                             // the first slash and the name is the text after the last.
-                            int ii = s1.LastIndexOf('/');
+                            int lastSlash = entry.LastIndexOf('/');
 
-                            string defName = s1.Substring(ii + 1);
+                            string defName = entry.Substring(lastSlash + 1);
 
-                            int ii2 = s1.IndexOf('/');
+                            int firstSlash = entry.IndexOf('/');
                             
-                            Def def = GenDefDatabase.GetDefSilentFail(AccessTools.TypeByName(s1.Substring(0, ii2)), defName);
+                            Def def = GenDefDatabase.GetDefSilentFail(AccessTools.TypeByName(entry.Substring(0, firstSlash)), defName);
 
-                            ar3.Add(s1);
+                            allEntries.Add(entry);
 
                             // Unknown defs stay in the list, because they cannot be shown to
                             // belong to this add-on.
                             if (def == null || !(def.modContentPack?.PackageId.ToLower() == ModOption.GetSettings()?.Mod?.Content?.PackageId?.ToLower() || (defOfs != null && defOfs.Any(x => x?.defName == def.defName))))
                             {
-                                ar2.Add(s1);
+                                keptEntries.Add(entry);
                             }
                             else
                             {
-                                ModOption.GetSettings().defs.Add(s1);
+                                ModOption.GetSettings().defs.Add(entry);
                             }
                         }
                     }
@@ -168,15 +168,15 @@ namespace solleTec
                     {
                         // On close, remembered entries that are no longer in the removal list are
                         // dropped, so items the player un-removed are not re-added later.
-                        ModOption.GetSettings().defs.IntersectWith(ar3);
+                        ModOption.GetSettings().defs.IntersectWith(allEntries);
                         ModOption.GetSettings().Write();
                     }
 
 
                     // The list is rewritten and saved only when something was filtered out.
-                    if (ar3.Count() != ar2.Count())
+                    if (allEntries.Count() != keptEntries.Count())
                     {
-                        savedRemovedDefs.SetValue(null, ar2);
+                        savedRemovedDefs.SetValue(null, keptEntries);
                         ActionWriteSettings?.Invoke();
                     }
                }
@@ -268,28 +268,28 @@ namespace solleTec
 
                                 if (savedRemovedDefs != null && ActionWriteSettings != null)
                                 {
-                                    var ar = savedRemovedDefs.GetValue(null) as IEnumerable<object>;
+                                    var removedEntries = savedRemovedDefs.GetValue(null) as IEnumerable<object>;
 
-                                    if (ar != null && ModOption.GetSettings() != null)
+                                    if (removedEntries != null && ModOption.GetSettings() != null)
                                     {
                                         if (ModOption.GetSettings().defs == null)
                                         {
                                             ModOption.GetSettings().defs = new HashSet<string>();
                                         }
 
-                                        var ar2 = new HashSet<string>();
+                                        var mergedEntries = new HashSet<string>();
                                         // Starts from the remembered entries so they reappear in
                                         // the dialog.
-                                        ar2.AddRange(ModOption.GetSettings().defs);
-                                        foreach (var item in ar)
+                                        mergedEntries.AddRange(ModOption.GetSettings().defs);
+                                        foreach (var item in removedEntries)
                                         {
-                                            if (item is string s1)
+                                            if (item is string entry)
                                             {
-                                                ar2.Add(s1);
+                                                mergedEntries.Add(entry);
                                             }
                                         }
 
-                                        savedRemovedDefs.SetValue(null, ar2);
+                                        savedRemovedDefs.SetValue(null, mergedEntries);
                                         
                                         // Re-runs list processing so the dialog reflects the
                                         // merged list.
