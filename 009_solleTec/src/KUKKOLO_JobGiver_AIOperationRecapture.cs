@@ -159,7 +159,7 @@ namespace solleTec
             else if(breachingTarget.firingPosition.IsValid)
             {
                 Thing thing = breachingTarget.target;
-                IntVec3 intVec = breachingTarget.firingPosition;
+                IntVec3 firingPosition = breachingTarget.firingPosition;
 
                 float explosionRadius = 0f;
 
@@ -241,11 +241,11 @@ namespace solleTec
                     if (verb.IsMeleeAttack)
                     {
 
-                        Verse.AI.Job job3 = JobMaker.MakeJob(JobDefOf.AttackMelee, thing, intVec);
-                        job3.verbToUse = verb;
-                        job3.locomotionUrgency = LocomotionUrgency.Sprint;
-                        BreachingUtility.FinalizeTrashJob(job3);
-                        return job3;
+                        Verse.AI.Job meleeJob = JobMaker.MakeJob(JobDefOf.AttackMelee, thing, firingPosition);
+                        meleeJob.verbToUse = verb;
+                        meleeJob.locomotionUrgency = LocomotionUrgency.Sprint;
+                        BreachingUtility.FinalizeTrashJob(meleeJob);
+                        return meleeJob;
                     }
                     else if (lord != null && lordJob != null && verb.verbProps != null && verb.verbProps.defaultProjectile != null && lord != null && lord.ownedPawns != null)
                     {
@@ -266,13 +266,13 @@ namespace solleTec
 
                     // When the firing cell cannot be stood on or reserved, the shot job gets no
                     // fixed cell.
-                    bool canStandAtShootingPosition = GenGrid.Standable(intVec, pawn.Map) && pawn.Map.pawnDestinationReservationManager.CanReserve(intVec, pawn);
-                    Verse.AI.Job job2 = JobMaker.MakeJob(JobDefOf.UseVerbOnThing, thing, canStandAtShootingPosition ? intVec : IntVec3.Invalid);
-                    job2.verbToUse = verb;
-                    job2.preventFriendlyFire = true;
-                    job2.locomotionUrgency = LocomotionUrgency.Jog;
-                    BreachingUtility.FinalizeTrashJob(job2);
-                    return job2;
+                    bool canStandAtShootingPosition = GenGrid.Standable(firingPosition, pawn.Map) && pawn.Map.pawnDestinationReservationManager.CanReserve(firingPosition, pawn);
+                    Verse.AI.Job shootJob = JobMaker.MakeJob(JobDefOf.UseVerbOnThing, thing, canStandAtShootingPosition ? firingPosition : IntVec3.Invalid);
+                    shootJob.verbToUse = verb;
+                    shootJob.preventFriendlyFire = true;
+                    shootJob.locomotionUrgency = LocomotionUrgency.Jog;
+                    BreachingUtility.FinalizeTrashJob(shootJob);
+                    return shootJob;
                 }
             }
 
@@ -399,9 +399,9 @@ namespace solleTec
                         {
                             if (ownerOrMe.Position.IsValid && ownerOrMe.Map != null && !ownerOrMe.Destroyed && Tool.CanReservePlus(pawn, ownerOrMe, 1, 1, null))
                             {
-                                Verse.AI.Job job3 = JobMaker.MakeJob(KUKKOLO_DefOf.KUKKOLO_Unleash, ownerOrMe);
-                                job3.locomotionUrgency = LocomotionUrgency.Sprint;
-                                return job3;
+                                Verse.AI.Job unleashJob = JobMaker.MakeJob(KUKKOLO_DefOf.KUKKOLO_Unleash, ownerOrMe);
+                                unleashJob.locomotionUrgency = LocomotionUrgency.Sprint;
+                                return unleashJob;
                             }
                         }
                     }

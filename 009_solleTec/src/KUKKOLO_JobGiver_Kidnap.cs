@@ -49,28 +49,28 @@ namespace solleTec
             }
             else if (KidnapAIUtility.TryFindGoodKidnapVictim(pawn, 9f, out kidnapee) && kidnapee != null)
             {
-                Job job2 = JobMaker.MakeJob(JobDefOf.Kidnap);
-                job2.targetA = kidnapee;
-                job2.targetB = exitSpot;
-                job2.count = 1;
-                job2.locomotionUrgency = LocomotionUrgency.Walk;
-                return job2;
+                Job kidnapJob = JobMaker.MakeJob(JobDefOf.Kidnap);
+                kidnapJob.targetA = kidnapee;
+                kidnapJob.targetB = exitSpot;
+                kidnapJob.count = 1;
+                kidnapJob.locomotionUrgency = LocomotionUrgency.Walk;
+                return kidnapJob;
             }
-            Thing t;
+            Thing loot;
             // Stealing is skipped while the pawn is in dangerous combat. Kidnapping and rescue
             // have no such check.
-            if (StealAIUtility.TryFindBestItemToSteal(pawn.Position, pawn.Map, 30f, out t, pawn, null) && !pawn.InDangerousCombat())
+            if (StealAIUtility.TryFindBestItemToSteal(pawn.Position, pawn.Map, 30f, out loot, pawn, null) && !pawn.InDangerousCombat())
             {
-                Job job3 = JobMaker.MakeJob(JobDefOf.Steal);
-                job3.targetA = t;
-                job3.targetB = exitSpot;
+                Job stealJob = JobMaker.MakeJob(JobDefOf.Steal);
+                stealJob.targetA = loot;
+                stealJob.targetB = exitSpot;
                 // Takes as many units as carrying capacity allows, capped at the stack size. For
                 // example, capacity 75 and volume per unit 0.5 allow 150 units, so a stack of 40
                 // gives a count of 40. If the volume per unit is above the capacity, the count
                 // drops to 0.
-                job3.count = Mathf.Min(t.stackCount, (int)(pawn.GetStatValue(StatDefOf.CarryingCapacity) / t.def.VolumePerUnit));
-                job3.locomotionUrgency = LocomotionUrgency.Walk;
-                return job3;
+                stealJob.count = Mathf.Min(loot.stackCount, (int)(pawn.GetStatValue(StatDefOf.CarryingCapacity) / loot.def.VolumePerUnit));
+                stealJob.locomotionUrgency = LocomotionUrgency.Walk;
+                return stealJob;
             }
             return null;
         }
