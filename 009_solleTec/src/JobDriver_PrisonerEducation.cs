@@ -229,7 +229,7 @@ namespace solleTec
 
                 yield return destroyMedicine;
                 //Apply medicine
-                Toil toil1 = Toils_General.DoAtomic(delegate
+                Toil applyMedicine = Toils_General.DoAtomic(delegate
                 {
                     if (Prisoner != null && Prisoner.RaceProps != null && Prisoner.RaceProps.IsFlesh && Prisoner.health != null && Prisoner.health.hediffSet != null && Prisoner.health.hediffSet.hediffs != null)
                     {
@@ -257,7 +257,7 @@ namespace solleTec
                         }
                     }
                 });
-                yield return toil1;
+                yield return applyMedicine;
             }
             else
             {
@@ -265,7 +265,7 @@ namespace solleTec
             }
 
 
-            Toil toil2 = Toils_General.DoAtomic(delegate
+            Toil ignoreHostility = Toils_General.DoAtomic(delegate
             {
                 if (pawn.playerSettings != null)
                 {
@@ -278,7 +278,7 @@ namespace solleTec
                     pawn.playerSettings.hostilityResponse = HostilityResponseMode.Ignore;
                 }
             });
-            yield return toil2;
+            yield return ignoreHostility;
 
 
 

@@ -44,22 +44,22 @@ namespace solleTec
                 // counsellor, which the original Apply just added on failure.
                 if (target.Pawn.interactions != null && target.Pawn.needs != null && target.Pawn.needs.mood != null && target.Pawn.needs.mood.thoughts != null && target.Pawn.needs.mood.thoughts.memories != null && target.Pawn.needs.mood.thoughts.memories.Memories != null && __instance != null && __instance.parent != null && __instance.parent.pawn != null && __instance.Props != null && __instance.Props.failedThoughtRecipient != null && target.Pawn.needs.mood.thoughts.memories.Memories.Any(x => x != null && x.def != null && x.def.defName == __instance.Props.failedThoughtRecipient.defName && x.otherPawn != null && x.otherPawn.thingIDNumber == __instance.parent.pawn.thingIDNumber))
                 {
-                    int physical_value1 = 0;
-                    int physical_value2 = 0;
+                    int counselorMelee = 0;
+                    int targetMelee = 0;
 
                     if(target.Pawn.skills != null && target.Pawn.skills.GetSkill(SkillDefOf.Melee) != null)
                     {
-                        physical_value2 = target.Pawn.skills.GetSkill(SkillDefOf.Melee).levelInt;
+                        targetMelee = target.Pawn.skills.GetSkill(SkillDefOf.Melee).levelInt;
                     }
 
                     if (__instance.parent.pawn.skills != null && __instance.parent.pawn.skills.GetSkill(SkillDefOf.Melee) != null)
                     {
-                        physical_value1 = __instance.parent.pawn.skills.GetSkill(SkillDefOf.Melee).levelInt;
+                        counselorMelee = __instance.parent.pawn.skills.GetSkill(SkillDefOf.Melee).levelInt;
                     }
 
                     // A fight starts only when the target's melee level is strictly higher; equal
                     // levels, e.g. 8 against 8, lead to the insult spree instead.
-                    if (target.Pawn.interactions.SocialFightPossible(__instance.parent.pawn) && physical_value2 > physical_value1)
+                    if (target.Pawn.interactions.SocialFightPossible(__instance.parent.pawn) && targetMelee > counselorMelee)
                     {
                         if (target.Pawn.mindState != null && target.Pawn.mindState.mentalStateHandler != null)
                         {

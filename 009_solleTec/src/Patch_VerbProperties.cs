@@ -45,12 +45,12 @@ namespace solleTec
 						{
 							if (attacker.health != null && attacker.health.hediffSet != null && attacker.health.hediffSet.hediffs != null)
 							{
-								Hediff hediff1 = attacker.health.hediffSet.hediffs.Where(x => x != null && x.def != null && x.def.defName == KUKKOLO_DefOf.KUKKOLO_Crack_Of_Unwaveringly_Loyal.defName).FirstOrDefault();
+								Hediff crack = attacker.health.hediffSet.hediffs.Where(x => x != null && x.def != null && x.def.defName == KUKKOLO_DefOf.KUKKOLO_Crack_Of_Unwaveringly_Loyal.defName).FirstOrDefault();
 
 								// A loyalty crack with severity 0.8 or more gives a tenfold
 								// cooldown. Below that, or with no crack, the cooldown is tripled.
 								// For example, 2.0 s becomes 20 s or 6 s.
-								if (hediff1 != null && hediff1.Severity >= 0.8f)
+								if (crack != null && crack.Severity >= 0.8f)
 								{
 									__result *= 10f;
 									return;
