@@ -121,7 +121,7 @@ public class KUKKOLO_DuressRequest : GameComponent
             {
                 // A pawn bleeding out within a day or left to die counts as abandoned: the quest
                 // fails, goodwill drops by 200 and rancor starts.
-                if (HealthUtility.TicksUntilDeathDueToBloodLoss(quest.AccepterPawn) < 60000 || PawnBanishUtility.WouldBeLeftToDie(quest.AccepterPawn, quest.AccepterPawn.Tile) == true)
+                if (HealthUtility.TicksUntilDeathDueToBloodLoss(quest.AccepterPawn) < GenDate.TicksPerDay || PawnBanishUtility.WouldBeLeftToDie(quest.AccepterPawn, quest.AccepterPawn.Tile) == true)
                 {
                     KUKKOLO_DuressRequest.Rejection(quest);
 
