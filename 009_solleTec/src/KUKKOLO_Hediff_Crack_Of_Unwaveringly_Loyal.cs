@@ -121,14 +121,14 @@ namespace solleTec
                 {
                     Tool.Register(pawn);
                 }
-                bool boo = false;
+                bool acceptedDuress = false;
                 // Only an ongoing KUKKOLO_DuressRequest quest accepted by this very pawn counts;
                 // the first match is enough.
                 foreach (Quest quest in Find.QuestManager.QuestsListForReading.Where(x => x != null && x.root != null && x.root.defName == "KUKKOLO_DuressRequest" && x.State == QuestState.Ongoing))
                 {
                     if (quest != null && quest.AccepterPawn != null && quest.AccepterPawn == pawn)
                     {
-                        boo = true;
+                        acceptedDuress = true;
                         break;
                     }
                 }
@@ -136,7 +136,7 @@ namespace solleTec
                 // least 0.99, so severity can pass a lower def.maxSeverity. Example: with
                 // maxSeverity 0.7, a value of 0.95 stays 0.95 here but would clamp to 0.7
                 // otherwise.
-                if (boo || LoserCatalog.loserDictionary[pawn.thingIDNumber].readyRecapture)
+                if (acceptedDuress || LoserCatalog.loserDictionary[pawn.thingIDNumber].readyRecapture)
                 {
                     severityInt = Mathf.Clamp(value, base.def.minSeverity, Mathf.Max(base.def.maxSeverity, 0.99f));
                 }

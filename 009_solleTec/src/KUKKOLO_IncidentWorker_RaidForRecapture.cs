@@ -11,8 +11,8 @@ namespace solleTec
 	{
 		protected override bool TryExecuteWorker(IncidentParms parms)
 		{
-			List<Pawn> list;
-			if (!TryGenerateRaidInfoPlus(parms, out list))
+			List<Pawn> pawns;
+			if (!TryGenerateRaidInfoPlus(parms, out pawns))
 			{
 				return false;
 			}
@@ -21,12 +21,12 @@ namespace solleTec
 			// Raiders controlled by a player pawn get no lord here.
 			if (parms.controllerPawn == null || parms.controllerPawn.Faction != Faction.OfPlayer)
 			{
-				parms.raidStrategy.Worker.MakeLords(parms, list);
+				parms.raidStrategy.Worker.MakeLords(parms, pawns);
 			}
 			LessonAutoActivator.TeachOpportunity(ConceptDefOf.EquippingWeapons, OpportunityType.Critical);
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < pawns.Count; i++)
 			{
-				Pawn pawn = list[i];
+				Pawn pawn = pawns[i];
 				if (pawn.apparel != null)
 				{
 					if (pawn.apparel.WornApparel.Any((Apparel ap) => ap.def == ThingDefOf.Apparel_ShieldBelt))

@@ -165,12 +165,12 @@ namespace solleTec
                 Lord lord = pawn.GetLord();
                 if (lord != null)
                 {
-                    var kk = lord.LordJob as KUKKOLO_LordJob_OperationRecapture;
-                    kk.unleasherdTick = Find.TickManager.TicksGame;
-                    KUKKOLO_LordToil_OperationRecapture toil2 = lord.CurLordToil as KUKKOLO_LordToil_OperationRecapture;
-                    if (toil2 != null)
+                    var lordJob = lord.LordJob as KUKKOLO_LordJob_OperationRecapture;
+                    lordJob.unleasherdTick = Find.TickManager.TicksGame;
+                    KUKKOLO_LordToil_OperationRecapture recaptureToil = lord.CurLordToil as KUKKOLO_LordToil_OperationRecapture;
+                    if (recaptureToil != null)
                     {
-                        toil2.UpdateAllDuties();
+                        recaptureToil.UpdateAllDuties();
                     }
                 }
             });

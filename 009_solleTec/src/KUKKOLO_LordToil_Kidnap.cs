@@ -13,10 +13,10 @@ namespace solleTec
         {
             // Null entries in ownedPawns are skipped so that every remaining pawn can be given the
             // kidnap duty without a null check in the loop.
-            var from = new List<Pawn>(lord.ownedPawns.Where((Pawn x) => x != null));
-            for (int i = 0; i < from.Count(); i++)
+            var raiders = new List<Pawn>(lord.ownedPawns.Where((Pawn x) => x != null));
+            for (int i = 0; i < raiders.Count(); i++)
             {
-                from[i].mindState.duty = new PawnDuty(KUKKOLO_DefOf.KUKKOLO_Kidnap);
+                raiders[i].mindState.duty = new PawnDuty(KUKKOLO_DefOf.KUKKOLO_Kidnap);
             }
         }
     }

@@ -278,19 +278,19 @@ namespace solleTec
                             p.mindState.duty = new PawnDuty(KUKKOLO_DefOf.KUKKOLO_Retreat);
                         }
 
-                        List<Pawn> list = new List<Pawn>(lord.ownedPawns.Where(x => x != null));
-                        list = list.Except(maybeCarriers).ToList();
+                        List<Pawn> otherRaiders = new List<Pawn>(lord.ownedPawns.Where(x => x != null));
+                        otherRaiders = otherRaiders.Except(maybeCarriers).ToList();
 
-                        for (int i = 0; i < list.Count(); i++)
+                        for (int i = 0; i < otherRaiders.Count(); i++)
                         {
                             // Once the captive is in hand, only roughly the first half of the
                             // rest, at least four, stay as escorts; the others may be sent
                             // kidnapping.
-                            if (!noPawnWantKidnap || i <= Math.Max(list.Count() / 2, 3))
+                            if (!noPawnWantKidnap || i <= Math.Max(otherRaiders.Count() / 2, 3))
                             {
                                 // Escorts follow a carrier, preferring a living one, then one that
                                 // is carrying a pawn, at a random distance of 6 to 10 cells.
-                                list[i].mindState.duty = new PawnDuty(KUKKOLO_DefOf.KUKKOLO_Escort, maybeCarriers
+                                otherRaiders[i].mindState.duty = new PawnDuty(KUKKOLO_DefOf.KUKKOLO_Escort, maybeCarriers
                                     .OrderByDescending(x => x.health != null && !x.Dead)
                                     .ThenByDescending(x => x.IsCarryingPawn())
                                     .FirstOrDefault(), Random.Range(6f, 10f));
@@ -299,13 +299,13 @@ namespace solleTec
                             {
                                 // Only pawns faster than 3.22 cells per second go kidnapping;
                                 // slower ones keep escorting.
-                                if(list[i].GetStatValue(StatDefOf.MoveSpeed) > 3.22f)
+                                if(otherRaiders[i].GetStatValue(StatDefOf.MoveSpeed) > 3.22f)
                                 {
-                                    list[i].mindState.duty = new PawnDuty(KUKKOLO_DefOf.KUKKOLO_Kidnap);
+                                    otherRaiders[i].mindState.duty = new PawnDuty(KUKKOLO_DefOf.KUKKOLO_Kidnap);
                                 }
                                 else
                                 {
-                                    list[i].mindState.duty = new PawnDuty(KUKKOLO_DefOf.KUKKOLO_Escort, maybeCarriers
+                                    otherRaiders[i].mindState.duty = new PawnDuty(KUKKOLO_DefOf.KUKKOLO_Escort, maybeCarriers
                                     .OrderByDescending(x => x.health != null && !x.Dead)
                                     .ThenByDescending(x => x.IsCarryingPawn())
                                     .FirstOrDefault(), Random.Range(6f, 10f));

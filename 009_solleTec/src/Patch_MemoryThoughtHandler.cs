@@ -47,10 +47,10 @@ namespace solleTec
                         if (d.opinionOffset >= 100 && d.otherPawn != null)
                         {
                             bool canGo = true;
-                            foreach (int int0 in LoserCatalog.loserDictionary[___pawn.thingIDNumber].enmaID)
+                            foreach (int enemyID in LoserCatalog.loserDictionary[___pawn.thingIDNumber].enmaID)
                             {
                                 // A match on ID blocks the memory and skips the name check.
-                                if (int0 == d.OtherPawn().thingIDNumber)
+                                if (enemyID == d.OtherPawn().thingIDNumber)
                                 {
                                     canDo = false;
                                     canGo = false;
@@ -61,9 +61,9 @@ namespace solleTec
                             // by full name string.
                             if (canGo && d.OtherPawn().Name != null)
                             {
-                                foreach (string name0 in LoserCatalog.loserDictionary[___pawn.thingIDNumber].enmaName)
+                                foreach (string enemyName in LoserCatalog.loserDictionary[___pawn.thingIDNumber].enmaName)
                                 {
-                                    if (name0 == d.OtherPawn().Name.ToStringFull)
+                                    if (enemyName == d.OtherPawn().Name.ToStringFull)
                                     {
                                         canDo = false;
                                         break;
