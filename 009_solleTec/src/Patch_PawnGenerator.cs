@@ -37,12 +37,12 @@ namespace solleTec
 				{
 					if (__result.guest.Recruitable)
 					{
-						if (Tool.IsCapable(__result, out int num))
+						if (Tool.IsCapable(__result, out int score))
 						{
-							// The chance to be unrecruitable is 0.9 − 1.2 / 2^(num−1), clamped to
-							// the 0 to 1 range. For example, num 1 gives 0, num 2 gives 0.3, and
-							// num 3 gives 0.6.
-							if (UnityEngine.Random.value <= UnityEngine.Mathf.Clamp(0.9f - 1.2f / UnityEngine.Mathf.Pow(2, num - 1), 0f, 1f))
+							// The chance to be unrecruitable is 0.9 − 1.2 / 2^(score−1), clamped to
+							// the 0 to 1 range. For example, score 1 gives 0, score 2 gives 0.3, and
+							// score 3 gives 0.6.
+							if (UnityEngine.Random.value <= UnityEngine.Mathf.Clamp(0.9f - 1.2f / UnityEngine.Mathf.Pow(2, score - 1), 0f, 1f))
 							{
 								__result.guest.Recruitable = false;
 							}
