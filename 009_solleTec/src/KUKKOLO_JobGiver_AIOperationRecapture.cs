@@ -159,7 +159,7 @@ namespace solleTec
             else if(breachingTarget.firingPosition.IsValid)
             {
                 Thing thing = breachingTarget.target;
-                IntVec3 intVec = breachingTarget.firingPosition;
+                IntVec3 firingPosition = breachingTarget.firingPosition;
 
                 float explosionRadius = 0f;
 
@@ -222,14 +222,14 @@ namespace solleTec
                         }
 
                         // Starts at index 1, so the first building in the list is never tried.
-                        for (int age = 1; age <= destructTargets.Count() - 1; age++)
+                        for (int index = 1; index <= destructTargets.Count() - 1; index++)
                         {
-                            if (!targetCorpsePawn.Position.IsValid || targetCorpsePawn.Map == null || !destructTargets[age].Position.IsValid || destructTargets[age].Map == null) { continue; }
-                            if (ReachabilityUtility.CanReach(pawn, destructTargets[age].Position, destructTargets[age] is Building_Trap ? PathEndMode.OnCell : PathEndMode.Touch, Danger.Deadly, false, false, TraverseMode.NoPassClosedDoors))
+                            if (!targetCorpsePawn.Position.IsValid || targetCorpsePawn.Map == null || !destructTargets[index].Position.IsValid || destructTargets[index].Map == null) { continue; }
+                            if (ReachabilityUtility.CanReach(pawn, destructTargets[index].Position, destructTargets[index] is Building_Trap ? PathEndMode.OnCell : PathEndMode.Touch, Danger.Deadly, false, false, TraverseMode.NoPassClosedDoors))
                             {
-                                if (Tool.CanReservePlus(pawn, destructTargets[age], 1, -1, null, false))
+                                if (Tool.CanReservePlus(pawn, destructTargets[index], 1, -1, null, false))
                                 {
-                                    Verse.AI.Job cantReachJob = JobMaker.MakeJob(KUKKOLO_DefOf.KUKKOLO_Deconstruct, destructTargets[age]);
+                                    Verse.AI.Job cantReachJob = JobMaker.MakeJob(KUKKOLO_DefOf.KUKKOLO_Deconstruct, destructTargets[index]);
                                     cantReachJob.count = 1;
                                     cantReachJob.locomotionUrgency = LocomotionUrgency.Jog;
                                     cantReachJob.ignoreDesignations = true;
@@ -241,11 +241,11 @@ namespace solleTec
                     if (verb.IsMeleeAttack)
                     {
 
-                        Verse.AI.Job job3 = JobMaker.MakeJob(JobDefOf.AttackMelee, thing, intVec);
-                        job3.verbToUse = verb;
-                        job3.locomotionUrgency = LocomotionUrgency.Sprint;
-                        BreachingUtility.FinalizeTrashJob(job3);
-                        return job3;
+                        Verse.AI.Job meleeJob = JobMaker.MakeJob(JobDefOf.AttackMelee, thing, firingPosition);
+                        meleeJob.verbToUse = verb;
+                        meleeJob.locomotionUrgency = LocomotionUrgency.Sprint;
+                        BreachingUtility.FinalizeTrashJob(meleeJob);
+                        return meleeJob;
                     }
                     else if (lord != null && lordJob != null && verb.verbProps != null && verb.verbProps.defaultProjectile != null && lord != null && lord.ownedPawns != null)
                     {
@@ -266,13 +266,13 @@ namespace solleTec
 
                     // When the firing cell cannot be stood on or reserved, the shot job gets no
                     // fixed cell.
-                    bool canStandAtShootingPosition = GenGrid.Standable(intVec, pawn.Map) && pawn.Map.pawnDestinationReservationManager.CanReserve(intVec, pawn);
-                    Verse.AI.Job job2 = JobMaker.MakeJob(JobDefOf.UseVerbOnThing, thing, canStandAtShootingPosition ? intVec : IntVec3.Invalid);
-                    job2.verbToUse = verb;
-                    job2.preventFriendlyFire = true;
-                    job2.locomotionUrgency = LocomotionUrgency.Jog;
-                    BreachingUtility.FinalizeTrashJob(job2);
-                    return job2;
+                    bool canStandAtShootingPosition = GenGrid.Standable(firingPosition, pawn.Map) && pawn.Map.pawnDestinationReservationManager.CanReserve(firingPosition, pawn);
+                    Verse.AI.Job shootJob = JobMaker.MakeJob(JobDefOf.UseVerbOnThing, thing, canStandAtShootingPosition ? firingPosition : IntVec3.Invalid);
+                    shootJob.verbToUse = verb;
+                    shootJob.preventFriendlyFire = true;
+                    shootJob.locomotionUrgency = LocomotionUrgency.Jog;
+                    BreachingUtility.FinalizeTrashJob(shootJob);
+                    return shootJob;
                 }
             }
 
@@ -294,7 +294,7 @@ namespace solleTec
                 LordToilData_AssaultColonyBreaching data = lordToil.Data;
                 BreachingGrid breachingGrid = lordToil.Data.breachingGrid;
                 BreachingTargetData breachingTargetData = pawn.mindState.breachingTarget;
-                bool flag = false;
+                bool changed = false;
 
 
                 if (breachingTargetData != null)
@@ -307,26 +307,26 @@ namespace solleTec
                         (data.soloAttacker != null && pawn != data.soloAttacker))
                     {
                         breachingTargetData = null;
-                        flag = true;
+                        changed = true;
                     }
 
                 }
 
                 if (breachingTargetData == null && data.currentTarget != null)
                 {
-                    flag = true;
+                    changed = true;
                     breachingTargetData = new BreachingTargetData(data.currentTarget, IntVec3.Invalid);
                 }
 
                 // Solo-attack verbs may fire only as the designated solo attacker; other verbs
                 // only when nobody holds that role.
-                bool flag2 = BreachingUtility.IsSoloAttackVerb(verb) ? data.soloAttacker == pawn : data.soloAttacker == null;
-                if (breachingTargetData != null && !breachingTargetData.firingPosition.IsValid && BreachingUtility.CanDamageTarget(verb, breachingTargetData.target) && flag2 && BreachingUtility.TryFindCastPosition(pawn, verb, breachingTargetData.target, out breachingTargetData.firingPosition))
+                bool mayFire = BreachingUtility.IsSoloAttackVerb(verb) ? data.soloAttacker == pawn : data.soloAttacker == null;
+                if (breachingTargetData != null && !breachingTargetData.firingPosition.IsValid && BreachingUtility.CanDamageTarget(verb, breachingTargetData.target) && mayFire && BreachingUtility.TryFindCastPosition(pawn, verb, breachingTargetData.target, out breachingTargetData.firingPosition))
                 {
-                    flag = true;
+                    changed = true;
                 }
 
-                if (flag)
+                if (changed)
                 {
                     pawn.mindState.breachingTarget = breachingTargetData;
                     breachingGrid.Notify_PawnStateChanged(pawn);
@@ -399,9 +399,9 @@ namespace solleTec
                         {
                             if (ownerOrMe.Position.IsValid && ownerOrMe.Map != null && !ownerOrMe.Destroyed && Tool.CanReservePlus(pawn, ownerOrMe, 1, 1, null))
                             {
-                                Verse.AI.Job job3 = JobMaker.MakeJob(KUKKOLO_DefOf.KUKKOLO_Unleash, ownerOrMe);
-                                job3.locomotionUrgency = LocomotionUrgency.Sprint;
-                                return job3;
+                                Verse.AI.Job unleashJob = JobMaker.MakeJob(KUKKOLO_DefOf.KUKKOLO_Unleash, ownerOrMe);
+                                unleashJob.locomotionUrgency = LocomotionUrgency.Sprint;
+                                return unleashJob;
                             }
                         }
                     }
