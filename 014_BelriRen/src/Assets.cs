@@ -237,11 +237,11 @@ internal static class Assets
         var factor = width / height;
         var angle = 45f;
         var topLeftPosition = center + new Vector2(-d * 0.5f, -d * 0.5f);
-        // The rightmost matrix applies first: move to the origin, rotate 45 degrees about center,
-        // then apply the horizontal scale by factor.
+        // The rightmost matrix applies first: move center to the origin, rotate 45 degrees, apply
+        // the horizontal scale by factor, then move back to center.
         var matrix =
             Matrix4x4.TRS(center, Quaternion.identity, new Vector3(factor, 1, 1))
-            * Matrix4x4.TRS(center, Quaternion.Euler(0, 0, angle), Vector3.one)
+            * Matrix4x4.TRS(Vector3.zero, Quaternion.Euler(0, 0, angle), Vector3.one)
             * Matrix4x4.TRS(-center, Quaternion.identity, Vector3.one);
         var rect = new Rect(topLeftPosition.x, topLeftPosition.y, d, d);
         // Restores the GL matrix so the scale and rotation do not affect later drawing.
