@@ -9,11 +9,12 @@ namespace BelriRen
     {
         public static void Prefix(ITab __instance)
         {
-            // Acts only on the bills tab last drawn, restoring its size to the left-pane width.
+            // Acts only on the bills tab last drawn, restoring its size to the left-pane width, or
+            // to the vanilla size when the mod is off.
             if (__instance == ITab_Bills_FillTab_Patch.lastTab && ITab_Bills_FillTab_Patch.lastTab != null)
             {
                 float newWidth = ITab_Bills_Constructor_Patch.leftPartWidth + ITab_Bills_Constructor_Patch.offsetsPartWidth;
-                ITab_Bills_FillTab_Patch.fieldSize.SetValue(ITab_Bills_FillTab_Patch.lastTab, new Vector2(newWidth, ITab_Bills_Constructor_Patch.clampedTabHeight)); // ширина общей панели
+                ITab_Bills_FillTab_Patch.fieldSize.SetValue(ITab_Bills_FillTab_Patch.lastTab, Settings.EnabledMod ? new Vector2(newWidth, ITab_Bills_Constructor_Patch.clampedTabHeight) : ITab_Bills_Constructor_Patch.sizeRectOld); // ширина общей панели
             }
         }
     }
@@ -32,7 +33,7 @@ namespace BelriRen
             if (ITab_Bills_FillTab_Patch.lastTab != null)
             {
                 float newWidth = ITab_Bills_Constructor_Patch.leftPartWidth + ITab_Bills_Constructor_Patch.offsetsPartWidth;
-                ITab_Bills_FillTab_Patch.fieldSize.SetValue(ITab_Bills_FillTab_Patch.lastTab, new Vector2(newWidth, ITab_Bills_Constructor_Patch.clampedTabHeight)); // ширина общей панели
+                ITab_Bills_FillTab_Patch.fieldSize.SetValue(ITab_Bills_FillTab_Patch.lastTab, Settings.EnabledMod ? new Vector2(newWidth, ITab_Bills_Constructor_Patch.clampedTabHeight) : ITab_Bills_Constructor_Patch.sizeRectOld); // ширина общей панели
             }
         }
     }

@@ -103,6 +103,10 @@ namespace Mods.Tests
                 Draw();
                 Assert.NotNull(GUIRecord.Find("Make knife"));
                 Assert.DoesNotContain(GUIRecord.Frame, d => d.kind == "TextField");
+                tab.CloseTab();
+                Assert.Equal(new Vector2(420f, 480f), tab.Size);
+                new MainTabWindow_Inspect().CloseOpenTab();
+                Assert.Equal(new Vector2(420f, 480f), tab.Size);
                 Click("BelriRen/Checkbox_Empty");
                 Assert.True(Settings.EnabledMod);
             }
