@@ -298,7 +298,7 @@ namespace RimRelations
                 return;
             }
 
-            if (driverName.Contains("CarryDowned") || driverName.Contains("TakeToBed"))
+            if (driverName.Contains("CarryDowned") || (driverName.Contains("TakeToBed") && jobDef != "Capture" && jobDef != "Arrest"))
             {
                 RimRelationsUtility.RecordDirectedSocialEvent(actor, target, "carried me to safety", 1.2f, 0.8f, 0.2f, -0.3f, 0.2f, 0.0f, 45000);
                 return;

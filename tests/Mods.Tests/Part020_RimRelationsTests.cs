@@ -371,6 +371,8 @@ namespace Mods.Tests
             using var c = new Colonists("Arr", "Ant", "Amy");
             c[2].relations.AddDirectRelation(DefDatabase<PawnRelationDef>.GetNamed("Lover"), c[1]);
 
+            c[0].jobs.StartJob(new Job(DefDatabase<JobDef>.GetNamed("Arrest"), c[1]));
+            Assert.Null(Memory(c[0], c[1], "carried me to safety"));
             Assert.True(CaptureUtility.CheckAcceptArrest(c[0], c[1]));
 
             SocialMemoryEntry m = Memory(c[0], c[1], "arrested me");
